@@ -1,0 +1,37 @@
+using System.IO;
+
+using UnityEngine;
+
+using Kernys.Bson;
+
+public class BSONFile : MonoBehaviour {
+
+  private const string SERVER_ADDR = "http://203.0.113.11/battlestar/meta/";
+  private const string FILE_PREFIX = "statics_";
+  private const string FILE_SUFFIX = ".defs";
+  private const string SLASH = "/";
+
+  private WWW www;
+
+  public StaticFileDAO staticDataFile;
+
+  public bool isDone;
+
+  public string language;
+
+  // Use this for initialization
+  private System.Collections.IEnumerator Start() {
+    string url = SERVER_ADDR + FILE_PREFIX + language + FILE_SUFFIX;
+    www = new WWW(url);
+
+    yield return www;
+
+    MemoryStream wwwStream = new MemoryStream(www.bytes);
+    BSONObject obj = SimpleBSON.Load(ByteTools.ParseStream(wwwStream));
+
+    staticDataFile = new StaticFileDAO();
+    staticDataFile.Decode(obj);
+    isDone = true;
+  }
+
+}

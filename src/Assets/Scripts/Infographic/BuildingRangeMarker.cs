@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class BuildingRangeMarker : MonoBehaviour
+{	
+	void Awake()
+	{
+	}
+}

@@ -1,0 +1,21 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class UnitLevelData : IComparable
+{
+	/// <summary>
+	/// Prefab of the 3D model to be loaded in resources.
+	/// </summary>
+	public GameObject UnitPrefab;
+	public GameObject PortraitPrefab;
+	/// <summary>
+	/// Level of this build. First build (index 0) starts with a level of one, and  the following sequantially increase by one from there.
+	/// </summary>
+	public int Level = 1;
+
+	public int CompareTo(object other)
+	{
+		return Level - ((UnitLevelData)other).Level;
+	}
+}

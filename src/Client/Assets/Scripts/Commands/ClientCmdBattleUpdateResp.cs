@@ -1,0 +1,11 @@
+using Kernys.Bson;
+
+public sealed class ClientCmdBattleUpdateResp : BaseClientCmd
+{
+    public override void Decode(BSONObject obj)
+    {
+        this.id = obj["id"].int32Value;
+        this.meta = obj["meta"].stringValue;
+        this.errorCode = (int)obj["errorCode"];
+    }
+}

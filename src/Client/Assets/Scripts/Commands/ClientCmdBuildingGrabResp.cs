@@ -1,0 +1,26 @@
+using System.Collections.ObjectModel;
+using Kernys.Bson;
+
+public sealed class ClientCmdBuildingGrabResp : BaseClientCmd
+{
+    public Collection<BuildingDAO> buildings = null;
+
+    public override void Decode(BSONObject obj)
+    {
+        this.id = obj["id"].int32Value;
+        this.meta = obj["meta"].stringValue;
+        this.errorCode = (int)obj["errorCode"];
+
+        if (!obj["buildings"].isNone)
+        {
+            this.buildings = new Collection<BuildingDAO>();
+            BSONArray array = (BSONArray)obj["buildings"];
+            for (int i = 0; i < array.Count; ++i)
+            {
+                BuildingDAO building = new BuildingDAO();
+                building.Decode(array[i]);
+                this.buildings.Add(building);
+            }
+        }
+    }
+}

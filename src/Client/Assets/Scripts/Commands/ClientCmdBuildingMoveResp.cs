@@ -1,0 +1,14 @@
+using Kernys.Bson;
+
+public sealed class ClientCmdBuildingMoveResp : BaseClientCmd
+{
+    public int buildingId;
+
+    public override void Decode(BSONObject obj)
+    {
+        this.id = obj["id"].int32Value;
+        this.meta = obj["meta"].stringValue;
+        this.errorCode = (int)obj["errorCode"];
+        this.buildingId = (int)obj["buildingId"];
+    }
+}

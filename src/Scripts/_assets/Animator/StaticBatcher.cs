@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class StaticBatcher : MonoBehaviour
+{
+    public void Batch()
+    {
+        StaticBatchingUtility.Combine(gameObject);
+    }
+}
