@@ -55,7 +55,7 @@ public class BattleGrid : InputHandlerBase
       activeInstance.AttackPosition.SetActive(true);
       activeInstance.AttackMarker.transform.parent = PrefabLibrary.ActiveInstance.ParentGuiWorld;
       activeInstance.AttackMarker.SetActive(true);
-      InputManager.Register((InputHandlerInterface) activeInstance, 0);
+      InputManager.Register((InputHandlerBase) activeInstance, 0);
     }
   }
 
@@ -65,7 +65,7 @@ public class BattleGrid : InputHandlerBase
     activeInstance.Grid.SetActive(false);
     activeInstance.AttackPosition.SetActive(false);
     activeInstance.AttackMarker.SetActive(false);
-    InputManager.Deregister((InputHandlerInterface) activeInstance, 0);
+    InputManager.Deregister((InputHandlerBase) activeInstance, 0);
   }
 
   public static void SetAttackPosition(Vector3 localPosition)

@@ -6,6 +6,8 @@ internal sealed class ReplayTrack
 {
     const int HeaderByteCount = 4;
 
+    internal const ushort InvalidIndex = ushort.MaxValue;
+
     List<ReplayEvent[]> eventBatches = new List<ReplayEvent[]>();
 
     internal ReplayTrack(ushort trackIndex)

@@ -45,7 +45,7 @@ public sealed class DamagerAI : MonoBehaviour
                 
                 BattleManager.FindClosest(
                     localPosition, targetOffence, targetBuildings,
-                    aiState.BattleState, out closestOffence, out closestBuilding
+                    aiState.BattleState, ref closestOffence, ref closestBuilding
                 );
                 
                 BattleState closestTarget = null;
@@ -63,7 +63,7 @@ public sealed class DamagerAI : MonoBehaviour
                     );
                     
                     bool isBlocked = BattleManager.FindClosestBlockingProtectorAt(
-                        aiState.IsDefensive, localPosition, out blockingProtector
+                        aiState.IsDefensive, localPosition, ref blockingProtector
                     );
                     
                     if (closestTarget == closestOffence) {
@@ -154,7 +154,7 @@ public sealed class DamagerAI : MonoBehaviour
                         );
                         
                         isBlocked1 = BattleManager.FindClosestBlockingProtectorAt(
-                            aiState.IsDefensive, impactPoint, out blockingProtector1
+                            aiState.IsDefensive, impactPoint, ref blockingProtector1
                         );
                         
                         if (isBlocked1) {
@@ -198,7 +198,7 @@ public sealed class DamagerAI : MonoBehaviour
                         );
                         
                         isBlocked1 = BattleManager.FindClosestBlockingProtectorAt(
-                            aiState.IsDefensive, impactPoint, out blockingProtector1
+                            aiState.IsDefensive, impactPoint, ref blockingProtector1
                         );
                         
                         if (isBlocked1) {

@@ -35,7 +35,7 @@ public sealed class PlannerAI : MonoBehaviour
             
             BattleManager.FindClosest(
                 transform.localPosition, targetOffensiveUnits, targetBuildings,
-                aiState.BattleState, out closestOffence, out closestBuilding
+                aiState.BattleState, ref closestOffence, ref closestBuilding
             );
             
             if (closestOffence != null)

@@ -36,7 +36,7 @@ public static class CommandProcessor {
     ClearAllCallbacks();
   }
 
-  public static void RegisterCallback(Type type, CommandCallback callback, UnityEngine.Object parameter) {
+  public static void RegisterCallback(Type type, CommandCallback callback, UnityEngine.Object parameter = null) {
     if(callback == null) {
       return;
     }

@@ -264,7 +264,7 @@ public class BattleUi : MonoBehaviour
         var directionToCenter = layout.GetLocal(Camera.main.transform.position);
         directionToCenter.Normalize();
 
-        layout.FindClosestAttackPosition(directionToCenter, out attackCenterVector);
+        layout.FindClosestAttackPosition(directionToCenter, ref attackCenterVector);
         BattleGrid.SetAttackPosition(attackCenterVector);
 
         InBattle = true;

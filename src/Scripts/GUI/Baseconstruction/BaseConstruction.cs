@@ -44,11 +44,11 @@ public sealed class BaseConstruction : InputHandlerBase
 		
 		this.inputState = inputState;
 		
-		if (inputState.ButtonDown(Button.Left))
+		if (inputState.ButtonDown(InputState.ButtonClick))
 		{
 			SwitchState(State.Pick);
 		}
-		else if (inputState.ButtonUp(Button.Left))
+		else if (inputState.ButtonUp(InputState.ButtonClick))
 		{
 			SwitchState(State.Release);
 		}
@@ -212,7 +212,7 @@ public sealed class BaseConstruction : InputHandlerBase
 		
 		BuildingTemplate template = building.Template;
 		
-		if (template.ProductionRate > 0 && template.Capacity > 0 && template.ResourceType != ResourceType.NONE)
+		if (template.ProductionRate > 0 && template.Capacity > 0 && template.ResourceType != Currencies.None)
 		{
 			BuildingResourceTimer.Start(building);
 		}

@@ -5,6 +5,8 @@ using UnityEngine;
 /// </summary>
 public sealed class BattleState
 {
+	public const int PropertyCount = (int)Properties.LastMonitoredPropertyID;
+
 	private int baseDamageAmount;
 	private int maxShieldEnergy = 1;
 	private int maxHullStrength = 1;

@@ -15,7 +15,7 @@ public class ImpactFx : MonoBehaviour
     static List<ImpactFx> cachedHits = new List<ImpactFx>();
     static int cacheSize = 0;
 
-    public static void Create(Transform parent,  Vector3 position, bool isShield, int damageAmount)
+    public static void Create(Transform parent,  Vector3 position, bool isShield, int damageAmount = 0)
     {
         ImpactFx hit = null;
         if (cachedHits.Count > 0)

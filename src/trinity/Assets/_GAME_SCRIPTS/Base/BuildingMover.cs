@@ -108,7 +108,7 @@ public class BuildingMover : MonoBehaviour
             CreateSelectionMarker(null);
             ClosestUnoccupiedMarker.SetActive(false);
         }
-        Soundman.PlayBuildingPick(picked: true);
+        Soundman.PlayBuildingPick(true);
         selection = building;
     }
 

@@ -19,7 +19,7 @@ public class HourGlass : MonoBehaviour
         HourGlass.ActiveInstance = this;
     }
 
-    public void Activate(bool value)
+    public void Activate(bool value = true)
     {
         this.startTime = Time.time;
 
