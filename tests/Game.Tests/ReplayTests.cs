@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class ReplayTests
+{
+    const float TickSeconds = 0.05f;
+
+    static void RunToTick(uint tick)
+    {
+        while (ReplayManager.TickCount < tick)
+        {
+            EngineLoop.RunFrame(TickSeconds * (tick - ReplayManager.TickCount));
+        }
+    }
+
+    static void StartManager()
+    {
+        EngineLoop.Reset();
+        new GameObject("ReplayManager").AddComponent<ReplayManager>();
+        EngineLoop.RunFrame(0f);
+    }
+
+    static byte[] Record(ushort trackCount, (uint tick, ushort track, ReplayEventType type, ushort value)[] battle)
+    {
+        ReplayManager.RecordingStart("battle");
+        ReplayManager.AllocateTrackRecorders(trackCount);
+        foreach (var e in battle)
+        {
+            RunToTick(e.tick);
+            ReplayManager.RecordEvent(e.track, e.type, e.value);
+        }
+        RunToTick(battle.Last().tick + 3);
+        ReplayManager.RecordingStop();
+        byte[] bytes = new byte[ReplayManager.ComputeReplayEventDataSize()];
+        ReplayManager.SerializeTracksToBytes(bytes, 0);
+        return bytes;
+    }
+
+    [Fact]
+    public void RecordedBattlePlaysBackTheSameEventsAtTheSameTicks()
+    {
+        StartManager();
+        ushort turretAim = SpaceQuantizer.QuantizeOrientation(20f, 270f);
+        ushort unitAim = SpaceQuantizer.QuantizeOrientation(0f, 45f);
+        ushort arrival = SpaceQuantizer.QuantizePosition(new Vector3(-35f, 0f, 62f));
+        ushort impact = SpaceQuantizer.QuantizeDirection(new Vector3(0.6f, 0f, -0.8f));
+        var battle = new (uint tick, ushort track, ReplayEventType type, ushort value)[]
+        {
+            (0, 1, ReplayEventType.Spawn, 0),
+            (12, 0, ReplayEventType.Aim, turretAim),
+            (12, 0, ReplayEventType.Attack, 1),
+            (14, 1, ReplayEventType.Shield, 30),
+            (40, 1, ReplayEventType.Move, arrival),
+            (40, 1, ReplayEventType.Hull, 80),
+            (45, 1, ReplayEventType.Aim, unitAim),
+            (45, 1, ReplayEventType.Attack, 0),
+            (47, 0, ReplayEventType.Protect, impact),
+            (60, 2, ReplayEventType.Hack, 0),
+            (400, 0, ReplayEventType.Hull, 150),
+            (402, 1, ReplayEventType.Despawn, 0),
+        };
+        byte[] bytes = Record(3, battle);
+
+        ReplayManager.PlaybackStart("battle");
+        ReplayTrackPlayer[] players = ReplayManager.AllocateTrackPlayers(3);
+        ReplayManager.DeserializeTracksFromBytes(bytes, 0);
+        var played = new List<(uint tick, ushort track, ReplayEventType type, ushort value)>();
+        for (ushort i = 0; i < players.Length; i++)
+        {
+            ushort track = i;
+            Action<ReplayEventType, ushort> log = (type, value) => played.Add((ReplayManager.TickCount, track, type, value));
+            // Moves and aims start ahead: they arrive after their duration.
+            Func<float, uint> arrivalTick = duration => ReplayManager.TickCount + (uint)Mathf.RoundToInt(duration / TickSeconds);
+            players[i].OnSpawn += () => log(ReplayEventType.Spawn, 0);
+            players[i].OnDespawn += () => log(ReplayEventType.Despawn, 0);
+            players[i].OnMove += (duration, position) => played.Add((arrivalTick(duration), track, ReplayEventType.Move, SpaceQuantizer.QuantizePosition(position)));
+            players[i].OnAim += (duration, pitch, yaw) => played.Add((arrivalTick(duration), track, ReplayEventType.Aim, SpaceQuantizer.QuantizeOrientation(pitch, yaw)));
+            players[i].OnAttack += value => log(ReplayEventType.Attack, value);
+            players[i].OnHack += value => log(ReplayEventType.Hack, value);
+            players[i].OnProtect += direction => log(ReplayEventType.Protect, SpaceQuantizer.QuantizeDirection(direction));
+            players[i].OnHull += value => log(ReplayEventType.Hull, value);
+            players[i].OnShield += value => log(ReplayEventType.Shield, value);
+        }
+        while (ReplayManager.IsActive())
+        {
+            EngineLoop.RunFrame(1f);
+        }
+
+        Assert.Equal(battle.OrderBy(e => e).ToArray(), played.OrderBy(e => e).ToArray());
+        Assert.All(players, player => Assert.True(player.IsInactive));
+    }
+
+    [Fact]
+    public void WaitOver255TicksIsStoredThroughATickEvent()
+    {
+        StartManager();
+        byte[] bytes = Record(1, new (uint, ushort, ReplayEventType, ushort)[] { (300, 0, ReplayEventType.Hull, 7) });
+
+        // version, track count, then the track: event count and events of value, type, ticks to wait
+        Assert.Equal(2, BitConverter.ToUInt16(bytes, 4));
+        Assert.Equal(new byte[] { 0, 0, (byte)ReplayEventType.Tick, 0, 7, 0, (byte)ReplayEventType.Hull, 300 - 255 }, bytes.Skip(6).Take(8).ToArray());
+    }
+
+    [Fact]
+    public void QuantizedValuesComeBackWithinAQuantum()
+    {
+        Vector3 position = SpaceQuantizer.DequantizePosition(SpaceQuantizer.QuantizePosition(new Vector3(-107.3f, 5f, 88.8f)));
+        Assert.InRange(position.x, -107.3f - 0.5f, -107.3f + 0.5f);
+        Assert.InRange(position.z, 88.8f - 0.5f, 88.8f + 0.5f);
+
+        float pitch, yaw;
+        SpaceQuantizer.DequantizeOrientation(SpaceQuantizer.QuantizeOrientation(350.3f, 123.4f), out pitch, out yaw);
+        Assert.InRange(pitch, 350.3f - 0.71f, 350.3f + 0.71f);
+        Assert.InRange(yaw, 123.4f - 0.71f, 123.4f + 0.71f);
+
+        Vector3 direction = new Vector3(-0.48f, 0.36f, 0.8f).normalized;
+        Vector3 decoded = SpaceQuantizer.DequantizeDirection(SpaceQuantizer.QuantizeDirection(direction));
+        Assert.True(Vector3.Dot(direction, decoded) > Mathf.Cos(1.5f * Mathf.Deg2Rad));
+    }
+}
