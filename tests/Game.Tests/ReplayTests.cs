@@ -24,20 +24,33 @@ public class ReplayTests
         EngineLoop.RunFrame(0f);
     }
 
-    static byte[] Record(ushort trackCount, (uint tick, ushort track, ReplayEventType type, ushort value)[] battle)
+    // Records through BattleReplay as a battle does and returns the uncompressed replay body and where its tracks start.
+    static byte[] Record(int buildingCount, int unitCount, (uint tick, ushort track, ReplayEventType type, ushort value)[] battle, out int tracksStart)
     {
-        ReplayManager.RecordingStart("battle");
-        ReplayManager.AllocateTrackRecorders(trackCount);
+        var buildings = new List<Building>();
+        var units = new List<Unit>();
+        for (int i = 0; i < buildingCount; i++)
+        {
+            buildings.Add(Building.Create(new BuildingTemplate()));
+            buildings[i].View = new GameObject("Building" + i);
+        }
+        for (int i = 0; i < unitCount; i++)
+        {
+            units.Add(Unit.Create(new UnitTemplate()));
+            units[i].View = new GameObject("Unit" + i);
+        }
+        BattleReplay.PrepareRecording(buildings, units);
+        BattleReplay.BeginRecording("battle");
+        units.ForEach(BattleReplay.IncludeInRecording);
         foreach (var e in battle)
         {
             RunToTick(e.tick);
             ReplayManager.RecordEvent(e.track, e.type, e.value);
         }
         RunToTick(battle.Last().tick + 3);
-        ReplayManager.RecordingStop();
-        byte[] bytes = new byte[ReplayManager.ComputeReplayEventDataSize()];
-        ReplayManager.SerializeTracksToBytes(bytes, 0);
-        return bytes;
+        byte[] replay = BattleReplay.EndRecording(true);
+        tracksStart = buildingCount * 76 + unitCount * 80; // the descriptors
+        return ByteTools.Decompress(replay, 4, ByteTools.CompressionMethod.LZF);
     }
 
     [Fact]
@@ -50,24 +63,25 @@ public class ReplayTests
         ushort impact = SpaceQuantizer.QuantizeDirection(new Vector3(0.6f, 0f, -0.8f));
         var battle = new (uint tick, ushort track, ReplayEventType type, ushort value)[]
         {
-            (0, 1, ReplayEventType.Spawn, 0),
+            (0, 2, ReplayEventType.Spawn, 0),
             (12, 0, ReplayEventType.Aim, turretAim),
-            (12, 0, ReplayEventType.Attack, 1),
-            (14, 1, ReplayEventType.Shield, 30),
-            (40, 1, ReplayEventType.Move, arrival),
-            (40, 1, ReplayEventType.Hull, 80),
-            (45, 1, ReplayEventType.Aim, unitAim),
-            (45, 1, ReplayEventType.Attack, 0),
+            (12, 0, ReplayEventType.Attack, 2),
+            (14, 2, ReplayEventType.Shield, 30),
+            (40, 2, ReplayEventType.Move, arrival),
+            (40, 2, ReplayEventType.Hull, 80),
+            (45, 2, ReplayEventType.Aim, unitAim),
+            (45, 2, ReplayEventType.Attack, 0),
             (47, 0, ReplayEventType.Protect, impact),
-            (60, 2, ReplayEventType.Hack, 0),
+            (60, 1, ReplayEventType.Hack, 2),
             (400, 0, ReplayEventType.Hull, 150),
-            (402, 1, ReplayEventType.Despawn, 0),
+            (402, 2, ReplayEventType.Despawn, 0),
         };
-        byte[] bytes = Record(3, battle);
+        int tracksStart;
+        byte[] bytes = Record(2, 1, battle, out tracksStart);
 
         ReplayManager.PlaybackStart("battle");
         ReplayTrackPlayer[] players = ReplayManager.AllocateTrackPlayers(3);
-        ReplayManager.DeserializeTracksFromBytes(bytes, 0);
+        ReplayManager.DeserializeTracksFromBytes(bytes, tracksStart);
         var played = new List<(uint tick, ushort track, ReplayEventType type, ushort value)>();
         for (ushort i = 0; i < players.Length; i++)
         {
@@ -98,11 +112,12 @@ public class ReplayTests
     public void WaitOver255TicksIsStoredThroughATickEvent()
     {
         StartManager();
-        byte[] bytes = Record(1, new (uint, ushort, ReplayEventType, ushort)[] { (300, 0, ReplayEventType.Hull, 7) });
+        int tracksStart;
+        byte[] bytes = Record(1, 0, new (uint, ushort, ReplayEventType, ushort)[] { (300, 0, ReplayEventType.Hull, 7) }, out tracksStart);
 
         // version, track count, then the track: event count and events of value, type, ticks to wait
-        Assert.Equal(2, BitConverter.ToUInt16(bytes, 4));
-        Assert.Equal(new byte[] { 0, 0, (byte)ReplayEventType.Tick, 0, 7, 0, (byte)ReplayEventType.Hull, 300 - 255 }, bytes.Skip(6).Take(8).ToArray());
+        Assert.Equal(2, BitConverter.ToUInt16(bytes, tracksStart + 4));
+        Assert.Equal(new byte[] { 0, 0, (byte)ReplayEventType.Tick, 0, 7, 0, (byte)ReplayEventType.Hull, 300 - 255 }, bytes.Skip(tracksStart + 6).Take(8).ToArray());
     }
 
     [Fact]
