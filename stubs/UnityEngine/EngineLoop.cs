@@ -1,0 +1,163 @@
+// Stand-in for the Unity engine (UnityEngine): the frame loop the example drives (EngineLoop), Time and Input. Not the engine; written from the game's calls.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+        internal static string pendingLevel;
+        internal static AsyncOperation pendingOp;
+        internal static string loadedLevel = "";
+
+        public static event Action FrameTick;
+
+        public static void RegisterScene(string name, Action build) { scenes[name] = build; }
+        public static void MarkPrefabHolder(Type t) { Engine.prefabHolders.Add(t); }
+
+        /// <summary>Live root objects of the scene (active or not), in creation order.</summary>
+        public static GameObject[] RootObjects
+        {
+            get { var l = new List<GameObject>(); foreach (GameObject g in Engine.objects) if (!g.destroyed && g.transform.parentRef == null) l.Add(g); return l.ToArray(); }
+        }
+
+        public static void LoadScene(string name)
+        {
+            if (!scenes.TryGetValue(name, out Action build)) throw new ArgumentException("No scene registered as " + name);
+            foreach (GameObject g in RootObjects) if (!g.keepOnLoad) Engine.DestroyNow(g);
+            Engine.objects.RemoveAll(g => g.destroyed);
+            loadedLevel = name;
+            Engine.building++;
+            try
+            {
+                build();
+                for (int i = 0; i < Engine.objects.Count; i++)
+                    foreach (Component c in Engine.objects[i].components.ToArray()) if (c is MonoBehaviour mb) Engine.Fill(mb);
+            }
+            finally { Engine.building--; }
+            foreach (GameObject g in RootObjects) Engine.Sync(g);
+        }
+
+        public static void RunFrame(float deltaTime)
+        {
+            Time.frameCount++;
+            Time.unscaledDeltaTime = deltaTime;
+            Time.deltaTime = deltaTime * Time.timeScale;
+            Time.smoothDeltaTime = Time.deltaTime;
+            Time.time += Time.deltaTime;
+            Time.realtimeSinceStartup += deltaTime;
+            Input.NextFrame();
+
+            GameObject[] objs = Engine.objects.ToArray();
+            foreach (GameObject g in objs)
+                if (!g.destroyed && g.activeInHierarchy)
+                    foreach (Component c in g.components.ToArray())
+                        if (c is MonoBehaviour mb && mb.onEnabled && !mb.started && !mb.destroyed) { mb.started = true; Engine.Message(mb, "Start"); }
+            Each(objs, "Update");
+            Engine.RunTimers();
+            Engine.RunRoutines(false);
+            FrameTick?.Invoke();
+            Each(objs, "LateUpdate");
+            Engine.RunRoutines(true);
+
+            foreach (KeyValuePair<Object, float> d in Engine.doomed.ToArray())
+                if (d.Value <= Time.time) { Engine.doomed.Remove(d); Engine.DestroyNow(d.Key); }
+            Engine.objects.RemoveAll(g => g.destroyed);
+
+            if (pendingLevel != null)
+            {
+                string level = pendingLevel; AsyncOperation op = pendingOp;
+                pendingLevel = null; pendingOp = null;
+                LoadScene(level);
+                if (op != null) { op.progress = 1; op.isDone = true; }
+            }
+        }
+
+        static void Each(GameObject[] objs, string message)
+        {
+            foreach (GameObject g in objs)
+                if (!g.destroyed && g.activeInHierarchy)
+                    foreach (Component c in g.components.ToArray())
+                        if (c is MonoBehaviour mb && mb.started && mb.onEnabled && !mb.destroyed) Engine.Message(mb, message);
+        }
+
+        public static void Quit()
+        {
+            foreach (GameObject g in Engine.objects.ToArray())
+                foreach (Component c in g.components.ToArray())
+                    if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) Engine.Message(mb, "OnApplicationQuit");
+        }
+
+        public static void Reset()
+        {
+            foreach (GameObject g in RootObjects) Engine.DestroyNow(g);
+            Engine.objects.Clear();
+            Engine.routines.Clear();
+            Engine.timers.Clear();
+            Engine.doomed.Clear();
+            scenes.Clear();
+            pendingLevel = null; pendingOp = null; loadedLevel = "";
+            Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.smoothDeltaTime = Time.realtimeSinceStartup = 0;
+            Time.timeScale = 1; Time.frameCount = 0;
+            Input.Clear();
+            PlayerPrefs.DeleteAll();
+        }
+    }
+
+    public static class Time
+    {
+        public static float time { get; internal set; }
+        public static float deltaTime { get; internal set; }
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float smoothDeltaTime { get; internal set; }
+        public static float realtimeSinceStartup { get; internal set; }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float timeScale { get; set; } = 1;
+        public static int frameCount { get; internal set; }
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public struct Touch
+    {
+        public Vector2 position, deltaPosition;
+        public TouchPhase phase;
+        public int fingerId;
+    }
+    public sealed class Gyroscope
+    {
+        public bool enabled;
+        public Vector3 rotationRate, rotationRateUnbiased, gravity;
+        public Quaternion attitude = Quaternion.identity;
+    }
+
+    public static class Input
+    {
+        static bool pressed, downNext, upNext, down, up;
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        public static Vector3 mousePosition { get; private set; }
+        public static int touchCount => 0;
+        public static Touch GetTouch(int index) => new Touch();
+        public static readonly Gyroscope gyro = new Gyroscope();
+
+        /// <summary>Sets the simulated pointer; Down/Up read true during the next frame after a change.</summary>
+        public static void SimulatePointer(Vector3 screenPos, bool isPressed)
+        {
+            mousePosition = screenPos;
+            if (isPressed && !pressed) downNext = true;
+            if (!isPressed && pressed) upNext = true;
+            pressed = isPressed;
+        }
+        public static void SimulateAxis(string name, float value) { axes[name] = value; }
+        internal static void NextFrame() { down = downNext; up = upNext; downNext = upNext = false; }
+        internal static void Clear() { pressed = downNext = upNext = down = up = false; mousePosition = Vector3.zero; axes.Clear(); }
+
+        public static bool GetMouseButton(int button) => button == 0 && (pressed || down);
+        public static bool GetMouseButtonDown(int button) => button == 0 && down;
+        public static bool GetMouseButtonUp(int button) => button == 0 && up;
+        public static bool GetButton(string name) => pressed || down;
+        public static bool GetButtonDown(string name) => down;
+        public static bool GetButtonUp(string name) => up;
+        public static float GetAxis(string name) => axes.TryGetValue(name, out float v) ? v : 0;
+    }
+}
