@@ -1,0 +1,283 @@
+// Stand-in for the Unity engine (UnityEngine): camera, colliders and physics picking, renderers, audio, particles (no-ops that keep what is set). Not the engine; written from the game's calls.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5;
+        public bool orthographic, useOcclusionCulling = true;
+        public float depth;
+        public int cullingMask = -1;
+        public Color backgroundColor = Color.black;
+        public RenderTexture targetTexture;
+
+        public static Camera main
+        {
+            get
+            {
+                Camera first = null;
+                foreach (Object o in Engine.FindAll(typeof(Camera)))
+                {
+                    var c = (Camera)o;
+                    if (c.gameObject.tag == "MainCamera") return c;
+                    first ??= c;
+                }
+                return first;
+            }
+        }
+        public float aspect => (float)Screen.width / Screen.height;
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
+        float HalfHeight(float z) => orthographic ? orthographicSize : z * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
+            float h = HalfHeight(l.z);
+            return new Vector3((l.x / (h * aspect) + 1) / 2 * Screen.width, (l.y / h + 1) / 2 * Screen.height, l.z);
+        }
+        public Vector3 ScreenToWorldPoint(Vector3 s)
+        {
+            float h = HalfHeight(s.z);
+            var l = new Vector3((s.x / Screen.width * 2 - 1) * h * aspect, (s.y / Screen.height * 2 - 1) * h, s.z);
+            return transform.position + transform.rotation * l;
+        }
+        public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
+        public Vector3 ViewportToWorldPoint(Vector3 v) => ScreenToWorldPoint(new Vector3(v.x * Screen.width, v.y * Screen.height, v.z));
+        public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
+        public Vector3 ViewportToScreenPoint(Vector3 v) => new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+        public Ray ScreenPointToRay(Vector3 s)
+        {
+            Vector3 a = ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane)), b = ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane + 1));
+            return new Ray(a, b - a);
+        }
+        public Ray ViewportPointToRay(Vector3 v) => ScreenPointToRay(ViewportToScreenPoint(v));
+        public void Render() { }
+    }
+
+    public struct Ray
+    {
+        Vector3 dir;
+        public Vector3 origin;
+        public Vector3 direction { get => dir; set => dir = value.normalized; }
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
+        public Vector3 GetPoint(float distance) => origin + dir * distance;
+    }
+
+    public struct Plane
+    {
+        public Vector3 normal;
+        public float distance;
+        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
+        public Plane(Vector3 inNormal, float d) { normal = inNormal.normalized; distance = d; }
+        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(normal, p) + distance;
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float a = Vector3.Dot(ray.direction, normal), n = -Vector3.Dot(ray.origin, normal) - distance;
+            if (Mathf.Approximately(a, 0)) { enter = 0; return false; }
+            enter = n / a;
+            return enter > 0;
+        }
+    }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; internal set; }
+        public Vector3 point { get; internal set; }
+        public float distance { get; internal set; }
+        public Transform transform => collider?.transform;
+    }
+
+    public struct LayerMask
+    {
+        public int value;
+        public static implicit operator int(LayerMask m) => m.value;
+        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true, isTrigger;
+        internal virtual bool Hit(Vector3 o, Vector3 d, out float t) { t = 0; return false; }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center, size = Vector3.one;
+        internal override bool Hit(Vector3 o, Vector3 d, out float t)
+        {
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            t = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                float min = center[i] - size[i] / 2, max = center[i] + size[i] / 2;
+                if (Math.Abs(d[i]) < 1e-9f) { if (o[i] < min || o[i] > max) return false; continue; }
+                float a = (min - o[i]) / d[i], b = (max - o[i]) / d[i];
+                near = Math.Max(near, Math.Min(a, b)); far = Math.Min(far, Math.Max(a, b));
+            }
+            if (near > far || far < 0) return false;
+            t = Math.Max(near, 0);
+            return true;
+        }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center;
+        public float radius = 0.5f;
+        internal override bool Hit(Vector3 o, Vector3 d, out float t)
+        {
+            Vector3 m = o - center;
+            float b = Vector3.Dot(m, d), a = Vector3.Dot(d, d), c = Vector3.Dot(m, m) - radius * radius, disc = b * b - a * c;
+            t = 0;
+            if (disc < 0) return false;
+            float s = (float)Math.Sqrt(disc), t0 = (-b - s) / a, t1 = (-b + s) / a;
+            if (t1 < 0) return false;
+            t = Math.Max(t0, 0);
+            return true;
+        }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Object o in Engine.FindAll(typeof(Collider)))
+            {
+                var c = (Collider)o;
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                Transform t = c.transform;
+                Vector3 lo = t.InverseTransformPoint(ray.origin), ld = t.InverseTransformPoint(ray.origin + ray.direction) - lo;
+                if (!c.Hit(lo, ld, out float k)) continue;
+                Vector3 p = t.TransformPoint(lo + ld * k);
+                float dist = Vector3.Distance(ray.origin, p);
+                if (dist <= maxDistance) hits.Add(new RaycastHit { collider = c, point = p, distance = dist });
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits.ToArray();
+        }
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask);
+            hit = all.Length > 0 ? all[0] : default;
+            return all.Length > 0;
+        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+            => Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(ray, maxDistance, layerMask).Length > 0;
+    }
+
+    public class Texture : Object { public int width, height; }
+    public enum TextureFormat { RGBA32, ARGB32, RGB24 }
+    public class Texture2D : Texture
+    {
+        Color[] pixels;
+        public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipmap = true, bool linear = false)
+        { this.width = width; this.height = height; pixels = new Color[width * height]; }
+        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
+        public Color GetPixel(int x, int y) => pixels[y * width + x];
+        public void Apply() { }
+    }
+    public class RenderTexture : Texture { }
+    public class Shader : Object { }
+    public class Material : Object
+    {
+        public Color color = Color.white;
+        public Texture mainTexture;
+        public Shader shader;
+        public int renderQueue = 2000;
+        public Material() { }
+        public Material(Material source) { color = source.color; mainTexture = source.mainTexture; shader = source.shader; renderQueue = source.renderQueue; name = source.name; }
+        readonly Dictionary<string, object> props = new Dictionary<string, object>();
+        public void SetColor(string n, Color c) => props[n] = c;
+        public Color GetColor(string n) => props.TryGetValue(n, out object v) ? (Color)v : color;
+        public void SetFloat(string n, float f) => props[n] = f;
+        public float GetFloat(string n) => props.TryGetValue(n, out object v) ? (float)v : 0;
+    }
+
+    public class Renderer : Component
+    {
+        Material[] mats = { new Material() };
+        public bool enabled = true;
+        public Material material { get => mats.Length > 0 ? mats[0] : null; set => mats = new[] { value }; }
+        public Material sharedMaterial { get => material; set => material = value; }
+        public Material[] materials { get => mats; set => mats = value; }
+        public Material[] sharedMaterials { get => mats; set => mats = value; }
+    }
+    public class MeshRenderer : Renderer { }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices = new Vector3[0], normals = new Vector3[0];
+        public Vector2[] uv = new Vector2[0];
+        public Color[] colors = new Color[0];
+        public int[] triangles = new int[0];
+        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; }
+        public void RecalculateBounds() { }
+        public void RecalculateNormals() { }
+    }
+    public class MeshFilter : Component
+    {
+        Mesh m;
+        public Mesh mesh { get => m ??= new Mesh(); set => m = value; }
+        public Mesh sharedMesh { get => mesh; set => m = value; }
+    }
+
+    public class AudioClip : Object { public float length; }
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1, pitch = 1;
+        public bool loop, mute, playOnAwake = true;
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
+        public void Pause() => isPlaying = false;
+        public void PlayOneShot(AudioClip c) { }
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public bool isPlaying { get; private set; }
+        public bool loop = true, playOnAwake = true;
+        public bool enableEmission = true;
+        public float emissionRate = 10, startSize = 1, startSpeed = 5, startLifetime = 5, duration = 5;
+        public Color startColor = Color.white;
+        public int particleCount => 0;
+        public void Play() => isPlaying = true;
+        public void Play(bool withChildren) => isPlaying = true;
+        public void Stop() => isPlaying = false;
+        public void Stop(bool withChildren) => isPlaying = false;
+        public void Pause() => isPlaying = false;
+        public void Clear() { }
+        public void Clear(bool withChildren) { }
+        public void Emit(int count) { }
+        public void Simulate(float t) { }
+        public struct Particle { public Vector3 position; }
+        public int GetParticles(Particle[] particles) => 0;
+        public void SetParticles(Particle[] particles, int size) { }
+    }
+
+    public class Gradient
+    {
+        public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
+        public Color Evaluate(float t)
+        {
+            GradientColorKey[] k = colorKeys;
+            if (t <= k[0].time) return k[0].color;
+            for (int i = 1; i < k.Length; i++)
+                if (t <= k[i].time) return Color.Lerp(k[i - 1].color, k[i].color, (t - k[i - 1].time) / (k[i].time - k[i - 1].time));
+            return k[k.Length - 1].color;
+        }
+    }
+    public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color c, float t) { color = c; time = t; } }
+
+    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public static class GUI { public static void DrawTexture(Rect r, Texture t, ScaleMode m, bool alphaBlend, float aspect) { } }
+}
