@@ -197,6 +197,7 @@ namespace UnityEngine
         public void SetColor(string n, Color c) => props[n] = c;
         public Color GetColor(string n) => props.TryGetValue(n, out object v) ? (Color)v : color;
         public void SetFloat(string n, float f) => props[n] = f;
+        public void SetInt(string n, int i) => props[n] = (float)i;
         public float GetFloat(string n) => props.TryGetValue(n, out object v) ? (float)v : 0;
     }
 
@@ -218,6 +219,16 @@ namespace UnityEngine
         public Color[] colors = new Color[0];
         public int[] triangles = new int[0];
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; }
+        public Bounds bounds
+        {
+            get
+            {
+                if (vertices.Length == 0) return new Bounds();
+                Vector3 lo = vertices[0], hi = vertices[0];
+                foreach (Vector3 v in vertices) { lo = Vector3.Min(lo, v); hi = Vector3.Max(hi, v); }
+                return new Bounds((lo + hi) / 2, hi - lo);
+            }
+        }
         public void RecalculateBounds() { }
         public void RecalculateNormals() { }
     }
