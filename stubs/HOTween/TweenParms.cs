@@ -1,0 +1,38 @@
+// Stands in for HOTween's TweenParms (Holoville.HOTween): what a tween changes, its ease and its end callback.
+using System.Collections.Generic;
+using Holoville.HOTween.Core;
+
+namespace Holoville.HOTween
+{
+    public class TweenParms
+    {
+        internal struct PropParm { public string name; public object value; public bool relative; }
+
+        internal readonly List<PropParm> props = new List<PropParm>();
+        internal EaseType ease = EaseType.EaseOutQuad;
+        internal TweenDelegate.TweenCallback onComplete;
+
+        public TweenParms Prop(string propName, object endValue)
+        {
+            return Prop(propName, endValue, false);
+        }
+
+        public TweenParms Prop(string propName, object endValue, bool isRelative)
+        {
+            props.Add(new PropParm { name = propName, value = endValue, relative = isRelative });
+            return this;
+        }
+
+        public TweenParms Ease(EaseType easeType)
+        {
+            ease = easeType;
+            return this;
+        }
+
+        public TweenParms OnComplete(TweenDelegate.TweenCallback function)
+        {
+            onComplete = function;
+            return this;
+        }
+    }
+}
