@@ -1,0 +1,23 @@
+// Stands in for 2D Toolkit's tk2dUIItem: a touchable item whose events a click raises.
+using System;
+using UnityEngine;
+
+public class tk2dUIItem : MonoBehaviour
+{
+    public event Action OnDown;
+    public event Action OnUp;
+    public event Action OnClick;
+    public event Action<tk2dUIItem> OnClickUIItem;
+
+    // A touch on the item: pressed, released over it, clicked.
+    public void SimulateClick()
+    {
+        if (OnDown != null) OnDown();
+        if (OnUp != null) OnUp();
+        if (OnClick != null) OnClick();
+        if (OnClickUIItem != null) OnClickUIItem(this);
+    }
+
+    // In 2D Toolkit this re-links the item to a parent item for event bubbling; items here raise only their own events.
+    public void UpdateParent() { }
+}
