@@ -21,7 +21,7 @@ public static class Tracker
     public static void BeginSession()
     {
         sessionCount++;
-        Send("session", "user " + GameState.Player.DAO.userId + ", session " + sessionCount);
+        Send("session", "session " + sessionCount);
     }
 
     public static void TrackPayment(PurchaseEvent purchaseEvent)

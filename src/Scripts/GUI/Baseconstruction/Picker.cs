@@ -59,7 +59,7 @@ public static class Picker
 	{
 		int hudMask = LayerID.GetLayerMask(LayerID.Hud);
 		DownOnHud = false;
-		foreach (Camera camera in Camera.allCameras)
+		foreach (Camera camera in Object.FindObjectsOfType<Camera>())
 		{
 			if ((camera.cullingMask & hudMask) != 0 && Physics.Raycast(camera.ScreenPointToRay(screenPosition), Mathf.Infinity, hudMask))
 			{

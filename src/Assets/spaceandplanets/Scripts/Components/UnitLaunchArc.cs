@@ -39,7 +39,7 @@ public class UnitLaunchArc : MonoBehaviour
         targetWorldPosition = targetWorld;
         totalDistance = Vector3.Distance(startLocalPosition, targetLocalPosition);
         controlPoint = (startLocalPosition + targetLocalPosition) * 0.5f
-            + Vector3.up * (totalDistance * 0.5f * Mathf.Tan(arcAngle * Mathf.Deg2Rad));
+            + Vector3.up * (totalDistance * 0.5f * (float)System.Math.Tan(arcAngle * Mathf.Deg2Rad));
         distanceToTarget = totalDistance;
     }
 }
