@@ -1,0 +1,222 @@
+// The game server stand-in (not the real server): players in memory, one per device id, and one
+// handler per ServerCmd that applies what the command asks and answers with its ClientCmd*.
+using MongoDB.Bson;
+
+namespace GameServer;
+
+public class Player
+{
+    public BsonDocument User;  // the UserDAO scalars
+    public List<BsonDocument> Buildings = new List<BsonDocument>(), Units = new List<BsonDocument>(),
+        Crystals = new List<BsonDocument>(), Stacks = new List<BsonDocument>(), Achievements = new List<BsonDocument>();
+    public string Password = "";
+    public int NextId = 100;
+    public string Id => User["_id"].AsString;
+}
+
+public partial class Game
+{
+    readonly Dictionary<int, BsonDocument> buildingTpl, unitTpl, crystalTpl, lootTpl, achievementTpl, campaignTpl, trafoTpl;
+    readonly Dictionary<string, double> values = new Dictionary<string, double>();
+    public readonly Dictionary<string, Player> Devices = new Dictionary<string, Player>();
+    public readonly List<Player> Players = new List<Player>();
+    readonly Dictionary<string, BsonDocument> battles = new Dictionary<string, BsonDocument>(); // BattleDAOs by battleRef
+    readonly Random random = new Random();
+
+    // currency bit -> the building type that stores it
+    static readonly Dictionary<int, int> storageType = new Dictionary<int, int> { { 2, 21 }, { 4, 20 }, { 8, 22 }, { 16, 1 } };
+    static readonly (string key, int currency)[] costs = { ("cost_jewels", 1), ("cost_iron", 2), ("cost_banana", 4), ("cost_oxygen", 8), ("cost_energy", 16) };
+    static readonly (string key, int currency)[] credits = { ("powerCore", 1), ("iron", 2), ("banana", 4), ("oxygen", 8), ("energy", 16) };
+
+    // The start base (building id, template id, cell, fill level): protocol.md 2.7, and the
+    // exploration center and transformer that crystal mining and the transformer act through.
+    static readonly int[,] startBase = {
+        { 1, 101, 44, 500 }, { 2, 6001, 43, 0 }, { 3, 3101, 53, 0 }, { 4, 3201, 46, 0 }, { 5, 3001, 56, 0 }, { 6, 5001, 34, 0 },
+        { 7, 2001, 35, 1000 }, { 8, 2101, 64, 1000 }, { 9, 2201, 65, 1000 }, { 10, 1001, 33, 400 }, { 11, 1101, 36, 400 }, { 12, 1201, 63, 400 },
+        { 13, 7001, 37, 0 }, { 14, 8201, 66, 0 } };
+
+    public Game(BsonDocument statics)
+    {
+        Dictionary<int, BsonDocument> ById(string key) => statics[key].AsBsonArray.Select(v => v.AsBsonDocument).GroupBy(d => d["_id"].ToInt32()).ToDictionary(g => g.Key, g => g.Last());
+        buildingTpl = ById("buildings");
+        unitTpl = ById("units");
+        crystalTpl = ById("crystals");
+        lootTpl = ById("loots");
+        achievementTpl = ById("achievements");
+        campaignTpl = ById("campaigns");
+        trafoTpl = ById("trafos");
+        foreach (BsonValue v in statics["values"].AsBsonArray) values[v["key"].AsString] = v["value"].ToDouble();
+        InitHandlers();
+    }
+
+    double Value(string key, double fallback) => values.TryGetValue(key, out double v) ? v : fallback;
+    static long NowMs => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+    static int NowSec => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    static BsonValue Doc(BsonDocument d) => d == null ? BsonNull.Value : d;
+    static BsonArray Arr(IEnumerable<BsonDocument> docs) => new BsonArray(docs);
+
+    Player Create(string deviceId)
+    {
+        int n = Players.Count + 1;
+        Player p = new Player();
+        p.User = new BsonDocument {
+            { "_id", "user" + n }, { "pid", n }, { "userId", (long)n }, { "name", "Monkey " + n }, { "level", 1 }, { "xp", 0 },
+            { "powerCore", 50 }, { "rank", n }, { "salt", 0 }, { "isRegistered", false }, { "campaignChapter", 1 },
+            { "campaignChapterOpponent", 1 }, { "language", "en" }, { "trafo_end", BsonNull.Value }, { "device_ids", new BsonArray { deviceId } },
+            { "crystal_mining_pos", 0 }, { "crystal_mining_quality_size", (int)Value("CRYSTAL_MINING_DEFAULT_AMOUNT", 3) } };
+        p.Buildings = StartBuildings();
+        p.Units.Add(NewUnit(1, 101, 4, 0));
+        p.Units.Add(NewUnit(2, 201, 3, 0));
+        p.Stacks.Add(new BsonDocument { { "crystal_ref", 11 }, { "amount", 4 } });
+        p.Stacks.Add(new BsonDocument { { "crystal_ref", 21 }, { "amount", 2 } });
+        foreach (int a in achievementTpl.Keys)
+            p.Achievements.Add(new BsonDocument { { "id", a }, { "achievement_ref", a }, { "current_value", 0 }, { "status", 0 },
+                { "status_loot_1", 0 }, { "status_loot_2", 0 }, { "status_loot_3", 0 } });
+        Players.Add(p);
+        Devices[deviceId] = p;
+        return p;
+    }
+
+    static List<BsonDocument> StartBuildings()
+    {
+        List<BsonDocument> list = new List<BsonDocument>();
+        for (int i = 0; i < startBase.GetLength(0); i++)
+            list.Add(NewBuilding(startBase[i, 0], startBase[i, 1], startBase[i, 2], startBase[i, 3]));
+        return list;
+    }
+
+    static BsonDocument NewBuilding(int id, int tpl, int pos, int fill) => new BsonDocument {
+        { "id", id }, { "building_ref", tpl }, { "build_status", 0 }, { "pos", pos }, { "fill_level", fill }, { "production_start", NowSec } };
+
+    BsonDocument NewUnit(int id, int tpl, int building, int slot) => new BsonDocument {
+        { "id", id }, { "unit_ref", tpl }, { "building_ref", building }, { "status", 0 }, { "create_timer", 0 }, { "slot_pos", slot },
+        { "hitpoints", unitTpl[tpl]["hitpoints"].ToInt32() } };
+
+    BsonDocument UserDao(Player p)
+    {
+        BsonDocument u = p.User.DeepClone().AsBsonDocument;
+        u["serverTime"] = NowMs;
+        u["buildings"] = Arr(p.Buildings);
+        u["units"] = Arr(p.Units);
+        u["assignedCrystals"] = Arr(p.Crystals);
+        u["stackedCrystals"] = Arr(p.Stacks);
+        u["achievements"] = Arr(p.Achievements);
+        return u;
+    }
+
+    BsonDocument Tpl(BsonDocument building) => buildingTpl[building["building_ref"].ToInt32()];
+    static int I(BsonDocument d, string key) => d[key].ToInt32();
+    static BsonDocument Find(List<BsonDocument> list, int id) => list.Find(d => I(d, "id") == id);
+
+    // Production since the last collection, at the template's rate per hour, up to its capacity.
+    void Produce(Player p)
+    {
+        foreach (BsonDocument b in p.Buildings)
+        {
+            BsonDocument t = Tpl(b);
+            int elapsed = NowSec - I(b, "production_start");
+            int grown = (int)(t["production_rate"].ToDouble() * elapsed / 3600);
+            if (grown <= 0) continue;
+            b["fill_level"] = Math.Min(I(t, "capacity"), I(b, "fill_level") + grown);
+            b["production_start"] = NowSec;
+        }
+    }
+
+    IEnumerable<BsonDocument> Storages(Player p, int currency) =>
+        p.Buildings.Where(b => I(Tpl(b), "type") == storageType[currency] && I(b, "pos") >= 0);
+
+    // Takes the amount of a currency from the player's storages (power cores from the user).
+    void Pay(Player p, int currency, int amount, HashSet<BsonDocument> changed)
+    {
+        if (amount <= 0) return;
+        if (currency == 1) { p.User["powerCore"] = I(p.User, "powerCore") - amount; return; }
+        foreach (BsonDocument s in Storages(p, currency))
+        {
+            int take = Math.Min(amount, I(s, "fill_level"));
+            if (take <= 0) continue;
+            s["fill_level"] = I(s, "fill_level") - take;
+            amount -= take;
+            changed.Add(s);
+        }
+    }
+
+    // Puts the amount of a currency into the player's storages, each up to its capacity.
+    void Give(Player p, int currency, int amount, HashSet<BsonDocument> changed)
+    {
+        if (amount <= 0) return;
+        if (currency == 1) { p.User["powerCore"] = I(p.User, "powerCore") + amount; return; }
+        foreach (BsonDocument s in Storages(p, currency))
+        {
+            int put = Math.Min(amount, I(Tpl(s), "capacity") - I(s, "fill_level"));
+            if (put <= 0) continue;
+            s["fill_level"] = I(s, "fill_level") + put;
+            amount -= put;
+            changed.Add(s);
+        }
+    }
+
+    void PayCosts(Player p, BsonDocument tpl, HashSet<BsonDocument> changed)
+    {
+        foreach (var (key, currency) in costs) Pay(p, currency, I(tpl, key), changed);
+    }
+
+    int CostOf(BsonDocument tpl, int currency) => I(tpl, costs.First(c => c.currency == currency).key);
+
+    void GiveCredit(Player p, BsonValue credit, HashSet<BsonDocument> changed)
+    {
+        if (credit == null || credit.IsBsonNull) return;
+        foreach (var (key, currency) in credits) Give(p, currency, I(credit.AsBsonDocument, key), changed);
+    }
+
+    void GiveCrystals(Player p, BsonValue crystalLoot)
+    {
+        if (crystalLoot == null || crystalLoot.IsBsonNull || crystalLoot["crystalStacks"].IsBsonNull) return;
+        foreach (BsonValue s in crystalLoot["crystalStacks"].AsBsonArray) AddStack(p, I(s.AsBsonDocument, "crystal_ref"), I(s.AsBsonDocument, "amount"));
+    }
+
+    void AddStack(Player p, int crystalRef, int amount)
+    {
+        BsonDocument s = p.Stacks.Find(d => I(d, "crystal_ref") == crystalRef);
+        if (s == null) p.Stacks.Add(new BsonDocument { { "crystal_ref", crystalRef }, { "amount", amount } });
+        else s["amount"] = I(s, "amount") + amount;
+    }
+
+    bool TakeStack(Player p, int crystalRef, int amount)
+    {
+        BsonDocument s = p.Stacks.Find(d => I(d, "crystal_ref") == crystalRef);
+        if (s == null || I(s, "amount") < amount) return false;
+        s["amount"] = I(s, "amount") - amount;
+        if (I(s, "amount") == 0) p.Stacks.Remove(s);
+        return true;
+    }
+
+    static BsonDocument Stack(int crystalRef, int amount) => new BsonDocument { { "crystal_ref", crystalRef }, { "amount", amount } };
+
+    static BsonDocument Credit(int iron, int banana, int oxygen, int energy, int powerCore) => new BsonDocument {
+        { "iron", iron }, { "banana", banana }, { "oxygen", oxygen }, { "energy", energy }, { "powerCore", powerCore } };
+
+    Player ById(string id) => Players.Find(x => x.Id == id);
+
+    // The campaign opponent the player faces next (MetaBattleUserDAO), or null.
+    BsonDocument CampaignOpponent(Player p)
+    {
+        if (!campaignTpl.TryGetValue(I(p.User, "campaignChapter"), out BsonDocument chapter)) return null;
+        BsonArray opponents = chapter["opponents"].AsBsonArray;
+        int k = I(p.User, "campaignChapterOpponent") - 1;
+        return k >= 0 && k < opponents.Count ? opponents[k].AsBsonDocument : null;
+    }
+
+    BsonDocument CampaignOpponent(string id) => campaignTpl.Values.SelectMany(c => c["opponents"].AsBsonArray)
+        .Select(o => o.AsBsonDocument).FirstOrDefault(o => o["id"].AsString == id);
+
+    // What beating a player yields: a tenth of each of their stored resources.
+    BsonDocument PlayerLoot(Player p)
+    {
+        int Tenth(int currency) => Storages(p, currency).Sum(s => I(s, "fill_level")) / 10;
+        return new BsonDocument { { "creditLoot", Credit(Tenth(2), Tenth(4), Tenth(8), 0, 0) }, { "crystalLoot", BsonNull.Value } };
+    }
+
+    BsonDocument MetaUser(Player p, bool withLoot) => new BsonDocument {
+        { "id", p.Id }, { "name", p.User["name"] }, { "level", p.User["level"] }, { "rank", p.User["rank"] },
+        { "loot", withLoot ? PlayerLoot(p) : BsonNull.Value } };
+}
