@@ -11,7 +11,7 @@ using Kernys.Bson;
 
 public class BSONZipFile : MonoBehaviour {
 
-  private const string SERVER_ADDR = "http://203.0.113.11/battlestar/meta/";
+  private static readonly string SERVER_ADDR = "http://" + (System.Environment.GetEnvironmentVariable("GAME_SERVER_HOST") ?? "203.0.113.11") + "/battlestar/meta/";
   private const string FILE_PREFIX = "statics_";
   private const string FILE_SUFFIX = ".defs";
   private const string SLASH = "/";

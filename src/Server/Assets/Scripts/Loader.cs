@@ -12,8 +12,8 @@ public class Loader : MonoBehaviour
 
     // Network & Content Constants
     private const int ServerPort = 10000;
-    private const string ServerName = "game.example";
-    private const string StaticFilesLocation = "http://game.example/meta/";
+    private static readonly string ServerName = Environment.GetEnvironmentVariable("GAME_SERVER_HOST") ?? "game.example";
+    private static readonly string StaticFilesLocation = "http://" + ServerName + "/meta/";
 
     // Connection Constants
     private const float ConnectionTimeoutDuration = 10f; // Seconds.
