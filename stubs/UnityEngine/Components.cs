@@ -13,6 +13,7 @@ namespace UnityEngine
         public Color backgroundColor = Color.black;
         public RenderTexture targetTexture;
 
+        public static Camera[] allCameras { get { var l = new List<Camera>(); foreach (Object o in Engine.FindAll(typeof(Camera))) l.Add((Camera)o); return l.ToArray(); } }
         public static Camera main
         {
             get
@@ -172,8 +173,10 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(ray, maxDistance, layerMask).Length > 0;
     }
 
-    public class Texture : Object { public int width, height; }
+    public class Texture : Object { public int width, height; public FilterMode filterMode; public TextureWrapMode wrapMode; }
     public enum TextureFormat { RGBA32, ARGB32, RGB24 }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
     public class Texture2D : Texture
     {
         Color[] pixels;
@@ -181,6 +184,7 @@ namespace UnityEngine
         { this.width = width; this.height = height; pixels = new Color[width * height]; }
         public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
         public Color GetPixel(int x, int y) => pixels[y * width + x];
+        public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
         public void Apply() { }
     }
     public class RenderTexture : Texture { }
@@ -288,6 +292,8 @@ namespace UnityEngine
         }
     }
     public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color c, float t) { color = c; time = t; } }
+
+    public static class StaticBatchingUtility { public static void Combine(GameObject root) { } }
 
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
     public static class GUI { public static void DrawTexture(Rect r, Texture t, ScaleMode m, bool alphaBlend, float aspect) { } }

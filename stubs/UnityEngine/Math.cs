@@ -253,6 +253,8 @@ namespace UnityEngine
         public float xMax => x + width;
         public float yMax => y + height;
         public Vector2 center => new Vector2(x + width / 2, y + height / 2);
+        public Vector2 size => new Vector2(width, height);
+        public void Set(float nx, float ny, float w, float h) { x = nx; y = ny; width = w; height = h; }
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
         public bool Contains(Vector3 p) => Contains((Vector2)p);
         public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
@@ -265,6 +267,44 @@ namespace UnityEngine
         public Vector3 size { get => extents * 2; set => extents = value / 2; }
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
+    }
+
+    public struct Matrix4x4
+    {
+        float[] m; // row-major
+        float this[int r, int c] { get => m == null ? (r == c ? 1 : 0) : m[r * 4 + c]; set { m ??= Identity(); m[r * 4 + c] = value; } }
+        static float[] Identity() => new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        public static Matrix4x4 identity => new Matrix4x4 { m = Identity() };
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        {
+            var r = new Matrix4x4 { m = new float[16] };
+            for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) { float s = 0; for (int k = 0; k < 4; k++) s += a[i, k] * b[k, j]; r[i, j] = s; }
+            return r;
+        }
+        public static Matrix4x4 Translate(Vector3 v) { Matrix4x4 r = identity; r[0, 3] = v.x; r[1, 3] = v.y; r[2, 3] = v.z; return r; }
+        public static Matrix4x4 Scale(Vector3 v) { Matrix4x4 r = identity; r[0, 0] = v.x; r[1, 1] = v.y; r[2, 2] = v.z; return r; }
+        public static Matrix4x4 Rotate(Quaternion q)
+        {
+            Matrix4x4 r = identity;
+            Vector3 x = q * Vector3.right, y = q * Vector3.up, z = q * Vector3.forward;
+            for (int i = 0; i < 3; i++) { r[i, 0] = x[i]; r[i, 1] = y[i]; r[i, 2] = z[i]; }
+            return r;
+        }
+        public static Matrix4x4 TRS(Vector3 t, Quaternion q, Vector3 s) => Translate(t) * Rotate(q) * Scale(s);
+        public Vector3 MultiplyPoint(Vector3 p)
+        {
+            var v = new Vector3();
+            for (int i = 0; i < 3; i++) v[i] = this[i, 0] * p.x + this[i, 1] * p.y + this[i, 2] * p.z + this[i, 3];
+            float w = this[3, 0] * p.x + this[3, 1] * p.y + this[3, 2] * p.z + this[3, 3];
+            return v / w;
+        }
+        public Vector3 MultiplyPoint3x4(Vector3 p) => MultiplyPoint(p);
+        public Vector3 MultiplyVector(Vector3 p)
+        {
+            var v = new Vector3();
+            for (int i = 0; i < 3; i++) v[i] = this[i, 0] * p.x + this[i, 1] * p.y + this[i, 2] * p.z;
+            return v;
+        }
     }
 
     public static class Mathf
@@ -289,6 +329,7 @@ namespace UnityEngine
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Tan(float f) => (float)Math.Tan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Ceil(float f) => (float)Math.Ceiling(f);

@@ -79,6 +79,8 @@ namespace UnityEngine
         }
     }
 
+    public static class QualitySettings { public static int vSyncCount { get; set; } = 1; }
+
     public static class Screen
     {
         public static int width { get; private set; } = 1024;

@@ -80,6 +80,20 @@ namespace UnityEngine
             return Quaternion.AngleAxis(angle, axis);
         }
 
+        public Matrix4x4 localToWorldMatrix
+        {
+            get { Matrix4x4 l = Matrix4x4.TRS(localPosition, localRotation, localScale); return parentRef == null ? l : parentRef.localToWorldMatrix * l; }
+        }
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                Vector3 s = localScale;
+                Matrix4x4 l = Matrix4x4.Scale(new Vector3(Div(1, s.x), Div(1, s.y), Div(1, s.z))) * Matrix4x4.Rotate(Quaternion.Inverse(localRotation)) * Matrix4x4.Translate(-localPosition);
+                return parentRef == null ? l : l * parentRef.worldToLocalMatrix;
+            }
+        }
+
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 v = localPosition + localRotation * Vector3.Scale(localScale, p);
