@@ -112,7 +112,7 @@ namespace UnityEngine
 
         // ---- placeholders for serialized fields never set (no scenes, no prefabs) ----
         static bool Serialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+            !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 
         internal static void Fill(MonoBehaviour mb)
         {
@@ -172,7 +172,11 @@ namespace UnityEngine
             GameObject root = CloneTree(src, null, map);
             root.name = src.name + "(Clone)";
             foreach (KeyValuePair<object, object> p in new List<KeyValuePair<object, object>>(map))
-                if (p.Key is Component c && !(c is Transform)) CopyFields(c, (Component)p.Value, typeof(Component), map);
+                if (p.Key is Component c && !(c is Transform))
+                {
+                    CopyFields(c, (Component)p.Value, typeof(Component), map);
+                    if (c is MonoBehaviour mb) ((MonoBehaviour)p.Value).filled = mb.filled;
+                }
             Transform rt = root.transform;
             if (parent != null) { rt.parentRef = parent; parent.children.Add(rt); }
             if (position.HasValue) { rt.position = position.Value; rt.rotation = rotation.Value; }
