@@ -1,0 +1,7 @@
+public enum HomeBaseType
+{
+    PlayerHome,
+    CampaignOpponent,
+    ArenaOpponent,
+    Replay
+}
