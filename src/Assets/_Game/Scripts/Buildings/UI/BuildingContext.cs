@@ -1,5 +1,4 @@
 using UnityEngine;
-using EventExtensions;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 
