@@ -112,7 +112,7 @@ public sealed class ReplayTrackPlayer
         }
     }
 
-    // Moves and aims are recorded on arrival: they start right after the events of the tick before (index is its last one).
+    // Moves and aims are recorded on arrival: they start right after the events of the tick before (index is its last one; -1 is the start).
     void PlayAhead(int index)
     {
         int nextIndex = track.ScanNextEventIndexSkippingType(ReplayEventType.Tick, index);
