@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+
+// Unity's part: the scenes, the frame loop in real time, and typed lines as the player's touches.
+public static class Program
+{
+    private const float FrameSeconds = 1f / 30f;
+
+    public static void Main()
+    {
+        ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
+        Thread reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                lines.Enqueue(line);
+            }
+            lines.Enqueue("quit");
+        });
+        reader.IsBackground = true;
+        reader.Start();
+
+        Scenes.Register();
+        EngineLoop.LoadScene(Scenes.Loader);
+
+        Stopwatch clock = Stopwatch.StartNew();
+        double last = 0;
+        while (true)
+        {
+            double now = clock.Elapsed.TotalSeconds;
+            EngineLoop.RunFrame((float)(now - last));
+            last = now;
+
+            string input;
+            while (lines.TryDequeue(out input))
+            {
+                if (!Scenes.Touch(input, FrameSeconds, Console.Out))
+                {
+                    return;
+                }
+            }
+
+            double wait = FrameSeconds - (clock.Elapsed.TotalSeconds - now);
+            if (wait > 0)
+            {
+                Thread.Sleep(TimeSpan.FromSeconds(wait));
+            }
+        }
+    }
+}

@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+// The two scenes the scripts load, as the Unity editor would have saved them: their root objects
+// with the scripts on them, and only the settings a blank placeholder cannot stand in for.
+// Also the player's touches, typed as lines.
+public static class Scenes
+{
+    public const string Loader = "loader";
+    public const string Base1 = "base1";
+
+    public static void Register()
+    {
+        EngineLoop.MarkPrefabHolder(typeof(PrefabLibrary));
+        EngineLoop.MarkPrefabHolder(typeof(PrefabDB));
+        EngineLoop.RegisterScene(Loader, BuildLoader);
+        EngineLoop.RegisterScene(Base1, BuildBase1);
+    }
+
+    private static void BuildLoader()
+    {
+        MainCamera(null);
+        UiCamera();
+        Root<Loader>("Loader");
+        Root<NetworkUpdater>("NetworkUpdater");
+        Root<Throbber>("Throbber");
+        Root<LoadingScreenBgResizer>("LoadingScreen");
+    }
+
+    private static void BuildBase1()
+    {
+        // The camera rig: DistanceCamera turns the yaw and pitch pivots and sits back on the pitch pivot.
+        GameObject rig = new GameObject("CameraRig");
+        GameObject yaw = Child(rig, "CameraYaw");
+        GameObject pitch = Child(yaw, "CameraPitch");
+        DistanceCamera distanceCamera = MainCamera(pitch).AddComponent<DistanceCamera>();
+        distanceCamera.gameObject.AddComponent<CameraShake>();
+        distanceCamera.cameraPosition = rig;
+        distanceCamera.cameraYaw = yaw;
+        distanceCamera.cameraPitch = pitch;
+        UiCamera();
+
+        // The GUI anchors the windows are opened under.
+        GameObject gui = new GameObject("Gui");
+        PrefabLibrary library = Root<PrefabLibrary>("PrefabLibrary");
+        library.ParentGui = gui.transform;
+        library.ParentGuiWorld = Child(gui, "World").transform;
+        library.ParentGuiTopRight = Child(gui, "TopRight").transform;
+        library.ParentGuiTopLeft = Child(gui, "TopLeft").transform;
+        library.ParentGuiBottomRight = Child(gui, "BottomRight").transform;
+        library.ParentGuiBottomCenter = Child(gui, "BottomCenter").transform;
+        library.ParentGuiCenter = Child(gui, "Center").transform;
+        library.ObjectCache = new GameObject("ObjectCache").transform;
+
+        Root<GameInitializer>("GameInitializer");
+        Root<NetworkUpdater>("NetworkUpdater");
+        Root<MasterTimer>("MasterTimer");
+        Root<ReplayManager>("ReplayManager");
+        Root<InputManager>("InputManager");
+        ModelPrefabs(Root<PrefabDB>("PrefabDB"));
+        Root<BuildingTypes>("BuildingTypes");
+        Root<UnitTypes>("UnitTypes");
+        Root<GuiColors>("GuiColors");
+
+        Root<GuiMain>("GuiMain");
+        Root<PlayerStats>("PlayerStats");
+        Root<HourGlass>("HourGlass");
+        Root<OnscreenMessages>("OnscreenMessages");
+        Root<WinSettings>("WinSettings");
+        Root<BattleUi>("BattleUi");
+        Root<ExplorationScreen>("ExplorationScreen");
+        Root<Tutorial>("Tutorial");
+
+        Root<WorldViewManager>("WorldViewManager");
+        Root<BaseConstruction>("BaseConstruction");
+        Root<BuildingMover>("BuildingMover");
+        Root<BattleGrid>("BattleGrid");
+        Root<MonkeyNauts>("MonkeyNauts");
+        Root<Soundman>("Soundman");
+        Root<CampaignManager>("CampaignManager");
+        Root<AchievementManager>("AchievementManager");
+        Root<CrystalMining>("CrystalMining");
+        Root<PaymentController>("PaymentController");
+        Root<BasesManager>("BasesManager");
+        Root<PlanetManager>("PlanetManager");
+        Root<CarrierSlotDeck>("CarrierSlotDeck");
+        Root<BaseGuiContext>("BaseGuiContext");
+    }
+
+    // PrefabDB's blank model prefabs: one per building and unit type and level of the static data,
+    // carrying the scripts the code looks up on a model and the collider a pick hits.
+    private static void ModelPrefabs(PrefabDB db)
+    {
+        SortedDictionary<int, List<BuildingLevelData>> buildings = new SortedDictionary<int, List<BuildingLevelData>>();
+        foreach (BuildingTemplate template in TemplateDB.GetAllBuildings())
+        {
+            GameObject model = Model(template.Name + " " + template.Level, typeof(BuildingView), typeof(BoxCollider));
+            model.layer = LayerID.Pickable;
+            model.GetComponent<BoxCollider>().size = new Vector3(BaseLayout.CellSize, BaseLayout.CellSize, BaseLayout.CellSize);
+            Level(buildings, template.TypeID).Add(new BuildingLevelData { Level = template.Level, BuildingPrefab = model });
+        }
+        SortedDictionary<int, List<UnitLevelData>> units = new SortedDictionary<int, List<UnitLevelData>>();
+        foreach (UnitTemplate template in TemplateDB.GetAllUnits())
+        {
+            GameObject model = Model(template.Name + " " + template.Level, typeof(BoxCollider));
+            GameObject portrait = Model(template.Name + " " + template.Level + " portrait");
+            Level(units, template.TypeID).Add(new UnitLevelData { Level = template.Level, UnitPrefab = model, PortraitPrefab = portrait });
+        }
+
+        List<BuildingTypeData> buildingTypes = new List<BuildingTypeData>();
+        foreach (KeyValuePair<int, List<BuildingLevelData>> type in buildings)
+        {
+            type.Value.Sort();
+            buildingTypes.Add(new BuildingTypeData { TypeID = type.Key, Levels = type.Value.ToArray() });
+        }
+        db.BuildingTypes = buildingTypes.ToArray();
+        List<UnitTypeData> unitTypes = new List<UnitTypeData>();
+        foreach (KeyValuePair<int, List<UnitLevelData>> type in units)
+        {
+            type.Value.Sort();
+            unitTypes.Add(new UnitTypeData { TypeID = type.Key, Levels = type.Value.ToArray() });
+        }
+        db.UnitTypes = unitTypes.ToArray();
+    }
+
+    private static List<T> Level<T>(SortedDictionary<int, List<T>> types, int typeID)
+    {
+        List<T> levels;
+        if (!types.TryGetValue(typeID, out levels))
+        {
+            levels = new List<T>();
+            types.Add(typeID, levels);
+        }
+        return levels;
+    }
+
+    private static GameObject Model(string name, params Type[] components)
+    {
+        GameObject model = new GameObject(name, components);
+        EngineLoop.MakePrefab(model);
+        return model;
+    }
+
+    private static GameObject MainCamera(GameObject parent)
+    {
+        GameObject camera = parent == null ? new GameObject("Main Camera") : Child(parent, "Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        return camera;
+    }
+
+    private static void UiCamera()
+    {
+        GameObject camera = new GameObject("tk2dCamera", typeof(Camera));
+        camera.AddComponent<tk2dCamera>();
+    }
+
+    private static T Root<T>(string name) where T : Component
+    {
+        return new GameObject(name).AddComponent<T>();
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child;
+    }
+
+    // ---- The player's touches ----
+
+    /// <summary>
+    /// One typed line: `click <path>`, `tap <path>`, `texts` or `quit`. Returns false on `quit`.
+    /// </summary>
+    public static bool Touch(string line, float frameSeconds, TextWriter output)
+    {
+        line = line.Trim();
+        int space = line.IndexOf(' ');
+        string command = space < 0 ? line : line.Substring(0, space);
+        string path = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+        switch (command)
+        {
+            case "":
+                return true;
+            case "quit":
+                EngineLoop.Quit();
+                return false;
+            case "texts":
+                foreach (GameObject root in EngineLoop.RootObjects)
+                {
+                    Texts(root.transform, root.name, output);
+                }
+                return true;
+            case "click":
+            case "tap":
+                GameObject target = Find(path);
+                if (target == null)
+                {
+                    output.WriteLine("No active object " + path);
+                }
+                else if (command == "click")
+                {
+                    tk2dUIItem item = target.GetComponent<tk2dUIItem>();
+                    if (item == null)
+                    {
+                        output.WriteLine("No tk2dUIItem on " + path);
+                    }
+                    else
+                    {
+                        item.SimulateClick();
+                    }
+                }
+                else
+                {
+                    Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
+                    Input.SimulatePointer(screen, true);
+                    EngineLoop.RunFrame(frameSeconds);
+                    Input.SimulatePointer(screen, false);
+                    EngineLoop.RunFrame(frameSeconds);
+                }
+                return true;
+            default:
+                output.WriteLine("Commands: click <object path>, tap <object path>, texts, quit");
+                return true;
+        }
+    }
+
+    /// <summary>
+    /// The active object at the path (names from a root object down, joined by '/').
+    /// </summary>
+    public static GameObject Find(string path)
+    {
+        string[] names = path.Split('/');
+        foreach (GameObject root in EngineLoop.RootObjects)
+        {
+            GameObject found = Find(root.transform, names, 0);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
+
+    private static GameObject Find(Transform at, string[] names, int index)
+    {
+        if (!at.gameObject.activeInHierarchy || at.name != names[index])
+        {
+            return null;
+        }
+        if (index == names.Length - 1)
+        {
+            return at.gameObject;
+        }
+        foreach (Transform child in at)
+        {
+            GameObject found = Find(child, names, index + 1);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
+
+    private static void Texts(Transform at, string path, TextWriter output)
+    {
+        if (!at.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        tk2dTextMesh text = at.GetComponent<tk2dTextMesh>();
+        if (text != null && !string.IsNullOrEmpty(text.text))
+        {
+            output.WriteLine(path + ": " + text.text);
+        }
+        foreach (Transform child in at)
+        {
+            Texts(child, path + "/" + child.name, output);
+        }
+    }
+}
