@@ -74,7 +74,8 @@ public static class Scenes
         Root<Tutorial>("Tutorial");
 
         Root<WorldViewManager>("WorldViewManager");
-        Root<BaseConstruction>("BaseConstruction");
+        BaseLayout homeLayout = World(Root<PlanetManager>("PlanetManager").gameObject);
+        Set(Root<BaseConstruction>("BaseConstruction"), "homeBaseLayout", homeLayout);
         Root<BuildingMover>("BuildingMover");
         Root<BattleGrid>("BattleGrid");
         Root<MonkeyNauts>("MonkeyNauts");
@@ -84,9 +85,51 @@ public static class Scenes
         Root<CrystalMining>("CrystalMining");
         Root<PaymentController>("PaymentController");
         Root<BasesManager>("BasesManager");
-        Root<PlanetManager>("PlanetManager");
         Root<CarrierSlotDeck>("CarrierSlotDeck");
         Root<BaseGuiContext>("BaseGuiContext");
+    }
+
+    // The planets and their bases: the player's home (its BaseLayout is the home layout), the arena,
+    // the replay planet and the five campaign planets.
+    private static BaseLayout World(GameObject planets)
+    {
+        Planet home = Planet(planets, "HomePlanet", new Vector3(0, 0, 0));
+        home.IsPlayerPlanet = true;
+        HomeBase homeBase = Bases(home, HomeBaseType.PlayerHome, 1)[0];
+        Planet arena = Planet(planets, "ArenaPlanet", new Vector3(3000, 0, 0));
+        arena.IsArenaPlanet = true;
+        Bases(arena, HomeBaseType.ArenaOpponent, 5);
+        Planet replay = Planet(planets, "ReplayPlanet", new Vector3(-3000, 0, 0));
+        replay.IsReplayPlanet = true;
+        Bases(replay, HomeBaseType.Replay, 1);
+        for (int index = 0; index < 5; index++)
+        {
+            Planet campaign = Planet(planets, "CampaignPlanet" + (index + 1), new Vector3(1500 * (index - 2), 0, 3000));
+            campaign.IsCampaignPlanet = true;
+            campaign.CampaignIndex = index;
+            Bases(campaign, HomeBaseType.CampaignOpponent, 5);
+        }
+        return Child(homeBase.gameObject, "BaseLayout").AddComponent<BaseLayout>();
+    }
+
+    private static Planet Planet(GameObject parent, string name, Vector3 position)
+    {
+        GameObject planet = Child(parent, name);
+        planet.transform.position = position;
+        return planet.AddComponent<Planet>();
+    }
+
+    private static HomeBase[] Bases(Planet planet, HomeBaseType type, int count)
+    {
+        HomeBase[] bases = new HomeBase[count];
+        for (int index = 0; index < count; index++)
+        {
+            GameObject homeBase = Child(planet.gameObject, type + (count > 1 ? " " + (index + 1) : ""));
+            homeBase.transform.localPosition = count > 1 ? Quaternion.Euler(0, 360f * index / count, 0) * new Vector3(0, 0, 600) : Vector3.zero;
+            bases[index] = homeBase.AddComponent<HomeBase>();
+            bases[index].BaseType = type;
+        }
+        return bases;
     }
 
     // PrefabDB's blank model prefabs: one per building and unit type and level of the static data,
@@ -96,16 +139,20 @@ public static class Scenes
         SortedDictionary<int, List<BuildingLevelData>> buildings = new SortedDictionary<int, List<BuildingLevelData>>();
         foreach (BuildingTemplate template in TemplateDB.GetAllBuildings())
         {
-            GameObject model = Model(template.Name + " " + template.Level, typeof(BuildingView), typeof(BoxCollider));
+            GameObject model = Model(db, template.Name + " " + template.Level, typeof(BoxCollider));
             model.layer = LayerID.Pickable;
+            // BuildingView's marker is set when the view is initialized; the model's own stays out of the scene.
+            GameObject marker = Child(model, "marker");
+            marker.SetActive(false);
+            model.AddComponent<BuildingView>().marker = marker.AddComponent<BuildingMarker>();
             model.GetComponent<BoxCollider>().size = new Vector3(BaseLayout.CellSize, BaseLayout.CellSize, BaseLayout.CellSize);
             Level(buildings, template.TypeID).Add(new BuildingLevelData { Level = template.Level, BuildingPrefab = model });
         }
         SortedDictionary<int, List<UnitLevelData>> units = new SortedDictionary<int, List<UnitLevelData>>();
         foreach (UnitTemplate template in TemplateDB.GetAllUnits())
         {
-            GameObject model = Model(template.Name + " " + template.Level, typeof(BoxCollider));
-            GameObject portrait = Model(template.Name + " " + template.Level + " portrait");
+            GameObject model = Model(db, UnitTemplate.GetInstanceName(template), typeof(BoxCollider));
+            GameObject portrait = Model(db, UnitTemplate.GetInstanceName(template) + " portrait");
             Level(units, template.TypeID).Add(new UnitLevelData { Level = template.Level, UnitPrefab = model, PortraitPrefab = portrait });
         }
 
@@ -136,11 +183,26 @@ public static class Scenes
         return levels;
     }
 
-    private static GameObject Model(string name, params Type[] components)
+    // A model is kept under PrefabDB in an inactive holder: dormant, cloned active by Instantiate.
+    private static GameObject Model(PrefabDB db, string name, params Type[] components)
     {
-        GameObject model = new GameObject(name, components);
-        EngineLoop.MakePrefab(model);
+        Transform holder = db.transform.Find("Models");
+        if (holder == null)
+        {
+            holder = Child(db.gameObject, "Models").transform;
+            holder.gameObject.SetActive(false);
+        }
+        GameObject model = Child(holder.gameObject, name);
+        foreach (Type component in components)
+        {
+            model.AddComponent(component);
+        }
         return model;
+    }
+
+    private static void Set(object owner, string field, object value)
+    {
+        owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(owner, value);
     }
 
     private static GameObject MainCamera(GameObject parent)
