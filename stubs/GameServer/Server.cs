@@ -59,6 +59,15 @@ public class Server
 
     internal void Closed(Connection c) { lock (connections) connections.Remove(c); }
 
+    // The player logged in on another connection: the older ones are told to log out.
+    internal void LoggedIn(Connection c)
+    {
+        lock (connections)
+            foreach (Connection other in connections)
+                if (other != c && other.Player == c.Player)
+                    other.Send(new BsonDocument { { "meta", "ClientCmdLogout" }, { "id", 0 }, { "errorCode", -1 } });
+    }
+
     void AcceptHttp()
     {
         try
@@ -168,6 +177,7 @@ public class Connection
                 BsonDocument resp;
                 lock (server.Game) resp = server.Game.Handle(this, cmd);
                 if (resp != null) Send(resp);
+                if (cmd["meta"].AsString == "ServerCmdLogin" && Player != null) server.LoggedIn(this);
             }
         }
         catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is EndOfStreamException) { }

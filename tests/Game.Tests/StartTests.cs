@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using Kernys.Bson;
+using UnityEngine;
+using Xunit;
+
+// The start as a player sees it: the server stand-in on loopback, the example's scenes, frames.
+[Collection("Game")]
+public class StartTests
+{
+    [Fact]
+    public void StartLogsInAndShowsTheHud()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: " + GameState.Player.DAO.powerCore)), "no resources");
+            string texts = game.Texts();
+            Assert.Contains("PlayerStats/NameText: " + GameState.Player.DAO.name, texts);
+            Assert.Contains("PlayerStats/LevelText: " + GameState.Player.CalculateLevel(), texts);
+            Assert.Contains(StringDB.Get(217).Replace("[USERNAME]", GameState.Player.DAO.name), texts);
+        }
+    }
+
+    [Fact]
+    public void LostConnectionRestartsIntoTheLoaderAndLogsInAgain()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            game.Server.Stop();
+            string lost = StringDB.Get(264).Replace("[TIME]", 3.0f.ToString());
+            Assert.True(game.RunUntil(() => game.Texts().Contains(lost)), "no lost-connection message");
+            Assert.True(game.RunUntil(() => GameObject.Find("Loader") != null), "no restart into the loader");
+            game.StartServer();
+            game.RunToBase();
+        }
+    }
+
+    [Fact]
+    public void LoginElsewhereShowsTheLogoutWarning()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            using (TcpClient other = new TcpClient("127.0.0.1", 10000))
+            {
+                ServerCmdLogin login = new ServerCmdLogin(GameConfiguration.DeviceUID, ServerCmdLogin.Type.DeviceID);
+                byte[] data = SimpleBSON.Dump(login.Encode());
+                other.GetStream().Write(data, 0, data.Length);
+                Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(216))), "no logout warning");
+            }
+            Assert.True(NetworkConnection.IsClosed());
+        }
+    }
+}
+
+/// <summary>
+/// The server stand-in in-process and the game started through the example's scenes.
+/// </summary>
+public sealed class GameRun : IDisposable
+{
+    public GameServer.Server Server;
+
+    public GameRun()
+    {
+        Environment.SetEnvironmentVariable("GAME_SERVER_HOST", "127.0.0.1");
+        EngineLoop.Reset();
+        StartServer();
+        Scenes.Register();
+        EngineLoop.LoadScene(Scenes.Loader);
+    }
+
+    public void StartServer()
+    {
+        string data = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(data, "data", "statics.json")))
+        {
+            data = Path.GetDirectoryName(data.TrimEnd('/'));
+        }
+        Server = new GameServer.Server();
+        Server.Start(10000, 80, Path.Combine(data, "data"));
+    }
+
+    // Frames of a tenth of a second, about ten times faster than real time, for at most 30 seconds.
+    public bool RunUntil(Func<bool> done)
+    {
+        DateTime end = DateTime.Now.AddSeconds(30);
+        while (!done())
+        {
+            if (DateTime.Now > end)
+            {
+                return false;
+            }
+            EngineLoop.RunFrame(0.1f);
+            Thread.Sleep(10);
+        }
+        return true;
+    }
+
+    public void RunToBase()
+    {
+        Assert.True(RunUntil(() => PlayerStats.ActiveInstance != null && Texts().Contains("PlayerStats/NameText")), "base1 not up");
+    }
+
+    public string Texts()
+    {
+        StringWriter output = new StringWriter();
+        Scenes.Touch("texts", 0.1f, output);
+        return output.ToString();
+    }
+
+    public void Dispose()
+    {
+        Server.Stop();
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+    }
+}
