@@ -13,7 +13,7 @@ namespace UnityEngine
         public Color backgroundColor = Color.black;
         public RenderTexture targetTexture;
 
-        public static Camera[] allCameras { get { var l = new List<Camera>(); foreach (Object o in Engine.FindAll(typeof(Camera))) l.Add((Camera)o); return l.ToArray(); } }
+        public static Camera[] allCameras { get { var l = new List<Camera>(); foreach (Object o in Engine.FindAll(typeof(Camera))) if (((Camera)o).enabled) l.Add((Camera)o); return l.ToArray(); } }
         public static Camera main
         {
             get
@@ -22,6 +22,7 @@ namespace UnityEngine
                 foreach (Object o in Engine.FindAll(typeof(Camera)))
                 {
                     var c = (Camera)o;
+                    if (!c.enabled) continue;
                     if (c.gameObject.tag == "MainCamera") return c;
                     first ??= c;
                 }

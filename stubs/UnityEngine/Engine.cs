@@ -281,7 +281,7 @@ namespace UnityEngine
             {
                 if (mb.awoken) Message(mb, "OnDestroy");
                 mb.StopAllCoroutines();
-                timers.RemoveAll(t => t.owner == mb);
+                timers.RemoveAll(t => ReferenceEquals(t.owner, mb));
             }
             c.destroyed = true;
         }
@@ -294,13 +294,13 @@ namespace UnityEngine
                 if (g.destroyed || !g.activeInHierarchy) continue;
                 if (type == typeof(GameObject)) { yield return g; continue; }
                 foreach (Component c in g.components.ToArray())
-                    if (!c.destroyed && type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) yield return c;
+                    if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
 
         internal static IEnumerable<Component> InChildren(GameObject go, Type type, bool includeInactive)
         {
-            if (!includeInactive && !go.activeInHierarchy) yield break;
+            if (!includeInactive && !go.ActiveChain) yield break;
             foreach (Component c in go.components.ToArray()) if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             foreach (Transform t in go.transform.children.ToArray())
                 foreach (Component c in InChildren(t.gameObject, type, includeInactive)) yield return c;

@@ -26,7 +26,7 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => Alive(o);
-        public override bool Equals(object o) => o is Object u ? this == u : o is null && !Alive(this);
+        public override bool Equals(object o) => o is null ? !Alive(this) : ReferenceEquals(this, o);
         public override int GetHashCode() => id;
 
         public static Object Instantiate(Object original) => Engine.Instantiate(original, null, null, null);
@@ -117,7 +117,8 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); foreach (Component c in Engine.InChildren(this, typeof(T), includeInactive)) l.Add((T)(object)c); return l.ToArray(); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => new List<Component>(Engine.InChildren(this, type, includeInactive)).ToArray();
-        public T GetComponentInParent<T>() { for (Transform t = transform; t != null; t = t.parentRef) if (t.gameObject.activeInHierarchy) { object c = t.gameObject.GetComponent(typeof(T)); if (c != null) return (T)c; } return default; }
+        internal bool ActiveChain { get { for (Transform t = transform; t != null; t = t.parentRef) if (!t.gameObject.selfActive) return false; return true; } }
+        public T GetComponentInParent<T>() { for (Transform t = transform; t != null; t = t.parentRef) if (t.gameObject.ActiveChain) { object c = t.gameObject.GetComponent(typeof(T)); if (c != null) return (T)c; } return default; }
 
         public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Engine.Send(this, method, value, false);
         public void SendMessage(string method, SendMessageOptions options) => Engine.Send(this, method, null, false);
@@ -185,10 +186,10 @@ namespace UnityEngine
 
         public void Invoke(string method, float time) => Engine.AddTimer(this, method, time, -1);
         public void InvokeRepeating(string method, float time, float repeatRate) => Engine.AddTimer(this, method, time, repeatRate);
-        public void CancelInvoke() => Engine.timers.RemoveAll(t => t.owner == this);
-        public void CancelInvoke(string method) => Engine.timers.RemoveAll(t => t.owner == this && t.method == method);
-        public bool IsInvoking() => Engine.timers.Exists(t => t.owner == this);
-        public bool IsInvoking(string method) => Engine.timers.Exists(t => t.owner == this && t.method == method);
+        public void CancelInvoke() => Engine.timers.RemoveAll(t => ReferenceEquals(t.owner, this));
+        public void CancelInvoke(string method) => Engine.timers.RemoveAll(t => ReferenceEquals(t.owner, this) && t.method == method);
+        public bool IsInvoking() => Engine.timers.Exists(t => ReferenceEquals(t.owner, this));
+        public bool IsInvoking(string method) => Engine.timers.Exists(t => ReferenceEquals(t.owner, this) && t.method == method);
 
         public static void print(object message) => Debug.Log(message);
     }
