@@ -112,7 +112,7 @@ namespace UnityEngine
 
         // ---- placeholders for serialized fields never set (no scenes, no prefabs) ----
         static bool Serialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+            !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 
         internal static void Fill(MonoBehaviour mb)
         {
@@ -172,7 +172,11 @@ namespace UnityEngine
             GameObject root = CloneTree(src, null, map);
             root.name = src.name + "(Clone)";
             foreach (KeyValuePair<object, object> p in new List<KeyValuePair<object, object>>(map))
-                if (p.Key is Component c && !(c is Transform)) CopyFields(c, (Component)p.Value, typeof(Component), map);
+                if (p.Key is Component c && !(c is Transform))
+                {
+                    CopyFields(c, (Component)p.Value, typeof(Component), map);
+                    if (c is MonoBehaviour mb) ((MonoBehaviour)p.Value).filled = mb.filled;
+                }
             Transform rt = root.transform;
             if (parent != null) { rt.parentRef = parent; parent.children.Add(rt); }
             if (position.HasValue) { rt.position = position.Value; rt.rotation = rotation.Value; }
@@ -277,7 +281,7 @@ namespace UnityEngine
             {
                 if (mb.awoken) Message(mb, "OnDestroy");
                 mb.StopAllCoroutines();
-                timers.RemoveAll(t => t.owner == mb);
+                timers.RemoveAll(t => ReferenceEquals(t.owner, mb));
             }
             c.destroyed = true;
         }
@@ -290,13 +294,13 @@ namespace UnityEngine
                 if (g.destroyed || !g.activeInHierarchy) continue;
                 if (type == typeof(GameObject)) { yield return g; continue; }
                 foreach (Component c in g.components.ToArray())
-                    if (!c.destroyed && type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) yield return c;
+                    if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
 
         internal static IEnumerable<Component> InChildren(GameObject go, Type type, bool includeInactive)
         {
-            if (!includeInactive && !go.activeInHierarchy) yield break;
+            if (!includeInactive && !go.ActiveChain) yield break;
             foreach (Component c in go.components.ToArray()) if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             foreach (Transform t in go.transform.children.ToArray())
                 foreach (Component c in InChildren(t.gameObject, type, includeInactive)) yield return c;
