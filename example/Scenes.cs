@@ -69,7 +69,15 @@ public static class Scenes
         Root<HourGlass>("HourGlass");
         Root<OnscreenMessages>("OnscreenMessages");
         Root<WinSettings>("WinSettings");
-        Root<BattleUi>("BattleUi");
+        // The battle screen: the start button holds its item, the result screen waits hidden, the timer pulses.
+        BattleUi battleUi = Root<BattleUi>("BattleUi");
+        battleUi.StartButton = Child(battleUi.gameObject, "StartButton");
+        battleUi.ButtonStartBattle = Child(battleUi.StartButton, "ButtonStartBattle").AddComponent<tk2dUIItem>();
+        battleUi.resultScreen = Child(battleUi.gameObject, "resultScreen").AddComponent<BattleResultScreen>();
+        battleUi.resultScreen.gameObject.SetActive(false);
+        battleUi.OpponentGui = Child(battleUi.gameObject, "OpponentGui").AddComponent<BattleOpponentGui>();
+        battleUi.OpponentGui.Timer = Child(battleUi.OpponentGui.gameObject, "Timer").AddComponent<BattleTimer>();
+        battleUi.OpponentGui.Timer.gameObject.AddComponent<SpritePulser>();
         Root<ExplorationScreen>("ExplorationScreen");
         Root<Tutorial>("Tutorial");
 

@@ -126,10 +126,13 @@ namespace UnityEngine
             {
                 for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
                 {
-                    if (t.Assembly == stubs) continue;
+                    if (t.Assembly == stubs && t.Namespace == "UnityEngine") continue; // tk2d widgets hold their parts, as their prefabs do
                     foreach (FieldInfo f in t.GetFields(All))
                     {
                         Type ft = f.FieldType;
+                        // Unity serializes an unset array or list as an empty one, never null.
+                        if (Serialized(f) && (ft.IsArray || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) && f.GetValue(mb) == null)
+                            f.SetValue(mb, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
                         if (!Serialized(f) || !typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || fillPath.Contains(ft) || f.GetValue(mb) != null) continue;
                         bool prefab = holder || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
                         Object value;

@@ -89,4 +89,11 @@ public class BasesManager : MonoBehaviour
         BasesManager.ActiveInstance = this;
     }//awake
 
+    // The game starts on the player's home base, reached from the star map.
+    void Start()
+    {
+        WorldViewManager.ActiveInstance.addHistoryitem(null);
+        WorldViewManager.ActiveInstance.addHistoryitem(HomeBase.PlayerHomeBase);
+    }//start
+
 }//class
