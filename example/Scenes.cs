@@ -53,6 +53,9 @@ public static class Scenes
         library.ParentGuiBottomCenter = Child(gui, "BottomCenter").transform;
         library.ParentGuiCenter = Child(gui, "Center").transform;
         library.ObjectCache = new GameObject("ObjectCache").transform;
+        // A launched unit's flare takes one of its colours.
+        library.JJAbramsFlare = Model(library, "JJAbramsFlare").AddComponent<JJAbramsFlare>();
+        library.JJAbramsFlare.Colors = new[] { Color.white, new Color(0.6f, 0.8f, 1f) };
 
         Root<GameInitializer>("GameInitializer");
         Root<NetworkUpdater>("NetworkUpdater");
@@ -154,12 +157,17 @@ public static class Scenes
             marker.SetActive(false);
             model.AddComponent<BuildingView>().marker = marker.AddComponent<BuildingMarker>();
             model.GetComponent<BoxCollider>().size = new Vector3(BaseLayout.CellSize, BaseLayout.CellSize, BaseLayout.CellSize);
+            if (template.DamageAmount > 0)
+            {
+                Fighter(db, model, false);
+            }
             Level(buildings, template.TypeID).Add(new BuildingLevelData { Level = template.Level, BuildingPrefab = model });
         }
         SortedDictionary<int, List<UnitLevelData>> units = new SortedDictionary<int, List<UnitLevelData>>();
         foreach (UnitTemplate template in TemplateDB.GetAllUnits())
         {
             GameObject model = Model(db, UnitTemplate.GetInstanceName(template), typeof(BoxCollider));
+            Fighter(db, model, true);
             GameObject portrait = Model(db, UnitTemplate.GetInstanceName(template) + " portrait");
             Level(units, template.TypeID).Add(new UnitLevelData { Level = template.Level, UnitPrefab = model, PortraitPrefab = portrait });
         }
@@ -180,6 +188,48 @@ public static class Scenes
         db.UnitTypes = unitTypes.ToArray();
     }
 
+    // A fighting model's AI, off until a battle starts it: it plans, moves (a unit) and aims at the closest
+    // target of the other side, and fires a projectile that damages where it lands.
+    private static void Fighter(PrefabDB db, GameObject model, bool offence)
+    {
+        PlannerAI planner = model.AddComponent<PlannerAI>();
+        AimerAI aimer = model.AddComponent<AimerAI>();
+        SpawnerAI spawner = model.AddComponent<SpawnerAI>();
+        Set(planner, "targetBuildings", offence);
+        Set(planner, "targetOffensiveUnits", !offence);
+        Set(aimer, "plannerAI", planner);
+        Set(aimer, "spawnerAI", spawner);
+        Set(spawner, "plannerAI", planner);
+        Set(spawner, "spawnPositions", new[] { model.transform });
+        Set(spawner, "spawnPrefab", Projectile(db));
+        planner.enabled = aimer.enabled = spawner.enabled = false;
+        if (offence)
+        {
+            MoverAI mover = model.AddComponent<MoverAI>();
+            Set(mover, "plannerAI", planner);
+            Set(planner, "moverAI", mover);
+            mover.enabled = false;
+        }
+    }
+
+    private static GameObject Projectile(PrefabDB db)
+    {
+        Transform models = db.transform.Find("Models");
+        Transform projectile = models == null ? null : models.Find("Projectile");
+        if (projectile != null)
+        {
+            return projectile.gameObject;
+        }
+        GameObject model = Model(db, "Projectile");
+        DamagerAI damager = model.AddComponent<DamagerAI>();
+        damager.enabled = false;
+        ProjectileMoverAI mover = model.AddComponent<ProjectileMoverAI>();
+        Set(mover, "DamageAndDespawn", damager);
+        Set(mover, "projectileSpeed", 200f);
+        mover.enabled = false;
+        return model;
+    }
+
     private static List<T> Level<T>(SortedDictionary<int, List<T>> types, int typeID)
     {
         List<T> levels;
@@ -191,8 +241,8 @@ public static class Scenes
         return levels;
     }
 
-    // A model is kept under PrefabDB in an inactive holder: dormant, cloned active by Instantiate.
-    private static GameObject Model(PrefabDB db, string name, params Type[] components)
+    // A model is kept under PrefabDB (or PrefabLibrary) in an inactive holder: dormant, cloned active by Instantiate.
+    private static GameObject Model(Component db, string name, params Type[] components)
     {
         Transform holder = db.transform.Find("Models");
         if (holder == null)
