@@ -40,6 +40,14 @@ public static class Scenes
         distanceCamera.cameraPosition = rig;
         distanceCamera.cameraYaw = yaw;
         distanceCamera.cameraPitch = pitch;
+        // The battle view looks down on the attacked base from its side; the zoom between views may tilt.
+        distanceCamera.ModeBattle = Child(rig, "ModeBattle").AddComponent<CameraMode>();
+        distanceCamera.ModeBattle.DistanceDefault = distanceCamera.ModeBattle.DistanceMax = 300;
+        distanceCamera.ModeBattle.DistanceMin = 150;
+        distanceCamera.ModeBattle.PitchDefault = 40;
+        distanceCamera.ModeBattle.PitchMax = 80;
+        distanceCamera.ModeZoom = Child(rig, "ModeZoom").AddComponent<CameraMode>();
+        distanceCamera.ModeZoom.PitchMax = 90;
         UiCamera();
 
         // The GUI anchors the windows are opened under.
