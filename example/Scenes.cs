@@ -64,6 +64,8 @@ public static class Scenes
         // A launched unit's flare takes one of its colours.
         library.JJAbramsFlare = Model(library, "JJAbramsFlare").AddComponent<JJAbramsFlare>();
         library.JJAbramsFlare.Colors = new[] { Color.white, new Color(0.6f, 0.8f, 1f) };
+        // A health bar fades out.
+        library.HealthBar = Model(library, "HealthBar", typeof(CompoundTk2dFader)).AddComponent<Healthbar>();
 
         Root<GameInitializer>("GameInitializer");
         Root<NetworkUpdater>("NetworkUpdater");
@@ -211,12 +213,14 @@ public static class Scenes
         Set(spawner, "spawnPositions", new[] { model.transform });
         Set(spawner, "spawnPrefab", Projectile(db));
         planner.enabled = aimer.enabled = spawner.enabled = false;
-        if (offence)
+        MoverAI mover = model.AddComponent<MoverAI>();
+        Set(mover, "plannerAI", planner);
+        Set(planner, "moverAI", mover);
+        mover.enabled = false;
+        if (!offence)
         {
-            MoverAI mover = model.AddComponent<MoverAI>();
-            Set(mover, "plannerAI", planner);
-            Set(planner, "moverAI", mover);
-            mover.enabled = false;
+            // A building does not move: its planner's mover is unset (a destroyed one reads as null and gets no placeholder).
+            UnityEngine.Object.DestroyImmediate(mover);
         }
     }
 
