@@ -31,7 +31,7 @@ public class WorldTests
                 model.transform.parent = models.transform;
                 return new BuildingTypeData { TypeID = type, Levels = new[] { new BuildingLevelData { Level = 1, BuildingPrefab = model } } };
             }).ToArray();
-            new GameObject("Root", typeof(BuildingTypes), typeof(GuiColors), typeof(GuiMain), typeof(PlayerStats), typeof(PlanetManager), typeof(BasesManager));
+            new GameObject("Root", typeof(BuildingTypes), typeof(GuiColors), typeof(GuiMain), typeof(PlayerStats), typeof(PlanetManager), typeof(BasesManager), typeof(WorldViewManager));
             new GameObject("BattleUi", typeof(BattleUi));
             new GameObject("BattleGrid", typeof(BattleGrid));
             GameObject arena = new GameObject("ArenaPlanet");

@@ -89,4 +89,12 @@ public class BasesManager : MonoBehaviour
         BasesManager.ActiveInstance = this;
     }//awake
 
+    // The game starts on the player's base (where the camera's intro lands): the first step of the world history.
+    void Start()
+    {
+        ShowBase(HomeBase.PlayerHomeBase);
+        WorldViewManager.ActiveInstance.addHistoryitem(null);
+        WorldViewManager.ActiveInstance.addHistoryitem(HomeBase.PlayerHomeBase);
+    }//start
+
 }//class
