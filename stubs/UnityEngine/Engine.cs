@@ -131,14 +131,17 @@ namespace UnityEngine
                     {
                         Type ft = f.FieldType;
                         if (!Serialized(f) || !typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || fillPath.Contains(ft) || f.GetValue(mb) != null) continue;
-                        bool prefab = holder || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                        // A prefab holder's fields are prefabs (its Transforms are scene containers); a field named
+                        // "...Prefab" elsewhere is a dormant template under its owner; anything else is a live child.
+                        bool holderPrefab = holder && ft != typeof(Transform);
+                        bool template = !holderPrefab && f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
                         Object value;
                         if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
                         {
                             var go = new GameObject(f.Name, true);
-                            if (!prefab)
+                            if (!holderPrefab)
                             {
-                                go.asset = false;
+                                go.asset = template;
                                 go.transform.parentRef = mb.transform;
                                 mb.transform.children.Add(go.transform);
                                 Register(go);
@@ -194,7 +197,7 @@ namespace UnityEngine
             Transform st = src.transform, gt = g.transform;
             map[st] = gt;
             gt.localPosition = st.localPosition; gt.localRotation = st.localRotation; gt.localScale = st.localScale;
-            if (parent != null) { g.asset = false; gt.parentRef = parent; parent.children.Add(gt); }
+            if (parent != null) { g.asset = src.asset; gt.parentRef = parent; parent.children.Add(gt); }
             foreach (Component c in src.components)
             {
                 if (c is Transform || c.destroyed) continue;

@@ -55,7 +55,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool asset;      // a prefab: dormant, not in the scene
+        internal bool asset;      // a prefab or a template: dormant, it and its children
         internal bool registered;
         internal bool selfActive = true;
         public string tag = "Untagged";
@@ -80,8 +80,8 @@ namespace UnityEngine
         {
             get
             {
-                for (Transform t = transform; t != null; t = t.parentRef) { if (!t.gameObject.selfActive) return false; if (t.parentRef == null) return !t.gameObject.asset; }
-                return false;
+                for (Transform t = transform; t != null; t = t.parentRef) if (!t.gameObject.selfActive || t.gameObject.asset) return false;
+                return true;
             }
         }
         public bool active { get => activeInHierarchy; set => SetActive(value); }
