@@ -130,7 +130,8 @@ namespace UnityEngine
                     foreach (FieldInfo f in t.GetFields(All))
                     {
                         Type ft = f.FieldType;
-                        if (!Serialized(f) || !typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || fillPath.Contains(ft) || f.GetValue(mb) != null) continue;
+                        if (!Serialized(f) || !typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || fillPath.Contains(ft) || f.GetValue(mb) != null
+                            || ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) continue;
                         // A prefab holder's fields are prefabs (its Transforms are scene containers); a field named
                         // "...Prefab" elsewhere is a dormant template under its owner; anything else is a live child.
                         bool holderPrefab = holder && ft != typeof(Transform);
