@@ -33,6 +33,15 @@ namespace UnityEngine
         internal static readonly HashSet<Type> prefabHolders = new HashSet<Type>();
         internal static int building;
         static readonly List<Type> fillPath = new List<Type>();
+        internal static readonly List<(MonoBehaviour, FieldInfo, Object)> built = new List<(MonoBehaviour, FieldInfo, Object)>();
+
+        // After a scene build: placeholders whose field the builder set itself go.
+        internal static void DropReplaced()
+        {
+            foreach ((MonoBehaviour mb, FieldInfo f, Object value) in built)
+                if (!ReferenceEquals(f.GetValue(mb), value)) DestroyNow((value as Component)?.gameObject ?? value);
+            built.Clear();
+        }
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly Assembly stubs = typeof(Engine).Assembly;
         const BindingFlags All = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -80,7 +89,7 @@ namespace UnityEngine
         internal static void Added(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
-            if (building == 0 || fillPath.Count > 0) Fill(mb);
+            Fill(mb);
             Sync(mb);
         }
 
@@ -155,6 +164,7 @@ namespace UnityEngine
                             value.name = f.Name;
                         }
                         f.SetValue(mb, value);
+                        if (building > 0) built.Add((mb, f, value));
                     }
                 }
             }

@@ -34,8 +34,9 @@ namespace UnityEngine
                 build();
                 for (int i = 0; i < Engine.objects.Count; i++)
                     foreach (Component c in Engine.objects[i].components.ToArray()) if (c is MonoBehaviour mb) Engine.Fill(mb);
+                Engine.DropReplaced();
             }
-            finally { Engine.building--; }
+            finally { Engine.building--; Engine.built.Clear(); }
             foreach (GameObject g in RootObjects) Engine.Sync(g);
         }
 
