@@ -33,6 +33,15 @@ namespace UnityEngine
         internal static readonly HashSet<Type> prefabHolders = new HashSet<Type>();
         internal static int building;
         static readonly List<Type> fillPath = new List<Type>();
+        internal static readonly List<(MonoBehaviour, FieldInfo, Object)> built = new List<(MonoBehaviour, FieldInfo, Object)>();
+
+        // After a scene build: placeholders whose field the builder set itself go.
+        internal static void DropReplaced()
+        {
+            foreach ((MonoBehaviour mb, FieldInfo f, Object value) in built)
+                if (!ReferenceEquals(f.GetValue(mb), value)) DestroyNow((value as Component)?.gameObject ?? value);
+            built.Clear();
+        }
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly Assembly stubs = typeof(Engine).Assembly;
         const BindingFlags All = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -80,7 +89,7 @@ namespace UnityEngine
         internal static void Added(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
-            if (building == 0 || fillPath.Count > 0) Fill(mb);
+            Fill(mb);
             Sync(mb);
         }
 
@@ -130,15 +139,19 @@ namespace UnityEngine
                     foreach (FieldInfo f in t.GetFields(All))
                     {
                         Type ft = f.FieldType;
-                        if (!Serialized(f) || !typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || fillPath.Contains(ft) || f.GetValue(mb) != null) continue;
-                        bool prefab = holder || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                        if (!Serialized(f) || !typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || fillPath.Contains(ft) || f.GetValue(mb) != null
+                            || ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) continue;
+                        // A prefab holder's fields are prefabs (its Transforms are scene containers); a field named
+                        // "...Prefab" elsewhere is a dormant template under its owner; anything else is a live child.
+                        bool holderPrefab = holder && ft != typeof(Transform);
+                        bool template = !holderPrefab && f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
                         Object value;
                         if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
                         {
                             var go = new GameObject(f.Name, true);
-                            if (!prefab)
+                            if (!holderPrefab)
                             {
-                                go.asset = false;
+                                go.asset = template;
                                 go.transform.parentRef = mb.transform;
                                 mb.transform.children.Add(go.transform);
                                 Register(go);
@@ -151,6 +164,7 @@ namespace UnityEngine
                             value.name = f.Name;
                         }
                         f.SetValue(mb, value);
+                        if (building > 0) built.Add((mb, f, value));
                     }
                 }
             }
@@ -194,7 +208,7 @@ namespace UnityEngine
             Transform st = src.transform, gt = g.transform;
             map[st] = gt;
             gt.localPosition = st.localPosition; gt.localRotation = st.localRotation; gt.localScale = st.localScale;
-            if (parent != null) { g.asset = false; gt.parentRef = parent; parent.children.Add(gt); }
+            if (parent != null) { g.asset = src.asset; gt.parentRef = parent; parent.children.Add(gt); }
             foreach (Component c in src.components)
             {
                 if (c is Transform || c.destroyed) continue;
