@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using UnityEngine;
 
@@ -14,8 +15,10 @@ public static class Program
         ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
         Thread reader = new Thread(() =>
         {
+            // The raw stream: a Console.ReadLine waiting on a terminal would hold up the frame loop's output.
+            StreamReader input = new StreamReader(Console.OpenStandardInput());
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while ((line = input.ReadLine()) != null)
             {
                 lines.Enqueue(line);
             }

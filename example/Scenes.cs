@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 // The two scenes the scripts load, as the Unity editor would have saved them: their root objects
@@ -64,11 +65,16 @@ public static class Scenes
         Root<UnitTypes>("UnitTypes");
         Root<GuiColors>("GuiColors");
 
-        Root<GuiMain>("GuiMain");
-        Root<PlayerStats>("PlayerStats");
-        Root<HourGlass>("HourGlass");
+        Part(Root<GuiMain>("GuiMain"), "logoutWarning", false);
+        PlayerStats stats = Root<PlayerStats>("PlayerStats");
+        Part(stats, "Paymentbutton", true, typeof(tk2dUIItem));
+        Part(stats, "LevelupScreen", false, typeof(CompoundTk2dFader));
+        HourGlass hourGlass = Root<HourGlass>("HourGlass");
+        Inside(hourGlass, Part(hourGlass, "visuals", false), "timer");
+        Part(hourGlass, "blocker", false);
         Root<OnscreenMessages>("OnscreenMessages");
-        Root<WinSettings>("WinSettings");
+        WinSettings settings = Root<WinSettings>("WinSettings");
+        Inside(settings, Part(settings, "WinGraphics", false), AllBut(settings, "WinGraphics", "ButtonSettings"));
         Root<BattleUi>("BattleUi");
         Root<ExplorationScreen>("ExplorationScreen");
         Root<Tutorial>("Tutorial");
@@ -77,7 +83,10 @@ public static class Scenes
         BaseLayout homeLayout = World(Root<PlanetManager>("PlanetManager").gameObject);
         Set(Root<BaseConstruction>("BaseConstruction"), "homeBaseLayout", homeLayout);
         Root<BuildingMover>("BuildingMover");
-        Root<BattleGrid>("BattleGrid");
+        BattleGrid battleGrid = Root<BattleGrid>("BattleGrid");
+        Part(battleGrid, "Grid", false);
+        Part(battleGrid, "AttackPosition", false);
+        Inside(battleGrid, Part(battleGrid, "AttackMarker", false), "markerTitle", "markerSubtitle");
         Root<MonkeyNauts>("MonkeyNauts");
         Root<Soundman>("Soundman");
         Root<CampaignManager>("CampaignManager");
@@ -200,9 +209,56 @@ public static class Scenes
         return model;
     }
 
+    // The scene's own object for a serialized field: a child carrying the field's script and the
+    // others the code looks up on it, hidden where the scene keeps it hidden until the code shows it.
+    private static GameObject Part(Component owner, string field, bool active, params Type[] components)
+    {
+        return Part(owner, owner.gameObject, field, active, components);
+    }
+
+    private static GameObject Part(Component owner, GameObject parent, string field, bool active, params Type[] components)
+    {
+        GameObject part = Child(parent, field);
+        foreach (Type component in components)
+        {
+            part.AddComponent(component);
+        }
+        Type type = Field(owner, field).FieldType;
+        Set(owner, field, type == typeof(GameObject) ? part : type == typeof(Transform) ? part.transform : part.GetComponent(type) ?? part.AddComponent(type));
+        part.SetActive(active);
+        return part;
+    }
+
+    // The fields' objects inside another part (a window's texts and buttons inside its graphics).
+    private static void Inside(Component owner, GameObject parent, params string[] fields)
+    {
+        foreach (string field in fields)
+        {
+            Part(owner, parent, field, true);
+        }
+    }
+
+    private static string[] AllBut(Component owner, params string[] except)
+    {
+        List<string> fields = new List<string>();
+        foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+        {
+            if (typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) && Array.IndexOf(except, field.Name) < 0)
+            {
+                fields.Add(field.Name);
+            }
+        }
+        return fields.ToArray();
+    }
+
+    private static FieldInfo Field(object owner, string field)
+    {
+        return owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+    }
+
     private static void Set(object owner, string field, object value)
     {
-        owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(owner, value);
+        Field(owner, field).SetValue(owner, value);
     }
 
     private static GameObject MainCamera(GameObject parent)
