@@ -41,6 +41,7 @@ public static class Scenes
         distanceCamera.cameraPosition = rig;
         distanceCamera.cameraYaw = yaw;
         distanceCamera.cameraPitch = pitch;
+        CameraModes(distanceCamera);
         UiCamera();
 
         // The GUI anchors the windows are opened under.
@@ -96,6 +97,36 @@ public static class Scenes
         Root<BasesManager>("BasesManager");
         Root<CarrierSlotDeck>("CarrierSlotDeck");
         Root<BaseGuiContext>("BaseGuiContext");
+    }
+
+    // The camera modes' distances and pitches (distance default, min, max; pitch default, min, max),
+    // scaled to a base of 10 x 10 cells of 20 units and planets some thousands of units apart.
+    private static void CameraModes(DistanceCamera camera)
+    {
+        Mode(camera, "ModeBase", 400, 200, 800, 30, 10, 80);
+        Mode(camera, "ModePlanet", 1500, 1000, 3000, 30, 10, 80);
+        Mode(camera, "ModeWorldmap", 9000, 6000, 12000, 45, 10, 80);
+        Mode(camera, "ModeZoom", 400, 200, 800, 30, 10, 80);
+        Mode(camera, "ModeLayout", 400, 200, 800, 70, 10, 89);
+        Mode(camera, "ModeBuildingDetail", 150, 100, 300, 30, 10, 80);
+        Mode(camera, "ModeConstruct", 400, 200, 800, 60, 10, 89);
+        Mode(camera, "ModeBattle", 450, 200, 900, 40, 10, 80);
+        Mode(camera, "ModeTutorialBattle", 450, 200, 900, 40, 10, 80);
+        Mode(camera, "ModeExploration", 1500, 1000, 3000, 30, 10, 80);
+    }
+
+    private static void Mode(DistanceCamera camera, string field, float distance, float min, float max, float pitch, float pitchMin, float pitchMax)
+    {
+        Part(camera, field, true);
+        CameraMode mode = (CameraMode)Field(camera, field).GetValue(camera);
+        mode.DistanceDefault = distance;
+        mode.DistanceMin = min;
+        mode.DistanceMax = max;
+        mode.PitchDefault = pitch;
+        mode.PitchMin = pitchMin;
+        mode.PitchMax = pitchMax;
+        mode.ZoomStrength = 1;
+        mode.ZoomDuration = 0.5f;
     }
 
     // The planets and their bases: the player's home (its BaseLayout is the home layout), the arena,
