@@ -10,6 +10,7 @@ namespace UnityEngine
         internal static string pendingLevel;
         internal static AsyncOperation pendingOp;
         internal static string loadedLevel = "";
+        static float fixedTime; // game time not yet stepped through by FixedUpdate
 
         public static event Action FrameTick;
 
@@ -55,6 +56,7 @@ namespace UnityEngine
                 if (!g.destroyed && g.activeInHierarchy)
                     foreach (Component c in g.components.ToArray())
                         if (c is MonoBehaviour mb && mb.onEnabled && !mb.started && !mb.destroyed) { mb.started = true; Engine.Message(mb, "Start"); }
+            for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime; fixedTime -= Time.fixedDeltaTime) Each(objs, "FixedUpdate");
             Each(objs, "Update");
             Engine.RunTimers();
             Engine.RunRoutines(false);
@@ -98,7 +100,7 @@ namespace UnityEngine
             Engine.timers.Clear();
             Engine.doomed.Clear();
             scenes.Clear();
-            pendingLevel = null; pendingOp = null; loadedLevel = "";
+            pendingLevel = null; pendingOp = null; loadedLevel = ""; fixedTime = 0;
             Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.smoothDeltaTime = Time.realtimeSinceStartup = 0;
             Time.timeScale = 1; Time.frameCount = 0;
             Input.Clear();

@@ -1,0 +1,133 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Moving through the world: the camera drag and glide, the star map and back, a planet, a base,
+// and the input lanes under them.
+[Collection("Game")]
+public class WorldNavigationTests
+{
+    [Fact]
+    public void DragOrbitsTheBaseAndAFlickGlides()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            DistanceCamera camera = DistanceCamera.ActiveInstance;
+            float end = Time.time + 3;
+            Assert.True(game.RunUntil(() => Time.time > end)); // the intro flight
+            float yaw = camera.Yaw, pitch = camera.targetPitch;
+            Vector3 pointer = new Vector3(Screen.width / 2, Screen.height / 3, 0);
+            for (int step = 0; step <= 5; step++)
+            {
+                Input.SimulatePointer(pointer + step * new Vector3(20, 10, 0), true);
+                EngineLoop.RunFrame(0.1f);
+            }
+            Assert.InRange(camera.Yaw - yaw, 9, 11);
+            Assert.InRange(camera.targetPitch - pitch, -5, -4);
+            yaw = camera.Yaw;
+            Input.SimulatePointer(pointer + new Vector3(200, 50, 0), false);
+            for (int frame = 0; frame < 10; frame++)
+            {
+                EngineLoop.RunFrame(0.1f);
+            }
+            Assert.True(camera.Yaw - yaw > 5, "no glide");
+        }
+    }
+
+    [Fact]
+    public void WorldButtonWarpsToTheStarMapAndBackHome()
+    {
+        using (GameRun game = new GameRun())
+        {
+            DistanceCamera camera = ToStarmap(game);
+            Assert.True(PlanetManager.Planets.Where(p => !p.IsReplayPlanet).All(p => p.icon.gameObject.activeSelf));
+            Assert.Contains("Gui/World/planetInfo(Clone)/title: " + StringDB.Get(288) + " " + GameState.Player.DAO.name, game.Texts());
+            Assert.True(GuiMain.ActiveInstance.mainMenu.iconBack.activeSelf);
+            Scenes.Touch("click GuiMain/mainMenu/ButtonWorld", 0.1f, null);
+            Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeBase && GuiMain.ActiveInstance.HomeMode), "not back home");
+            Assert.True(PlanetManager.Planets.All(p => !p.icon.gameObject.activeSelf));
+        }
+    }
+
+    [Fact]
+    public void PlanetIconZoomsToTheArena()
+    {
+        using (GameRun game = new GameRun())
+        {
+            DistanceCamera camera = ToStarmap(game);
+            Planet arena = PlanetManager.Planets.First(p => p.IsArenaPlanet);
+            arena.icon.trigger.SimulateClick();
+            Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModePlanet && arena.Homebases.Any(b => b.Icon.gameObject.activeSelf)), "no arena");
+            Assert.Same(arena, PlanetManager.ActiveInstance.CurrentPlanet);
+            Assert.Equal(GameState.Player.DAO.name, arena.Homebases[0].User.DAO.name); // the top list holds the player
+        }
+    }
+
+    [Fact]
+    public void LockedCampaignPlanetStaysOnTheStarMap()
+    {
+        using (GameRun game = new GameRun())
+        {
+            DistanceCamera camera = ToStarmap(game);
+            PlanetManager.Planets.First(p => p.CampaignIndex == 4).icon.trigger.SimulateClick();
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(273))), "no lock message");
+            Assert.Same(camera.ModeWorldmap, camera.CurrentMode);
+        }
+    }
+
+    [Fact]
+    public void BaseIconZoomsToTheHomeBase()
+    {
+        using (GameRun game = new GameRun())
+        {
+            DistanceCamera camera = ToStarmap(game);
+            PlanetManager.Planets.First(p => p.IsPlayerPlanet).icon.trigger.SimulateClick();
+            Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModePlanet && HomeBase.PlayerHomeBase.Icon.gameObject.activeSelf), "no home planet");
+            HomeBase.PlayerHomeBase.Icon.Trigger.SimulateClick();
+            Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeBase && GuiMain.ActiveInstance.HomeMode), "not home");
+            Assert.Same(HomeBase.PlayerHomeBase, BasesManager.CurrentHomeBase);
+            Assert.False(HomeBase.PlayerHomeBase.Icon.gameObject.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void InputGoesToTheLastRegisteredHandlerUntilOneConsumesIt()
+    {
+        EngineLoop.Reset();
+        InputManager.Initialize(InputLaneID.AllCustomIDs);
+        GameObject root = new GameObject("Input", typeof(InputManager));
+        Handler first = root.AddComponent<Handler>(), last = root.AddComponent<Handler>(), interaction = root.AddComponent<Handler>();
+        last.Consume = true;
+        InputManager.Register(first);
+        InputManager.Register(last);
+        InputManager.Register(interaction, InputLaneID.InteractionPlayerInput);
+        EngineLoop.RunFrame(0.1f);
+        Input.SimulatePointer(new Vector3(10, 10, 0), true);
+        EngineLoop.RunFrame(0.1f);
+        Assert.Equal(new[] { 0, 1, 1 }, new[] { first.Presses, last.Presses, interaction.Presses });
+        InputManager.Initialize(InputLaneID.AllCustomIDs);
+        EngineLoop.Reset();
+    }
+
+    public class Handler : InputHandlerBase
+    {
+        public bool Consume;
+        public int Presses;
+
+        public override bool Handle(InputState inputState)
+        {
+            Presses += inputState.ButtonDown(InputState.ButtonClick) ? 1 : 0;
+            return Consume;
+        }
+    }
+
+    static DistanceCamera ToStarmap(GameRun game)
+    {
+        game.RunToBase();
+        DistanceCamera camera = DistanceCamera.ActiveInstance;
+        Scenes.Touch("click GuiMain/mainMenu/ButtonWorld", 0.1f, null);
+        Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeWorldmap && PlanetManager.Planets.First(p => p.IsPlayerPlanet).icon.gameObject.activeSelf), "no star map");
+        return camera;
+    }
+}
