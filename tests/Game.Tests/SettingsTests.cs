@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net.Sockets;
 using Kernys.Bson;
 using UnityEngine;
@@ -16,12 +17,12 @@ public class SettingsTests
             Assert.True(win.WinGraphics.activeSelf && win.AudioGraphics.activeSelf);
             win.FxVolumeSlider.Value = 0.5f;
             win.OnFxVolumeChanged(); // the slider's scroll message, set in the inspector
-            Scenes.Touch("click WinSettings/EnergySave", 0.1f, null);
-            Assert.Contains("WinSettings/fxVolumeLabel: " + StringDB.Get(210) + ": 5.5", game.Texts());
+            Click("WinGraphics/EnergySave");
+            Assert.Contains("WinSettings/WinGraphics/fxVolumeLabel: " + StringDB.Get(210) + ": 5.5", game.Texts());
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("FxVolume", 1f));
             Assert.Equal(2, QualitySettings.vSyncCount);
             Assert.Equal(2, PlayerPrefs.GetInt("vSyncCount", 1));
-            Scenes.Touch("click WinSettings/CloseButton", 0.1f, null);
+            Click("WinGraphics/CloseButton");
             Assert.False(win.WinGraphics.activeSelf);
         }
     }
@@ -32,7 +33,7 @@ public class SettingsTests
         using (GameRun game = new GameRun())
         {
             Open(game, "TabAccountSettings").inputChangeUser.Text = "Bongo";
-            Scenes.Touch("click WinSettings/ButtonChangeName", 0.1f, null);
+            Click("WinGraphics/ButtonChangeName");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(229).Replace("[NAME]", "Bongo"))), "no message");
             Assert.Contains("PlayerStats/NameText: Bongo", game.Texts());
             Assert.Equal("Bongo", game.Server.Game.Players[0].User["name"].AsString);
@@ -46,7 +47,7 @@ public class SettingsTests
         using (GameRun game = new GameRun())
         {
             Open(game, "TabAccountSettings").inputLoginPass.Text = "secret1";
-            Scenes.Touch("click WinSettings/ButtonChangePass", 0.1f, null);
+            Click("WinGraphics/ButtonChangePass");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(230).Replace("[NAME]", "secret1"))), "no confirmation");
             Assert.Equal(Security.ManglePassword("secret1", 0), game.Server.Game.Players[0].Password);
         }
@@ -58,7 +59,7 @@ public class SettingsTests
         using (GameRun game = new GameRun())
         {
             Open(game, "TabAccountSettings").inputLoginPass.Text = "abc";
-            Scenes.Touch("click WinSettings/ButtonChangePass", 0.1f, null);
+            Click("WinGraphics/ButtonChangePass");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(206))), "no refusal");
             Assert.Equal("", game.Server.Game.Players[0].Password);
         }
@@ -73,7 +74,7 @@ public class SettingsTests
             Register(game, "Zappa", "secret2");
             win.inputSwitchAccountUser.Text = "Zappa";
             win.inputSwitchAccountPass.Text = "secret2";
-            Scenes.Touch("click WinSettings/ButtonSwitchAccount", 0.1f, null);
+            Click("WinGraphics/ButtonSwitchAccount");
             Assert.True(game.RunUntil(() => GameObject.Find("Loader") != null), "no restart");
             game.RunToBase();
             Assert.Contains("PlayerStats/NameText: Zappa", game.Texts());
@@ -89,20 +90,27 @@ public class SettingsTests
             Register(game, "Zappa", "secret2");
             win.inputSwitchAccountUser.Text = "Zappa";
             win.inputSwitchAccountPass.Text = "wrong1";
-            Scenes.Touch("click WinSettings/ButtonSwitchAccount", 0.1f, null);
+            Click("WinGraphics/ButtonSwitchAccount");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(232))), "no refusal");
             Assert.Equal("Monkey 1", GameState.Player.DAO.name);
         }
+    }
+
+    static void Click(string path)
+    {
+        StringWriter output = new StringWriter();
+        Scenes.Touch("click WinSettings/" + path, 0.1f, output);
+        Assert.Equal("", output.ToString());
     }
 
     // The gear icon, then a tab.
     static WinSettings Open(GameRun game, string tab)
     {
         game.RunToBase();
-        Scenes.Touch("click WinSettings/ButtonSettings", 0.1f, null);
+        Click("ButtonSettings");
         if (tab != null)
         {
-            Scenes.Touch("click WinSettings/" + tab, 0.1f, null);
+            Click("WinGraphics/" + tab);
         }
         return WinSettings.ActiveInstance;
     }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,6 +8,13 @@ using Xunit;
 [Collection("Game")]
 public class WorldNavigationTests
 {
+    static void Touch(string line)
+    {
+        StringWriter output = new StringWriter();
+        Scenes.Touch(line, 0.1f, output);
+        Assert.Equal("", output.ToString());
+    }
+
     [Fact]
     public void DragOrbitsTheBaseAndAFlickGlides()
     {
@@ -44,7 +52,7 @@ public class WorldNavigationTests
             Assert.True(PlanetManager.Planets.Where(p => !p.IsReplayPlanet).All(p => p.icon.gameObject.activeSelf));
             Assert.Contains("Gui/World/planetInfo(Clone)/title: " + StringDB.Get(288) + " " + GameState.Player.DAO.name, game.Texts());
             Assert.True(GuiMain.ActiveInstance.mainMenu.iconBack.activeSelf);
-            Scenes.Touch("click GuiMain/mainMenu/ButtonWorld", 0.1f, null);
+            Touch("click GuiMain/mainMenu/ButtonWorld");
             Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeBase && GuiMain.ActiveInstance.HomeMode), "not back home");
             Assert.True(PlanetManager.Planets.All(p => !p.icon.gameObject.activeSelf));
         }
@@ -126,7 +134,7 @@ public class WorldNavigationTests
     {
         game.RunToBase();
         DistanceCamera camera = DistanceCamera.ActiveInstance;
-        Scenes.Touch("click GuiMain/mainMenu/ButtonWorld", 0.1f, null);
+        Touch("click GuiMain/mainMenu/ButtonWorld");
         Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeWorldmap && PlanetManager.Planets.First(p => p.IsPlayerPlanet).icon.gameObject.activeSelf), "no star map");
         return camera;
     }
