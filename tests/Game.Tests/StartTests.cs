@@ -63,6 +63,7 @@ public class StartTests
 public sealed class GameRun : IDisposable
 {
     public GameServer.Server Server;
+    public string DataDir;
 
     public GameRun()
     {
@@ -80,8 +81,9 @@ public sealed class GameRun : IDisposable
         {
             data = Path.GetDirectoryName(data.TrimEnd('/'));
         }
+        DataDir = Path.Combine(data, "data");
         Server = new GameServer.Server();
-        Server.Start(10000, 80, Path.Combine(data, "data"));
+        Server.Start(10000, 80, DataDir);
     }
 
     // Frames of a tenth of a second, about ten times faster than real time, for at most 30 seconds.
