@@ -80,8 +80,20 @@ public sealed class GameRun : IDisposable
         {
             data = Path.GetDirectoryName(data.TrimEnd('/'));
         }
-        Server = new GameServer.Server();
-        Server.Start(10000, 80, Path.Combine(data, "data"));
+        // The ports of a server stopped a moment ago may take a few seconds to come free.
+        for (DateTime end = DateTime.Now.AddSeconds(20); ; Thread.Sleep(500))
+        {
+            try
+            {
+                Server = new GameServer.Server();
+                Server.Start(10000, 80, Path.Combine(data, "data"));
+                return;
+            }
+            catch (SocketException) when (DateTime.Now < end)
+            {
+                Server.Stop();
+            }
+        }
     }
 
     // Frames of a tenth of a second, about ten times faster than real time, for at most 30 seconds.
@@ -114,8 +126,8 @@ public sealed class GameRun : IDisposable
 
     public void Dispose()
     {
-        Server.Stop();
         EngineLoop.Quit();
+        Server.Stop();
         EngineLoop.Reset();
     }
 }
