@@ -116,8 +116,8 @@ public sealed class GameRun : IDisposable
 
     public void Dispose()
     {
-        Server.Stop();
         EngineLoop.Quit();
+        Server.Stop();
         EngineLoop.Reset();
     }
 }
