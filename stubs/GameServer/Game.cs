@@ -21,6 +21,7 @@ public partial class Game
     public readonly Dictionary<string, Player> Devices = new Dictionary<string, Player>();
     public readonly List<Player> Players = new List<Player>();
     readonly Dictionary<string, BsonDocument> battles = new Dictionary<string, BsonDocument>(); // BattleDAOs by battleRef
+    public IReadOnlyDictionary<string, BsonDocument> Battles => battles;
     readonly Random random = new Random();
 
     // currency bit -> the building type that stores it

@@ -43,7 +43,7 @@ public partial class Game
             c.Player = p;
             if (p != null) Produce(p);
             resp["user"] = p == null ? BsonNull.Value : UserDao(p);
-            resp["battles"] = p == null ? new BsonArray() : Arr(battles.Values.Where(b => b["attacker_id"] == p.Id || b["defender_id"] == p.Id));
+            resp["battles"] = p == null ? new BsonArray() : Arr(battles.Values.Where(b => (b["attacker_id"] == p.Id || b["defender_id"] == p.Id) && !b["isCampaign"].AsBoolean && I(b, "battle_end") > 0));
         });
         On("Logout", (c, p, cmd, resp) => { }, "ClientCmdLogout");
         On("LogoutUrl", (c, p, cmd, resp) => { }, "ClientCmdLogoutUrl");
@@ -314,6 +314,10 @@ public partial class Game
             b["replay_event_data"] = cmd["replay_event_data"].IsBsonBinaryData ? cmd["replay_event_data"] : new BsonBinaryData(Array.Empty<byte>());
             resp["loot"] = BsonNull.Value;
             resp["buildings"] = BsonNull.Value;
+            // A battle between players reaches both of them as a ClientCmdBattleReplayUpdate.
+            if (!b["isCampaign"].AsBoolean)
+                foreach (BsonValue id in new[] { b["attacker_id"], b["defender_id"] })
+                    c.Server.Push(id.AsString, new BsonDocument { { "meta", "ClientCmdBattleReplayUpdate" }, { "id", 0 }, { "errorCode", -1 }, { "battles", new BsonArray { b } } });
             if (cmd["winner_ref"] != p.Id) return;
             HashSet<BsonDocument> changed = new HashSet<BsonDocument>();
             BsonValue loot = b["loot"];

@@ -68,6 +68,14 @@ public class Server
                     other.Send(new BsonDocument { { "meta", "ClientCmdLogout" }, { "id", 0 }, { "errorCode", -1 } });
     }
 
+    // Sends a document to the player's connections.
+    internal void Push(string playerId, BsonDocument doc)
+    {
+        lock (connections)
+            foreach (Connection c in connections)
+                if (c.Player?.Id == playerId) c.Send(doc);
+    }
+
     void AcceptHttp()
     {
         try
@@ -151,6 +159,7 @@ public class Connection
     Timer keepAlive;
     int keepAliveId;
     public Player Player;
+    internal Server Server => server;
 
     public Connection(Server server, TcpClient client)
     {
