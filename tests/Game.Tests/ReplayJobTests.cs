@@ -57,6 +57,8 @@ public class ReplayJobTests
         return other;
     }
 
+    const string Entry = "Gui/BottomRight/WinBattleList(Clone)/msgPrefab(Clone)/";
+
     [Fact]
     public void BattleAgainstAnotherPlayerIsRecordedOnTheServer()
     {
@@ -65,10 +67,13 @@ public class ReplayJobTests
         {
             game.RunToBase();
             AttackAndEnd(game);
-            Assert.True(game.RunUntil(() => game.Server.Game.Battles["battle1"]["battle_end"] != 0), "the battle never ended on the server");
-            byte[] replay = game.Server.Game.Battles["battle1"]["replay_event_data"].AsByteArray;
-            System.Console.Error.WriteLine("REPLAY " + replay.Length + " " + string.Join(",", replay.Take(8)));
-            System.Console.Error.WriteLine(game.Texts());
+            var battle = game.Server.Game.Battles["battle1"];
+            Assert.True(game.RunUntil(() => battle["battle_end"] != 0), "the battle never ended on the server");
+            Assert.Equal(game.Server.Game.Players[0].Id, battle["defender_id"].AsString);
+            // The header: version 1 with LZF, the property count, the defender's 14 buildings and the Bat.
+            byte[] replay = battle["replay_event_data"].AsByteArray;
+            Assert.Equal(new byte[] { 65, (byte)BattleState.PropertyCount, 14, 1 }, replay.Take(4).ToArray());
+            Assert.True(replay.Length > 4, "no tracks recorded");
         }
     }
 
@@ -80,13 +85,15 @@ public class ReplayJobTests
         {
             game.RunToBase();
             AttackAndEnd(game);
+            // The player starts the game again.
             EngineLoop.Quit();
             EngineLoop.LoadScene(Scenes.Loader);
             game.RunToBase();
-            System.Console.Error.WriteLine("LIST " + GameState.ReplayList.Count);
+            Assert.Equal("battle1", Assert.Single(GameState.ReplayList)._id);
             Click("GuiMain/mainMenu/ButtonBattle");
-            for (int i = 0; i < 10; i++) EngineLoop.RunFrame(0.1f);
-            System.Console.Error.WriteLine(game.Texts());
+            Assert.True(game.RunUntil(() => game.Texts().Contains(Entry + "titleText: " + StringDB.Get(260))), "no battle in the history");
+            Assert.Contains(Entry + "descText: " + StringDB.Get(258).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "1"), game.Texts());
+            Assert.False(WinBattleList.ActiveInstance.NoHistoryMonkey.activeSelf);
         }
     }
 
@@ -99,11 +106,21 @@ public class ReplayJobTests
             game.RunToBase();
             AttackAndEnd(game);
             Click("BattleUi/resultScreen/LootButton");
-            Assert.True(game.RunUntil(() => GameState.ReplayList.Count == 1), "no replay update");
-            for (int i = 0; i < 20; i++) EngineLoop.RunFrame(0.1f);
+            Assert.True(game.RunUntil(() => GameState.ReplayList.Count == 1 && Scenes.Find("GuiMain/mainMenu/ButtonBattle") != null), "no replay update");
             Click("GuiMain/mainMenu/ButtonBattle");
-            for (int i = 0; i < 10; i++) EngineLoop.RunFrame(0.1f);
-            System.Console.Error.WriteLine(game.Texts());
+            Assert.True(game.RunUntil(() => Scenes.Find(Entry + "infoButton") != null), "no battle in the history");
+            Click(Entry + "infoButton");
+            Click(Entry + "replayButton");
+            // The recorded Bat comes back on the replay base and plays its track.
+            Assert.True(game.RunUntil(() => BattleGrid.ActiveInstance.transform.Find("Bat L1 (ID: -1)")?.gameObject.activeSelf == true), "the Bat is not replayed");
+            Assert.True(ReplayManager.IsActive() && BattleUi.ActiveInstance.InReplay);
+            Assert.Same(HomeBase.ReplayHomeBase, BasesManager.CurrentHomeBase);
+            Assert.Contains("BattleUi/OpponentGui/LevelnameCombo/NameT: Monkey 1", game.Texts());
+
+            Click("BattleUi/ButtonEndBattle");
+            Assert.False(ReplayManager.IsActive() || BattleUi.ActiveInstance.InReplay);
+            Assert.True(game.RunUntil(() => BattleGrid.ActiveInstance.transform.Find("Bat L1 (ID: -1)") == null), "the replayed Bat stays");
+            Assert.NotNull(Scenes.Find("GuiMain/mainMenu/ButtonWorld"));
         }
     }
 
@@ -114,14 +131,19 @@ public class ReplayJobTests
         using (TcpClient other = Opponent(game))
         {
             game.RunToBase();
+            Click("GuiMain/mainMenu/ButtonBattle");
+            // The other player attacks and wins.
+            string attacker = game.Server.Game.Players[0].Id;
             foreach (BaseServerCmd cmd in new BaseServerCmd[] { new ServerCmdBattleStart(GameState.Player.DAO._id),
-                new ServerCmdBattleEnd("battle1", new Collection<int>(), new Collection<int>(), new byte[] { 1 }, "user1", GameState.Player.DAO._id) })
+                new ServerCmdBattleEnd("battle1", new Collection<int>(), new Collection<int>(), new byte[] { 1 }, attacker, GameState.Player.DAO._id) })
             {
                 byte[] data = SimpleBSON.Dump(cmd.Encode());
                 other.GetStream().Write(data, 0, data.Length);
             }
-            Assert.True(game.RunUntil(() => GameState.ReplayList.Count == 1), "no replay update");
-            System.Console.Error.WriteLine(game.Texts());
+            string lost = StringDB.Get(257).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "1");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("OnscreenMessages/messagePrefab(Clone)/texMesh: " + StringDB.Get(263).Replace("[RANK]", "1") + "\n" + lost)), "no message");
+            Assert.Equal("battle1", GameState.ReplayList[0]._id);
+            Assert.Contains(Entry + "descText: " + lost, game.Texts());
         }
     }
 }
