@@ -247,9 +247,9 @@ public partial class Game
         {
             int size = Math.Max(1, (int)Value("LEADERBOARD_PAGE_SIZE", 20));
             List<Player> ranked = Players.OrderBy(x => I(x.User, "rank")).ToList();
-            int total = (ranked.Count - 1) / size, page = I(cmd, "page");
+            int total = (ranked.Count + size - 1) / size, page = I(cmd, "page");
             if (page < 0) page = ranked.IndexOf(p) / size;
-            page = Math.Clamp(page, 0, total);
+            page = Math.Clamp(page, 0, total - 1);
             resp["totalPages"] = total;
             resp["page"] = page;
             resp["items"] = Arr(ranked.Skip(page * size).Take(size).Select(x => new BsonDocument {

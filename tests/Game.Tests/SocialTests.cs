@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using System.Net.Sockets;
+using Kernys.Bson;
+using UnityEngine;
+using Xunit;
+
+// L1-L3: the leaderboard, visiting another player's base, the arena overview.
+[Collection("Game")]
+public class SocialTests
+{
+    const string Window = "Gui/BottomRight/WinBattleList(Clone)/";
+
+    // Other players log in on their own devices before the game does, so they rank above it.
+    static void AddPlayers(GameRun game, int count)
+    {
+        for (int i = 1; i <= count; i++)
+        {
+            using (TcpClient other = new TcpClient("127.0.0.1", 10000))
+            {
+                byte[] data = SimpleBSON.Dump(new ServerCmdLogin("other" + i, ServerCmdLogin.Type.DeviceID).Encode());
+                other.GetStream().Write(data, 0, data.Length);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => game.Server.Game.Players.Count == i, 5000), "no player " + i);
+            }
+        }
+    }
+
+    static void Click(string path)
+    {
+        System.IO.StringWriter output = new System.IO.StringWriter();
+        Scenes.Touch("click " + path, 0.1f, output);
+        Assert.Equal("", output.ToString());
+    }
+
+    [Fact]
+    public void LeaderboardOpensAtThePlayerLoadsTheOtherPageAndRefreshes()
+    {
+        using (GameRun game = new GameRun())
+        {
+            AddPlayers(game, 20); // a full page (LEADERBOARD_PAGE_SIZE) above the player
+            game.RunToBase();
+            string me = GameState.Player.DAO.name;
+            Click("GuiMain/mainMenu/ButtonBattle");
+            game.RunUntil(() => Scenes.Find(Window + "ButtonLeaderboard") != null);
+            Click(Window + "ButtonLeaderboard");
+            // the player's page (the second) comes first, the first page is then asked for as it comes into view
+            Assert.True(game.RunUntil(() => game.Texts().Contains("NameT: " + me) && game.Texts().Contains("NameT: Monkey 1\n")), "no pages");
+            tk2dUIScrollableArea area = Scenes.Find(Window + "ScrollAreaLeaderboard").GetComponent<tk2dUIScrollableArea>();
+            float atMe = area.Value;
+            Assert.True(atMe > 0.25f, "not scrolled to the player: " + atMe);
+            area.Value = 0;
+            Click(Window + "ButtonScrollToPlayer");
+            Assert.Equal(atMe, area.Value);
+            LeaderboardPage shown = Scenes.Find("leaderPagePrefab(Clone)").GetComponent<LeaderboardPage>();
+            Click(Window + "ButtonLeaderboardRefresh");
+            Assert.True(game.RunUntil(() => shown == null && game.Texts().Contains("NameT: " + me)), "no new pages after refresh");
+        }
+    }
+}
