@@ -56,4 +56,25 @@ public class SocialTests
             Assert.True(game.RunUntil(() => shown == null && game.Texts().Contains("NameT: " + me)), "no new pages after refresh");
         }
     }
+
+    [Fact]
+    public void VisitFromTheLeaderboardShowsTheOtherBase()
+    {
+        using (GameRun game = new GameRun())
+        {
+            AddPlayers(game, 1);
+            game.RunToBase();
+            Click("GuiMain/mainMenu/ButtonBattle");
+            game.RunUntil(() => Scenes.Find(Window + "ButtonLeaderboard") != null);
+            Click(Window + "ButtonLeaderboard");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("NameT: Monkey 1")), "no leaderboard");
+            Click("leaderPagePrefab(Clone)/leaderCardPrefab(Clone)/infoButton");
+            Click("leaderPagePrefab(Clone)/leaderCardPrefab(Clone)/visitButton");
+            string shown = StringDB.Get(218).Replace("[USERNAME]", "Monkey 1");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(shown)), "no visit message");
+            Assert.Equal("Monkey 1", GameState.Opponent.DAO.name);
+            Assert.Same(HomeBase.ReplayHomeBase, BasesManager.CurrentHomeBase);
+            Assert.Equal(game.Server.Game.Players[0].Buildings.Count, GameState.Opponent.Buildings.Count);
+        }
+    }
 }
