@@ -65,7 +65,10 @@ public static class Scenes
         Root<GuiColors>("GuiColors");
 
         Root<GuiMain>("GuiMain");
-        Root<PlayerStats>("PlayerStats");
+        // The "+" beside the cores is a button.
+        PlayerStats stats = Root<PlayerStats>("PlayerStats");
+        stats.Paymentbutton = Child(stats.gameObject, "Paymentbutton").AddComponent<PaymentButton>();
+        stats.Paymentbutton.gameObject.AddComponent<tk2dUIItem>();
         Root<HourGlass>("HourGlass");
         Root<OnscreenMessages>("OnscreenMessages");
         Root<WinSettings>("WinSettings");

@@ -78,3 +78,32 @@ public class SocialTests
         }
     }
 }
+[Collection("Game")]
+public class ExploreTests
+{
+    static void Dump(Transform t, string path, System.IO.TextWriter o)
+    {
+        if (!t.gameObject.activeInHierarchy) return;
+        string comps = string.Join(",", t.GetComponents<Component>().Select(c => c.GetType().Name).Where(n => n != "Transform"));
+        o.WriteLine(path + " [" + comps + "]");
+        foreach (Transform c in t) Dump(c, path + "/" + c.name, o);
+    }
+
+    [Fact]
+    public void Explore()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            foreach (string line in (Environment.GetEnvironmentVariable("CLICKS") ?? "").Split(';'))
+            {
+                int n = Time.frameCount + 30;
+                Scenes.Touch(line, 0.1f, Console.Out);
+                game.RunUntil(() => Time.frameCount > n);
+            }
+            using (var w = new System.IO.StreamWriter("/tmp/soc/tree.txt"))
+                foreach (GameObject r in EngineLoop.RootObjects) Dump(r.transform, r.name, w);
+            System.IO.File.WriteAllText("/tmp/soc/texts.txt", game.Texts());
+        }
+    }
+}
