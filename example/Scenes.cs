@@ -55,6 +55,7 @@ public static class Scenes
         library.ParentGuiBottomCenter = Child(gui, "BottomCenter").transform;
         library.ParentGuiCenter = Child(gui, "Center").transform;
         library.ObjectCache = new GameObject("ObjectCache").transform;
+        WindowParts(library);
 
         Root<GameInitializer>("GameInitializer");
         Root<NetworkUpdater>("NetworkUpdater");
@@ -79,6 +80,8 @@ public static class Scenes
         Root<BattleUi>("BattleUi");
         Root<ExplorationScreen>("ExplorationScreen");
         Root<Tutorial>("Tutorial");
+        Part(Root<ClickHighlight>("ClickHighlight"), "visuals", false, typeof(CompoundTk2dFader));
+        Part(Root<LootDropper>("LootDropper"), "ResourceDrop", false);
 
         Root<WorldViewManager>("WorldViewManager");
         BaseLayout homeLayout = World(Root<PlanetManager>("PlanetManager").gameObject);
@@ -238,6 +241,42 @@ public static class Scenes
             model.AddComponent(component);
         }
         return model;
+    }
+
+    // The windows' prefabs, where their parts carry more scripts than a placeholder has.
+    private static void WindowParts(PrefabLibrary library)
+    {
+        BuildingContext context = Window<BuildingContext>(library, "BuildingContext");
+        Part(context, "markObjectLine", true, typeof(tk2dSlicedSprite));
+        Buttons(context, "LevelupButton", "FunctionButton", "CrystalButton", "InfoButton", "CloseButton");
+        BuildingContextMonkey monkey = Part(context, "ContextMonkey", true).GetComponent<BuildingContextMonkey>();
+        foreach (string field in AllBut(monkey))
+        {
+            Part(monkey, field, true, typeof(tk2dSprite));
+        }
+    }
+
+    // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.
+    private static void Buttons(Component owner, params string[] fields)
+    {
+        foreach (string field in fields)
+        {
+            Part(owner, field, true, typeof(tk2dUIItem), typeof(ColorButton));
+        }
+    }
+
+    // A window prefab kept under PrefabLibrary in an inactive holder: dormant, cloned active by Instantiate.
+    private static T Window<T>(PrefabLibrary library, string field) where T : Component
+    {
+        Transform holder = library.transform.Find("Windows");
+        if (holder == null)
+        {
+            holder = Child(library.gameObject, "Windows").transform;
+            holder.gameObject.SetActive(false);
+        }
+        T window = Child(holder.gameObject, field).AddComponent<T>();
+        Set(library, field, window);
+        return window;
     }
 
     // The scene's own object for a serialized field: a child carrying the field's script and the

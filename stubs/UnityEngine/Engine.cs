@@ -130,6 +130,9 @@ namespace UnityEngine
                     foreach (FieldInfo f in t.GetFields(All))
                     {
                         Type ft = f.FieldType;
+                        // A serialized array or list is never null in a scene: an empty one.
+                        if (Serialized(f) && f.GetValue(mb) == null && (ft.IsArray || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
+                            f.SetValue(mb, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
                         if (!Serialized(f) || !typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || fillPath.Contains(ft) || f.GetValue(mb) != null
                             || ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) continue;
                         // A prefab holder's fields are prefabs (its Transforms are scene containers); a field named
