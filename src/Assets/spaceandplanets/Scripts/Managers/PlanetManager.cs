@@ -28,4 +28,10 @@ public class PlanetManager : MonoBehaviour
         PlanetManager.ActiveInstance = this;
     }//awake
 
+    // The game starts on the player's planet.
+    void Start()
+    {
+        CurrentPlanet = HomeBase.PlayerHomeBase.HomePlanet;
+    }//start
+
 }//class
