@@ -254,6 +254,14 @@ public static class Scenes
         {
             Part(monkey, field, true, typeof(tk2dSprite));
         }
+        // The payment window's pack cards, one per tier the store sells.
+        WinPayment payment = Window<WinPayment>(library, "WinPayment");
+        foreach (string tier in new[] { "tier1", "tier2", "tier3" })
+        {
+            GameObject card = Child(payment.gameObject, "Pack" + tier.Substring(4));
+            card.AddComponent<tk2dUIItem>();
+            card.AddComponent<PaymentPackCard>().Tier = tier;
+        }
     }
 
     // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.

@@ -35,6 +35,24 @@ public partial class Game
         { 7, 2001, 35, 1000 }, { 8, 2101, 64, 1000 }, { 9, 2201, 65, 1000 }, { 10, 1001, 33, 400 }, { 11, 1101, 36, 400 }, { 12, 1201, 63, 400 },
         { 13, 7001, 37, 0 }, { 14, 8201, 66, 0 } };
 
+    // The packs the store sells (MobilePaymentSetupDAO): a pack's LocalId ends with its tier; it buys bonus x 16 power cores.
+    static readonly BsonDocument[] paymentTiers = { Tier("tier1", 10, 10, 0.99), Tier("tier2", 50, 50, 4.99), Tier("tier3", 100, 120, 9.99) };
+
+    static BsonDocument Tier(string tier, int basis, int bonus, double price) => new BsonDocument {
+        { "tier", tier }, { "basis", basis }, { "bonus", bonus }, { "price", price }, { "action", 0 } };
+
+    // The payment server's part: a store receipt for a pack credits its power cores to the user; returns the
+    // ClientCmdPayment to push to the payer, or null.
+    public BsonDocument Pay(long userId, string packId, out Player payer)
+    {
+        payer = Players.Find(x => x.User["userId"].ToInt64() == userId);
+        BsonDocument tier = paymentTiers.FirstOrDefault(t => packId.EndsWith(t["tier"].AsString));
+        if (payer == null || tier == null) return null;
+        int payment = I(tier, "bonus") * 16;
+        Give(payer, 1, payment, new HashSet<BsonDocument>());
+        return new BsonDocument { { "meta", "ClientCmdPayment" }, { "id", 0 }, { "errorCode", -1 }, { "payment", payment }, { "total", payer.User["powerCore"] } };
+    }
+
     public Game(BsonDocument statics)
     {
         Dictionary<int, BsonDocument> ById(string key) => statics[key].AsBsonArray.Select(v => v.AsBsonDocument).GroupBy(d => d["_id"].ToInt32()).ToDictionary(g => g.Key, g => g.Last());

@@ -47,7 +47,7 @@ public partial class Game
         });
         On("Logout", (c, p, cmd, resp) => { }, "ClientCmdLogout");
         On("LogoutUrl", (c, p, cmd, resp) => { }, "ClientCmdLogoutUrl");
-        On("MobilePaymentSetup", (c, p, cmd, resp) => resp["mpsList"] = new BsonArray());
+        On("MobilePaymentSetup", (c, p, cmd, resp) => resp["mpsList"] = new BsonArray(paymentTiers));
         On("VersionCheck", (c, p, cmd, resp) => resp["hashCheck"] = new BsonArray(cmd["fileNames"].AsBsonArray.Select(_ => false)));
 
         On("BuildingBuy", (c, p, cmd, resp) =>

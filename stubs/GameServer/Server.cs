@@ -97,7 +97,7 @@ public class Server
                     head.Append((char)b);
                 }
                 string path = head.ToString().Split(' ')[1].Split('?')[0];
-                byte[] body = File(path);
+                byte[] body = path == "/mobile/mobilepay.php" ? Payment(stream, head.ToString()) : File(path);
                 string status = body == null ? "404 Not Found" : "200 OK";
                 body ??= Array.Empty<byte>();
                 byte[] header = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/octet-stream\r\nContent-Length: "
@@ -107,6 +107,24 @@ public class Server
             }
             catch (Exception) { }
         }
+    }
+
+    // The payment server: a form POST with the user and the pack; answers "ok" and pushes the credit to the payer.
+    byte[] Payment(NetworkStream stream, string head)
+    {
+        string length = head.Split("\r\n").First(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Substring(15);
+        byte[] data = new byte[int.Parse(length.Trim())];
+        for (int read = 0; read < data.Length;) read += stream.Read(data, read, data.Length - read);
+        Dictionary<string, string> form = Encoding.UTF8.GetString(data).Split('&').Select(f => f.Split('='))
+            .ToDictionary(f => Uri.UnescapeDataString(f[0]), f => Uri.UnescapeDataString(f[1]));
+        BsonDocument push;
+        Player payer;
+        lock (Game) push = Game.Pay(long.Parse(form["user"]), form["packid"], out payer);
+        if (push == null) return Encoding.ASCII.GetBytes("unknown user or pack");
+        lock (connections)
+            foreach (Connection c in connections)
+                if (c.Player == payer) c.Send(push);
+        return Encoding.ASCII.GetBytes("ok");
     }
 
     byte[] File(string path)

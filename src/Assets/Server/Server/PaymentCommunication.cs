@@ -8,7 +8,7 @@ public static class PaymentCommunication
 {
     const string Salt = "<SALT_PLACEHOLDER>";
 
-    const string PaymentUrl = "https://payments.example/mobile/mobilepay.php";
+    static readonly string PaymentUrl = (Environment.GetEnvironmentVariable("GAME_SERVER_HOST") == null ? "https://payments.example" : "http://" + Environment.GetEnvironmentVariable("GAME_SERVER_HOST")) + "/mobile/mobilepay.php";
 
     static MD5CryptoServiceProvider cryptoProvider = new MD5CryptoServiceProvider();
 
