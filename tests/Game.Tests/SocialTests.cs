@@ -51,7 +51,7 @@ public class SocialTests
             area.Value = 0;
             Click(Window + "ButtonScrollToPlayer");
             Assert.Equal(atMe, area.Value);
-            LeaderboardPage shown = Scenes.Find("leaderPagePrefab(Clone)").GetComponent<LeaderboardPage>();
+            LeaderboardPage shown = Scenes.Find(Window + "leaderPagePrefab(Clone)").GetComponent<LeaderboardPage>();
             Click(Window + "ButtonLeaderboardRefresh");
             Assert.True(game.RunUntil(() => shown == null && game.Texts().Contains("NameT: " + me)), "no new pages after refresh");
         }
@@ -68,8 +68,8 @@ public class SocialTests
             game.RunUntil(() => Scenes.Find(Window + "ButtonLeaderboard") != null);
             Click(Window + "ButtonLeaderboard");
             Assert.True(game.RunUntil(() => game.Texts().Contains("NameT: Monkey 1")), "no leaderboard");
-            Click("leaderPagePrefab(Clone)/leaderCardPrefab(Clone)/infoButton");
-            Click("leaderPagePrefab(Clone)/leaderCardPrefab(Clone)/visitButton");
+            Click(Window + "leaderPagePrefab(Clone)/leaderCardPrefab(Clone)/infoButton");
+            Click(Window + "leaderPagePrefab(Clone)/leaderCardPrefab(Clone)/visitButton");
             string shown = StringDB.Get(218).Replace("[USERNAME]", "Monkey 1");
             Assert.True(game.RunUntil(() => game.Texts().Contains(shown)), "no visit message");
             Assert.Equal("Monkey 1", GameState.Opponent.DAO.name);
