@@ -57,6 +57,9 @@ public class Server
         catch (Exception) { }
     }
 
+    // For tests: a document the server pushes on its own to every connected client (progress made elsewhere).
+    public void Push(BsonDocument doc) { lock (connections) foreach (Connection c in connections) c.Send(doc); }
+
     internal void Closed(Connection c) { lock (connections) connections.Remove(c); }
 
     // The player logged in on another connection: the older ones are told to log out.

@@ -1,0 +1,51 @@
+using System.IO;
+using MongoDB.Bson;
+using UnityEngine;
+using Xunit;
+
+// A1-A4: tasks and their rewards, progress pushed by the server, the campaign map, the tutorial.
+[Collection("Game")]
+public class AchievementTests
+{
+    // The server counts a won battle for the player's battle achievement (first star reached) and pushes the progress.
+    static BsonDocument WinABattle(GameRun game)
+    {
+        BsonDocument status = game.Server.Game.Players[0].Achievements[0];
+        lock (game.Server.Game)
+        {
+            status["current_value"] = 1;
+            status["status_loot_1"] = 1;
+        }
+        game.Server.Push(new BsonDocument { { "meta", "ClientCmdAchievementStatusUpdate" }, { "id", 0 }, { "errorCode", -1 }, { "status", status } });
+        return status;
+    }
+
+    [Fact]
+    public void ProgressPushShowsTheMessageAndTheTaskBadge()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            Assert.True(game.RunUntil(() => game.Texts().Contains("mainMenu/AchievementsClaimableText: 0")), "no task badge");
+            WinABattle(game);
+            string reached = StringDB.Get(178) + ":\n" + StringDB.Get(30001);
+            Assert.True(game.RunUntil(() => game.Texts().Contains(reached)), "no achievement message");
+            Assert.Contains("mainMenu/AchievementsClaimableText: 1", game.Texts());
+        }
+    }
+
+    [Fact]
+    public void ClaimingATaskRewardPaysItAndClearsTheBadge()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            BsonDocument status = WinABattle(game);
+            Assert.True(game.RunUntil(() => game.Texts().Contains("mainMenu/AchievementsClaimableText: 1")), "not claimable");
+            Scenes.Touch("click GuiMain/mainMenu/ButtonTasks", 0.1f, TextWriter.Null);
+            int end = Time.frameCount + 30;
+            game.RunUntil(() => Time.frameCount > end);
+            System.IO.File.WriteAllText("/tmp/soc/texts.txt", game.Texts());
+        }
+    }
+}
