@@ -262,6 +262,11 @@ public static class Scenes
             card.AddComponent<tk2dUIItem>();
             card.AddComponent<PaymentPackCard>().Tier = tier;
         }
+        // The tasks window's lists scroll their content.
+        WinAchievements tasks = Window<WinAchievements>(library, "WinAchievements");
+        Part(Part(tasks, "ScrollAreaDaily", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
+        Part(Part(tasks, "ScrollAreaLongterm", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
+        Part(Part(tasks, "LongtermPrefab", true).GetComponent<AchievementLongPrefab>(), "claimText", true, typeof(SpritePulser));
     }
 
     // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.

@@ -43,9 +43,14 @@ public class AchievementTests
             BsonDocument status = WinABattle(game);
             Assert.True(game.RunUntil(() => game.Texts().Contains("mainMenu/AchievementsClaimableText: 1")), "not claimable");
             Scenes.Touch("click GuiMain/mainMenu/ButtonTasks", 0.1f, TextWriter.Null);
-            int end = Time.frameCount + 30;
-            game.RunUntil(() => Time.frameCount > end);
-            System.IO.File.WriteAllText("/tmp/soc/texts.txt", game.Texts());
+            string card = "Gui/BottomRight/WinAchievements(Clone)/ScrollAreaLongterm/contentContainer/LongtermPrefab(Clone)/";
+            Assert.True(game.RunUntil(() => game.Texts().Contains(card + "claimText: " + StringDB.Get(177))), "no claimable task");
+            int cores = GameState.Player.DAO.powerCore;
+            Scenes.Touch("click " + card + "claimButton", 0.1f, TextWriter.Null);
+            Assert.True(game.RunUntil(() => game.Texts().Contains("mainMenu/AchievementsClaimableText: 0")), "badge not cleared");
+            Assert.Equal(cores + 5, GameState.Player.DAO.powerCore);  // loot 1: 5 power cores
+            Assert.Equal(2, status["status_loot_1"].ToInt32());
+            Assert.Contains(card + "claimText: 1/5", game.Texts());
         }
     }
 }
