@@ -77,33 +77,25 @@ public class SocialTests
             Assert.Equal(game.Server.Game.Players[0].Buildings.Count, GameState.Opponent.Buildings.Count);
         }
     }
-}
-[Collection("Game")]
-public class ExploreTests
-{
-    static void Dump(Transform t, string path, System.IO.TextWriter o)
-    {
-        if (!t.gameObject.activeInHierarchy) return;
-        string comps = string.Join(",", t.GetComponents<Component>().Select(c => c.GetType().Name).Where(n => n != "Transform"));
-        o.WriteLine(path + " [" + comps + "]");
-        foreach (Transform c in t) Dump(c, path + "/" + c.name, o);
-    }
 
     [Fact]
-    public void Explore()
+    public void ArenaShowsTheOpponentsWithTheirRanks()
     {
         using (GameRun game = new GameRun())
         {
+            AddPlayers(game, 1);
             game.RunToBase();
-            foreach (string line in (Environment.GetEnvironmentVariable("CLICKS") ?? "").Split(';'))
-            {
-                int n = Time.frameCount + 30;
-                Scenes.Touch(line, 0.1f, Console.Out);
-                game.RunUntil(() => Time.frameCount > n);
-            }
-            using (var w = new System.IO.StreamWriter("/tmp/soc/tree.txt"))
-                foreach (GameObject r in EngineLoop.RootObjects) Dump(r.transform, r.name, w);
-            System.IO.File.WriteAllText("/tmp/soc/texts.txt", game.Texts());
+            Click("GuiMain/mainMenu/ButtonWorld");
+            Planet arena = PlanetManager.Planets.First(p => p.IsArenaPlanet);
+            Assert.True(game.RunUntil(() => arena.icon.gameObject.activeSelf), "no star map");
+            arena.icon.trigger.SimulateClick();
+            Assert.True(game.RunUntil(() => arena.Homebases[0].Icon.gameObject.activeSelf), "no arena");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("baseIcon(Clone)/levelNameCombo/NameT: Monkey 1")), "no opponent icon");
+            Assert.Contains("baseIcon(Clone)/RankTex: 1", game.Texts());
+            Assert.Equal(2, GameState.Player.DAO.rank);
+            arena.Homebases[0].Icon.Trigger.SimulateClick(); // the opponent's base: ready to attack
+            Assert.True(game.RunUntil(() => BattleUi.ActiveInstance.gameObject.activeSelf && GameState.Opponent.DAO.name == "Monkey 1"), "no opponent base");
+            Assert.True(BattleUi.ActiveInstance.StartButton.activeSelf);
         }
     }
 }
