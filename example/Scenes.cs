@@ -79,7 +79,10 @@ public static class Scenes
         Inside(settings, Part(settings, "WinGraphics", false), AllBut(settings, "WinGraphics", "ButtonSettings"));
         Root<BattleUi>("BattleUi");
         Root<ExplorationScreen>("ExplorationScreen");
-        Root<Tutorial>("Tutorial");
+        // The tutorial's marker follows what it points at; a tap on its visuals is the tutorial's click point.
+        Tutorial tutorial = Root<Tutorial>("Tutorial");
+        TutorialClickPoint marker = Part(tutorial, "ClickMarker", true, typeof(Follow3dObject)).GetComponent<TutorialClickPoint>();
+        tutorial.ClickPointTrigger = Part(marker, "visuals", true, typeof(BoxCollider), typeof(tk2dUIItem)).GetComponent<tk2dUIItem>();
         Part(Root<ClickHighlight>("ClickHighlight"), "visuals", false, typeof(CompoundTk2dFader));
         Part(Root<LootDropper>("LootDropper"), "ResourceDrop", false);
 
