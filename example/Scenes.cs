@@ -60,6 +60,7 @@ public static class Scenes
         library.JJAbramsFlare.Colors = new[] { Color.white, new Color(0.6f, 0.8f, 1f) };
         // A health bar fades out.
         library.HealthBar = Model(library, "HealthBar", typeof(CompoundTk2dFader)).AddComponent<Healthbar>();
+        WindowParts(library);
 
         Root<GameInitializer>("GameInitializer");
         Root<NetworkUpdater>("NetworkUpdater");
@@ -87,7 +88,12 @@ public static class Scenes
         Part(battleUi, "resultScreen", false);
         Part(battleUi.OpponentGui, "Timer", true, typeof(SpritePulser));
         Root<ExplorationScreen>("ExplorationScreen");
-        Root<Tutorial>("Tutorial");
+        // The tutorial's marker follows what it points at; a tap on its visuals is the tutorial's click point.
+        Tutorial tutorial = Root<Tutorial>("Tutorial");
+        TutorialClickPoint marker = Part(tutorial, "ClickMarker", true, typeof(Follow3dObject)).GetComponent<TutorialClickPoint>();
+        tutorial.ClickPointTrigger = Part(marker, "visuals", true, typeof(BoxCollider), typeof(tk2dUIItem)).GetComponent<tk2dUIItem>();
+        Part(Root<ClickHighlight>("ClickHighlight"), "visuals", false, typeof(CompoundTk2dFader));
+        Part(Root<LootDropper>("LootDropper"), "ResourceDrop", false);
 
         Root<WorldViewManager>("WorldViewManager");
         BaseLayout homeLayout = World(Root<PlanetManager>("PlanetManager").gameObject);
@@ -296,6 +302,55 @@ public static class Scenes
             model.AddComponent(component);
         }
         return model;
+    }
+
+    // The windows' prefabs, where their parts carry more scripts than a placeholder has.
+    private static void WindowParts(PrefabLibrary library)
+    {
+        BuildingContext context = Window<BuildingContext>(library, "BuildingContext");
+        Part(context, "markObjectLine", true, typeof(tk2dSlicedSprite));
+        Buttons(context, "LevelupButton", "FunctionButton", "CrystalButton", "InfoButton", "CloseButton");
+        BuildingContextMonkey monkey = Part(context, "ContextMonkey", true).GetComponent<BuildingContextMonkey>();
+        foreach (string field in AllBut(monkey))
+        {
+            Part(monkey, field, true, typeof(tk2dSprite));
+        }
+        // The payment window's pack cards, one per tier the store sells.
+        WinPayment payment = Window<WinPayment>(library, "WinPayment");
+        foreach (string tier in new[] { "tier1", "tier2", "tier3" })
+        {
+            GameObject card = Child(payment.gameObject, "Pack" + tier.Substring(4));
+            card.AddComponent<tk2dUIItem>();
+            card.AddComponent<PaymentPackCard>().Tier = tier;
+        }
+        // The tasks window's lists scroll their content.
+        WinAchievements tasks = Window<WinAchievements>(library, "WinAchievements");
+        Part(Part(tasks, "ScrollAreaDaily", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
+        Part(Part(tasks, "ScrollAreaLongterm", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
+        Part(Part(tasks, "LongtermPrefab", true).GetComponent<AchievementLongPrefab>(), "claimText", true, typeof(SpritePulser));
+    }
+
+    // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.
+    private static void Buttons(Component owner, params string[] fields)
+    {
+        foreach (string field in fields)
+        {
+            Part(owner, field, true, typeof(tk2dUIItem), typeof(ColorButton));
+        }
+    }
+
+    // A window prefab kept under PrefabLibrary in an inactive holder: dormant, cloned active by Instantiate.
+    private static T Window<T>(PrefabLibrary library, string field) where T : Component
+    {
+        Transform holder = library.transform.Find("Windows");
+        if (holder == null)
+        {
+            holder = Child(library.gameObject, "Windows").transform;
+            holder.gameObject.SetActive(false);
+        }
+        T window = Child(holder.gameObject, field).AddComponent<T>();
+        Set(library, field, window);
+        return window;
     }
 
     // The scene's own object for a serialized field: a child carrying the field's script and the
