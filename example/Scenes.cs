@@ -254,6 +254,15 @@ public static class Scenes
         {
             Part(monkey, field, true, typeof(tk2dSprite));
         }
+
+        WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
+        construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
+        Window<JJAbramsFlare>(library, "JJAbramsFlare").Colors = new Color[] { Color.white };
+        ResourceMonkey resourceMonkey = Part(Window<WinResourceMissingNew>(library, "WinResourceMissingNew"), "Monkey", true).GetComponent<ResourceMonkey>();
+        foreach (string field in AllBut(resourceMonkey))
+        {
+            Part(resourceMonkey, field, true, typeof(tk2dSprite));
+        }
     }
 
     // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.

@@ -45,4 +45,21 @@ public class BaseTests
             Assert.True(game.RunUntil(() => BuildingContext.ActiveInstance == null), "context menu stays");
         }
     }
+
+    [Fact]
+    public void ConstructingABuildingPaysAndPlacesIt()
+    {
+        using (GameRun game = Select("Construction Center L1 (ID: 6)"))
+        {
+            int iron = GameState.CurrentPlayerIron.TotalFill;
+            Touch("click " + Context + "FunctionButton");
+            const string Card = "Gui/BottomRight/WinConstructBuilding(Clone)/scrollContainer/BuildingCardPrefab(Clone)/";
+            Assert.Contains(Card + "NameText: Banana Greenhouse", game.Texts());
+            Touch("click " + Card + "Buildbutton");
+            Touch("click " + Card + "BuildConfirmbutton");
+            Assert.True(game.RunUntil(() => GameState.Player.CountBuildingsWithTypeID(BuildingTypes.BananaGreenhouse) == 2), "not built");
+            Assert.True(game.RunUntil(() => GameState.CurrentPlayerIron.TotalFill == iron - 100), "not paid");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", "Banana Greenhouse"))), "no message");
+        }
+    }
 }
