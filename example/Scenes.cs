@@ -258,6 +258,12 @@ public static class Scenes
         WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
         construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
         Window<JJAbramsFlare>(library, "JJAbramsFlare").Colors = new Color[] { Color.white };
+        StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
+        stat.StatIcons = new tk2dSprite[(int)Properties.LastMonitoredPropertyID - 1];
+        for (int index = 0; index < stat.StatIcons.Length; index++)
+        {
+            stat.StatIcons[index] = Child(stat.gameObject, "icon" + (Properties)(index + 1)).AddComponent<tk2dSprite>();
+        }
         ResourceMonkey resourceMonkey = Part(Window<WinResourceMissingNew>(library, "WinResourceMissingNew"), "Monkey", true).GetComponent<ResourceMonkey>();
         foreach (string field in AllBut(resourceMonkey))
         {

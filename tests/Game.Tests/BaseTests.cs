@@ -62,4 +62,22 @@ public class BaseTests
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", "Banana Greenhouse"))), "no message");
         }
     }
+
+    [Fact]
+    public void UpgradingABuildingPaysEachResourceThenEnergy()
+    {
+        using (GameRun game = Select("Main Reactor L1 (ID: 1)"))
+        {
+            Touch("click " + Context + "LevelupButton");
+            Assert.Contains("WinLevelupBuilding(Clone)/winSubTitle: " + StringDB.Get(119).Replace("[LEVEL]", "2"), game.Texts());
+            // The rows share a name: a tap on each in turn, bananas, oxygen, iron and last the energy.
+            foreach (UpgradeActionPrefab row in WinLevelupBuilding.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>())
+            {
+                row.GetComponent<tk2dUIItem>().SimulateClick();
+                Assert.True(game.RunUntil(() => row.isDone || GameState.Player.MainReactor.Template.Level == 2), "row not paid");
+            }
+            Assert.Equal(2, GameState.Player.MainReactor.Template.Level);
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(294).Replace("[NAME]", "Main Reactor").Replace("[LEVEL]", "2"))), "no message");
+        }
+    }
 }

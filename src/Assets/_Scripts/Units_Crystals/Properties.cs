@@ -5,8 +5,8 @@
 /// </summary>
 public enum Properties
 {
-    None = -1,
-    Hitpoints = 0,
+    None = 0,
+    Hitpoints = 1,
     Shield,
     ResourceRate,
     ResourceCapacity,
