@@ -80,4 +80,19 @@ public class BaseTests
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(294).Replace("[NAME]", "Main Reactor").Replace("[LEVEL]", "2"))), "no message");
         }
     }
+
+    [Fact]
+    public void InfoShowsTheDescriptionAndStats()
+    {
+        using (GameRun game = Select("Iron Mine L1 (ID: 11)"))
+        {
+            Touch("click " + Context + "InfoButton");
+            const string Info = "Gui/BottomRight/WinInfoBuilding(Clone)/";
+            string texts = game.Texts();
+            Assert.Contains(Info + "Description: " + GameState.FindPlayerBuilding(11).Template.Description, texts);
+            Assert.Contains(Info + "StatComboPosition/StatCombo(Clone)/StatPrefab(Clone)/StatAmount: 800", texts);
+            Touch("click " + Info + "CloseButton");
+            Assert.DoesNotContain(Info, game.Texts());
+        }
+    }
 }
