@@ -258,6 +258,13 @@ public static class Scenes
         WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
         construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
         Window<JJAbramsFlare>(library, "JJAbramsFlare").Colors = new Color[] { Color.white };
+        WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
+        Bars(reap, "fillBar");
+        reap.Collectibles = new CollectibleResourceIcon[WinReapBuilding.NumReapPacks];
+        for (int index = 0; index < reap.Collectibles.Length; index++)
+        {
+            reap.Collectibles[index] = Child(reap.gameObject, "Collectible" + (index + 1)).AddComponent<CollectibleResourceIcon>();
+        }
         StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
         stat.StatIcons = new tk2dSprite[(int)Properties.LastMonitoredPropertyID - 1];
         for (int index = 0; index < stat.StatIcons.Length; index++)
@@ -277,6 +284,17 @@ public static class Scenes
         foreach (string field in fields)
         {
             Part(owner, field, true, typeof(tk2dUIItem), typeof(ColorButton));
+        }
+    }
+
+    // Progress bars with their bar sprites.
+    private static void Bars(Component owner, params string[] fields)
+    {
+        foreach (string field in fields)
+        {
+            tk2dUIProgressBar bar = Part(owner, field, true).GetComponent<tk2dUIProgressBar>();
+            bar.clippedSpriteBar = Child(bar.gameObject, "clippedSpriteBar").AddComponent<tk2dClippedSprite>();
+            bar.slicedSpriteBar = Child(bar.gameObject, "slicedSpriteBar").AddComponent<tk2dSlicedSprite>();
         }
     }
 

@@ -95,4 +95,20 @@ public class BaseTests
             Assert.DoesNotContain(Info, game.Texts());
         }
     }
+
+    [Fact]
+    public void CollectingMovesProductionIntoTheStorage()
+    {
+        using (GameRun game = Select("Banana Greenhouse L1 (ID: 10)"))
+        {
+            Touch("click " + Context + "FunctionButton");
+            const string Reap = "Gui/BottomRight/WinReapBuilding(Clone)/";
+            Assert.Contains(Reap + "fillMaxText: max. 800", game.Texts());
+            int bananas = GameState.CurrentPlayerBanana.TotalFill;
+            Touch("click " + Reap + "Collectible1/trigger");
+            Touch("click " + Reap + "Collectible2/trigger");
+            Assert.True(game.RunUntil(() => GameState.CurrentPlayerBanana.TotalFill == bananas + 200), "not collected");
+            Assert.True(GameState.FindPlayerBuilding(10).ResourceAmount < 400);
+        }
+    }
 }
