@@ -271,7 +271,12 @@ public static class Scenes
         {
             stat.StatIcons[index] = Child(stat.gameObject, "icon" + (Properties)(index + 1)).AddComponent<tk2dSprite>();
         }
-        ResourceMonkey resourceMonkey = Part(Window<WinResourceMissingNew>(library, "WinResourceMissingNew"), "Monkey", true).GetComponent<ResourceMonkey>();
+        WinResourceMissingNew missing = Window<WinResourceMissingNew>(library, "WinResourceMissingNew");
+        Bars(missing, "BaseFillBar", "AddFillBar");
+        tk2dUIScrollbar slider = Part(missing, "FillBar", true).GetComponent<tk2dUIScrollbar>();
+        slider.SendMessageTarget = missing.gameObject;
+        slider.SendMessageOnScrollMethodName = "updateSliderValue";
+        ResourceMonkey resourceMonkey = Part(missing, "Monkey", true).GetComponent<ResourceMonkey>();
         foreach (string field in AllBut(resourceMonkey))
         {
             Part(resourceMonkey, field, true, typeof(tk2dSprite));

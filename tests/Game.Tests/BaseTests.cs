@@ -111,4 +111,23 @@ public class BaseTests
             Assert.True(GameState.FindPlayerBuilding(10).ResourceAmount < 400);
         }
     }
+
+    [Fact]
+    public void RefillingBuysResourcesWithPowerCores()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            int bananas = GameState.CurrentPlayerBanana.TotalFill, cores = GameState.Player.DAO.powerCore;
+            Touch("click PlayerStats/BananaButt");
+            WinResourceMissingNew window = WinResourceMissingNew.ActiveInstance;
+            window.FillBar.Value = window.FillBar.minValue + 0.06f; // the player drags the slider down to about 300
+            int amount = int.Parse(window.DiffRight.text.Substring(1)), cost = GameState.GetPremiumCost(Currencies.Banana, amount);
+            Assert.Contains("WinResourceMissingNew(Clone)/ActionLabel: " + StringDB.Get(252).Replace("[COST]", cost.ToString()).Replace("[AMOUNT]", amount.ToString())
+                .Replace("[RESOURCE]", StringDB.getStringForResource(Currencies.Banana)), game.Texts());
+            Touch("click Gui/Center/WinResourceMissingNew(Clone)/ActionButton");
+            Assert.True(game.RunUntil(() => GameState.CurrentPlayerBanana.TotalFill == bananas + amount), "not bought");
+            Assert.Equal(cores - cost, GameState.Player.DAO.powerCore);
+        }
+    }
 }
