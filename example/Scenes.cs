@@ -265,6 +265,9 @@ public static class Scenes
         {
             reap.Collectibles[index] = Child(reap.gameObject, "Collectible" + (index + 1)).AddComponent<CollectibleResourceIcon>();
         }
+        GameObject pack = Child(Window<WinTrafo>(library, "WinTrafo").gameObject, "PackButton");
+        pack.AddComponent<tk2dUIItem>();
+        pack.AddComponent<TrafoPackButton>();
         StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
         stat.StatIcons = new tk2dSprite[(int)Properties.LastMonitoredPropertyID - 1];
         for (int index = 0; index < stat.StatIcons.Length; index++)

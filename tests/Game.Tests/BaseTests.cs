@@ -130,4 +130,23 @@ public class BaseTests
             Assert.Equal(cores - cost, GameState.Player.DAO.powerCore);
         }
     }
+
+    [Fact]
+    public void ATransformerPackNeedsEightHundredCores()
+    {
+        using (GameRun game = Select("Transformer L1 (ID: 14)"))
+        {
+            Touch("click " + Context + "FunctionButton");
+            const string Pack = "Gui/BottomRight/WinTrafo(Clone)/PackButton";
+            Assert.Contains("WinTrafo(Clone)/Subtitle: " + StringDB.Get(371), game.Texts());
+            GameServer.Player player = game.Server.Game.Players[0];
+            player.User["powerCore"] = GameState.Player.DAO.powerCore = 800; // as bought
+            Touch("click " + Pack);
+            Assert.True(game.RunUntil(() => !player.User["trafo_end"].IsBsonNull), "no pack");
+            Assert.Equal(790, player.User["powerCore"].ToInt32());
+            GameState.Player.DAO.powerCore = 799; // one short: the payment window instead
+            Touch("click " + Pack);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinPayment>());
+        }
+    }
 }
