@@ -149,4 +149,29 @@ public class BaseTests
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinPayment>());
         }
     }
+
+    [Fact]
+    public void LayoutModeMovesADraggedBuildingToAFreeCell()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            Wait(game, 3);
+            Touch("click GuiMain/mainMenu/ButtonLayout");
+            Wait(game, 3);
+            Assert.True(BaseConstruction.ActiveInstance.enabled);
+            BaseLayout layout = GameState.PlayerBaseLayout;
+            Vector3 from = Camera.main.WorldToScreenPoint(GameState.FindPlayerBuilding(7).View.transform.position);
+            Vector3 to = Camera.main.WorldToScreenPoint(layout.transform.position + BaseLayout.PositionFromIndex(24));
+            foreach (Vector3 at in new[] { from, from, to, to })
+            {
+                Input.SimulatePointer(at, true);
+                EngineLoop.RunFrame(0.1f);
+            }
+            Input.SimulatePointer(to, false);
+            GameServer.Player player = game.Server.Game.Players[0];
+            Assert.True(game.RunUntil(() => player.Buildings.Find(b => b["id"] == 7)["pos"] == 24), "not moved");
+            Assert.Equal(7, layout.GetAt(24).DAO.id);
+        }
+    }
 }
