@@ -273,10 +273,10 @@ public static class Scenes
         pack.AddComponent<tk2dUIItem>();
         pack.AddComponent<TrafoPackButton>();
         StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
-        stat.StatIcons = new tk2dSprite[(int)Properties.LastMonitoredPropertyID - 1];
+        stat.StatIcons = new tk2dSprite[(int)Properties.ProductionRateBuff];
         for (int index = 0; index < stat.StatIcons.Length; index++)
         {
-            stat.StatIcons[index] = Child(stat.gameObject, "icon" + (Properties)(index + 1)).AddComponent<tk2dSprite>();
+            stat.StatIcons[index] = Child(stat.gameObject, "icon" + (index + 1)).AddComponent<tk2dSprite>();
         }
         WinResourceMissingNew missing = Window<WinResourceMissingNew>(library, "WinResourceMissingNew");
         Bars(missing, "BaseFillBar", "AddFillBar");

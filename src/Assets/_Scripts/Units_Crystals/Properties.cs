@@ -18,6 +18,7 @@ public enum Properties
     ResourceFill,
     TimeHack,
     DamageMultiplierOnAttack,
-    ProductionRateBuff,
-    LastMonitoredPropertyID
+    LastMonitoredPropertyID,
+    // only shown (a stat's label and icon), not monitored: the buildings' buff arrays hold 13 values
+    ProductionRateBuff = LastMonitoredPropertyID
 }

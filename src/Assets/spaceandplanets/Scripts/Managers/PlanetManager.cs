@@ -28,10 +28,13 @@ public class PlanetManager : MonoBehaviour
         PlanetManager.ActiveInstance = this;
     }//awake
 
-    // The game starts on the player's planet.
+    // The game starts on the player's planet (when the scene holds one).
     void Start()
     {
-        CurrentPlanet = HomeBase.PlayerHomeBase.HomePlanet;
+        if (HomeBase.PlayerHomeBase != null)
+        {
+            CurrentPlanet = HomeBase.PlayerHomeBase.HomePlanet;
+        }
     }//start
 
 }//class
