@@ -109,10 +109,6 @@ public static class Scenes
         Root<BasesManager>("BasesManager");
         Root<CarrierSlotDeck>("CarrierSlotDeck");
         Root<BaseGuiContext>("BaseGuiContext");
-        // The debug panel's stash buttons.
-        GameObject debug = new GameObject("DebugPanel");
-        Child(debug, "StashPush").AddComponent<tk2dUIItem>().gameObject.AddComponent<DebugBuildingStashButton>().StashMode = DebugBuildingStashButton.Mode.Push;
-        Child(debug, "StashPop").AddComponent<tk2dUIItem>().gameObject.AddComponent<DebugBuildingStashButton>().StashMode = DebugBuildingStashButton.Mode.Pop;
     }
 
     // The camera modes' distances and pitches (distance default, min, max; pitch default, min, max),

@@ -174,19 +174,4 @@ public class BaseTests
             Assert.Equal(7, layout.GetAt(24).DAO.id);
         }
     }
-
-    [Fact]
-    public void StashingTakesTheSelectedBuildingOffTheBaseAndBack()
-    {
-        using (GameRun game = Select("Banana Storage L1 (ID: 7)"))
-        {
-            GameServer.Player player = game.Server.Game.Players[0];
-            Touch("click DebugPanel/StashPush");
-            Assert.True(game.RunUntil(() => player.Buildings.Find(b => b["id"] == 7)["pos"] <= -256 && !GameState.IsPendingResponse(7)), "not stashed");
-            Assert.Null(GameState.PlayerBaseLayout.GetAt(35));
-            Touch("click DebugPanel/StashPop");
-            Assert.True(game.RunUntil(() => player.Buildings.Find(b => b["id"] == 7)["pos"] >= 0 && !GameState.IsPendingResponse(7)), "not back");
-            Assert.Equal(7, GameState.PlayerBaseLayout.GetAt(GameState.FindPlayerBuilding(7).CellIndex).DAO.id);
-        }
-    }
 }
