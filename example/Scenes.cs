@@ -328,6 +328,35 @@ public static class Scenes
         Part(Part(tasks, "ScrollAreaDaily", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
         Part(Part(tasks, "ScrollAreaLongterm", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
         Part(Part(tasks, "LongtermPrefab", true).GetComponent<AchievementLongPrefab>(), "claimText", true, typeof(SpritePulser));
+
+        WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
+        construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
+        WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
+        Bars(reap, "fillBar");
+        reap.Collectibles = new CollectibleResourceIcon[WinReapBuilding.NumReapPacks];
+        for (int index = 0; index < reap.Collectibles.Length; index++)
+        {
+            reap.Collectibles[index] = Child(reap.gameObject, "Collectible" + (index + 1)).AddComponent<CollectibleResourceIcon>();
+        }
+        GameObject pack = Child(Window<WinTrafo>(library, "WinTrafo").gameObject, "PackButton");
+        pack.AddComponent<tk2dUIItem>();
+        pack.AddComponent<TrafoPackButton>();
+        StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
+        stat.StatIcons = new tk2dSprite[(int)Properties.ProductionRateBuff];
+        for (int index = 0; index < stat.StatIcons.Length; index++)
+        {
+            stat.StatIcons[index] = Child(stat.gameObject, "icon" + (index + 1)).AddComponent<tk2dSprite>();
+        }
+        WinResourceMissingNew missing = Window<WinResourceMissingNew>(library, "WinResourceMissingNew");
+        Bars(missing, "BaseFillBar", "AddFillBar");
+        tk2dUIScrollbar slider = Part(missing, "FillBar", true).GetComponent<tk2dUIScrollbar>();
+        slider.SendMessageTarget = missing.gameObject;
+        slider.SendMessageOnScrollMethodName = "updateSliderValue";
+        ResourceMonkey resourceMonkey = Part(missing, "Monkey", true).GetComponent<ResourceMonkey>();
+        foreach (string field in AllBut(resourceMonkey))
+        {
+            Part(resourceMonkey, field, true, typeof(tk2dSprite));
+        }
     }
 
     // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.
@@ -336,6 +365,17 @@ public static class Scenes
         foreach (string field in fields)
         {
             Part(owner, field, true, typeof(tk2dUIItem), typeof(ColorButton));
+        }
+    }
+
+    // Progress bars with their bar sprites.
+    private static void Bars(Component owner, params string[] fields)
+    {
+        foreach (string field in fields)
+        {
+            tk2dUIProgressBar bar = Part(owner, field, true).GetComponent<tk2dUIProgressBar>();
+            bar.clippedSpriteBar = Child(bar.gameObject, "clippedSpriteBar").AddComponent<tk2dClippedSprite>();
+            bar.slicedSpriteBar = Child(bar.gameObject, "slicedSpriteBar").AddComponent<tk2dSlicedSprite>();
         }
     }
 

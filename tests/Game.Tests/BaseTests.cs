@@ -45,4 +45,133 @@ public class BaseTests
             Assert.True(game.RunUntil(() => BuildingContext.ActiveInstance == null), "context menu stays");
         }
     }
+
+    [Fact]
+    public void ConstructingABuildingPaysAndPlacesIt()
+    {
+        using (GameRun game = Select("Construction Center L1 (ID: 6)"))
+        {
+            int iron = GameState.CurrentPlayerIron.TotalFill;
+            Touch("click " + Context + "FunctionButton");
+            const string Card = "Gui/BottomRight/WinConstructBuilding(Clone)/scrollContainer/BuildingCardPrefab(Clone)/";
+            Assert.Contains(Card + "NameText: Banana Greenhouse", game.Texts());
+            Touch("click " + Card + "Buildbutton");
+            Touch("click " + Card + "BuildConfirmbutton");
+            Assert.True(game.RunUntil(() => GameState.Player.CountBuildingsWithTypeID(BuildingTypes.BananaGreenhouse) == 2), "not built");
+            Assert.True(game.RunUntil(() => GameState.CurrentPlayerIron.TotalFill == iron - 100), "not paid");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", "Banana Greenhouse"))), "no message");
+        }
+    }
+
+    [Fact]
+    public void UpgradingABuildingPaysEachResourceThenEnergy()
+    {
+        using (GameRun game = Select("Main Reactor L1 (ID: 1)"))
+        {
+            Touch("click " + Context + "LevelupButton");
+            Assert.Contains("WinLevelupBuilding(Clone)/winSubTitle: " + StringDB.Get(119).Replace("[LEVEL]", "2"), game.Texts());
+            // The rows share a name: a tap on each in turn, bananas, oxygen, iron and last the energy.
+            foreach (UpgradeActionPrefab row in WinLevelupBuilding.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>())
+            {
+                row.GetComponent<tk2dUIItem>().SimulateClick();
+                Assert.True(game.RunUntil(() => row.isDone || GameState.Player.MainReactor.Template.Level == 2), "row not paid");
+            }
+            Assert.Equal(2, GameState.Player.MainReactor.Template.Level);
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(294).Replace("[NAME]", "Main Reactor").Replace("[LEVEL]", "2"))), "no message");
+        }
+    }
+
+    [Fact]
+    public void InfoShowsTheDescriptionAndStats()
+    {
+        using (GameRun game = Select("Iron Mine L1 (ID: 11)"))
+        {
+            Touch("click " + Context + "InfoButton");
+            const string Info = "Gui/BottomRight/WinInfoBuilding(Clone)/";
+            string texts = game.Texts();
+            Assert.Contains(Info + "Description: " + GameState.FindPlayerBuilding(11).Template.Description, texts);
+            Assert.Contains(Info + "StatComboPosition/StatCombo(Clone)/StatPrefab(Clone)/StatAmount: 800", texts);
+            Touch("click " + Info + "CloseButton");
+            Assert.DoesNotContain(Info, game.Texts());
+        }
+    }
+
+    [Fact]
+    public void CollectingMovesProductionIntoTheStorage()
+    {
+        using (GameRun game = Select("Banana Greenhouse L1 (ID: 10)"))
+        {
+            Touch("click " + Context + "FunctionButton");
+            const string Reap = "Gui/BottomRight/WinReapBuilding(Clone)/";
+            Assert.Contains(Reap + "fillMaxText: max. 800", game.Texts());
+            int bananas = GameState.CurrentPlayerBanana.TotalFill;
+            Touch("click " + Reap + "Collectible1/trigger");
+            Touch("click " + Reap + "Collectible2/trigger");
+            Assert.True(game.RunUntil(() => GameState.CurrentPlayerBanana.TotalFill == bananas + 200), "not collected");
+            Assert.True(GameState.FindPlayerBuilding(10).ResourceAmount < 400);
+        }
+    }
+
+    [Fact]
+    public void RefillingBuysResourcesWithPowerCores()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            int bananas = GameState.CurrentPlayerBanana.TotalFill, cores = GameState.Player.DAO.powerCore;
+            Touch("click PlayerStats/BananaButt");
+            WinResourceMissingNew window = WinResourceMissingNew.ActiveInstance;
+            window.FillBar.Value = window.FillBar.minValue + 0.06f; // the player drags the slider down to about 300
+            int amount = int.Parse(window.DiffRight.text.Substring(1)), cost = GameState.GetPremiumCost(Currencies.Banana, amount);
+            Assert.Contains("WinResourceMissingNew(Clone)/ActionLabel: " + StringDB.Get(252).Replace("[COST]", cost.ToString()).Replace("[AMOUNT]", amount.ToString())
+                .Replace("[RESOURCE]", StringDB.getStringForResource(Currencies.Banana)), game.Texts());
+            Touch("click Gui/Center/WinResourceMissingNew(Clone)/ActionButton");
+            Assert.True(game.RunUntil(() => GameState.CurrentPlayerBanana.TotalFill == bananas + amount), "not bought");
+            Assert.Equal(cores - cost, GameState.Player.DAO.powerCore);
+        }
+    }
+
+    [Fact]
+    public void ATransformerPackNeedsEightHundredCores()
+    {
+        using (GameRun game = Select("Transformer L1 (ID: 14)"))
+        {
+            Touch("click " + Context + "FunctionButton");
+            const string Pack = "Gui/BottomRight/WinTrafo(Clone)/PackButton";
+            Assert.Contains("WinTrafo(Clone)/Subtitle: " + StringDB.Get(371), game.Texts());
+            GameServer.Player player = game.Server.Game.Players[0];
+            player.User["powerCore"] = GameState.Player.DAO.powerCore = 800; // as bought
+            Touch("click " + Pack);
+            Assert.True(game.RunUntil(() => !player.User["trafo_end"].IsBsonNull), "no pack");
+            Assert.Equal(790, player.User["powerCore"].ToInt32());
+            GameState.Player.DAO.powerCore = 799; // one short: the payment window instead
+            Touch("click " + Pack);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinPayment>());
+        }
+    }
+
+    [Fact]
+    public void LayoutModeMovesADraggedBuildingToAFreeCell()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            Wait(game, 3);
+            Touch("click GuiMain/mainMenu/ButtonLayout");
+            Wait(game, 3);
+            Assert.True(BaseConstruction.ActiveInstance.enabled);
+            BaseLayout layout = GameState.PlayerBaseLayout;
+            Vector3 from = Camera.main.WorldToScreenPoint(GameState.FindPlayerBuilding(7).View.transform.position);
+            Vector3 to = Camera.main.WorldToScreenPoint(layout.transform.position + BaseLayout.PositionFromIndex(24));
+            foreach (Vector3 at in new[] { from, from, to, to })
+            {
+                Input.SimulatePointer(at, true);
+                EngineLoop.RunFrame(0.1f);
+            }
+            Input.SimulatePointer(to, false);
+            GameServer.Player player = game.Server.Game.Players[0];
+            Assert.True(game.RunUntil(() => player.Buildings.Find(b => b["id"] == 7)["pos"] == 24), "not moved");
+            Assert.Equal(7, layout.GetAt(24).DAO.id);
+        }
+    }
 }

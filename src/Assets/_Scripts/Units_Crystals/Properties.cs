@@ -5,8 +5,8 @@
 /// </summary>
 public enum Properties
 {
-    None = -1,
-    Hitpoints = 0,
+    None = 0,
+    Hitpoints = 1,
     Shield,
     ResourceRate,
     ResourceCapacity,
@@ -18,6 +18,7 @@ public enum Properties
     ResourceFill,
     TimeHack,
     DamageMultiplierOnAttack,
-    ProductionRateBuff,
-    LastMonitoredPropertyID
+    LastMonitoredPropertyID,
+    // only shown (a stat's label and icon), not monitored: the buildings' buff arrays hold 13 values
+    ProductionRateBuff = LastMonitoredPropertyID
 }
