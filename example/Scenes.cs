@@ -56,6 +56,7 @@ public static class Scenes
         library.ParentGuiCenter = Child(gui, "Center").transform;
         library.ObjectCache = new GameObject("ObjectCache").transform;
         WindowParts(library);
+        UnitParts(library);
 
         Root<GameInitializer>("GameInitializer");
         Root<NetworkUpdater>("NetworkUpdater");
@@ -263,6 +264,18 @@ public static class Scenes
         {
             Part(resourceMonkey, field, true, typeof(tk2dSprite));
         }
+    }
+
+    // The unit and crystal windows' parts: a stat row's icon per property.
+    private static void UnitParts(PrefabLibrary library)
+    {
+        StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
+        List<tk2dSprite> icons = new List<tk2dSprite>();
+        for (Properties property = Properties.Hitpoints; property < Properties.LastMonitoredPropertyID; property++)
+        {
+            icons.Add(Child(stat.gameObject, property + "Icon").AddComponent<tk2dSprite>());
+        }
+        stat.StatIcons = icons.ToArray();
     }
 
     // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.

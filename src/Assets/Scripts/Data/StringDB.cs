@@ -11,7 +11,7 @@ public static class StringDB {
   private const int ResourceBaseId = 400;
 
   // the property labels: PropertyBaseId + property (Hitpoints 410 ... ProductionRateBuff 422)
-  private const int PropertyBaseId = 410;
+  private const int PropertyBaseId = 409;
 
   // the upgrade flavour texts: base + 10 * bit index of the currency + variant picked by the instance id
   private const int BuildingFlavourBaseId = 430;

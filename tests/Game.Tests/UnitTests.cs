@@ -1,0 +1,49 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The unit jobs, clicked and tapped through the base1 scene against the server stand-in.
+[Collection("Game")]
+public class UnitTests
+{
+    public const string Context = "Gui/BottomRight/BuildingContext(Clone)/";
+
+    public static void Touch(string line)
+    {
+        StringWriter output = new StringWriter();
+        Scenes.Touch(line, 0.1f, output);
+        Assert.Equal("", output.ToString());
+    }
+
+    // Logs in, waits out the camera's intro flight, taps the first building of the type and opens its function.
+    public static GameRun Open(System.Func<int> buildingType)
+    {
+        GameRun game = new GameRun();
+        game.RunToBase();
+        game.RunUntil(() => Camera.main.transform.position.y > 199.9f);
+        Transform view = GameState.Player.FindFirstBuildingOfType(buildingType()).View.transform;
+        Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/" + view.name);
+        Touch("click " + Context + "FunctionButton");
+        return game;
+    }
+
+    [Fact]
+    public void BuyingAUnitPaysAndPutsItInTheHangar()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Shipyard))
+        {
+            const string Card = "Gui/BottomRight/WinConstructUnit(Clone)/scrollContainer/UnitCardPrefab(Clone)/";
+            Assert.Contains(Card + "NameText: Bat", game.Texts());
+            Touch("click " + Card + "Infobutton");
+            Assert.Contains("Gui/BottomRight/UnitInfo(Clone)/statComboPosition/StatCombo(Clone)/StatPrefab(Clone)/StatLabel: " + StringDB.getPropertyString(Properties.Hitpoints), game.Texts());
+            Touch("click Gui/BottomRight/UnitInfo(Clone)/CloseButton");
+            Touch("click " + Card + "Buildbutton");
+            Touch("click " + Card + "BuildConfirmbutton");
+            Assert.True(game.RunUntil(() => GameState.Player.Units.Count == 3), "not bought");
+            Unit bat = GameState.Player.Units[2];
+            Assert.Equal(GameState.Player.FindFirstBuildingOfType(BuildingTypes.Hangar).DAO.id, bat.DAO.building_ref);
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/IronText: 970")), "not paid");
+            Assert.Contains(StringDB.Get(293).Replace("[NAME]", "Bat"), game.Texts());
+        }
+    }
+}
