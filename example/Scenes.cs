@@ -276,6 +276,16 @@ public static class Scenes
             icons.Add(Child(stat.gameObject, property + "Icon").AddComponent<tk2dSprite>());
         }
         stat.StatIcons = icons.ToArray();
+
+        WinHangar hangar = Window<WinHangar>(library, "WinHangar");
+        foreach (string decks in new string[] { "HangarSlotDeck", "CarrierSlotDecks" })
+        {
+            UnitSlotDeckGroup group = Part(hangar, decks, true).GetComponent<UnitSlotDeckGroup>();
+            UnitSlotCard card = Part(group, "CardPrefab", false).GetComponent<UnitSlotCard>();
+            Part(card, "Infobutton", true, typeof(tk2dUIItem), typeof(BoxCollider));
+            UnitSlotInfo info = Part(card, "unitInfo", true).GetComponent<UnitSlotInfo>();
+            Part(Part(info, "Progressbar", true).GetComponent<tk2dUIProgressBar>(), "slicedSpriteBar", true);
+        }
     }
 
     // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.
