@@ -278,6 +278,10 @@ public static class Scenes
         stat.StatIcons = icons.ToArray();
 
         WinHangar hangar = Window<WinHangar>(library, "WinHangar");
+        Part(hangar, "draggedUnit", false); // no card is dragged until one is picked up
+        UnitContext unitContext = Part(hangar, "UnitContext", false).GetComponent<UnitContext>();
+        Buttons(unitContext, "LevelupButton", "CrystalButton", "Repairbutton", "Trashbutton");
+        unitContext.Repairbutton.gameObject.AddComponent<SpritePulser>();
         foreach (string decks in new string[] { "HangarSlotDeck", "CarrierSlotDecks" })
         {
             UnitSlotDeckGroup group = Part(hangar, decks, true).GetComponent<UnitSlotDeckGroup>();
