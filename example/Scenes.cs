@@ -99,7 +99,7 @@ public static class Scenes
         Root<CrystalMining>("CrystalMining");
         Root<PaymentController>("PaymentController");
         Root<BasesManager>("BasesManager");
-        Root<CarrierSlotDeck>("CarrierSlotDeck");
+        Decks(Root<CarrierSlotDeck>("CarrierSlotDeck"), "Decks");
         Root<BaseGuiContext>("BaseGuiContext");
     }
 
@@ -282,14 +282,18 @@ public static class Scenes
         UnitContext unitContext = Part(hangar, "UnitContext", false).GetComponent<UnitContext>();
         Buttons(unitContext, "LevelupButton", "CrystalButton", "Repairbutton", "Trashbutton");
         unitContext.Repairbutton.gameObject.AddComponent<SpritePulser>();
-        foreach (string decks in new string[] { "HangarSlotDeck", "CarrierSlotDecks" })
-        {
-            UnitSlotDeckGroup group = Part(hangar, decks, true).GetComponent<UnitSlotDeckGroup>();
-            UnitSlotCard card = Part(group, "CardPrefab", false).GetComponent<UnitSlotCard>();
-            Part(card, "Infobutton", true, typeof(tk2dUIItem), typeof(BoxCollider));
-            UnitSlotInfo info = Part(card, "unitInfo", true).GetComponent<UnitSlotInfo>();
-            Part(Part(info, "Progressbar", true).GetComponent<tk2dUIProgressBar>(), "slicedSpriteBar", true);
-        }
+        Decks(hangar, "HangarSlotDeck");
+        Decks(hangar, "CarrierSlotDecks");
+    }
+
+    // A group of unit decks and its card: the card's touch collider and health bar.
+    private static void Decks(Component owner, string field)
+    {
+        UnitSlotDeckGroup group = Part(owner, field, true).GetComponent<UnitSlotDeckGroup>();
+        UnitSlotCard card = Part(group, "CardPrefab", false).GetComponent<UnitSlotCard>();
+        Part(card, "Infobutton", true, typeof(tk2dUIItem), typeof(BoxCollider));
+        UnitSlotInfo info = Part(card, "unitInfo", true).GetComponent<UnitSlotInfo>();
+        Part(Part(info, "Progressbar", true).GetComponent<tk2dUIProgressBar>(), "slicedSpriteBar", true);
     }
 
     // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.

@@ -215,8 +215,13 @@ public partial class Game
             p.Units.Remove(u);
             List<BsonDocument> freed = p.Crystals.Where(k => I(k, "unit_ref") == I(u, "id")).ToList();
             foreach (BsonDocument k in freed) { p.Crystals.Remove(k); AddStack(p, I(k, "crystal_ref"), 1); }
-            resp["credit"] = BsonNull.Value;
-            resp["buildings"] = new BsonArray();
+            // the refund the trash popup shows: half the unit's iron, banana and oxygen
+            BsonDocument tpl = unitTpl[I(u, "unit_ref")];
+            BsonDocument credit = Credit(I(tpl, "cost_iron") / 2, I(tpl, "cost_banana") / 2, I(tpl, "cost_oxygen") / 2, 0, 0);
+            HashSet<BsonDocument> changed = new HashSet<BsonDocument>();
+            GiveCredit(p, credit, changed);
+            resp["credit"] = credit;
+            resp["buildings"] = Arr(changed);
             resp["crystalStacks"] = Arr(freed.Select(k => Stack(I(k, "crystal_ref"), 1)));
         });
         On("TrafoBuy", (c, p, cmd, resp) =>
