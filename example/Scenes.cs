@@ -259,24 +259,37 @@ public static class Scenes
         WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
         construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
         Window<JJAbramsFlare>(library, "JJAbramsFlare").Colors = new Color[] { Color.white };
-        ResourceMonkey resourceMonkey = Part(Window<WinResourceMissingNew>(library, "WinResourceMissingNew"), "Monkey", true).GetComponent<ResourceMonkey>();
+        WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
+        Bars(reap, "fillBar");
+        reap.Collectibles = new CollectibleResourceIcon[WinReapBuilding.NumReapPacks];
+        for (int index = 0; index < reap.Collectibles.Length; index++)
+        {
+            reap.Collectibles[index] = Child(reap.gameObject, "Collectible" + (index + 1)).AddComponent<CollectibleResourceIcon>();
+        }
+        GameObject pack = Child(Window<WinTrafo>(library, "WinTrafo").gameObject, "PackButton");
+        pack.AddComponent<tk2dUIItem>();
+        pack.AddComponent<TrafoPackButton>();
+        StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
+        stat.StatIcons = new tk2dSprite[(int)Properties.LastMonitoredPropertyID - 1];
+        for (int index = 0; index < stat.StatIcons.Length; index++)
+        {
+            stat.StatIcons[index] = Child(stat.gameObject, "icon" + (Properties)(index + 1)).AddComponent<tk2dSprite>();
+        }
+        WinResourceMissingNew missing = Window<WinResourceMissingNew>(library, "WinResourceMissingNew");
+        Bars(missing, "BaseFillBar", "AddFillBar");
+        tk2dUIScrollbar slider = Part(missing, "FillBar", true).GetComponent<tk2dUIScrollbar>();
+        slider.SendMessageTarget = missing.gameObject;
+        slider.SendMessageOnScrollMethodName = "updateSliderValue";
+        ResourceMonkey resourceMonkey = Part(missing, "Monkey", true).GetComponent<ResourceMonkey>();
         foreach (string field in AllBut(resourceMonkey))
         {
             Part(resourceMonkey, field, true, typeof(tk2dSprite));
         }
     }
 
-    // The unit and crystal windows' parts: a stat row's icon per property.
+    // The unit and crystal windows' parts.
     private static void UnitParts(PrefabLibrary library)
     {
-        StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
-        List<tk2dSprite> icons = new List<tk2dSprite>();
-        for (Properties property = Properties.Hitpoints; property < Properties.LastMonitoredPropertyID; property++)
-        {
-            icons.Add(Child(stat.gameObject, property + "Icon").AddComponent<tk2dSprite>());
-        }
-        stat.StatIcons = icons.ToArray();
-
         WinHangar hangar = Window<WinHangar>(library, "WinHangar");
         Part(hangar, "draggedUnit", false); // no card is dragged until one is picked up
         UnitContext unitContext = Part(hangar, "UnitContext", false).GetComponent<UnitContext>();
@@ -302,6 +315,17 @@ public static class Scenes
         foreach (string field in fields)
         {
             Part(owner, field, true, typeof(tk2dUIItem), typeof(ColorButton));
+        }
+    }
+
+    // Progress bars with their bar sprites.
+    private static void Bars(Component owner, params string[] fields)
+    {
+        foreach (string field in fields)
+        {
+            tk2dUIProgressBar bar = Part(owner, field, true).GetComponent<tk2dUIProgressBar>();
+            bar.clippedSpriteBar = Child(bar.gameObject, "clippedSpriteBar").AddComponent<tk2dClippedSprite>();
+            bar.slicedSpriteBar = Child(bar.gameObject, "slicedSpriteBar").AddComponent<tk2dSlicedSprite>();
         }
     }
 

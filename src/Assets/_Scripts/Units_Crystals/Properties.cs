@@ -1,12 +1,12 @@
 /// <summary>
 /// The monitored properties of buildings and units. Arrays of property values are sized
 /// LastMonitoredPropertyID and indexed by the property; the order follows CrystalMod's
-/// effect-to-property map (a property has its effect's value; StatPrefab's icons start at Hitpoints).
+/// effect-to-property map.
 /// </summary>
 public enum Properties
 {
     None = 0,
-    Hitpoints,
+    Hitpoints = 1,
     Shield,
     ResourceRate,
     ResourceCapacity,
