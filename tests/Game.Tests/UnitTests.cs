@@ -46,4 +46,44 @@ public class UnitTests
             Assert.Contains(StringDB.Get(293).Replace("[NAME]", "Bat"), game.Texts());
         }
     }
+
+    const string Fleet = "Gui/BottomRight/WinHangar(Clone)/";
+    const string HangarCard = Fleet + "HangarSlotDeck/DeckPrefab(Clone)/CardPrefab(Clone)/Infobutton";
+    const string CarrierCard = Fleet + "CarrierSlotDecks/DeckPrefab(Clone)/CardPrefab(Clone)/Infobutton";
+
+    [Fact]
+    public void ScrappingAUnitRemovesItAndRefundsHalf()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            Touch("click " + HangarCard);
+            Touch("click " + Fleet + "rightTransform/UnitContext/Trashbutton");
+            Assert.Contains(Fleet + "rightTransform/UnitContext/trashresourceOne/amountText: 20", game.Texts());
+            Touch("click " + Fleet + "rightTransform/UnitContext/TrashConfirmButton");
+            Assert.True(game.RunUntil(() => GameState.Player.Units.Count == 1), "not scrapped");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/IronText: 1020")), "no refund");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(269))), "no message");
+            Assert.DoesNotContain(HangarCard, game.Texts());
+        }
+    }
+
+    [Fact]
+    public void UpgradingAUnitPaysEachResourceThenEnergy()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            Touch("click " + CarrierCard);
+            Touch("click " + Fleet + "leftTransform/UnitContext/LevelupButton");
+            Unit bat = GameState.Player.Units[0];
+            // The rows share a name: a tap on each in turn, bananas, oxygen, iron and last the energy.
+            foreach (UpgradeActionPrefab row in WinHangar.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>())
+            {
+                row.GetComponent<tk2dUIItem>().SimulateClick();
+                Assert.True(game.RunUntil(() => row.isDone || bat.Template.Level == 2), "row not paid");
+            }
+            Assert.Equal(2, bat.Template.Level);
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/OxygenText: 950")), "not paid");
+            Assert.Contains(CarrierCard.Replace("Infobutton", "unitInfo/LevelText: 2"), game.Texts());
+        }
+    }
 }
