@@ -86,4 +86,46 @@ public class UnitTests
             Assert.Contains(CarrierCard.Replace("Infobutton", "unitInfo/LevelText: 2"), game.Texts());
         }
     }
+
+    // The Bat in the carrier as a fight left it: 80 of its 100 hit points, on the server and in the client.
+    static Unit DamagedBat(GameRun game)
+    {
+        game.Server.Game.Players[0].Units[0]["hitpoints"] = 80;
+        Unit bat = GameState.Player.Units[0];
+        bat.DAO.hitpoints = 80;
+        bat.SetData(bat.DAO);
+        return bat;
+    }
+
+    [Fact]
+    public void RepairingAUnitPaysEnergyPerMissingHitpoint()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            Unit bat = DamagedBat(game);
+            int energy = GameState.Player.MainReactor.ResourceAmount;
+            Touch("click " + CarrierCard);
+            Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
+            Assert.Contains(Fleet + "leftTransform/UnitContext/RepairCostText: 20", game.Texts());
+            Touch("click " + Fleet + "leftTransform/UnitContext/RepairConfirmButton");
+            Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(234))), "no message");
+            Assert.InRange(GameState.Player.MainReactor.ResourceAmount, energy - 20, energy - 19); // what it produced meanwhile aside
+        }
+    }
+
+    [Fact]
+    public void RepairingAllUnitsPaysPowerCores()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            Unit bat = DamagedBat(game);
+            Touch("click " + CarrierCard);
+            Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
+            Assert.Contains(Fleet + "leftTransform/UnitContext/RepairAllCostText: 20", game.Texts());
+            Touch("click " + Fleet + "leftTransform/UnitContext/RepairAllButton");
+            Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 30")), "not paid");
+        }
+    }
 }
