@@ -55,6 +55,11 @@ public static class Scenes
         library.ParentGuiBottomCenter = Child(gui, "BottomCenter").transform;
         library.ParentGuiCenter = Child(gui, "Center").transform;
         library.ObjectCache = new GameObject("ObjectCache").transform;
+        // A launched unit's flare takes one of its colours.
+        library.JJAbramsFlare = Model(library, "JJAbramsFlare").AddComponent<JJAbramsFlare>();
+        library.JJAbramsFlare.Colors = new[] { Color.white, new Color(0.6f, 0.8f, 1f) };
+        // A health bar fades out.
+        library.HealthBar = Model(library, "HealthBar", typeof(CompoundTk2dFader)).AddComponent<Healthbar>();
         WindowParts(library);
         UnitParts(library);
 
@@ -78,7 +83,11 @@ public static class Scenes
         Root<OnscreenMessages>("OnscreenMessages");
         WinSettings settings = Root<WinSettings>("WinSettings");
         Inside(settings, Part(settings, "WinGraphics", false), AllBut(settings, "WinGraphics", "ButtonSettings"));
-        Root<BattleUi>("BattleUi");
+        // The battle screen: the start button holds its item, the result screen waits hidden, the timer pulses.
+        BattleUi battleUi = Root<BattleUi>("BattleUi");
+        Inside(battleUi, Part(battleUi, "StartButton", true), "ButtonStartBattle");
+        Part(battleUi, "resultScreen", false);
+        Part(battleUi.OpponentGui, "Timer", true, typeof(SpritePulser));
         Root<ExplorationScreen>("ExplorationScreen");
         Root<Tutorial>("Tutorial");
         Part(Root<ClickHighlight>("ClickHighlight"), "visuals", false, typeof(CompoundTk2dFader));
@@ -101,6 +110,10 @@ public static class Scenes
         Root<BasesManager>("BasesManager");
         Decks(Root<CarrierSlotDeck>("CarrierSlotDeck"), "Decks");
         Root<BaseGuiContext>("BaseGuiContext");
+        // The debug panel's stash buttons.
+        GameObject debug = new GameObject("DebugPanel");
+        Child(debug, "StashPush").AddComponent<tk2dUIItem>().gameObject.AddComponent<DebugBuildingStashButton>().StashMode = DebugBuildingStashButton.Mode.Push;
+        Child(debug, "StashPop").AddComponent<tk2dUIItem>().gameObject.AddComponent<DebugBuildingStashButton>().StashMode = DebugBuildingStashButton.Mode.Pop;
     }
 
     // The camera modes' distances and pitches (distance default, min, max; pitch default, min, max),
@@ -190,12 +203,17 @@ public static class Scenes
             marker.SetActive(false);
             model.AddComponent<BuildingView>().marker = marker.AddComponent<BuildingMarker>();
             model.GetComponent<BoxCollider>().size = new Vector3(BaseLayout.CellSize, BaseLayout.CellSize, BaseLayout.CellSize);
+            if (template.DamageAmount > 0)
+            {
+                Fighter(db, model, false);
+            }
             Level(buildings, template.TypeID).Add(new BuildingLevelData { Level = template.Level, BuildingPrefab = model });
         }
         SortedDictionary<int, List<UnitLevelData>> units = new SortedDictionary<int, List<UnitLevelData>>();
         foreach (UnitTemplate template in TemplateDB.GetAllUnits())
         {
             GameObject model = Model(db, UnitTemplate.GetInstanceName(template), typeof(BoxCollider));
+            Fighter(db, model, true);
             GameObject portrait = Model(db, UnitTemplate.GetInstanceName(template) + " portrait");
             Level(units, template.TypeID).Add(new UnitLevelData { Level = template.Level, UnitPrefab = model, PortraitPrefab = portrait });
         }
@@ -216,6 +234,50 @@ public static class Scenes
         db.UnitTypes = unitTypes.ToArray();
     }
 
+    // A fighting model's AI, off until a battle starts it: it plans, moves (a unit) and aims at the closest
+    // target of the other side, and fires a projectile that damages where it lands.
+    private static void Fighter(PrefabDB db, GameObject model, bool offence)
+    {
+        PlannerAI planner = model.AddComponent<PlannerAI>();
+        AimerAI aimer = model.AddComponent<AimerAI>();
+        SpawnerAI spawner = model.AddComponent<SpawnerAI>();
+        Set(planner, "targetBuildings", offence);
+        Set(planner, "targetOffensiveUnits", !offence);
+        Set(aimer, "plannerAI", planner);
+        Set(aimer, "spawnerAI", spawner);
+        Set(spawner, "plannerAI", planner);
+        Set(spawner, "spawnPositions", new[] { model.transform });
+        Set(spawner, "spawnPrefab", Projectile(db));
+        planner.enabled = aimer.enabled = spawner.enabled = false;
+        MoverAI mover = model.AddComponent<MoverAI>();
+        Set(mover, "plannerAI", planner);
+        Set(planner, "moverAI", mover);
+        mover.enabled = false;
+        if (!offence)
+        {
+            // A building does not move: its planner's mover is unset (a destroyed one reads as null and gets no placeholder).
+            UnityEngine.Object.DestroyImmediate(mover);
+        }
+    }
+
+    private static GameObject Projectile(PrefabDB db)
+    {
+        Transform models = db.transform.Find("Models");
+        Transform projectile = models == null ? null : models.Find("Projectile");
+        if (projectile != null)
+        {
+            return projectile.gameObject;
+        }
+        GameObject model = Model(db, "Projectile");
+        DamagerAI damager = model.AddComponent<DamagerAI>();
+        damager.enabled = false;
+        ProjectileMoverAI mover = model.AddComponent<ProjectileMoverAI>();
+        Set(mover, "DamageAndDespawn", damager);
+        Set(mover, "projectileSpeed", 200f);
+        mover.enabled = false;
+        return model;
+    }
+
     private static List<T> Level<T>(SortedDictionary<int, List<T>> types, int typeID)
     {
         List<T> levels;
@@ -227,8 +289,8 @@ public static class Scenes
         return levels;
     }
 
-    // A model is kept under PrefabDB in an inactive holder: dormant, cloned active by Instantiate.
-    private static GameObject Model(PrefabDB db, string name, params Type[] components)
+    // A model is kept under PrefabDB (or PrefabLibrary) in an inactive holder: dormant, cloned active by Instantiate.
+    private static GameObject Model(Component db, string name, params Type[] components)
     {
         Transform holder = db.transform.Find("Models");
         if (holder == null)
@@ -258,7 +320,6 @@ public static class Scenes
 
         WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
         construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
-        Window<JJAbramsFlare>(library, "JJAbramsFlare").Colors = new Color[] { Color.white };
         WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
         Bars(reap, "fillBar");
         reap.Collectibles = new CollectibleResourceIcon[WinReapBuilding.NumReapPacks];
@@ -270,10 +331,10 @@ public static class Scenes
         pack.AddComponent<tk2dUIItem>();
         pack.AddComponent<TrafoPackButton>();
         StatPrefab stat = Window<StatPrefab>(library, "StatPrefab");
-        stat.StatIcons = new tk2dSprite[(int)Properties.LastMonitoredPropertyID - 1];
+        stat.StatIcons = new tk2dSprite[(int)Properties.ProductionRateBuff];
         for (int index = 0; index < stat.StatIcons.Length; index++)
         {
-            stat.StatIcons[index] = Child(stat.gameObject, "icon" + (Properties)(index + 1)).AddComponent<tk2dSprite>();
+            stat.StatIcons[index] = Child(stat.gameObject, "icon" + (index + 1)).AddComponent<tk2dSprite>();
         }
         WinResourceMissingNew missing = Window<WinResourceMissingNew>(library, "WinResourceMissingNew");
         Bars(missing, "BaseFillBar", "AddFillBar");

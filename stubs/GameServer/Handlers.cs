@@ -43,7 +43,7 @@ public partial class Game
             c.Player = p;
             if (p != null) Produce(p);
             resp["user"] = p == null ? BsonNull.Value : UserDao(p);
-            resp["battles"] = p == null ? new BsonArray() : Arr(battles.Values.Where(b => b["attacker_id"] == p.Id || b["defender_id"] == p.Id));
+            resp["battles"] = p == null ? new BsonArray() : Arr(battles.Values.Where(b => (b["attacker_id"] == p.Id || b["defender_id"] == p.Id) && !b["isCampaign"].AsBoolean && I(b, "battle_end") > 0));
         });
         On("Logout", (c, p, cmd, resp) => { }, "ClientCmdLogout");
         On("LogoutUrl", (c, p, cmd, resp) => { }, "ClientCmdLogoutUrl");
@@ -266,6 +266,7 @@ public partial class Game
             resp["arenaUsers"] = Arr(Players.Where(x => x != p).Select(x => MetaUser(x, true)));
             resp["topUsers"] = Arr(Players.OrderBy(x => I(x.User, "rank")).Take(10).Select(x => MetaUser(x, false)));
         });
+        // A campaign opponent's base: the start base defended by a turret.
         On("UserVisit", (c, p, cmd, resp) =>
         {
             string id = cmd["userId"].AsString;
@@ -276,7 +277,7 @@ public partial class Game
                 ? new BsonDocument { { "id", other.Id }, { "name", other.User["name"] }, { "level", other.User["level"] }, { "rank", other.User["rank"] },
                     { "loot", PlayerLoot(other) }, { "buildings", Arr(other.Buildings) }, { "crystals", Arr(other.Crystals.Where(k => I(k, "building_ref") >= 0)) } }
                 : new BsonDocument { { "id", id }, { "name", camp["name"] }, { "level", camp["level"] }, { "rank", camp["rank"] },
-                    { "loot", camp.GetValue("loot", BsonNull.Value) }, { "buildings", Arr(StartBuildings()) }, { "crystals", new BsonArray() } };
+                    { "loot", camp.GetValue("loot", BsonNull.Value) }, { "buildings", Arr(StartBuildings().Append(NewBuilding(15, 4101, 47, 0))) }, { "crystals", new BsonArray() } };
         });
 
         On("BattleStart", (c, p, cmd, resp) =>
@@ -318,6 +319,10 @@ public partial class Game
             b["replay_event_data"] = cmd["replay_event_data"].IsBsonBinaryData ? cmd["replay_event_data"] : new BsonBinaryData(Array.Empty<byte>());
             resp["loot"] = BsonNull.Value;
             resp["buildings"] = BsonNull.Value;
+            // A battle between players reaches both of them as a ClientCmdBattleReplayUpdate.
+            if (!b["isCampaign"].AsBoolean)
+                foreach (BsonValue id in new[] { b["attacker_id"], b["defender_id"] })
+                    c.Server.Push(id.AsString, new BsonDocument { { "meta", "ClientCmdBattleReplayUpdate" }, { "id", 0 }, { "errorCode", -1 }, { "battles", new BsonArray { b } } });
             if (cmd["winner_ref"] != p.Id) return;
             HashSet<BsonDocument> changed = new HashSet<BsonDocument>();
             BsonValue loot = b["loot"];
