@@ -61,6 +61,7 @@ public static class Scenes
         // A health bar fades out.
         library.HealthBar = Model(library, "HealthBar", typeof(CompoundTk2dFader)).AddComponent<Healthbar>();
         WindowParts(library);
+        UnitParts(library);
 
         Root<GameInitializer>("GameInitializer");
         Root<NetworkUpdater>("NetworkUpdater");
@@ -110,7 +111,7 @@ public static class Scenes
         Root<CrystalMining>("CrystalMining");
         Root<PaymentController>("PaymentController");
         Root<BasesManager>("BasesManager");
-        Root<CarrierSlotDeck>("CarrierSlotDeck");
+        Decks(Root<CarrierSlotDeck>("CarrierSlotDeck"), "Decks");
         Root<BaseGuiContext>("BaseGuiContext");
     }
 
@@ -357,6 +358,28 @@ public static class Scenes
         {
             Part(resourceMonkey, field, true, typeof(tk2dSprite));
         }
+    }
+
+    // The unit and crystal windows' parts.
+    private static void UnitParts(PrefabLibrary library)
+    {
+        WinHangar hangar = Window<WinHangar>(library, "WinHangar");
+        Part(hangar, "draggedUnit", false); // no card is dragged until one is picked up
+        UnitContext unitContext = Part(hangar, "UnitContext", false).GetComponent<UnitContext>();
+        Buttons(unitContext, "LevelupButton", "CrystalButton", "Repairbutton", "Trashbutton");
+        unitContext.Repairbutton.gameObject.AddComponent<SpritePulser>();
+        Decks(hangar, "HangarSlotDeck");
+        Decks(hangar, "CarrierSlotDecks");
+    }
+
+    // A group of unit decks and its card: the card's touch collider and health bar.
+    private static void Decks(Component owner, string field)
+    {
+        UnitSlotDeckGroup group = Part(owner, field, true).GetComponent<UnitSlotDeckGroup>();
+        UnitSlotCard card = Part(group, "CardPrefab", false).GetComponent<UnitSlotCard>();
+        Part(card, "Infobutton", true, typeof(tk2dUIItem), typeof(BoxCollider));
+        UnitSlotInfo info = Part(card, "unitInfo", true).GetComponent<UnitSlotInfo>();
+        Part(Part(info, "Progressbar", true).GetComponent<tk2dUIProgressBar>(), "slicedSpriteBar", true);
     }
 
     // Buttons that colour themselves: a ColorButton beside the tk2dUIItem.

@@ -1,0 +1,131 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The unit jobs, clicked and tapped through the base1 scene against the server stand-in.
+[Collection("Game")]
+public class UnitTests
+{
+    public const string Context = "Gui/BottomRight/BuildingContext(Clone)/";
+
+    public static void Touch(string line)
+    {
+        StringWriter output = new StringWriter();
+        Scenes.Touch(line, 0.1f, output);
+        Assert.Equal("", output.ToString());
+    }
+
+    // Logs in, waits out the camera's intro flight, taps the first building of the type and opens its function.
+    public static GameRun Open(System.Func<int> buildingType)
+    {
+        GameRun game = new GameRun();
+        game.RunToBase();
+        game.RunUntil(() => Camera.main.transform.position.y > 199.9f);
+        Transform view = GameState.Player.FindFirstBuildingOfType(buildingType()).View.transform;
+        Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/" + view.name);
+        Touch("click " + Context + "FunctionButton");
+        return game;
+    }
+
+    [Fact]
+    public void BuyingAUnitPaysAndPutsItInTheHangar()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Shipyard))
+        {
+            const string Card = "Gui/BottomRight/WinConstructUnit(Clone)/scrollContainer/UnitCardPrefab(Clone)/";
+            Assert.Contains(Card + "NameText: Bat", game.Texts());
+            Touch("click " + Card + "Infobutton");
+            Assert.Contains("Gui/BottomRight/UnitInfo(Clone)/statComboPosition/StatCombo(Clone)/StatPrefab(Clone)/StatLabel: " + StringDB.getPropertyString(Properties.Hitpoints), game.Texts());
+            Touch("click Gui/BottomRight/UnitInfo(Clone)/CloseButton");
+            Touch("click " + Card + "Buildbutton");
+            Touch("click " + Card + "BuildConfirmbutton");
+            Assert.True(game.RunUntil(() => GameState.Player.Units.Count == 3), "not bought");
+            Unit bat = GameState.Player.Units[2];
+            Assert.Equal(GameState.Player.FindFirstBuildingOfType(BuildingTypes.Hangar).DAO.id, bat.DAO.building_ref);
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/IronText: 970")), "not paid");
+            Assert.Contains(StringDB.Get(293).Replace("[NAME]", "Bat"), game.Texts());
+        }
+    }
+
+    const string Fleet = "Gui/BottomRight/WinHangar(Clone)/";
+    const string HangarCard = Fleet + "HangarSlotDeck/DeckPrefab(Clone)/CardPrefab(Clone)/Infobutton";
+    const string CarrierCard = Fleet + "CarrierSlotDecks/DeckPrefab(Clone)/CardPrefab(Clone)/Infobutton";
+
+    [Fact]
+    public void ScrappingAUnitRemovesItAndRefundsHalf()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            Touch("click " + HangarCard);
+            Touch("click " + Fleet + "rightTransform/UnitContext/Trashbutton");
+            Assert.Contains(Fleet + "rightTransform/UnitContext/trashresourceOne/amountText: 20", game.Texts());
+            Touch("click " + Fleet + "rightTransform/UnitContext/TrashConfirmButton");
+            Assert.True(game.RunUntil(() => GameState.Player.Units.Count == 1), "not scrapped");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/IronText: 1020")), "no refund");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(269))), "no message");
+            Assert.DoesNotContain(HangarCard, game.Texts());
+        }
+    }
+
+    [Fact]
+    public void UpgradingAUnitPaysEachResourceThenEnergy()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            Touch("click " + CarrierCard);
+            Touch("click " + Fleet + "leftTransform/UnitContext/LevelupButton");
+            Unit bat = GameState.Player.Units[0];
+            // The rows share a name: a tap on each in turn, bananas, oxygen, iron and last the energy.
+            foreach (UpgradeActionPrefab row in WinHangar.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>())
+            {
+                row.GetComponent<tk2dUIItem>().SimulateClick();
+                Assert.True(game.RunUntil(() => row.isDone || bat.Template.Level == 2), "row not paid");
+            }
+            Assert.Equal(2, bat.Template.Level);
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/OxygenText: 950")), "not paid");
+            Assert.Contains(CarrierCard.Replace("Infobutton", "unitInfo/LevelText: 2"), game.Texts());
+        }
+    }
+
+    // The Bat in the carrier as a fight left it: 80 of its 100 hit points, on the server and in the client.
+    static Unit DamagedBat(GameRun game)
+    {
+        game.Server.Game.Players[0].Units[0]["hitpoints"] = 80;
+        Unit bat = GameState.Player.Units[0];
+        bat.DAO.hitpoints = 80;
+        bat.SetData(bat.DAO);
+        return bat;
+    }
+
+    [Fact]
+    public void RepairingAUnitPaysEnergyPerMissingHitpoint()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            Unit bat = DamagedBat(game);
+            int energy = GameState.Player.MainReactor.ResourceAmount;
+            Touch("click " + CarrierCard);
+            Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
+            Assert.Contains(Fleet + "leftTransform/UnitContext/RepairCostText: 20", game.Texts());
+            Touch("click " + Fleet + "leftTransform/UnitContext/RepairConfirmButton");
+            Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(234))), "no message");
+            Assert.InRange(GameState.Player.MainReactor.ResourceAmount, energy - 20, energy - 19); // what it produced meanwhile aside
+        }
+    }
+
+    [Fact]
+    public void RepairingAllUnitsPaysPowerCores()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            Unit bat = DamagedBat(game);
+            Touch("click " + CarrierCard);
+            Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
+            Assert.Contains(Fleet + "leftTransform/UnitContext/RepairAllCostText: 20", game.Texts());
+            Touch("click " + Fleet + "leftTransform/UnitContext/RepairAllButton");
+            Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 30")), "not paid");
+        }
+    }
+}
