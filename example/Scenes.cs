@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -62,6 +63,7 @@ public static class Scenes
         library.HealthBar = Model(library, "HealthBar", typeof(CompoundTk2dFader)).AddComponent<Healthbar>();
         WindowParts(library);
         UnitParts(library);
+        DragParts(library);
 
         Root<GameInitializer>("GameInitializer");
         Root<NetworkUpdater>("NetworkUpdater");
@@ -372,6 +374,77 @@ public static class Scenes
         Decks(hangar, "CarrierSlotDecks");
     }
 
+    // What the drags land on: the hangar's two deck groups side by side, the crystal cards' gems (one per colour),
+    // the crystal inventory on the left and, on the right, the slots a crystal is dropped into with their markers.
+    private static void DragParts(PrefabLibrary library)
+    {
+        library.WinHangar.HangarSlotDeck.transform.localPosition = new Vector3(-4.5f, 2.5f, 0);
+        library.WinHangar.CarrierSlotDecks.transform.localPosition = new Vector3(1.5f, 2.5f, 0);
+        CrystalIcon(library.BuildingContext.ScIcon);
+        CrystalIcon(library.WinHangar.HangarSlotDeck.CardPrefab.unitInfo.ScIcon);
+        CrystalIcon(library.WinHangar.CarrierSlotDecks.CardPrefab.unitInfo.ScIcon);
+        Gems(Window<CrystalSlotCard>(library, "CrystalSlotCard"));
+        WinCrystalInventory inventory = Window<WinCrystalInventory>(library, "WinCrystalInventory");
+        inventory.draggedCrystal = null; // no card is dragged until one is picked up
+        Part(inventory, "InventoryScroller", true).transform.localPosition = new Vector3(-4.5f, 3, 0);
+        Part(inventory, "InventorySlotDeck", true).transform.localPosition = new Vector3(-4.5f, 3, 0);
+        WinCrystalSlotting slotting = Window<WinCrystalSlotting>(library, "WinCrystalSlotting");
+        slotting.draggedCrystal = null;
+        Slots(Part(slotting, "SlotTriplet", true).GetComponent<CrystalSlotTriplet>(), new Vector3(0, 0.6f), new Vector3(-0.6f, -0.6f), new Vector3(0.6f, -0.6f));
+        foreach (MultiPropertyIcon icon in new[] { slotting.redBuffIcon, slotting.greenBuffIcon, slotting.blueBuffIcon })
+        {
+            icon.PropertyIcons = new tk2dSprite[(int)Properties.ProductionRateBuff + 1];
+            for (int index = 0; index < icon.PropertyIcons.Length; index++)
+            {
+                icon.PropertyIcons[index] = Child(icon.gameObject, "icon" + index).AddComponent<tk2dSprite>();
+            }
+        }
+        WinCrystalFusion fusion = Window<WinCrystalFusion>(library, "WinCrystalFusion");
+        fusion.draggedCrystal = null;
+        Gems(Part(fusion, "previewCard", true).GetComponent<CrystalSlotCard>());
+        CrystalFusionSlotDuplet duplet = Part(fusion, "SlotDuplet", true).GetComponent<CrystalFusionSlotDuplet>();
+        Part(duplet, "RevealFlash", false, typeof(CompoundTk2dFader));
+        Slots(duplet, new Vector3(-0.6f, 0), new Vector3(0.6f, 0));
+    }
+
+    // A card is put in a triplet or a fusion slot only when it is set up there.
+    private static void Gems(CrystalSlotCard card)
+    {
+        card.CrystalTriplet = null;
+        card.FusionDuplet = null;
+        card.crystalSprites = new tk2dSprite[3];
+        for (int index = 0; index < card.crystalSprites.Length; index++)
+        {
+            card.crystalSprites[index] = Child(card.gameObject, "Gem" + (index + 1)).AddComponent<tk2dSprite>();
+        }
+    }
+
+    // The three crystal slots of a building or unit, coloured empty, red, green or blue.
+    private static void CrystalIcon(SlottedCrystalsIcon icon)
+    {
+        icon.Colors = new[] { Color.grey, Color.red, Color.green, Color.blue };
+        icon.Slots = new tk2dSprite[3];
+        for (int index = 0; index < icon.Slots.Length; index++)
+        {
+            icon.Slots[index] = Child(icon.gameObject, "Slot" + (index + 1)).AddComponent<tk2dSprite>();
+        }
+    }
+
+    private static void Slots(Component owner, params Vector3[] at)
+    {
+        owner.transform.localPosition = new Vector3(2.5f, 0, 0);
+        Transform[] slots = new Transform[at.Length];
+        GameObject[] markers = new GameObject[at.Length];
+        for (int index = 0; index < at.Length; index++)
+        {
+            slots[index] = Child(owner.gameObject, "Slot" + (index + 1)).transform;
+            slots[index].localPosition = at[index];
+            markers[index] = Child(slots[index].gameObject, "Marker");
+        }
+        Set(owner, "slots", slots);
+        Set(owner, "markers", markers);
+    }
+
     // A group of unit decks and its card: the card's touch collider and health bar.
     private static void Decks(Component owner, string field)
     {
@@ -476,9 +549,12 @@ public static class Scenes
         return camera;
     }
 
+    // The UI camera looks straight on at 100 pixels per world unit.
     private static void UiCamera()
     {
         GameObject camera = new GameObject("tk2dCamera", typeof(Camera));
+        camera.GetComponent<Camera>().orthographic = true;
+        camera.GetComponent<Camera>().orthographicSize = Screen.height / 200f;
         camera.AddComponent<tk2dCamera>();
     }
 
@@ -497,7 +573,7 @@ public static class Scenes
     // ---- The player's touches ----
 
     /// <summary>
-    /// One typed line: `click <path>`, `tap <path>`, `texts` or `quit`. Returns false on `quit`.
+    /// One typed line: `click <path>`, `tap <path>`, `drag <path> <x> <y>`, `texts` or `quit`. Returns false on `quit`.
     /// </summary>
     public static bool Touch(string line, float frameSeconds, TextWriter output)
     {
@@ -546,10 +622,38 @@ public static class Scenes
                     EngineLoop.RunFrame(frameSeconds);
                 }
                 return true;
+            case "drag":
+                Drag(path, frameSeconds, output);
+                return true;
             default:
-                output.WriteLine("Commands: click <object path>, tap <object path>, texts, quit");
+                output.WriteLine("Commands: click <object path>, tap <object path>, drag <object path> <x> <y>, texts, quit");
                 return true;
         }
+    }
+
+    // Presses the item where the UI camera shows it, holds it, moves to the screen point (pixels) and lets go there.
+    private static void Drag(string line, float frameSeconds, TextWriter output)
+    {
+        string[] words = line.Split(' ');
+        string path = string.Join(" ", words, 0, Math.Max(words.Length - 2, 0));
+        GameObject target = Find(path);
+        tk2dUIItem item = target == null ? null : target.GetComponent<tk2dUIItem>();
+        if (item == null || words.Length < 3)
+        {
+            output.WriteLine("No tk2dUIItem on " + path);
+            return;
+        }
+        Vector3 to = new Vector3(float.Parse(words[words.Length - 2], CultureInfo.InvariantCulture), float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture), 0);
+        Input.SimulatePointer(tk2dCamera.Instance.GetComponent<Camera>().WorldToScreenPoint(target.transform.position), true);
+        item.SimulateDown();
+        foreach (Vector3 at in new[] { Input.mousePosition, Input.mousePosition, to, to })
+        {
+            Input.SimulatePointer(at, true);
+            EngineLoop.RunFrame(frameSeconds);
+        }
+        Input.SimulatePointer(to, false);
+        EngineLoop.RunFrame(frameSeconds);
+        item.SimulateUp();
     }
 
     /// <summary>

@@ -12,10 +12,21 @@ public class tk2dUIItem : MonoBehaviour
     // A touch on the item: pressed, released over it, clicked.
     public void SimulateClick()
     {
-        if (OnDown != null) OnDown();
-        if (OnUp != null) OnUp();
+        SimulateDown();
+        SimulateUp();
         if (OnClick != null) OnClick();
         if (OnClickUIItem != null) OnClickUIItem(this);
+    }
+
+    // The press and the release of a touch apart, as a drag that starts on the item raises them.
+    public void SimulateDown()
+    {
+        if (OnDown != null) OnDown();
+    }
+
+    public void SimulateUp()
+    {
+        if (OnUp != null) OnUp();
     }
 
     // In 2D Toolkit this re-links the item to a parent item for event bubbling; items here raise only their own events.

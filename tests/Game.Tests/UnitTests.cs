@@ -15,15 +15,15 @@ public class UnitTests
         Assert.Equal("", output.ToString());
     }
 
-    // Logs in, waits out the camera's intro flight, taps the first building of the type and opens its function.
-    public static GameRun Open(System.Func<int> buildingType)
+    // Logs in, waits out the camera's intro flight, taps the first building of the type and opens its function (or another button).
+    public static GameRun Open(System.Func<int> buildingType, string button = "FunctionButton")
     {
         GameRun game = new GameRun();
         game.RunToBase();
         game.RunUntil(() => Camera.main.transform.position.y > 199.9f);
         Transform view = GameState.Player.FindFirstBuildingOfType(buildingType()).View.transform;
         Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/" + view.name);
-        Touch("click " + Context + "FunctionButton");
+        Touch("click " + Context + button);
         return game;
     }
 
@@ -126,6 +126,27 @@ public class UnitTests
             Touch("click " + Fleet + "leftTransform/UnitContext/RepairAllButton");
             Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
             Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 30")), "not paid");
+        }
+    }
+
+    [Fact]
+    public void DraggingAUnitFromTheHangarIntoTheCarrierMovesIt()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Hangar))
+        {
+            EngineLoop.RunFrame(0.1f); // the window's first frame: the decks it built twice while opening go
+            Unit unit = GameState.Player.Units[1];
+            Building carrier = GameState.Player.SpaceCarrier;
+            // Slot 4, the middle of the carrier's first deck: one slot (90 pixels) and a half right of and below its corner.
+            Transform deck = WinHangar.ActiveInstance.CarrierSlotDecks.transform.Find("DeckPrefab(Clone)");
+            Vector3 to = tk2dCamera.Instance.GetComponent<Camera>().WorldToScreenPoint(deck.position + new Vector3(1.35f, -1.35f, 0));
+            Touch("drag " + HangarCard + " " + (int)to.x + " " + (int)to.y);
+            GameServer.Player player = game.Server.Game.Players[0];
+            Assert.True(game.RunUntil(() => unit.DAO.building_ref == carrier.DAO.id && unit.Item.SlotIndex == 4), "not moved");
+            Assert.Equal(4, (int)player.Units.Find(u => u["id"] == unit.DAO.id)["slot_pos"]);
+            // The card snaps into the slot: one slot right of and below the deck's corner.
+            UnitSlotCard card = System.Array.Find(deck.GetComponentsInChildren<UnitSlotCard>(), c => c.unit == unit);
+            Assert.True(game.RunUntil(() => card.transform.localPosition == new Vector3(0.9f, -0.9f, 0)), "not snapped in");
         }
     }
 }
