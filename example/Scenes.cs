@@ -113,6 +113,7 @@ public static class Scenes
         Root<BasesManager>("BasesManager");
         Decks(Root<CarrierSlotDeck>("CarrierSlotDeck"), "Decks");
         Root<BaseGuiContext>("BaseGuiContext");
+        Exploration(library);
     }
 
     // The camera modes' distances and pitches (distance default, min, max; pitch default, min, max),
@@ -128,7 +129,7 @@ public static class Scenes
         Mode(camera, "ModeConstruct", 400, 200, 800, 60, 10, 89);
         Mode(camera, "ModeBattle", 450, 200, 900, 40, 10, 80);
         Mode(camera, "ModeTutorialBattle", 450, 200, 900, 40, 10, 80);
-        Mode(camera, "ModeExploration", 1500, 1000, 3000, 30, 10, 80);
+        Mode(camera, "ModeExploration", 3000, 2000, 4000, 30, 10, 80);
     }
 
     private static void Mode(DistanceCamera camera, string field, float distance, float min, float max, float pitch, float pitchMin, float pitchMax)
@@ -143,6 +144,33 @@ public static class Scenes
         mode.PitchMax = pitchMax;
         mode.ZoomStrength = 1;
         mode.ZoomDuration = 0.5f;
+    }
+
+    // The exploration screen's planet surface: the 12 vertices of an icosahedron of diameter 1 (as Unity's
+    // sphere), scaled to the 1520 units the scan reaches out from the planet's centre; the heat map
+    // particles with their gradient; a hidden spot of the best quality. The crystal card and the loot drop
+    // show one gem per colour; the card's triplet and fusion pair are set only while it lies in one.
+    private static void Exploration(PrefabLibrary library)
+    {
+        ExplorationScreen screen = UnityEngine.Object.FindObjectOfType<ExplorationScreen>();
+        float t = (1f + Mathf.Sqrt(5f)) / 2f;
+        List<Vector3> vertices = new List<Vector3>();
+        foreach (Vector3 v in new[] { new Vector3(-1, t, 0), new Vector3(1, t, 0), new Vector3(-1, -t, 0), new Vector3(1, -t, 0) })
+        {
+            vertices.Add(v);
+            vertices.Add(new Vector3(0, v.x, v.y));
+            vertices.Add(new Vector3(v.y, 0, v.x));
+        }
+        screen.PlanetSurface.mesh.vertices = vertices.ConvertAll(v => v.normalized * 0.5f).ToArray();
+        screen.PlanetSurface.transform.localScale = Vector3.one * 3040f;
+        Part(screen, "HeatParticle", true, typeof(ParticleSystem)).GetComponent<HeatMapParticle>().HeatGradient = new Gradient();
+        screen.MinResourceQuality = 0.99f;
+        CrystalSlotCard card = library.CrystalSlotCard;
+        card.crystalSprites = Array.ConvertAll(new[] { "Red", "Green", "Blue" }, gem => Child(card.gameObject, gem).AddComponent<tk2dSprite>());
+        card.CrystalTriplet = null;
+        card.FusionDuplet = null;
+        LootDrop drop = UnityEngine.Object.FindObjectOfType<LootDropper>().ResourceDrop;
+        drop.crystalSprites = Array.ConvertAll(new[] { "Red", "Green", "Blue" }, gem => Child(drop.gameObject, gem).AddComponent<tk2dSprite>());
     }
 
     // The planets and their bases: the player's home (its BaseLayout is the home layout), the arena,
