@@ -1,13 +1,14 @@
-using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// The crystal-mining jobs: exploring the home planet with probes, buying probes, the crystal loot's XP.
+// The crystal-mining jobs: exploring the home planet with a probe, buying probes, the mined crystal's XP.
 [Collection("Game")]
 public class ExplorationTests
 {
-    const string Context = "Gui/BottomRight/BuildingContext(Clone)/";
+    const string Screen = "ExplorationScreen/";
 
     static void Touch(string line)
     {
@@ -22,22 +23,48 @@ public class ExplorationTests
         game.RunUntil(() => Time.time > end);
     }
 
-    // The player drags the planet round, a step at a time, the way the quality gauge rises, until the probe may go.
-    static void TurnToSweetSpot(GameRun game)
+    // Logs in (the probes used up first, where asked), taps the Exploration Center and opens the planet's scan.
+    static GameRun Explore(bool probesUsedUp = false)
+    {
+        GameRun game = new GameRun();
+        game.RunToBase();
+        if (probesUsedUp)
+        {
+            game.Server.Game.Players[0].User["crystal_mining_pos"] = GameState.Player.DAO.crystal_mining_pos = 3;
+        }
+        Wait(game, 3);
+        Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Exploration Center L1 (ID: 13)");
+        Touch("click Gui/BottomRight/BuildingContext(Clone)/FunctionButton");
+        Wait(game, 3);
+        return game;
+    }
+
+    // The player turns the planet to the sweet spot, sends a probe and taps the crystal it brings back.
+    static void MineACrystal(GameRun game)
+    {
+        TurnToSweetSpot();
+        Touch("click " + Screen + "ButtonSendProbe");
+        const string Card = Screen + "CrystalSlotCard(Clone)/Infobutton";
+        Assert.True(game.RunUntil(() => Scenes.Find(Card) != null), "no crystal");
+        Touch("click " + Card);
+    }
+
+    // Drags the planet round a step at a time the way the quality gauge rises, until the probe may go.
+    static void TurnToSweetSpot()
     {
         ExplorationScreen screen = ExplorationScreen.ActiveInstance;
         float step = 100;
         while (!screen.ButtonSendProbe.gameObject.activeSelf)
         {
-            Assert.True(step > 1, "no sweet spot");
+                Assert.True(step > 1, "no sweet spot");
             bool better = false;
             foreach (Vector3 direction in new[] { Vector3.right, Vector3.left, Vector3.up, Vector3.down })
             {
                 float before = screen.QualityGauge.Value;
                 Drag(direction * step);
-                if (screen.QualityGauge.Value > before)
+                better = screen.QualityGauge.Value > before;
+                if (better)
                 {
-                    better = true;
                     break;
                 }
                 Drag(-direction * step);
@@ -46,37 +73,67 @@ public class ExplorationTests
         }
     }
 
+    // Press, move, let go, and a frame for the scan to see the turned planet; frames paced as GameRun's.
     static void Drag(Vector3 by)
     {
-        Vector3 from = new Vector3(Screen.width / 2, Screen.height / 2, 0), to = from + by;
-        foreach (Vector3 at in new[] { from, to })
+        Vector3 from = new Vector3(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2, 0);
+        for (int frame = 0; frame < 4; frame++)
         {
-            Input.SimulatePointer(at, true);
+            Input.SimulatePointer(frame == 0 ? from : from + by, frame < 2);
             EngineLoop.RunFrame(0.1f);
+            Thread.Sleep(10);
         }
-        Input.SimulatePointer(to, false);
-        EngineLoop.RunFrame(0.1f);
-        EngineLoop.RunFrame(0.1f);
     }
 
     [Fact]
-    public void ProbeMinesACrystal()
+    public void AProbeSentToTheSweetSpotMinesACrystal()
     {
-        using (GameRun game = new GameRun())
+        using (GameRun game = Explore())
         {
-            game.RunToBase();
-            Wait(game, 3);
-            Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Exploration Center L1 (ID: 13)");
-            Touch("click " + Context + "FunctionButton");
-            Wait(game, 3);
-            TurnToSweetSpot(game);
-            Console.Error.WriteLine(game.Texts());
-            Touch("click ExplorationScreen/ButtonSendProbe");
-            Wait(game, 8);
-            Console.Error.WriteLine(game.Texts());
-            Touch("click ExplorationScreen/CrystalSlotCard(Clone)/Infobutton");
-            Wait(game, 3);
-            Console.Error.WriteLine(game.Texts());
+            GameServer.Player player = game.Server.Game.Players[0];
+            int value = GameState.Player.CalculateCrystalValue(), stacks = player.Stacks.Sum(s => s["amount"].ToInt32());
+            Assert.Contains(Screen + "MiningCounter: 3", game.Texts());
+            MineACrystal(game);
+            Assert.Equal(value + 1, GameState.Player.CalculateCrystalValue());
+            Assert.Equal(stacks + 1, player.Stacks.Sum(s => s["amount"].ToInt32()));
+            string texts = game.Texts();
+            Assert.Contains(Screen + "MiningCounter: 2", texts);
+            Assert.Contains("PlayerStats/XPDiff: + 1", texts);
+        }
+    }
+
+    [Fact]
+    public void BuyingProbesNeedsAHundredCores()
+    {
+        using (GameRun game = Explore(true))
+        {
+            GameServer.Player player = game.Server.Game.Players[0];
+            Assert.Contains(Screen + "MiningCounter: 0", game.Texts());
+            Touch("click " + Screen + "ButtonBuyProbes"); // 50 cores: the payment window instead
+            Assert.NotNull(Object.FindObjectOfType<WinPayment>());
+            player.User["powerCore"] = GameState.Player.DAO.powerCore = 100; // as bought
+            Touch("click " + Screen + "ButtonBuyProbes");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(Screen + "MiningCounter: 3")), "no probes");
+            Assert.Equal(0, player.User["powerCore"].ToInt32());
+            Assert.Equal(6, player.User["crystal_mining_quality_size"].ToInt32());
+        }
+    }
+
+    [Fact]
+    public void TheThirdMinedCrystalLevelsThePlayerUp()
+    {
+        using (GameRun game = Explore())
+        {
+            Assert.Equal(3, GameState.Player.CalculateLevel());
+            for (int probe = 0; probe < 3; probe++)
+            {
+                MineACrystal(game);
+            }
+            string texts = game.Texts();
+            Assert.Contains("PlayerStats/LevelText: 4", texts);
+            Assert.Contains("PlayerStats/LevelupScreen/levelText: - 4 -", texts);
+            Assert.Contains("PlayerStats/LevelupScreen/descText: " + StringDB.Get(212).ToUpper(), texts);
+            Assert.NotNull(Scenes.Find(Screen + "ButtonBuyProbes"));
         }
     }
 }
