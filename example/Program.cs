@@ -12,6 +12,11 @@ public static class Program
 
     public static void Main()
     {
+        // The game's hosts point at the server stand-in on this machine unless the setting says otherwise.
+        if (Environment.GetEnvironmentVariable("GAME_SERVER_HOST") == null)
+        {
+            Environment.SetEnvironmentVariable("GAME_SERVER_HOST", "127.0.0.1");
+        }
         ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
         Thread reader = new Thread(() =>
         {
