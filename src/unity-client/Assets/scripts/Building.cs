@@ -108,7 +108,7 @@ public sealed class Building
     /// </summary>
     public void TransferResource(int amount)
     {
-        ResourceAmount = (int)Mathf.Min(ResourceAmount + amount, Template.Capacity + Template.Capacity * CrystalBuffValues[3]);
+        ResourceAmount = (int)Mathf.Min(ResourceAmount + amount, Template.Capacity + Template.Capacity * CrystalBuffValues[(int)Properties.ResourceCapacity]);
     }
 
 
