@@ -11,7 +11,6 @@ namespace UnityEngine
         public float depth;
         public int cullingMask = -1;
         public Color backgroundColor = Color.black;
-        public RenderTexture targetTexture;
 
         public static Camera[] allCameras { get { var l = new List<Camera>(); foreach (Object o in Engine.FindAll(typeof(Camera))) if (((Camera)o).enabled) l.Add((Camera)o); return l.ToArray(); } }
         public static Camera main
@@ -68,22 +67,6 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance) => origin + dir * distance;
     }
 
-    public struct Plane
-    {
-        public Vector3 normal;
-        public float distance;
-        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
-        public Plane(Vector3 inNormal, float d) { normal = inNormal.normalized; distance = d; }
-        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(normal, p) + distance;
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float a = Vector3.Dot(ray.direction, normal), n = -Vector3.Dot(ray.origin, normal) - distance;
-            if (Mathf.Approximately(a, 0)) { enter = 0; return false; }
-            enter = n / a;
-            return enter > 0;
-        }
-    }
-
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
@@ -92,16 +75,9 @@ namespace UnityEngine
         public Transform transform => collider?.transform;
     }
 
-    public struct LayerMask
-    {
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-    }
-
     public class Collider : Component
     {
-        public bool enabled = true, isTrigger;
+        public bool enabled = true;
         internal virtual bool Hit(Vector3 o, Vector3 d, out float t) { t = 0; return false; }
     }
 
@@ -125,28 +101,9 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        internal override bool Hit(Vector3 o, Vector3 d, out float t)
-        {
-            Vector3 m = o - center;
-            float b = Vector3.Dot(m, d), a = Vector3.Dot(d, d), c = Vector3.Dot(m, m) - radius * radius, disc = b * b - a * c;
-            t = 0;
-            if (disc < 0) return false;
-            float s = (float)Math.Sqrt(disc), t0 = (-b - s) / a, t1 = (-b + s) / a;
-            if (t1 < 0) return false;
-            t = Math.Max(t0, 0);
-            return true;
-        }
-    }
-
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5;
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
             var hits = new List<RaycastHit>();
             foreach (Object o in Engine.FindAll(typeof(Collider)))
@@ -163,47 +120,33 @@ namespace UnityEngine
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
         }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
         {
             RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask);
             hit = all.Length > 0 ? all[0] : default;
             return all.Length > 0;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-            => Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(ray, maxDistance, layerMask).Length > 0;
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => RaycastAll(ray, maxDistance, layerMask).Length > 0;
     }
 
     public class Texture : Object { public int width, height; public FilterMode filterMode; public TextureWrapMode wrapMode; }
-    public enum TextureFormat { RGBA32, ARGB32, RGB24 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGBA32 }
+    public enum FilterMode { Point }
+    public enum TextureWrapMode { Clamp }
     public class Texture2D : Texture
     {
-        Color[] pixels;
-        public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipmap = true, bool linear = false)
-        { this.width = width; this.height = height; pixels = new Color[width * height]; }
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear)
+        { this.width = width; this.height = height; }
+        public void SetPixels(Color[] colors) { }
         public void Apply() { }
     }
     public class RenderTexture : Texture { }
-    public class Shader : Object { }
     public class Material : Object
     {
         public Color color = Color.white;
-        public Texture mainTexture;
-        public Shader shader;
         public int renderQueue = 2000;
-        public Material() { }
-        public Material(Material source) { color = source.color; mainTexture = source.mainTexture; shader = source.shader; renderQueue = source.renderQueue; name = source.name; }
-        readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        public void SetColor(string n, Color c) => props[n] = c;
-        public Color GetColor(string n) => props.TryGetValue(n, out object v) ? (Color)v : color;
-        public void SetFloat(string n, float f) => props[n] = f;
-        public void SetInt(string n, int i) => props[n] = (float)i;
-        public float GetFloat(string n) => props.TryGetValue(n, out object v) ? (float)v : 0;
+        public void SetColor(string n, Color c) { }
+        public void SetInt(string n, int i) { }
     }
 
     public class Renderer : Component
@@ -213,7 +156,6 @@ namespace UnityEngine
         public Material material { get => mats.Length > 0 ? mats[0] : null; set => mats = new[] { value }; }
         public Material sharedMaterial { get => material; set => material = value; }
         public Material[] materials { get => mats; set => mats = value; }
-        public Material[] sharedMaterials { get => mats; set => mats = value; }
     }
     public class MeshRenderer : Renderer { }
 
@@ -234,8 +176,6 @@ namespace UnityEngine
                 return new Bounds((lo + hi) / 2, hi - lo);
             }
         }
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
     public class MeshFilter : Component
     {
@@ -249,32 +189,26 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1, pitch = 1;
-        public bool loop, mute, playOnAwake = true;
+        public bool loop;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
         public void Pause() => isPlaying = false;
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool loop = true, playOnAwake = true;
+        public bool loop = true;
         public bool enableEmission = true;
-        public float emissionRate = 10, startSize = 1, startSpeed = 5, startLifetime = 5, duration = 5;
+        public float startSize = 1, startSpeed = 5, duration = 5;
         public Color startColor = Color.white;
         public int particleCount => 0;
         public void Play() => isPlaying = true;
-        public void Play(bool withChildren) => isPlaying = true;
         public void Stop() => isPlaying = false;
-        public void Stop(bool withChildren) => isPlaying = false;
         public void Pause() => isPlaying = false;
         public void Clear() { }
-        public void Clear(bool withChildren) { }
         public void Emit(int count) { }
-        public void Simulate(float t) { }
         public struct Particle { public Vector3 position; }
         public int GetParticles(Particle[] particles) => 0;
         public void SetParticles(Particle[] particles, int size) { }

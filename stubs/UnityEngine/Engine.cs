@@ -13,7 +13,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal string method;
         internal readonly List<IEnumerator> stack = new List<IEnumerator>();
         internal object wait;
         internal float resumeAt;
@@ -22,7 +21,7 @@ namespace UnityEngine
         internal void Stop() { done = true; owner.routines.Remove(this); }
     }
 
-    internal sealed class Timer { public MonoBehaviour owner; public string method; public float at, repeat; }
+    internal sealed class Timer { public MonoBehaviour owner; public string method; public float at; }
 
     internal static class Engine
     {
@@ -67,7 +66,7 @@ namespace UnityEngine
             MethodInfo m = FindMethod(mb.GetType(), name, 0);
             if (m == null) return;
             object r = Call(mb, m, null);
-            if (r is IEnumerator e && !mb.destroyed) Start(mb, e, name);
+            if (r is IEnumerator e && !mb.destroyed) Start(mb, e);
         }
 
         internal static void Send(GameObject go, string name, object value, bool down)
@@ -121,7 +120,7 @@ namespace UnityEngine
 
         // ---- placeholders for serialized fields never set (no scenes, no prefabs) ----
         static bool Serialized(FieldInfo f) =>
-            !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+            !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 
         internal static void Fill(MonoBehaviour mb)
         {
@@ -336,14 +335,14 @@ namespace UnityEngine
         }
 
         // ---- coroutines and timers ----
-        internal static Coroutine Start(MonoBehaviour mb, IEnumerator routine, string method)
+        internal static Coroutine Start(MonoBehaviour mb, IEnumerator routine)
         {
             if (!mb.gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = mb, method = method };
+            var c = new Coroutine { owner = mb };
             c.stack.Add(routine);
             mb.routines.Add(c);
             routines.Add(c);
@@ -395,16 +394,16 @@ namespace UnityEngine
             routines.RemoveAll(c => c.done);
         }
 
-        internal static void AddTimer(MonoBehaviour mb, string method, float time, float repeat) =>
-            timers.Add(new Timer { owner = mb, method = method, at = Time.time + time, repeat = repeat });
+        internal static void AddTimer(MonoBehaviour mb, string method, float time) =>
+            timers.Add(new Timer { owner = mb, method = method, at = Time.time + time });
 
         internal static void RunTimers()
         {
             foreach (Timer t in timers.ToArray())
             {
                 if (t.at > Time.time || !timers.Contains(t)) continue;
-                if (t.repeat > 0) t.at += t.repeat; else timers.Remove(t);
-                if (t.owner.destroyed) { timers.Remove(t); continue; }
+                timers.Remove(t);
+                if (t.owner.destroyed) continue;
                 MethodInfo m = FindMethod(t.owner.GetType(), t.method, 0);
                 if (m != null) Call(t.owner, m, null);
             }

@@ -26,7 +26,7 @@ namespace UnityEngine
         public static void LoadScene(string name)
         {
             if (!scenes.TryGetValue(name, out Action build)) throw new ArgumentException("No scene registered as " + name);
-            foreach (GameObject g in RootObjects) if (!g.keepOnLoad) Engine.DestroyNow(g);
+            foreach (GameObject g in RootObjects) Engine.DestroyNow(g);
             Engine.objects.RemoveAll(g => g.destroyed);
             loadedLevel = name;
             Engine.building++;

@@ -8,13 +8,11 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
-        internal bool keepOnLoad;
         string objName;
         static int nextId;
         readonly int id = ++nextId;
 
         public virtual string name { get => objName; set => objName = value; }
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         static bool Alive(Object o) => !(o is null) && !o.destroyed;
@@ -39,11 +37,6 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Destroy(obj, 0);
         public static void Destroy(Object obj, float t) { if (Alive(obj)) Engine.DestroyLater(obj, t); }
         public static void DestroyImmediate(Object obj) { if (Alive(obj)) Engine.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object obj)
-        {
-            GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.keepOnLoad = true; else if (obj != null) obj.keepOnLoad = true;
-        }
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) { foreach (Object o in Engine.FindAll(type)) return o; return null; }
         public static T[] FindObjectsOfType<T>() where T : Object { var l = new List<T>(); foreach (Object o in Engine.FindAll(typeof(T))) l.Add((T)o); return l.ToArray(); }
@@ -91,7 +84,6 @@ namespace UnityEngine
             selfActive = value;
             Engine.Sync(this);
         }
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
@@ -118,17 +110,11 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); foreach (Component c in Engine.InChildren(this, typeof(T), includeInactive)) l.Add((T)(object)c); return l.ToArray(); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => new List<Component>(Engine.InChildren(this, type, includeInactive)).ToArray();
         internal bool ActiveChain { get { for (Transform t = transform; t != null; t = t.parentRef) if (!t.gameObject.selfActive) return false; return true; } }
-        public T GetComponentInParent<T>() { for (Transform t = transform; t != null; t = t.parentRef) if (t.gameObject.ActiveChain) { object c = t.gameObject.GetComponent(typeof(T)); if (c != null) return (T)c; } return default; }
 
-        public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Engine.Send(this, method, value, false);
-        public void SendMessage(string method, SendMessageOptions options) => Engine.Send(this, method, null, false);
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Engine.Send(this, method, value, true);
+        public void SendMessage(string method) => Engine.Send(this, method, null, false);
         public void BroadcastMessage(string method, SendMessageOptions options) => Engine.Send(this, method, null, true);
 
         public static GameObject Find(string name) => Engine.Find(name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) { foreach (GameObject g in Engine.objects) if (!g.destroyed && g.tag == tag && g.activeInHierarchy) return g; return null; }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { var l = new List<GameObject>(); foreach (GameObject g in Engine.objects) if (!g.destroyed && g.tag == tag && g.activeInHierarchy) l.Add(g); return l.ToArray(); }
     }
 
     public class Component : Object
@@ -138,7 +124,6 @@ namespace UnityEngine
         public Transform transform => gameObjectRef?.transform;
         public override string name { get => gameObjectRef?.name; set { if (gameObjectRef != null) gameObjectRef.name = value; } }
         public string tag { get => gameObjectRef.tag; set => gameObjectRef.tag = value; }
-        public bool CompareTag(string t) => gameObjectRef.tag == t;
         public T GetComponent<T>() => gameObjectRef.GetComponent<T>();
         public Component GetComponent(Type type) => gameObjectRef.GetComponent(type);
         public Component GetComponent(string type) => gameObjectRef.GetComponent(type);
@@ -150,10 +135,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => gameObjectRef.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObjectRef.GetComponentsInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObjectRef.GetComponentsInChildren(type, includeInactive);
-        public T GetComponentInParent<T>() => gameObjectRef.GetComponentInParent<T>();
-        public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObjectRef.SendMessage(method, value, options);
-        public void SendMessage(string method, SendMessageOptions options) => gameObjectRef.SendMessage(method, options);
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObjectRef.BroadcastMessage(method, value, options);
     }
 
     public class Behaviour : Component
@@ -164,7 +145,6 @@ namespace UnityEngine
             get => enabledSelf;
             set { if (enabledSelf == value) return; enabledSelf = value; Engine.Sync(this); }
         }
-        public bool isActiveAndEnabled => enabledSelf && gameObjectRef != null && gameObjectRef.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -172,31 +152,18 @@ namespace UnityEngine
         internal bool awoken, onEnabled, started, filled;
         internal readonly List<Coroutine> routines = new List<Coroutine>();
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.Start(this, routine, null);
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.Start(this, routine);
         public Coroutine StartCoroutine(string method) => StartCoroutine(method, null);
         public Coroutine StartCoroutine(string method, object value)
         {
             var m = Engine.FindMethod(GetType(), method, value == null ? 0 : 1);
-            return Engine.Start(this, (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }), method);
+            return Engine.Start(this, (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }));
         }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in routines.ToArray()) if (c.stack.Count > 0 && c.stack[0] == routine) c.Stop(); }
-        public void StopCoroutine(Coroutine routine) => routine?.Stop();
-        public void StopCoroutine(string method) { foreach (Coroutine c in routines.ToArray()) if (c.method == method) c.Stop(); }
         public void StopAllCoroutines() { foreach (Coroutine c in routines.ToArray()) c.Stop(); }
 
-        public void Invoke(string method, float time) => Engine.AddTimer(this, method, time, -1);
-        public void InvokeRepeating(string method, float time, float repeatRate) => Engine.AddTimer(this, method, time, repeatRate);
+        public void Invoke(string method, float time) => Engine.AddTimer(this, method, time);
         public void CancelInvoke() => Engine.timers.RemoveAll(t => ReferenceEquals(t.owner, this));
         public void CancelInvoke(string method) => Engine.timers.RemoveAll(t => ReferenceEquals(t.owner, this) && t.method == method);
-        public bool IsInvoking() => Engine.timers.Exists(t => ReferenceEquals(t.owner, this));
-        public bool IsInvoking(string method) => Engine.timers.Exists(t => ReferenceEquals(t.owner, this) && t.method == method);
-
-        public static void print(object message) => Debug.Log(message);
-    }
-
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
