@@ -9,7 +9,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         internal static string pendingLevel;
         internal static AsyncOperation pendingOp;
-        internal static string loadedLevel = "";
         static float fixedTime; // game time not yet stepped through by FixedUpdate
 
         public static event Action FrameTick;
@@ -28,7 +27,6 @@ namespace UnityEngine
             if (!scenes.TryGetValue(name, out Action build)) throw new ArgumentException("No scene registered as " + name);
             foreach (GameObject g in RootObjects) Engine.DestroyNow(g);
             Engine.objects.RemoveAll(g => g.destroyed);
-            loadedLevel = name;
             Engine.building++;
             try
             {
@@ -73,7 +71,7 @@ namespace UnityEngine
                 string level = pendingLevel; AsyncOperation op = pendingOp;
                 pendingLevel = null; pendingOp = null;
                 LoadScene(level);
-                if (op != null) { op.progress = 1; op.isDone = true; }
+                if (op != null) op.isDone = true;
             }
         }
 
@@ -100,7 +98,7 @@ namespace UnityEngine
             Engine.timers.Clear();
             Engine.doomed.Clear();
             scenes.Clear();
-            pendingLevel = null; pendingOp = null; loadedLevel = ""; fixedTime = 0;
+            pendingLevel = null; pendingOp = null; fixedTime = 0;
             Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.smoothDeltaTime = Time.realtimeSinceStartup = 0;
             Time.timeScale = 1; Time.frameCount = 0;
             Input.Clear();

@@ -15,8 +15,6 @@ namespace UnityEngine
         public static string version => "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static bool isPlaying => true;
-        public static string loadedLevelName => EngineLoop.loadedLevel;
         public static void LoadLevel(string name) { EngineLoop.pendingLevel = name; EngineLoop.pendingOp = null; }
         public static AsyncOperation LoadLevelAsync(string name)
         {
@@ -28,8 +26,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public static class Debug
@@ -40,12 +36,8 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        internal static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest = true) { }
     }
 
     public static class PlayerPrefs
@@ -106,7 +98,7 @@ namespace UnityEngine
     }
 
     /// <summary>A real HTTP request in the background (GET, or POST with a form).</summary>
-    public sealed class WWW : IDisposable
+    public sealed class WWW
     {
         static readonly HttpClient client = new HttpClient();
         readonly Task task;
@@ -132,10 +124,8 @@ namespace UnityEngine
 
         public string url { get; }
         public bool isDone => task.IsCompleted;
-        public float progress => isDone ? 1 : 0;
-        public string error { get { task.Wait(); return failure; } }
-        public byte[] bytes { get { task.Wait(); return result ?? new byte[0]; } }
-        public string text => Encoding.UTF8.GetString(bytes);
-        public void Dispose() { }
+        public string error => isDone ? failure : null;
+        public byte[] bytes => isDone ? result ?? new byte[0] : null;
+        public string text => isDone ? Encoding.UTF8.GetString(bytes) : null;
     }
 }
