@@ -44,7 +44,7 @@ public partial class Game
 
     // The payment server's part: a store receipt for a pack credits its power cores to the user; returns the
     // ClientCmdPayment to push to the payer, or null.
-    public BsonDocument Pay(long userId, string packId, out Player payer)
+    public BsonDocument PayPack(long userId, string packId, out Player payer)
     {
         payer = Players.Find(x => x.User["userId"].ToInt64() == userId);
         BsonDocument tier = paymentTiers.FirstOrDefault(t => packId.EndsWith(t["tier"].AsString));

@@ -45,7 +45,6 @@ public partial class Game
             resp["user"] = p == null ? BsonNull.Value : UserDao(p);
             resp["battles"] = p == null ? new BsonArray() : Arr(battles.Values.Where(b => (b["attacker_id"] == p.Id || b["defender_id"] == p.Id) && !b["isCampaign"].AsBoolean && I(b, "battle_end") > 0));
         });
-        On("Logout", (c, p, cmd, resp) => { }, "ClientCmdLogout");
         On("LogoutUrl", (c, p, cmd, resp) => { }, "ClientCmdLogoutUrl");
         On("MobilePaymentSetup", (c, p, cmd, resp) => resp["mpsList"] = new BsonArray(paymentTiers));
         On("VersionCheck", (c, p, cmd, resp) => resp["hashCheck"] = new BsonArray(cmd["fileNames"].AsBsonArray.Select(_ => false)));

@@ -17,8 +17,6 @@ public class Server
     readonly List<Connection> connections = new List<Connection>();
     string dataDir;
     public Game Game { get; private set; }
-    public int TcpPort => ((IPEndPoint)tcp.LocalEndpoint).Port;
-    public int HttpPort => ((IPEndPoint)http.LocalEndpoint).Port;
 
     public void Start(int tcpPort, int httpPort, string dataDir)
     {
@@ -130,7 +128,7 @@ public class Server
             .ToDictionary(f => Uri.UnescapeDataString(f[0]), f => Uri.UnescapeDataString(f[1]));
         BsonDocument push;
         Player payer;
-        lock (Game) push = Game.Pay(long.Parse(form["user"]), form["packid"], out payer);
+        lock (Game) push = Game.PayPack(long.Parse(form["user"]), form["packid"], out payer);
         if (push == null) return Encoding.ASCII.GetBytes("unknown user or pack");
         lock (connections)
             foreach (Connection c in connections)

@@ -1,13 +1,7 @@
-// Stands in for 2D Toolkit's tk2dUILayout: a layout box whose bounds can be set.
+// Stands in for 2D Toolkit's tk2dUILayout: a layout box; it lays out no items here, so setting its bounds keeps nothing.
 using UnityEngine;
 
 public class tk2dUILayout : MonoBehaviour
 {
-    Vector3 boundsMin, boundsMax;
-
-    public void SetBounds(Vector3 pMin, Vector3 pMax)
-    {
-        boundsMin = pMin;
-        boundsMax = pMax;
-    }
+    public void SetBounds(Vector3 pMin, Vector3 pMax) { }
 }
