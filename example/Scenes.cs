@@ -149,7 +149,7 @@ public static class Scenes
     // The exploration screen's planet surface: the 12 vertices of an icosahedron of diameter 1 (as Unity's
     // sphere), scaled to the 1520 units the scan reaches out from the planet's centre; the heat map
     // particles with their gradient; hidden spots good enough to pass the sweet-spot threshold (0.98)
-    // (the script's default 0.1 to 1 would hide one within reach once in fifty scans). The crystal card and the loot drop
+    // (with the script's default 0.1 to 1 a scan's spot passes it about once in 45 scans). The crystal card and the loot drop
     // show one gem per colour; the card's triplet and fusion pair are set only while it lies in one.
     private static void Exploration(PrefabLibrary library)
     {
