@@ -121,21 +121,18 @@ namespace UnityEngine
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public struct Touch
     {
-        public Vector2 position, deltaPosition;
+        public Vector2 position;
         public TouchPhase phase;
-        public int fingerId;
     }
     public sealed class Gyroscope
     {
         public bool enabled;
-        public Vector3 rotationRate, rotationRateUnbiased, gravity;
-        public Quaternion attitude = Quaternion.identity;
+        public Vector3 rotationRate;
     }
 
     public static class Input
     {
         static bool pressed, downNext, upNext, down, up;
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => new Touch();
@@ -149,16 +146,13 @@ namespace UnityEngine
             if (!isPressed && pressed) upNext = true;
             pressed = isPressed;
         }
-        public static void SimulateAxis(string name, float value) { axes[name] = value; }
         internal static void NextFrame() { down = downNext; up = upNext; downNext = upNext = false; }
-        internal static void Clear() { pressed = downNext = upNext = down = up = false; mousePosition = Vector3.zero; axes.Clear(); }
+        internal static void Clear() { pressed = downNext = upNext = down = up = false; mousePosition = Vector3.zero; }
 
         public static bool GetMouseButton(int button) => button == 0 && (pressed || down);
-        public static bool GetMouseButtonDown(int button) => button == 0 && down;
-        public static bool GetMouseButtonUp(int button) => button == 0 && up;
         public static bool GetButton(string name) => pressed || down;
         public static bool GetButtonDown(string name) => down;
         public static bool GetButtonUp(string name) => up;
-        public static float GetAxis(string name) => axes.TryGetValue(name, out float v) ? v : 0;
+        public static float GetAxis(string name) => 0;
     }
 }
