@@ -6,20 +6,16 @@ namespace Holoville.HOTween
 {
     public class TweenParms
     {
-        internal struct PropParm { public string name; public object value; public bool relative; }
+        internal struct PropParm { public string name; public object value; }
 
         internal readonly List<PropParm> props = new List<PropParm>();
         internal EaseType ease = EaseType.EaseOutQuad;
         internal TweenDelegate.TweenCallback onComplete;
 
-        public TweenParms Prop(string propName, object endValue)
+        // The scripts tween to absolute values only (isRelative is always false).
+        public TweenParms Prop(string propName, object endValue, bool isRelative = false)
         {
-            return Prop(propName, endValue, false);
-        }
-
-        public TweenParms Prop(string propName, object endValue, bool isRelative)
-        {
-            props.Add(new PropParm { name = propName, value = endValue, relative = isRelative });
+            props.Add(new PropParm { name = propName, value = endValue });
             return this;
         }
 

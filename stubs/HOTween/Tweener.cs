@@ -26,8 +26,7 @@ namespace Holoville.HOTween
             {
                 Channel c = Bind(target, p.name);
                 object current = c.get();
-                object given = ConvertTo(p.value, current.GetType());
-                object other = p.relative ? Lerp(current, given, 1, true) : given;
+                object other = ConvertTo(p.value, current.GetType());
                 c.from = from ? other : current;
                 c.to = from ? current : other;
                 if (from) c.set(c.from);
@@ -46,7 +45,7 @@ namespace Holoville.HOTween
             elapsed += deltaTime * timeScale;
             bool done = elapsed >= duration;
             float eased = done ? 1 : Ease.Apply(parms.ease, elapsed / duration);
-            foreach (Channel c in channels) c.set(done ? c.to : Lerp(c.from, c.to, eased, false));
+            foreach (Channel c in channels) c.set(done ? c.to : Lerp(c.from, c.to, eased));
             if (done)
             {
                 Kill();
@@ -75,22 +74,16 @@ namespace Holoville.HOTween
             return Convert.ChangeType(v, type);
         }
 
-        // from + (to - from) * t; with add, from + to.
-        static object Lerp(object from, object to, float t, bool add)
+        // from + (to - from) * t, for the types the scripts tween.
+        static object Lerp(object from, object to, float t)
         {
             switch (from)
             {
-                case float a: { float b = (float)to; return add ? a + b : a + (b - a) * t; }
-                case double a: { double b = (double)to; return add ? a + b : a + (b - a) * t; }
-                case int a: { int b = (int)to; return add ? a + b : (int)Math.Round(a + (b - a) * (double)t); }
-                case Vector2 a: { Vector2 b = (Vector2)to; return add ? a + b : a + (b - a) * t; }
-                case Vector3 a: { Vector3 b = (Vector3)to; return add ? a + b : a + (b - a) * t; }
-                case Color a:
-                    {
-                        Color b = (Color)to;
-                        return add ? a + b : new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-                    }
-                case Quaternion a: { Quaternion b = (Quaternion)to; return add ? a * b : Quaternion.SlerpUnclamped(a, b, t); }
+                case float a: { float b = (float)to; return a + (b - a) * t; }
+                case int a: { int b = (int)to; return (int)Math.Round(a + (b - a) * (double)t); }
+                case Vector2 a: { Vector2 b = (Vector2)to; return a + (b - a) * t; }
+                case Vector3 a: { Vector3 b = (Vector3)to; return a + (b - a) * t; }
+                case Quaternion a: { Quaternion b = (Quaternion)to; return Quaternion.SlerpUnclamped(a, b, t); }
             }
             throw new NotSupportedException("HOTween: cannot tween a " + from.GetType().Name);
         }
