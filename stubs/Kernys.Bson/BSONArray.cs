@@ -14,7 +14,6 @@ namespace Kernys.Bson
         public BSONValue this[int index]
         {
             get { return items[index]; }
-            set { items[index] = value ?? new BSONValue(); }
         }
 
         public override void Add(BSONValue value) { items.Add(value ?? new BSONValue()); }

@@ -11,14 +11,14 @@ namespace Kernys.Bson
         internal readonly Kind kind;
         internal readonly object value;
 
-        public BSONValue() { kind = Kind.None; }
+        internal BSONValue() { kind = Kind.None; }
         internal BSONValue(Kind kind, object value) { this.kind = value == null && kind != Kind.Object && kind != Kind.Array ? Kind.None : kind; this.value = value; }
         public BSONValue(int v) : this(Kind.Int32, v) { }
-        public BSONValue(long v) : this(Kind.Int64, v) { }
-        public BSONValue(double v) : this(Kind.Double, v) { }
+        internal BSONValue(long v) : this(Kind.Int64, v) { }
+        internal BSONValue(double v) : this(Kind.Double, v) { }
         public BSONValue(bool v) : this(Kind.Boolean, v) { }
-        public BSONValue(string v) : this(Kind.String, v) { }
-        public BSONValue(byte[] v) : this(Kind.Binary, v) { }
+        internal BSONValue(string v) : this(Kind.String, v) { }
+        internal BSONValue(byte[] v) : this(Kind.Binary, v) { }
 
         public bool isNone { get { return kind == Kind.None; } }
 
@@ -100,7 +100,7 @@ namespace Kernys.Bson
             }
         }
 
-        public byte[] binaryValue
+        internal byte[] binaryValue
         {
             get
             {
@@ -114,14 +114,12 @@ namespace Kernys.Bson
         public static implicit operator BSONValue(int v) { return new BSONValue(v); }
         public static implicit operator BSONValue(long v) { return new BSONValue(v); }
         public static implicit operator BSONValue(double v) { return new BSONValue(v); }
-        public static implicit operator BSONValue(bool v) { return new BSONValue(v); }
         public static implicit operator BSONValue(string v) { return new BSONValue(v); }
         public static implicit operator BSONValue(byte[] v) { return new BSONValue(v); }
 
         public static implicit operator int(BSONValue v) { return v.int32Value; }
         public static implicit operator long(BSONValue v) { return v.int64Value; }
         public static implicit operator double(BSONValue v) { return v.doubleValue; }
-        public static implicit operator bool(BSONValue v) { return v.boolValue; }
         public static implicit operator string(BSONValue v) { return v.stringValue; }
         public static implicit operator byte[](BSONValue v) { return v.binaryValue; }
     }
