@@ -10,7 +10,7 @@ public class Player
     public List<BsonDocument> Buildings = new List<BsonDocument>(), Units = new List<BsonDocument>(),
         Crystals = new List<BsonDocument>(), Stacks = new List<BsonDocument>(), Achievements = new List<BsonDocument>();
     public string Password = "";
-    public int NextId = 100;
+    internal int NextId = 100;
     public string Id => User["_id"].AsString;
 }
 
@@ -44,7 +44,7 @@ public partial class Game
 
     // The payment server's part: a store receipt for a pack credits its power cores to the user; returns the
     // ClientCmdPayment to push to the payer, or null.
-    public BsonDocument PayPack(long userId, string packId, out Player payer)
+    internal BsonDocument PayPack(long userId, string packId, out Player payer)
     {
         payer = Players.Find(x => x.User["userId"].ToInt64() == userId);
         BsonDocument tier = paymentTiers.FirstOrDefault(t => packId.EndsWith(t["tier"].AsString));

@@ -13,13 +13,14 @@ public partial class Game
 
     void On(string cmd, Handler handle, string resp = null) => handlers["ServerCmd" + cmd] = (resp ?? "ClientCmd" + cmd + "Resp", handle);
 
-    public BsonDocument Handle(Connection c, BsonDocument cmd)
+    internal BsonDocument Handle(Connection c, BsonDocument cmd)
     {
         string meta = cmd["meta"].AsString;
         if (meta == "ServerCmdKeepAliveResp") return null;
-        if (!handlers.TryGetValue(meta, out var h) || (c.Player == null && meta != "ServerCmdLogin" && meta != "ServerCmdVersionCheck"))
+        var h = handlers[meta];
+        if (c.Player == null && meta != "ServerCmdLogin" && meta != "ServerCmdVersionCheck")
             return new BsonDocument { { "meta", "ClientCmdMessageException" }, { "id", (int)cmd["id"].ToInt64() }, { "errorCode", 1 },
-                { "message", (c.Player == null ? "Not logged in: " : "Unknown command: ") + meta } };
+                { "message", "Not logged in: " + meta } };
         BsonDocument resp = new BsonDocument { { "meta", h.resp }, { "id", (int)cmd["id"].ToInt64() }, { "errorCode", -1 } };
         if (c.Player != null) Produce(c.Player);
         h.handle(c, c.Player, cmd, resp);
@@ -36,14 +37,12 @@ public partial class Game
     {
         On("Login", (c, p, cmd, resp) =>
         {
-            string device = cmd["userDeviceId"].AsString, userId = cmd["userId"].AsString, name = cmd["userName"].AsString;
-            int pid = I(cmd, "userPid");
-            p = userId != "" ? ById(userId) : name != "" ? Players.Find(x => x.User["name"].AsString == name)
-                : pid >= 0 ? Players.Find(x => I(x.User, "pid") == pid) : Devices.GetValueOrDefault(device) ?? Create(device);
-            c.Player = p;
-            if (p != null) Produce(p);
-            resp["user"] = p == null ? BsonNull.Value : UserDao(p);
-            resp["battles"] = p == null ? new BsonArray() : Arr(battles.Values.Where(b => (b["attacker_id"] == p.Id || b["defender_id"] == p.Id) && !b["isCampaign"].AsBoolean && I(b, "battle_end") > 0));
+            // the client logs in by its device id only
+            string device = cmd["userDeviceId"].AsString;
+            c.Player = p = Devices.GetValueOrDefault(device) ?? Create(device);
+            Produce(p);
+            resp["user"] = UserDao(p);
+            resp["battles"] = Arr(battles.Values.Where(b => (b["attacker_id"] == p.Id || b["defender_id"] == p.Id) && !b["isCampaign"].AsBoolean && I(b, "battle_end") > 0));
         });
         On("LogoutUrl", (c, p, cmd, resp) => { }, "ClientCmdLogoutUrl");
         On("MobilePaymentSetup", (c, p, cmd, resp) => resp["mpsList"] = new BsonArray(paymentTiers));

@@ -4,8 +4,8 @@ namespace GameServer;
 
 public static class Program
 {
-    public const int TcpPort = 10000; // the client's Loader.ServerPort
-    public const int HttpPort = 80;   // the client's static-files URL names no port
+    const int TcpPort = 10000; // the client's Loader.ServerPort
+    const int HttpPort = 80;   // the client's static-files URL names no port
 
     public static void Main(string[] args)
     {

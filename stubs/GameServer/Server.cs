@@ -11,8 +11,6 @@ namespace GameServer;
 
 public class Server
 {
-    public const int KeepAliveSeconds = 5;
-
     TcpListener tcp, http;
     readonly List<Connection> connections = new List<Connection>();
     string dataDir;
@@ -159,7 +157,7 @@ public static class Zip
     public static BsonDocument ReadJson(string path) => BsonDocument.Parse(System.IO.File.ReadAllText(path));
 
     // The whole document as BSON, the one entry of a standard zip.
-    public static byte[] Pack(BsonDocument doc)
+    internal static byte[] Pack(BsonDocument doc)
     {
         MemoryStream ms = new MemoryStream();
         using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
@@ -170,8 +168,10 @@ public static class Zip
 }
 
 // One client: reads documents, answers through the Game, pushes ClientCmdKeepAlive.
-public class Connection
+class Connection
 {
+    const int KeepAliveSeconds = 5;
+
     readonly Server server;
     readonly TcpClient client;
     readonly NetworkStream stream;
@@ -190,7 +190,7 @@ public class Connection
     public void Run()
     {
         keepAlive = new Timer(_ => Send(new BsonDocument { { "meta", "ClientCmdKeepAlive" }, { "id", 0 }, { "errorCode", -1 },
-            { "cmdId", Interlocked.Increment(ref keepAliveId) } }), null, 0, Server.KeepAliveSeconds * 1000);
+            { "cmdId", Interlocked.Increment(ref keepAliveId) } }), null, 0, KeepAliveSeconds * 1000);
         try
         {
             byte[] len = new byte[4];
