@@ -10,20 +10,13 @@ public class BaseTests
     const string Layout = "PlanetManager/HomePlanet/PlayerHome/BaseLayout/";
     const string Context = "Gui/BottomRight/BuildingContext(Clone)/";
 
-    static void Touch(string line)
-    {
-        StringWriter output = new StringWriter();
-        Scenes.Touch(line, 0.1f, output);
-        Assert.Equal("", output.ToString());
-    }
-
     // Logs in and waits out the camera's intro flight, then taps the building to open its context menu.
     static GameRun Select(string building)
     {
         GameRun game = new GameRun();
         game.RunToBase();
         Wait(game, 3);
-        Touch("tap " + Layout + building);
+        GameRun.Touch("tap " + Layout + building);
         return game;
     }
 
@@ -41,7 +34,7 @@ public class BaseTests
             Assert.Equal(11, BaseGuiContext.ActiveInstance.LastSelection.DAO.id);
             Assert.True(game.RunUntil(() => game.Texts().Contains(Context + "NameCombo/NameT: Iron Mine")), "no context menu");
             Assert.Contains(Context + "LevelupLabelText: " + StringDB.Get(94).ToUpper(), game.Texts());
-            Touch("click " + Context + "CloseButton");
+            GameRun.Touch("click " + Context + "CloseButton");
             Assert.True(game.RunUntil(() => BuildingContext.ActiveInstance == null), "context menu stays");
         }
     }
@@ -52,11 +45,11 @@ public class BaseTests
         using (GameRun game = Select("Construction Center L1 (ID: 6)"))
         {
             int iron = GameState.CurrentPlayerIron.TotalFill;
-            Touch("click " + Context + "FunctionButton");
+            GameRun.Touch("click " + Context + "FunctionButton");
             const string Card = "Gui/BottomRight/WinConstructBuilding(Clone)/scrollContainer/BuildingCardPrefab(Clone)/";
             Assert.Contains(Card + "NameText: Banana Greenhouse", game.Texts());
-            Touch("click " + Card + "Buildbutton");
-            Touch("click " + Card + "BuildConfirmbutton");
+            GameRun.Touch("click " + Card + "Buildbutton");
+            GameRun.Touch("click " + Card + "BuildConfirmbutton");
             Assert.True(game.RunUntil(() => GameState.Player.CountBuildingsWithTypeID(BuildingTypes.BananaGreenhouse) == 2), "not built");
             Assert.True(game.RunUntil(() => GameState.CurrentPlayerIron.TotalFill == iron - 100), "not paid");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", "Banana Greenhouse"))), "no message");
@@ -68,7 +61,7 @@ public class BaseTests
     {
         using (GameRun game = Select("Main Reactor L1 (ID: 1)"))
         {
-            Touch("click " + Context + "LevelupButton");
+            GameRun.Touch("click " + Context + "LevelupButton");
             Assert.Contains("WinLevelupBuilding(Clone)/winSubTitle: " + StringDB.Get(119).Replace("[LEVEL]", "2"), game.Texts());
             // The rows share a name: a tap on each in turn, bananas, oxygen, iron and last the energy.
             foreach (UpgradeActionPrefab row in WinLevelupBuilding.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>())
@@ -86,12 +79,12 @@ public class BaseTests
     {
         using (GameRun game = Select("Iron Mine L1 (ID: 11)"))
         {
-            Touch("click " + Context + "InfoButton");
+            GameRun.Touch("click " + Context + "InfoButton");
             const string Info = "Gui/BottomRight/WinInfoBuilding(Clone)/";
             string texts = game.Texts();
             Assert.Contains(Info + "Description: " + GameState.FindPlayerBuilding(11).Template.Description, texts);
             Assert.Contains(Info + "StatComboPosition/StatCombo(Clone)/StatPrefab(Clone)/StatAmount: 800", texts);
-            Touch("click " + Info + "CloseButton");
+            GameRun.Touch("click " + Info + "CloseButton");
             Assert.DoesNotContain(Info, game.Texts());
         }
     }
@@ -101,12 +94,12 @@ public class BaseTests
     {
         using (GameRun game = Select("Banana Greenhouse L1 (ID: 10)"))
         {
-            Touch("click " + Context + "FunctionButton");
+            GameRun.Touch("click " + Context + "FunctionButton");
             const string Reap = "Gui/BottomRight/WinReapBuilding(Clone)/";
             Assert.Contains(Reap + "fillMaxText: max. 800", game.Texts());
             int bananas = GameState.CurrentPlayerBanana.TotalFill;
-            Touch("click " + Reap + "Collectible1/trigger");
-            Touch("click " + Reap + "Collectible2/trigger");
+            GameRun.Touch("click " + Reap + "Collectible1/trigger");
+            GameRun.Touch("click " + Reap + "Collectible2/trigger");
             Assert.True(game.RunUntil(() => GameState.CurrentPlayerBanana.TotalFill == bananas + 200), "not collected");
             Assert.True(GameState.FindPlayerBuilding(10).ResourceAmount < 400);
         }
@@ -119,13 +112,13 @@ public class BaseTests
         {
             game.RunToBase();
             int bananas = GameState.CurrentPlayerBanana.TotalFill, cores = GameState.Player.DAO.powerCore;
-            Touch("click PlayerStats/BananaButt");
+            GameRun.Touch("click PlayerStats/BananaButt");
             WinResourceMissingNew window = WinResourceMissingNew.ActiveInstance;
             window.FillBar.Value = window.FillBar.minValue + 0.06f; // the player drags the slider down to about 300
             int amount = int.Parse(window.DiffRight.text.Substring(1)), cost = GameState.GetPremiumCost(Currencies.Banana, amount);
             Assert.Contains("WinResourceMissingNew(Clone)/ActionLabel: " + StringDB.Get(252).Replace("[COST]", cost.ToString()).Replace("[AMOUNT]", amount.ToString())
                 .Replace("[RESOURCE]", StringDB.getStringForResource(Currencies.Banana)), game.Texts());
-            Touch("click Gui/Center/WinResourceMissingNew(Clone)/ActionButton");
+            GameRun.Touch("click Gui/Center/WinResourceMissingNew(Clone)/ActionButton");
             Assert.True(game.RunUntil(() => GameState.CurrentPlayerBanana.TotalFill == bananas + amount), "not bought");
             Assert.Equal(cores - cost, GameState.Player.DAO.powerCore);
         }
@@ -136,16 +129,16 @@ public class BaseTests
     {
         using (GameRun game = Select("Transformer L1 (ID: 14)"))
         {
-            Touch("click " + Context + "FunctionButton");
+            GameRun.Touch("click " + Context + "FunctionButton");
             const string Pack = "Gui/BottomRight/WinTrafo(Clone)/PackButton";
             Assert.Contains("WinTrafo(Clone)/Subtitle: " + StringDB.Get(371), game.Texts());
             GameServer.Player player = game.Server.Game.Players[0];
             player.User["powerCore"] = GameState.Player.DAO.powerCore = 800; // as bought
-            Touch("click " + Pack);
+            GameRun.Touch("click " + Pack);
             Assert.True(game.RunUntil(() => !player.User["trafo_end"].IsBsonNull), "no pack");
             Assert.Equal(790, player.User["powerCore"].ToInt32());
             GameState.Player.DAO.powerCore = 799; // one short: the payment window instead
-            Touch("click " + Pack);
+            GameRun.Touch("click " + Pack);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinPayment>());
         }
     }
@@ -157,7 +150,7 @@ public class BaseTests
         {
             game.RunToBase();
             Wait(game, 3);
-            Touch("click GuiMain/mainMenu/ButtonLayout");
+            GameRun.Touch("click GuiMain/mainMenu/ButtonLayout");
             Wait(game, 3);
             Assert.True(BaseConstruction.ActiveInstance.enabled);
             BaseLayout layout = GameState.PlayerBaseLayout;

@@ -10,9 +10,7 @@ public class BattleTests
 
     static void Click(string path)
     {
-        StringWriter output = new StringWriter();
-        Scenes.Touch("click " + path, 0.1f, output);
-        Assert.Equal("", output.ToString());
+        GameRun.Touch("click " + path);
     }
 
     // From the home base to the first campaign opponent's base, with the battle screen up.

@@ -15,7 +15,7 @@ public class CrystalTests
         float end = Time.time + 1;
         game.RunUntil(() => Time.time > end);
         Vector3 to = tk2dCamera.Instance.GetComponent<Camera>().WorldToScreenPoint(slot().position);
-        UnitTests.Touch("drag " + Card + " " + (int)to.x + " " + (int)to.y);
+        GameRun.Touch("drag " + Card + " " + (int)to.x + " " + (int)to.y);
         return game;
     }
 
@@ -43,7 +43,7 @@ public class CrystalTests
             Assert.Contains(Fusion + "SlotDuplet/Slot2/CrystalSlotCard(Clone)/levelText: 1", game.Texts());
             Assert.Contains(Fusion + "energyCostText: 20", game.Texts());
             int energy = GameState.Player.MainReactor.ResourceAmount;
-            UnitTests.Touch("click " + Fusion + "FuseButton");
+            GameRun.Touch("click " + Fusion + "FuseButton");
             Assert.True(game.RunUntil(() => game.Texts().Contains(Fusion + "SlotDuplet/CrystalSlotCard(Clone)/levelText: 2")), "no level-2 crystal revealed");
             GameServer.Player player = game.Server.Game.Players[0];
             Assert.Equal(2, (int)player.Stacks.Find(s => s["crystal_ref"] == 11)["amount"]);

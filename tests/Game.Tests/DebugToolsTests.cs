@@ -7,12 +7,6 @@ using Xunit;
 [Collection("Game")]
 public class DebugToolsTests
 {
-    static void Touch(string line)
-    {
-        StringWriter output = new StringWriter();
-        Scenes.Touch(line, 0.1f, output);
-        Assert.Equal("", output.ToString());
-    }
 
     // A tool on an object of its own, set up before it wakes as the inspector would have.
     static T Tool<T>(Action<T> setup, params Type[] components) where T : MonoBehaviour
@@ -55,7 +49,7 @@ public class DebugToolsTests
         hidden.SetActive(false);
         GameobjectToggler toggler = Tool<GameobjectToggler>(t => t.toggleObjects = new[] { shown, hidden });
         EngineLoop.RunFrame(0.1f);
-        Touch("click GameobjectToggler/butt");
+        GameRun.Touch("click GameobjectToggler/butt");
         Assert.False(shown.activeSelf);
         Assert.True(hidden.activeSelf);
         EngineLoop.Reset();
@@ -70,7 +64,7 @@ public class DebugToolsTests
             int count = GameState.Player.Buildings.Count;
             DebugButtonBuyBuiding button = Tool<DebugButtonBuyBuiding>(t => t.TypeID = 41, typeof(tk2dUIItem));
             Assert.Equal(TemplateDB.GetBuildingTemplateByType(41, 1).Name, button.TextField.text);
-            Touch("click DebugButtonBuyBuiding");
+            GameRun.Touch("click DebugButtonBuyBuiding");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", button.TextField.text))), "not built");
             Assert.Equal(count + 1, game.Server.Game.Players[0].Buildings.Count);
             Assert.Equal(count + 1, GameState.Player.Buildings.Count);
@@ -85,13 +79,13 @@ public class DebugToolsTests
             game.RunToBase();
             float end = Time.time + 3;
             game.RunUntil(() => Time.time > end); // the intro flight
-            Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Oxygen Converter L1 (ID: 12)");
+            GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Oxygen Converter L1 (ID: 12)");
             Tool<DebugBuildingStashButton>(t => t.StashMode = DebugBuildingStashButton.Mode.Push, typeof(tk2dUIItem)).name = "Push";
             Tool<DebugBuildingStashButton>(t => t.StashMode = DebugBuildingStashButton.Mode.Pop, typeof(tk2dUIItem)).name = "Pop";
-            Touch("click Push");
+            GameRun.Touch("click Push");
             Assert.True(game.RunUntil(() => GameState.GetStashedCount() == 1 && !GameState.IsPendingResponse(12)), "not stashed");
             Assert.True(game.Server.Game.Players[0].Buildings.Exists(b => b["id"] == 12 && b["pos"] < 0));
-            Touch("click Pop");
+            GameRun.Touch("click Pop");
             Assert.True(game.RunUntil(() => GameState.GetStashedCount() == 0 && !GameState.IsPendingResponse(12)), "not back");
             Assert.True(game.Server.Game.Players[0].Buildings.Exists(b => b["id"] == 12 && b["pos"] >= 0));
         }

@@ -10,13 +10,6 @@ public class ExplorationTests
 {
     const string Screen = "ExplorationScreen/";
 
-    static void Touch(string line)
-    {
-        StringWriter output = new StringWriter();
-        Scenes.Touch(line, 0.1f, output);
-        Assert.Equal("", output.ToString());
-    }
-
     static void Wait(GameRun game, float seconds)
     {
         float end = Time.time + seconds;
@@ -33,8 +26,8 @@ public class ExplorationTests
             game.Server.Game.Players[0].User["crystal_mining_pos"] = GameState.Player.DAO.crystal_mining_pos = 3;
         }
         Wait(game, 3);
-        Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Exploration Center L1 (ID: 13)");
-        Touch("click Gui/BottomRight/BuildingContext(Clone)/FunctionButton");
+        GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Exploration Center L1 (ID: 13)");
+        GameRun.Touch("click Gui/BottomRight/BuildingContext(Clone)/FunctionButton");
         Wait(game, 3);
         return game;
     }
@@ -43,10 +36,10 @@ public class ExplorationTests
     static void MineACrystal(GameRun game)
     {
         TurnToSweetSpot();
-        Touch("click " + Screen + "ButtonSendProbe");
+        GameRun.Touch("click " + Screen + "ButtonSendProbe");
         const string Card = Screen + "CrystalSlotCard(Clone)/Infobutton";
         Assert.True(game.RunUntil(() => Scenes.Find(Card) != null), "no crystal");
-        Touch("click " + Card);
+        GameRun.Touch("click " + Card);
     }
 
     // Drags the planet round a step at a time the way the quality gauge rises, until the probe may go.
@@ -109,10 +102,10 @@ public class ExplorationTests
         {
             GameServer.Player player = game.Server.Game.Players[0];
             Assert.Contains(Screen + "MiningCounter: 0", game.Texts());
-            Touch("click " + Screen + "ButtonBuyProbes"); // 50 cores: the payment window instead
+            GameRun.Touch("click " + Screen + "ButtonBuyProbes"); // 50 cores: the payment window instead
             Assert.NotNull(Object.FindObjectOfType<WinPayment>());
             player.User["powerCore"] = GameState.Player.DAO.powerCore = 100; // as bought
-            Touch("click " + Screen + "ButtonBuyProbes");
+            GameRun.Touch("click " + Screen + "ButtonBuyProbes");
             Assert.True(game.RunUntil(() => game.Texts().Contains(Screen + "MiningCounter: 3")), "no probes");
             Assert.Equal(0, player.User["powerCore"].ToInt32());
             Assert.Equal(6, player.User["crystal_mining_quality_size"].ToInt32());

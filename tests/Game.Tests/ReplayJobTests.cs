@@ -14,9 +14,7 @@ public class ReplayJobTests
 
     static void Click(string path)
     {
-        StringWriter output = new StringWriter();
-        Scenes.Touch("click " + path, 0.1f, output);
-        Assert.Equal("", output.ToString());
+        GameRun.Touch("click " + path);
     }
 
     // A second device logs in, so the server holds another player to fight.

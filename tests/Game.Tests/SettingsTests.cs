@@ -98,9 +98,7 @@ public class SettingsTests
 
     static void Click(string path)
     {
-        StringWriter output = new StringWriter();
-        Scenes.Touch("click WinSettings/" + path, 0.1f, output);
-        Assert.Equal("", output.ToString());
+        GameRun.Touch("click WinSettings/" + path);
     }
 
     // The gear icon, then a tab.

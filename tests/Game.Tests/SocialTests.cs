@@ -27,9 +27,7 @@ public class SocialTests
 
     static void Click(string path)
     {
-        System.IO.StringWriter output = new System.IO.StringWriter();
-        Scenes.Touch("click " + path, 0.1f, output);
-        Assert.Equal("", output.ToString());
+        GameRun.Touch("click " + path);
     }
 
     [Fact]

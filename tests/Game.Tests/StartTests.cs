@@ -107,6 +107,14 @@ public sealed class GameRun : IDisposable
         Assert.True(RunUntil(() => PlayerStats.ActiveInstance != null && Texts().Contains("PlayerStats/NameText")), "base1 not up");
     }
 
+    // A typed line as the player's touch; it must name something on screen.
+    public static void Touch(string line)
+    {
+        StringWriter output = new StringWriter();
+        Scenes.Touch(line, 0.1f, output);
+        Assert.Equal("", output.ToString());
+    }
+
     public string Texts()
     {
         StringWriter output = new StringWriter();

@@ -8,13 +8,6 @@ public class UnitTests
 {
     public const string Context = "Gui/BottomRight/BuildingContext(Clone)/";
 
-    public static void Touch(string line)
-    {
-        StringWriter output = new StringWriter();
-        Scenes.Touch(line, 0.1f, output);
-        Assert.Equal("", output.ToString());
-    }
-
     // Logs in, waits out the camera's intro flight, taps the first building of the type and opens its function (or another button).
     public static GameRun Open(System.Func<int> buildingType, string button = "FunctionButton")
     {
@@ -22,8 +15,8 @@ public class UnitTests
         game.RunToBase();
         game.RunUntil(() => Camera.main.transform.position.y > 199.9f);
         Transform view = GameState.Player.FindFirstBuildingOfType(buildingType()).View.transform;
-        Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/" + view.name);
-        Touch("click " + Context + button);
+        GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/" + view.name);
+        GameRun.Touch("click " + Context + button);
         return game;
     }
 
@@ -34,11 +27,11 @@ public class UnitTests
         {
             const string Card = "Gui/BottomRight/WinConstructUnit(Clone)/scrollContainer/UnitCardPrefab(Clone)/";
             Assert.Contains(Card + "NameText: Bat", game.Texts());
-            Touch("click " + Card + "Infobutton");
+            GameRun.Touch("click " + Card + "Infobutton");
             Assert.Contains("Gui/BottomRight/UnitInfo(Clone)/statComboPosition/StatCombo(Clone)/StatPrefab(Clone)/StatLabel: " + StringDB.getPropertyString(Properties.Hitpoints), game.Texts());
-            Touch("click Gui/BottomRight/UnitInfo(Clone)/CloseButton");
-            Touch("click " + Card + "Buildbutton");
-            Touch("click " + Card + "BuildConfirmbutton");
+            GameRun.Touch("click Gui/BottomRight/UnitInfo(Clone)/CloseButton");
+            GameRun.Touch("click " + Card + "Buildbutton");
+            GameRun.Touch("click " + Card + "BuildConfirmbutton");
             Assert.True(game.RunUntil(() => GameState.Player.Units.Count == 3), "not bought");
             Unit bat = GameState.Player.Units[2];
             Assert.Equal(GameState.Player.FindFirstBuildingOfType(BuildingTypes.Hangar).DAO.id, bat.DAO.building_ref);
@@ -56,10 +49,10 @@ public class UnitTests
     {
         using (GameRun game = Open(() => BuildingTypes.Hangar))
         {
-            Touch("click " + HangarCard);
-            Touch("click " + Fleet + "rightTransform/UnitContext/Trashbutton");
+            GameRun.Touch("click " + HangarCard);
+            GameRun.Touch("click " + Fleet + "rightTransform/UnitContext/Trashbutton");
             Assert.Contains(Fleet + "rightTransform/UnitContext/trashresourceOne/amountText: 20", game.Texts());
-            Touch("click " + Fleet + "rightTransform/UnitContext/TrashConfirmButton");
+            GameRun.Touch("click " + Fleet + "rightTransform/UnitContext/TrashConfirmButton");
             Assert.True(game.RunUntil(() => GameState.Player.Units.Count == 1), "not scrapped");
             Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/IronText: 1020")), "no refund");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(269))), "no message");
@@ -72,8 +65,8 @@ public class UnitTests
     {
         using (GameRun game = Open(() => BuildingTypes.Hangar))
         {
-            Touch("click " + CarrierCard);
-            Touch("click " + Fleet + "leftTransform/UnitContext/LevelupButton");
+            GameRun.Touch("click " + CarrierCard);
+            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/LevelupButton");
             Unit bat = GameState.Player.Units[0];
             // The rows share a name: a tap on each in turn, bananas, oxygen, iron and last the energy.
             foreach (UpgradeActionPrefab row in WinHangar.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>())
@@ -104,10 +97,10 @@ public class UnitTests
         {
             Unit bat = DamagedBat(game);
             int energy = GameState.Player.MainReactor.ResourceAmount;
-            Touch("click " + CarrierCard);
-            Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
+            GameRun.Touch("click " + CarrierCard);
+            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
             Assert.Contains(Fleet + "leftTransform/UnitContext/RepairCostText: 20", game.Texts());
-            Touch("click " + Fleet + "leftTransform/UnitContext/RepairConfirmButton");
+            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/RepairConfirmButton");
             Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(234))), "no message");
             Assert.InRange(GameState.Player.MainReactor.ResourceAmount, energy - 20, energy - 19); // what it produced meanwhile aside
@@ -120,10 +113,10 @@ public class UnitTests
         using (GameRun game = Open(() => BuildingTypes.Hangar))
         {
             Unit bat = DamagedBat(game);
-            Touch("click " + CarrierCard);
-            Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
+            GameRun.Touch("click " + CarrierCard);
+            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
             Assert.Contains(Fleet + "leftTransform/UnitContext/RepairAllCostText: 20", game.Texts());
-            Touch("click " + Fleet + "leftTransform/UnitContext/RepairAllButton");
+            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/RepairAllButton");
             Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
             Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 30")), "not paid");
         }
@@ -140,7 +133,7 @@ public class UnitTests
             // Slot 4, the middle of the carrier's first deck: one slot (90 pixels) and a half right of and below its corner.
             Transform deck = WinHangar.ActiveInstance.CarrierSlotDecks.transform.Find("DeckPrefab(Clone)");
             Vector3 to = tk2dCamera.Instance.GetComponent<Camera>().WorldToScreenPoint(deck.position + new Vector3(1.35f, -1.35f, 0));
-            Touch("drag " + HangarCard + " " + (int)to.x + " " + (int)to.y);
+            GameRun.Touch("drag " + HangarCard + " " + (int)to.x + " " + (int)to.y);
             GameServer.Player player = game.Server.Game.Players[0];
             Assert.True(game.RunUntil(() => unit.DAO.building_ref == carrier.DAO.id && unit.Item.SlotIndex == 4), "not moved");
             Assert.Equal(4, (int)player.Units.Find(u => u["id"] == unit.DAO.id)["slot_pos"]);

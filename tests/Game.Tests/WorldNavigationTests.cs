@@ -8,13 +8,6 @@ using Xunit;
 [Collection("Game")]
 public class WorldNavigationTests
 {
-    static void Touch(string line)
-    {
-        StringWriter output = new StringWriter();
-        Scenes.Touch(line, 0.1f, output);
-        Assert.Equal("", output.ToString());
-    }
-
     [Fact]
     public void DragOrbitsTheBaseAndAFlickGlides()
     {
@@ -52,7 +45,7 @@ public class WorldNavigationTests
             Assert.True(PlanetManager.Planets.Where(p => !p.IsReplayPlanet).All(p => p.icon.gameObject.activeSelf));
             Assert.Contains("Gui/World/planetInfo(Clone)/title: " + StringDB.Get(288) + " " + GameState.Player.DAO.name, game.Texts());
             Assert.True(GuiMain.ActiveInstance.mainMenu.iconBack.activeSelf);
-            Touch("click GuiMain/mainMenu/ButtonWorld");
+            GameRun.Touch("click GuiMain/mainMenu/ButtonWorld");
             Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeBase && GuiMain.ActiveInstance.HomeMode), "not back home");
             Assert.True(PlanetManager.Planets.All(p => !p.icon.gameObject.activeSelf));
         }
@@ -134,7 +127,7 @@ public class WorldNavigationTests
     {
         game.RunToBase();
         DistanceCamera camera = DistanceCamera.ActiveInstance;
-        Touch("click GuiMain/mainMenu/ButtonWorld");
+        GameRun.Touch("click GuiMain/mainMenu/ButtonWorld");
         Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeWorldmap && PlanetManager.Planets.First(p => p.IsPlayerPlanet).icon.gameObject.activeSelf), "no star map");
         return camera;
     }
