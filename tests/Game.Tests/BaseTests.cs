@@ -15,15 +15,9 @@ public class BaseTests
     {
         GameRun game = new GameRun();
         game.RunToBase();
-        Wait(game, 3);
+        game.Wait(3);
         GameRun.Touch("tap " + Layout + building);
         return game;
-    }
-
-    static void Wait(GameRun game, float seconds)
-    {
-        float end = Time.time + seconds;
-        game.RunUntil(() => Time.time > end);
     }
 
     [Fact]
@@ -149,9 +143,9 @@ public class BaseTests
         using (GameRun game = new GameRun())
         {
             game.RunToBase();
-            Wait(game, 3);
+            game.Wait(3);
             GameRun.Touch("click GuiMain/mainMenu/ButtonLayout");
-            Wait(game, 3);
+            game.Wait(3);
             Assert.True(BaseConstruction.ActiveInstance.enabled);
             BaseLayout layout = GameState.PlayerBaseLayout;
             Vector3 from = Camera.main.WorldToScreenPoint(GameState.FindPlayerBuilding(7).View.transform.position);

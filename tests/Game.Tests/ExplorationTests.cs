@@ -10,12 +10,6 @@ public class ExplorationTests
 {
     const string Screen = "ExplorationScreen/";
 
-    static void Wait(GameRun game, float seconds)
-    {
-        float end = Time.time + seconds;
-        game.RunUntil(() => Time.time > end);
-    }
-
     // Logs in (the probes used up first, where asked), taps the Exploration Center and opens the planet's scan.
     static GameRun Explore(bool probesUsedUp = false)
     {
@@ -25,10 +19,10 @@ public class ExplorationTests
         {
             game.Server.Game.Players[0].User["crystal_mining_pos"] = GameState.Player.DAO.crystal_mining_pos = 3;
         }
-        Wait(game, 3);
+        game.Wait(3);
         GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Exploration Center L1 (ID: 13)");
         GameRun.Touch("click Gui/BottomRight/BuildingContext(Clone)/FunctionButton");
-        Wait(game, 3);
+        game.Wait(3);
         return game;
     }
 

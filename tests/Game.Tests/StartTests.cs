@@ -107,6 +107,13 @@ public sealed class GameRun : IDisposable
         Assert.True(RunUntil(() => PlayerStats.ActiveInstance != null && Texts().Contains("PlayerStats/NameText")), "base1 not up");
     }
 
+    // Game time passing, e.g. the camera's flight.
+    public void Wait(float seconds)
+    {
+        float end = Time.time + seconds;
+        RunUntil(() => Time.time > end);
+    }
+
     // A typed line as the player's touch; it must name something on screen.
     public static void Touch(string line)
     {
