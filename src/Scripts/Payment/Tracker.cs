@@ -7,21 +7,14 @@ using Unibill;
 /// </summary>
 public static class Tracker
 {
-    private static bool initialized;
-
-    private static int sessionCount;
-
     public static void Initialize()
     {
-        initialized = true;
-        sessionCount = 0;
         Send("initialize", Application.version);
     }
 
     public static void BeginSession()
     {
-        sessionCount++;
-        Send("session", "session " + sessionCount);
+        Send("session", GameState.Player.DAO._id);
     }
 
     public static void TrackPayment(PurchaseEvent purchaseEvent)
@@ -32,11 +25,6 @@ public static class Tracker
 
     private static void Send(string eventName, string data)
     {
-        if (!initialized)
-        {
-            Debug.LogWarning("Tracker: not initialized, dropping " + eventName);
-            return;
-        }
         Debug.Log("Tracker: " + eventName + ": " + data);
     }
 }
