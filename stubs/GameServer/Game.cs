@@ -29,7 +29,8 @@ public partial class Game
     static readonly (string key, int currency)[] costs = { ("cost_jewels", 1), ("cost_iron", 2), ("cost_banana", 4), ("cost_oxygen", 8), ("cost_energy", 16) };
     static readonly (string key, int currency)[] credits = { ("powerCore", 1), ("iron", 2), ("banana", 4), ("oxygen", 8), ("energy", 16) };
 
-    // The start base (building id, template id, cell, fill level): protocol.md 2.7, and the
+    // The start base (building id, template id, cell, fill level): the main reactor, crystal reactor, hangar,
+    // carrier, shipyard, construction center, storages and producers the client needs, plus the
     // exploration center and transformer that crystal mining and the transformer act through.
     static readonly int[,] startBase = {
         { 1, 101, 44, 500 }, { 2, 6001, 43, 0 }, { 3, 3101, 53, 0 }, { 4, 3201, 46, 0 }, { 5, 3001, 56, 0 }, { 6, 5001, 34, 0 },
