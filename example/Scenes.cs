@@ -279,15 +279,15 @@ public static class Scenes
         Set(spawner, "spawnPositions", new[] { model.transform });
         Set(spawner, "spawnPrefab", Projectile(db));
         planner.enabled = aimer.enabled = spawner.enabled = false;
-        MoverAI mover = model.AddComponent<MoverAI>();
-        Set(mover, "plannerAI", planner);
-        Set(planner, "moverAI", mover);
-        mover.enabled = false;
-        if (!offence)
+        // A building does not move: its planner's mover stays unset.
+        MoverAI mover = null;
+        if (offence)
         {
-            // A building does not move: its planner's mover is unset (a destroyed one reads as null and gets no placeholder).
-            UnityEngine.Object.DestroyImmediate(mover);
+            mover = model.AddComponent<MoverAI>();
+            Set(mover, "plannerAI", planner);
+            mover.enabled = false;
         }
+        Set(planner, "moverAI", mover);
     }
 
     private static GameObject Projectile(PrefabDB db)
