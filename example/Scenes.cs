@@ -59,6 +59,8 @@ public static class Scenes
         // A launched unit's flare takes one of its colours.
         library.JJAbramsFlare = Model(library, "JJAbramsFlare").AddComponent<JJAbramsFlare>();
         library.JJAbramsFlare.Colors = new[] { Color.white, new Color(0.6f, 0.8f, 1f) };
+        // A base's icon follows its base.
+        library.baseIcon.gameObject.AddComponent<Follow3dObject2>();
         // A health bar fades out.
         library.HealthBar = Model(library, "HealthBar", typeof(CompoundTk2dFader)).AddComponent<Healthbar>();
         WindowParts(library);

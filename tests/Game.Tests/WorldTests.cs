@@ -22,7 +22,9 @@ public class WorldTests
         {
             new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
             new GameObject("UiCamera", typeof(Camera), typeof(tk2dCamera));
-            new GameObject("PrefabLibrary").AddComponent<PrefabLibrary>().ParentGuiWorld = new GameObject("GuiWorld").transform;
+            PrefabLibrary library = new GameObject("PrefabLibrary").AddComponent<PrefabLibrary>();
+            library.ParentGuiWorld = new GameObject("GuiWorld").transform;
+            library.baseIcon.gameObject.AddComponent<Follow3dObject2>();
             GameObject models = new GameObject("Models");
             models.SetActive(false);
             new GameObject("PrefabDB").AddComponent<PrefabDB>().BuildingTypes = new[] { 1, 60 }.Select(type =>

@@ -58,12 +58,7 @@ public class HomeBase : MonoBehaviour
     {
         Icon = (BaseIcon)Instantiate(PrefabLibrary.ActiveInstance.baseIcon);
         Icon.transform.parent = PrefabLibrary.ActiveInstance.ParentGuiWorld;
-        Follow3dObject2 follower = Icon.GetComponent<Follow3dObject2>();
-        if (follower == null)
-        {
-            follower = Icon.gameObject.AddComponent<Follow3dObject2>();
-        }
-        follower.target = BasePosition;
+        Icon.GetComponent<Follow3dObject2>().target = BasePosition;
         Icon.SetZoomtarget(this);
         Icon.Initialize(GuiColors.ActiveInstance.GuiBaseColor, User);
         Icon.ShowIcon(false);
