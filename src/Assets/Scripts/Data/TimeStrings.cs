@@ -45,8 +45,8 @@ public static class TimeStrings {
   /// was, in whole minutes, hours or days.
   /// </summary>
   public static string FromJavaTimestamp(long timestamp, bool inSeconds) {
-    DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-    time = inSeconds ? time.AddSeconds(timestamp) : time.AddMilliseconds(timestamp);
+    DateTime time = DateTime.UtcNow;
+    GeneralHelper.DateTimeFromJavaTimestamp(ref time, inSeconds ? timestamp * 1000 : timestamp);
     TimeSpan span = DateTime.UtcNow - time;
     string text;
     if(span.TotalHours < 1.0) {
