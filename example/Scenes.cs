@@ -93,16 +93,17 @@ public static class Scenes
         Part(battleUi, "resultScreen", false);
         Part(battleUi.OpponentGui, "Timer", true, typeof(SpritePulser));
         Root<ExplorationScreen>("ExplorationScreen");
-        // The tutorial's marker follows what it points at; a tap on its visuals is the tutorial's click point.
-        Tutorial tutorial = Root<Tutorial>("Tutorial");
-        TutorialClickPoint marker = Part(tutorial, "ClickMarker", true, typeof(Follow3dObject)).GetComponent<TutorialClickPoint>();
-        tutorial.ClickPointTrigger = Part(marker, "visuals", true, typeof(BoxCollider), typeof(tk2dUIItem)).GetComponent<tk2dUIItem>();
         Part(Root<ClickHighlight>("ClickHighlight"), "visuals", false, typeof(CompoundTk2dFader));
         Part(Root<LootDropper>("LootDropper"), "ResourceDrop", false);
 
         Root<WorldViewManager>("WorldViewManager");
         BaseLayout homeLayout = World(Root<PlanetManager>("PlanetManager").gameObject);
         Set(Root<BaseConstruction>("BaseConstruction"), "homeBaseLayout", homeLayout);
+        // The tutorial's marker follows what it points at; a tap on its visuals is the tutorial's click point.
+        // It comes after BaseConstruction (the scene's script order): its Start reads the carrier BaseConstruction sets up.
+        Tutorial tutorial = Root<Tutorial>("Tutorial");
+        TutorialClickPoint marker = Part(tutorial, "ClickMarker", true, typeof(Follow3dObject)).GetComponent<TutorialClickPoint>();
+        tutorial.ClickPointTrigger = Part(marker, "visuals", true, typeof(BoxCollider), typeof(tk2dUIItem)).GetComponent<tk2dUIItem>();
         Root<BuildingMover>("BuildingMover");
         BattleGrid battleGrid = Root<BattleGrid>("BattleGrid");
         Part(battleGrid, "Grid", false);
