@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -605,7 +606,9 @@ public static class Scenes
     // ---- The player's touches ----
 
     /// <summary>
-    /// One typed line: `click <path>`, `tap <path>`, `drag <path> <x> <y>`, `texts` or `quit`. Returns false on `quit`.
+    /// One typed line: `click <path>`, `tap <path>`, `drag <from> <to>` (each an object path or a screen point `x y`),
+    /// `type <path> <text>`, `slide <path> <value>`, `texts` or `quit`. Returns false on `quit`. A path names objects
+    /// from a root down, joined by '/'; `name#k` is the k-th of several siblings of that name.
     /// </summary>
     public static bool Touch(string line, float frameSeconds, TextWriter output)
     {
@@ -621,9 +624,10 @@ public static class Scenes
                 EngineLoop.Quit();
                 return false;
             case "texts":
-                foreach (GameObject root in EngineLoop.RootObjects)
+                List<Transform> roots = Roots();
+                foreach (Transform root in roots)
                 {
-                    Texts(root.transform, root.name, output);
+                    Texts(root, PathName(root, roots), output);
                 }
                 return true;
             case "click":
@@ -642,7 +646,8 @@ public static class Scenes
                     }
                     else
                     {
-                        item.SimulateClick();
+                        EngineLoop.Touch(item.SimulateClick);
+                        EngineLoop.RunFrame(frameSeconds);
                     }
                 }
                 else
@@ -657,46 +662,121 @@ public static class Scenes
             case "drag":
                 Drag(path, frameSeconds, output);
                 return true;
+            case "type":
+                // The text input is the shortest part of the line that names one; the text follows it.
+                for (int end = path.IndexOf(' '); end > 0; end = path.IndexOf(' ', end + 1))
+                {
+                    GameObject field = Find(path.Substring(0, end));
+                    tk2dUITextInput input = field == null ? null : field.GetComponent<tk2dUITextInput>();
+                    if (input != null)
+                    {
+                        string text = path.Substring(end + 1);
+                        EngineLoop.Touch(() => input.Text = text);
+                        EngineLoop.RunFrame(frameSeconds);
+                        return true;
+                    }
+                }
+                output.WriteLine("No tk2dUITextInput in " + path);
+                return true;
+            case "slide":
+                int last = path.LastIndexOf(' ');
+                GameObject bar = last < 0 ? null : Find(path.Substring(0, last));
+                tk2dUIScrollbar slider = bar == null ? null : bar.GetComponent<tk2dUIScrollbar>();
+                float value;
+                if (slider == null || !float.TryParse(path.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                {
+                    output.WriteLine("No tk2dUIScrollbar and value in " + path);
+                    return true;
+                }
+                EngineLoop.Touch(() => slider.Value = value);
+                EngineLoop.RunFrame(frameSeconds);
+                return true;
             default:
-                output.WriteLine("Commands: click <object path>, tap <object path>, drag <object path> <x> <y>, texts, quit");
+                output.WriteLine("Commands: click <path>, tap <path>, drag <path or x y> <x y or path>, type <path> <text>, slide <path> <0..1>, texts, quit");
                 return true;
         }
     }
 
-    // Presses the item where the UI camera shows it, holds it, moves to the screen point (pixels) and lets go there.
+    // Presses where the start shows, holds, moves to where the end shows and lets go there. An item is pressed
+    // where the UI camera shows it (its press and release raised), a thing in the world where the main camera does.
     private static void Drag(string line, float frameSeconds, TextWriter output)
     {
         string[] words = line.Split(' ');
-        string path = string.Join(" ", words, 0, Math.Max(words.Length - 2, 0));
-        GameObject target = Find(path);
-        tk2dUIItem item = target == null ? null : target.GetComponent<tk2dUIItem>();
-        if (item == null || words.Length < 3)
+        for (int split = words.Length - 1; split > 0; split--)
         {
-            output.WriteLine("No tk2dUIItem on " + path);
+            Vector3 from, to;
+            tk2dUIItem item, end;
+            if (!At(string.Join(" ", words, split, words.Length - split), out to, out end) || !At(string.Join(" ", words, 0, split), out from, out item))
+            {
+                continue;
+            }
+            Input.SimulatePointer(from, true);
+            if (item != null)
+            {
+                EngineLoop.Touch(item.SimulateDown);
+            }
+            foreach (Vector3 at in new[] { from, from, to, to })
+            {
+                Input.SimulatePointer(at, true);
+                EngineLoop.RunFrame(frameSeconds);
+            }
+            Input.SimulatePointer(to, false);
+            if (item != null)
+            {
+                EngineLoop.Touch(item.SimulateUp);
+            }
+            EngineLoop.RunFrame(frameSeconds);
             return;
         }
-        Vector3 to = new Vector3(float.Parse(words[words.Length - 2], CultureInfo.InvariantCulture), float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture), 0);
-        Input.SimulatePointer(tk2dCamera.Instance.GetComponent<Camera>().WorldToScreenPoint(target.transform.position), true);
-        item.SimulateDown();
-        foreach (Vector3 at in new[] { Input.mousePosition, Input.mousePosition, to, to })
+        output.WriteLine("No object or point to drag from and to in " + line);
+    }
+
+    // A screen point (pixels, `x y`), or where the camera shows the active object at the path (the UI camera an item).
+    private static bool At(string place, out Vector3 screen, out tk2dUIItem item)
+    {
+        string[] xy = place.Split(' ');
+        float x, y;
+        item = null;
+        screen = Vector3.zero;
+        if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
         {
-            Input.SimulatePointer(at, true);
-            EngineLoop.RunFrame(frameSeconds);
+            screen = new Vector3(x, y, 0);
+            return true;
         }
-        Input.SimulatePointer(to, false);
-        EngineLoop.RunFrame(frameSeconds);
-        item.SimulateUp();
+        GameObject target = Find(place);
+        if (target == null)
+        {
+            return false;
+        }
+        item = target.GetComponent<tk2dUIItem>();
+        Camera camera = item != null ? tk2dCamera.Instance.GetComponent<Camera>() : Camera.main;
+        screen = camera.WorldToScreenPoint(target.transform.position);
+        return true;
     }
 
     /// <summary>
-    /// The active object at the path (names from a root object down, joined by '/').
+    /// The active object at the path (names from a root object down, joined by '/'; `name#k` the k-th of that name).
     /// </summary>
     public static GameObject Find(string path)
     {
-        string[] names = path.Split('/');
-        foreach (GameObject root in EngineLoop.RootObjects)
+        return Find(Roots(), path.Split('/'), 0);
+    }
+
+    private static GameObject Find(IEnumerable siblings, string[] names, int index)
+    {
+        string name = names[index];
+        int hash = name.LastIndexOf('#'), k = 0, seen = 0;
+        if (hash > 0 && int.TryParse(name.Substring(hash + 1), out k))
         {
-            GameObject found = Find(root.transform, names, 0);
+            name = name.Substring(0, hash);
+        }
+        foreach (Transform at in siblings)
+        {
+            if (at.name != name || (k > 0 && ++seen != k) || !at.gameObject.activeInHierarchy)
+            {
+                continue;
+            }
+            GameObject found = index == names.Length - 1 ? at.gameObject : Find(at, names, index + 1);
             if (found != null)
             {
                 return found;
@@ -705,25 +785,24 @@ public static class Scenes
         return null;
     }
 
-    private static GameObject Find(Transform at, string[] names, int index)
+    private static List<Transform> Roots()
     {
-        if (!at.gameObject.activeInHierarchy || at.name != names[index])
+        return new List<GameObject>(EngineLoop.RootObjects).ConvertAll(root => root.transform);
+    }
+
+    // A path part: the object's name, with `#k` where it is the k-th of several siblings of that name.
+    private static string PathName(Transform at, IEnumerable siblings)
+    {
+        int count = 0, index = 0;
+        foreach (Transform other in siblings)
         {
-            return null;
-        }
-        if (index == names.Length - 1)
-        {
-            return at.gameObject;
-        }
-        foreach (Transform child in at)
-        {
-            GameObject found = Find(child, names, index + 1);
-            if (found != null)
+            if (other.name == at.name)
             {
-                return found;
+                count++;
+                index = other == at ? count : index;
             }
         }
-        return null;
+        return count > 1 ? at.name + "#" + index : at.name;
     }
 
     private static void Texts(Transform at, string path, TextWriter output)
@@ -739,7 +818,7 @@ public static class Scenes
         }
         foreach (Transform child in at)
         {
-            Texts(child, path + "/" + child.name, output);
+            Texts(child, path + "/" + PathName(child, at), output);
         }
     }
 }

@@ -10,6 +10,7 @@ namespace UnityEngine
         internal static string pendingLevel;
         internal static AsyncOperation pendingOp;
         static float fixedTime; // game time not yet stepped through by FixedUpdate
+        static readonly Queue<Action> touches = new Queue<Action>();
 
         public static event Action FrameTick;
 
@@ -21,6 +22,9 @@ namespace UnityEngine
         {
             get { var l = new List<GameObject>(); foreach (GameObject g in Engine.objects) if (!g.destroyed && g.transform.parentRef == null) l.Add(g); return l.ToArray(); }
         }
+
+        /// <summary>A touch's events, raised in the next frame before the scripts' Update, as the UI manager raises them: a script's exception is logged and the frame goes on.</summary>
+        public static void Touch(Action events) { touches.Enqueue(events); }
 
         public static void LoadScene(string name)
         {
@@ -55,6 +59,11 @@ namespace UnityEngine
                     foreach (Component c in g.components.ToArray())
                         if (c is MonoBehaviour mb && mb.onEnabled && !mb.started && !mb.destroyed) { mb.started = true; Engine.Message(mb, "Start"); }
             for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime; fixedTime -= Time.fixedDeltaTime) Each(objs, "FixedUpdate");
+            while (touches.Count > 0)
+            {
+                try { touches.Dequeue()(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
             Each(objs, "Update");
             Engine.RunTimers();
             Engine.RunRoutines(false);
@@ -98,6 +107,7 @@ namespace UnityEngine
             Engine.timers.Clear();
             Engine.doomed.Clear();
             scenes.Clear();
+            touches.Clear();
             pendingLevel = null; pendingOp = null; fixedTime = 0;
             Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.smoothDeltaTime = Time.realtimeSinceStartup = 0;
             Time.timeScale = 1; Time.frameCount = 0;

@@ -64,14 +64,14 @@ public class AchievementTests
             Scenes.Touch("click GuiMain/mainMenu/ButtonWorld", 0.1f, TextWriter.Null);
             Planet[] chapters = PlanetManager.Planets.Where(p => p.IsCampaignPlanet).OrderBy(p => p.CampaignIndex).ToArray();
             Assert.True(game.RunUntil(() => chapters[0].icon.gameObject.activeSelf), "no star map");
-            Assert.Contains("planetInfo(Clone)/subtitle: " + StringDB.Get(275).ToUpper() + " 5", game.Texts());
+            Assert.Contains("planetInfo(Clone)#8/subtitle: " + StringDB.Get(275).ToUpper() + " 5", game.Texts());
             Assert.False(chapters[0].icon.lockMark.gameObject.activeSelf);
             Assert.True(chapters[1].icon.lockMark.gameObject.activeSelf);
-            chapters[0].icon.trigger.SimulateClick();
-            Assert.True(game.RunUntil(() => game.Texts().Contains("baseIcon(Clone)/category: " + StringDB.Get(275).ToUpper() + " 1_" + StringDB.Get(290))), "no opponents");
-            chapters[0].Homebases[1].Icon.Trigger.SimulateClick(); // 1_2 waits behind 1_1
+            GameRun.Touch("click Gui/World/planetInfo(Clone)#4/trigger");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("baseIcon(Clone)#12/category: " + StringDB.Get(275).ToUpper() + " 1_" + StringDB.Get(290))), "no opponents");
+            GameRun.Touch("click Gui/World/baseIcon(Clone)#9/trigger"); // 1_2 waits behind 1_1
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(273))), "1_2 not locked");
-            chapters[0].Homebases[0].Icon.Trigger.SimulateClick();
+            GameRun.Touch("click Gui/World/baseIcon(Clone)#8/trigger");
             Assert.True(game.RunUntil(() => BattleUi.ActiveInstance.gameObject.activeSelf && GameState.Opponent.DAO.name == "Pirate 1"), "1_1 not open");
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -40,7 +41,7 @@ public class BaseTests
         {
             int iron = GameState.CurrentPlayerIron.TotalFill;
             GameRun.Touch("click " + Context + "FunctionButton");
-            const string Card = "Gui/BottomRight/WinConstructBuilding(Clone)/scrollContainer/BuildingCardPrefab(Clone)/";
+            const string Card = "Gui/BottomRight/WinConstructBuilding(Clone)/scrollContainer/BuildingCardPrefab(Clone)#1/";
             Assert.Contains(Card + "NameText: Banana Greenhouse", game.Texts());
             GameRun.Touch("click " + Card + "Buildbutton");
             GameRun.Touch("click " + Card + "BuildConfirmbutton");
@@ -57,11 +58,12 @@ public class BaseTests
         {
             GameRun.Touch("click " + Context + "LevelupButton");
             Assert.Contains("WinLevelupBuilding(Clone)/winSubTitle: " + StringDB.Get(119).Replace("[LEVEL]", "2"), game.Texts());
-            // The rows share a name: a tap on each in turn, bananas, oxygen, iron and last the energy.
-            foreach (UpgradeActionPrefab row in WinLevelupBuilding.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>())
+            // A tap on each row in turn, bananas, oxygen, iron and last the energy.
+            UpgradeActionPrefab[] rows = WinLevelupBuilding.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>();
+            for (int index = 0; index < rows.Length; index++)
             {
-                row.GetComponent<tk2dUIItem>().SimulateClick();
-                Assert.True(game.RunUntil(() => row.isDone || GameState.Player.MainReactor.Template.Level == 2), "row not paid");
+                GameRun.Touch("click Gui/BottomRight/WinLevelupBuilding(Clone)/ActionPrefab(Clone)#" + (index + 1));
+                Assert.True(game.RunUntil(() => rows[index].isDone || GameState.Player.MainReactor.Template.Level == 2), "row not paid");
             }
             Assert.Equal(2, GameState.Player.MainReactor.Template.Level);
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(294).Replace("[NAME]", "Main Reactor").Replace("[LEVEL]", "2"))), "no message");
@@ -77,7 +79,7 @@ public class BaseTests
             const string Info = "Gui/BottomRight/WinInfoBuilding(Clone)/";
             string texts = game.Texts();
             Assert.Contains(Info + "Description: " + GameState.FindPlayerBuilding(11).Template.Description, texts);
-            Assert.Contains(Info + "StatComboPosition/StatCombo(Clone)/StatPrefab(Clone)/StatAmount: 800", texts);
+            Assert.Contains(Info + "StatComboPosition/StatCombo(Clone)/StatPrefab(Clone)#3/StatAmount: 800", texts);
             GameRun.Touch("click " + Info + "CloseButton");
             Assert.DoesNotContain(Info, game.Texts());
         }
@@ -148,17 +150,14 @@ public class BaseTests
             game.Wait(3);
             Assert.True(BaseConstruction.ActiveInstance.enabled);
             BaseLayout layout = GameState.PlayerBaseLayout;
-            Vector3 from = Camera.main.WorldToScreenPoint(GameState.FindPlayerBuilding(7).View.transform.position);
             Vector3 to = Camera.main.WorldToScreenPoint(layout.transform.position + BaseLayout.PositionFromIndex(24));
-            foreach (Vector3 at in new[] { from, from, to, to })
-            {
-                Input.SimulatePointer(at, true);
-                EngineLoop.RunFrame(0.1f);
-            }
-            Input.SimulatePointer(to, false);
+            GameRun.Touch("drag " + Layout + "Banana Storage L1 (ID: 7) " + to.x.ToString(CultureInfo.InvariantCulture) + " " + to.y.ToString(CultureInfo.InvariantCulture));
             GameServer.Player player = game.Server.Game.Players[0];
             Assert.True(game.RunUntil(() => player.Buildings.Find(b => b["id"] == 7)["pos"] == 24), "not moved");
             Assert.Equal(7, layout.GetAt(24).DAO.id);
+            GameRun.Touch("drag " + Layout + "Banana Storage L1 (ID: 7) " + Layout + "Banana Greenhouse L1 (ID: 10)");
+            Assert.True(game.RunUntil(() => player.Buildings.Find(b => b["id"] == 7)["pos"] == 33 && player.Buildings.Find(b => b["id"] == 10)["pos"] == 24), "not swapped");
+            Assert.Equal(10, layout.GetAt(24).DAO.id);
         }
     }
 }

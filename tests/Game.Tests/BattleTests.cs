@@ -20,10 +20,9 @@ public class BattleTests
         Click("GuiMain/mainMenu/ButtonWorld");
         Planet planet = PlanetManager.Planets.Find(p => p.CampaignIndex == 0);
         Assert.True(game.RunUntil(() => planet.icon.gameObject.activeInHierarchy), "no star map");
-        planet.icon.trigger.SimulateClick(); // the planet icons share one path
-        BaseIcon icon = planet.Homebases[0].Icon;
-        Assert.True(game.RunUntil(() => icon.gameObject.activeInHierarchy), "no campaign bases");
-        icon.Trigger.SimulateClick();
+        Click("Gui/World/planetInfo(Clone)#4/trigger");
+        Assert.True(game.RunUntil(() => game.Texts().Contains("Gui/World/baseIcon(Clone)#8/levelNameCombo/NameT: Pirate 1")), "no campaign bases");
+        Click("Gui/World/baseIcon(Clone)#8/trigger");
         Assert.True(game.RunUntil(() => Scenes.Find("BattleUi/StartButton/ButtonStartBattle") != null), "no battle screen");
     }
 

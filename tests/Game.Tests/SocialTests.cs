@@ -86,12 +86,12 @@ public class SocialTests
             Click("GuiMain/mainMenu/ButtonWorld");
             Planet arena = PlanetManager.Planets.First(p => p.IsArenaPlanet);
             Assert.True(game.RunUntil(() => arena.icon.gameObject.activeSelf), "no star map");
-            arena.icon.trigger.SimulateClick();
+            GameRun.Touch("click Gui/World/planetInfo(Clone)#2/trigger");
             Assert.True(game.RunUntil(() => arena.Homebases[0].Icon.gameObject.activeSelf), "no arena");
-            Assert.True(game.RunUntil(() => game.Texts().Contains("baseIcon(Clone)/levelNameCombo/NameT: Monkey 1")), "no opponent icon");
-            Assert.Contains("baseIcon(Clone)/RankTex: 1", game.Texts());
+            Assert.True(game.RunUntil(() => game.Texts().Contains("baseIcon(Clone)#2/levelNameCombo/NameT: Monkey 1")), "no opponent icon");
+            Assert.Contains("baseIcon(Clone)#2/RankTex: 1", game.Texts());
             Assert.Equal(2, GameState.Player.DAO.rank);
-            arena.Homebases[0].Icon.Trigger.SimulateClick(); // the opponent's base: ready to attack
+            GameRun.Touch("click Gui/World/baseIcon(Clone)#2/trigger"); // the opponent's base: ready to attack
             Assert.True(game.RunUntil(() => BattleUi.ActiveInstance.gameObject.activeSelf && GameState.Opponent.DAO.name == "Monkey 1"), "no opponent base");
             Assert.True(BattleUi.ActiveInstance.StartButton.activeSelf);
         }

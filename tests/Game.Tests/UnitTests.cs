@@ -25,10 +25,10 @@ public class UnitTests
     {
         using (GameRun game = Open(() => BuildingTypes.Shipyard))
         {
-            const string Card = "Gui/BottomRight/WinConstructUnit(Clone)/scrollContainer/UnitCardPrefab(Clone)/";
+            const string Card = "Gui/BottomRight/WinConstructUnit(Clone)/scrollContainer/UnitCardPrefab(Clone)#1/";
             Assert.Contains(Card + "NameText: Bat", game.Texts());
             GameRun.Touch("click " + Card + "Infobutton");
-            Assert.Contains("Gui/BottomRight/UnitInfo(Clone)/statComboPosition/StatCombo(Clone)/StatPrefab(Clone)/StatLabel: " + StringDB.getPropertyString(Properties.Hitpoints), game.Texts());
+            Assert.Contains("Gui/BottomRight/UnitInfo(Clone)/statComboPosition/StatCombo(Clone)/StatPrefab(Clone)#1/StatLabel: " + StringDB.getPropertyString(Properties.Hitpoints), game.Texts());
             GameRun.Touch("click Gui/BottomRight/UnitInfo(Clone)/CloseButton");
             GameRun.Touch("click " + Card + "Buildbutton");
             GameRun.Touch("click " + Card + "BuildConfirmbutton");

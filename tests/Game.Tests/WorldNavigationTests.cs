@@ -43,7 +43,7 @@ public class WorldNavigationTests
         {
             DistanceCamera camera = ToStarmap(game);
             Assert.True(PlanetManager.Planets.Where(p => !p.IsReplayPlanet).All(p => p.icon.gameObject.activeSelf));
-            Assert.Contains("Gui/World/planetInfo(Clone)/title: " + StringDB.Get(288) + " " + GameState.Player.DAO.name, game.Texts());
+            Assert.Contains("Gui/World/planetInfo(Clone)#1/title: " + StringDB.Get(288) + " " + GameState.Player.DAO.name, game.Texts());
             Assert.True(GuiMain.ActiveInstance.mainMenu.iconBack.activeSelf);
             GameRun.Touch("click GuiMain/mainMenu/ButtonWorld");
             Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeBase && GuiMain.ActiveInstance.HomeMode), "not back home");
@@ -58,7 +58,7 @@ public class WorldNavigationTests
         {
             DistanceCamera camera = ToStarmap(game);
             Planet arena = PlanetManager.Planets.First(p => p.IsArenaPlanet);
-            arena.icon.trigger.SimulateClick();
+            GameRun.Touch("click Gui/World/planetInfo(Clone)#2/trigger");
             Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModePlanet && arena.Homebases.Any(b => b.Icon.gameObject.activeSelf)), "no arena");
             Assert.Same(arena, PlanetManager.ActiveInstance.CurrentPlanet);
             Assert.Equal(GameState.Player.DAO.name, arena.Homebases[0].User.DAO.name); // the top list holds the player
@@ -71,7 +71,8 @@ public class WorldNavigationTests
         using (GameRun game = new GameRun())
         {
             DistanceCamera camera = ToStarmap(game);
-            PlanetManager.Planets.First(p => p.CampaignIndex == 4).icon.trigger.SimulateClick();
+            Assert.Contains("Gui/World/planetInfo(Clone)#8/subtitle: " + StringDB.Get(275).ToUpper() + " 5", game.Texts());
+            GameRun.Touch("click Gui/World/planetInfo(Clone)#8/trigger");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(273))), "no lock message");
             Assert.Same(camera.ModeWorldmap, camera.CurrentMode);
         }
@@ -83,9 +84,9 @@ public class WorldNavigationTests
         using (GameRun game = new GameRun())
         {
             DistanceCamera camera = ToStarmap(game);
-            PlanetManager.Planets.First(p => p.IsPlayerPlanet).icon.trigger.SimulateClick();
+            GameRun.Touch("click Gui/World/planetInfo(Clone)#1/trigger");
             Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModePlanet && HomeBase.PlayerHomeBase.Icon.gameObject.activeSelf), "no home planet");
-            HomeBase.PlayerHomeBase.Icon.Trigger.SimulateClick();
+            GameRun.Touch("click Gui/World/baseIcon(Clone)#1/trigger");
             Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModeBase && GuiMain.ActiveInstance.HomeMode), "not home");
             Assert.Same(HomeBase.PlayerHomeBase, BasesManager.CurrentHomeBase);
             Assert.False(HomeBase.PlayerHomeBase.Icon.gameObject.activeSelf);
