@@ -364,7 +364,9 @@ public static class Scenes
         Part(Part(tasks, "ScrollAreaLongterm", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
         Part(Part(tasks, "LongtermPrefab", true).GetComponent<AchievementLongPrefab>(), "claimText", true, typeof(SpritePulser));
 
-        WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
+        // The shops fade out when closed.
+        WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding", typeof(CompoundTk2dFader));
+        Window<WinConstructUnit>(library, "WinConstructUnit", typeof(CompoundTk2dFader));
         construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
         WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
         Bars(reap, "fillBar");
@@ -508,7 +510,7 @@ public static class Scenes
     }
 
     // A window prefab kept under PrefabLibrary in an inactive holder: dormant, cloned active by Instantiate.
-    private static T Window<T>(PrefabLibrary library, string field) where T : Component
+    private static T Window<T>(PrefabLibrary library, string field, params Type[] components) where T : Component
     {
         Transform holder = library.transform.Find("Windows");
         if (holder == null)
@@ -516,7 +518,12 @@ public static class Scenes
             holder = Child(library.gameObject, "Windows").transform;
             holder.gameObject.SetActive(false);
         }
-        T window = Child(holder.gameObject, field).AddComponent<T>();
+        GameObject prefab = Child(holder.gameObject, field);
+        foreach (Type component in components)
+        {
+            prefab.AddComponent(component);
+        }
+        T window = prefab.AddComponent<T>();
         Set(library, field, window);
         return window;
     }

@@ -40,6 +40,16 @@ public class UnitTests
         }
     }
 
+    [Fact]
+    public void PressingTheShopButtonAgainFadesTheUnitShopOut()
+    {
+        using (GameRun game = Open(() => BuildingTypes.Shipyard))
+        {
+            GameRun.Touch("click " + Context + "FunctionButton");
+            Assert.True(game.RunUntil(() => !WinConstructUnit.ActiveInstance.gameObject.activeSelf), "shop stays open");
+        }
+    }
+
     const string Fleet = "Gui/BottomRight/WinHangar(Clone)/";
     const string HangarCard = Fleet + "HangarSlotDeck/DeckPrefab(Clone)/CardPrefab(Clone)/Infobutton";
     const string CarrierCard = Fleet + "CarrierSlotDecks/DeckPrefab(Clone)/CardPrefab(Clone)/Infobutton";
