@@ -85,8 +85,19 @@ public static class Scenes
         Inside(hourGlass, Part(hourGlass, "visuals", false), "timer");
         Part(hourGlass, "blocker", false);
         Root<OnscreenMessages>("OnscreenMessages");
+        // The settings window: its tabs, each tab's panel with its own controls; the volume sliders send their scroll to the window.
         WinSettings settings = Root<WinSettings>("WinSettings");
-        Inside(settings, Part(settings, "WinGraphics", false), AllBut(settings, "WinGraphics", "ButtonSettings"));
+        GameObject settingsGraphics = Part(settings, "WinGraphics", false);
+        Inside(settings, settingsGraphics, "CloseButton", "Closer", "TabAudio", "TabAccountSettings", "TabSwitchUser", "winTitle", "winSubTitle",
+            "audioTabLabel", "loginTabLabel", "registerTabLabel", "VersionLabel");
+        Inside(settings, Part(settings, settingsGraphics, "AudioGraphics", true), "FxVolumeSlider", "MusicVolumeSlider", "fxVolumeLabel", "musicVolumeLabel", "EnergySave");
+        Inside(settings, Part(settings, settingsGraphics, "AccountSettingsGraphics", false), "ButtonChangeName", "ButtonChangePass", "inputChangeUser", "inputLoginPass",
+            "renameButtonLabel", "changePWButtonLabel");
+        Inside(settings, Part(settings, settingsGraphics, "SwitchAccountGraphics", false), "ButtonSwitchAccount", "inputSwitchAccountUser", "inputSwitchAccountPass",
+            "inputRegisterEMail", "switchButtonLabel");
+        settings.FxVolumeSlider.SendMessageTarget = settings.MusicVolumeSlider.SendMessageTarget = settings.gameObject;
+        settings.FxVolumeSlider.SendMessageOnScrollMethodName = "OnFxVolumeChanged";
+        settings.MusicVolumeSlider.SendMessageOnScrollMethodName = "OnMusicVolumeChanged";
         // The battle screen: the start button holds its item, the result screen waits hidden, the timer pulses.
         BattleUi battleUi = Root<BattleUi>("BattleUi");
         Inside(battleUi, Part(battleUi, "StartButton", true), "ButtonStartBattle");

@@ -16,9 +16,8 @@ public class SettingsTests
             WinSettings win = Open(game, null);
             Assert.True(win.WinGraphics.activeSelf && win.AudioGraphics.activeSelf);
             win.FxVolumeSlider.Value = 0.5f;
-            win.OnFxVolumeChanged(); // the slider's scroll message, set in the inspector
-            Click("WinGraphics/EnergySave");
-            Assert.Contains("WinSettings/WinGraphics/fxVolumeLabel: " + StringDB.Get(210) + ": 5.5", game.Texts());
+            Click("WinGraphics/AudioGraphics/EnergySave");
+            Assert.Contains("WinSettings/WinGraphics/AudioGraphics/fxVolumeLabel: " + StringDB.Get(210) + ": 5.5", game.Texts());
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("FxVolume", 1f));
             Assert.Equal(2, QualitySettings.vSyncCount);
             Assert.Equal(2, PlayerPrefs.GetInt("vSyncCount", 1));
@@ -33,7 +32,7 @@ public class SettingsTests
         using (GameRun game = new GameRun())
         {
             Open(game, "TabAccountSettings").inputChangeUser.Text = "Bongo";
-            Click("WinGraphics/ButtonChangeName");
+            Click("WinGraphics/AccountSettingsGraphics/ButtonChangeName");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(229).Replace("[NAME]", "Bongo"))), "no message");
             Assert.Contains("PlayerStats/NameText: Bongo", game.Texts());
             Assert.Equal("Bongo", game.Server.Game.Players[0].User["name"].AsString);
@@ -47,7 +46,7 @@ public class SettingsTests
         using (GameRun game = new GameRun())
         {
             Open(game, "TabAccountSettings").inputLoginPass.Text = "secret1";
-            Click("WinGraphics/ButtonChangePass");
+            Click("WinGraphics/AccountSettingsGraphics/ButtonChangePass");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(230).Replace("[NAME]", "secret1"))), "no confirmation");
             Assert.Equal(Security.ManglePassword("secret1", 0), game.Server.Game.Players[0].Password);
         }
@@ -59,7 +58,7 @@ public class SettingsTests
         using (GameRun game = new GameRun())
         {
             Open(game, "TabAccountSettings").inputLoginPass.Text = "abc";
-            Click("WinGraphics/ButtonChangePass");
+            Click("WinGraphics/AccountSettingsGraphics/ButtonChangePass");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(206))), "no refusal");
             Assert.Equal("", game.Server.Game.Players[0].Password);
         }
@@ -74,7 +73,7 @@ public class SettingsTests
             Register(game, "Zappa", "secret2");
             win.inputSwitchAccountUser.Text = "Zappa";
             win.inputSwitchAccountPass.Text = "secret2";
-            Click("WinGraphics/ButtonSwitchAccount");
+            Click("WinGraphics/SwitchAccountGraphics/ButtonSwitchAccount");
             Assert.True(game.RunUntil(() => GameObject.Find("Loader") != null), "no restart");
             game.RunToBase();
             Assert.Contains("PlayerStats/NameText: Zappa", game.Texts());
@@ -90,7 +89,7 @@ public class SettingsTests
             Register(game, "Zappa", "secret2");
             win.inputSwitchAccountUser.Text = "Zappa";
             win.inputSwitchAccountPass.Text = "wrong1";
-            Click("WinGraphics/ButtonSwitchAccount");
+            Click("WinGraphics/SwitchAccountGraphics/ButtonSwitchAccount");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(232))), "no refusal");
             Assert.Equal("Monkey 1", GameState.Player.DAO.name);
         }
