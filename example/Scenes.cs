@@ -130,6 +130,31 @@ public static class Scenes
         Decks(Root<CarrierSlotDeck>("CarrierSlotDeck"), "Decks");
         Root<BaseGuiContext>("BaseGuiContext");
         Exploration(library);
+        DebugTools();
+    }
+
+    // A development build's debug tools: the frame rate and camera angle readouts with a toggler that hides and
+    // shows them, buy buttons for the laser defense (41) and the banana greenhouse (10) on the first free cell,
+    // and the stash's push (the selected building) and pop buttons.
+    private static void DebugTools()
+    {
+        GameObject tools = new GameObject("DebugTools");
+        GameObject[] readouts = { Child(tools, "FPSDisplay"), Child(tools, "DataHud") };
+        readouts[0].AddComponent<FPSDisplay>();
+        readouts[1].AddComponent<DataHud>();
+        Child(tools, "GameobjectToggler").AddComponent<GameobjectToggler>().toggleObjects = readouts;
+        foreach (int type in new[] { 41, 10 })
+        {
+            GameObject buy = Child(tools, "BuyBuilding" + type);
+            buy.AddComponent<tk2dUIItem>();
+            buy.AddComponent<DebugButtonBuyBuiding>().TypeID = type;
+        }
+        foreach (DebugBuildingStashButton.Mode mode in new[] { DebugBuildingStashButton.Mode.Push, DebugBuildingStashButton.Mode.Pop })
+        {
+            GameObject stash = Child(tools, "Stash" + mode);
+            stash.AddComponent<tk2dUIItem>();
+            stash.AddComponent<DebugBuildingStashButton>().StashMode = mode;
+        }
     }
 
     // The camera modes' distances and pitches (distance default, min, max; pitch default, min, max),

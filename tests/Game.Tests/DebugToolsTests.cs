@@ -3,20 +3,17 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The debug and editor tools a scene can hold, dropped into the running game.
+// The debug tools base1 holds as a development build does, and an editor tool dropped into the running game.
 [Collection("Game")]
 public class DebugToolsTests
 {
+    const string Tools = "DebugTools/";
 
     // A tool on an object of its own, set up before it wakes as the inspector would have.
-    static T Tool<T>(Action<T> setup, params Type[] components) where T : MonoBehaviour
+    static T Tool<T>(Action<T> setup) where T : MonoBehaviour
     {
         GameObject tool = new GameObject(typeof(T).Name);
         tool.SetActive(false);
-        foreach (Type component in components)
-        {
-            tool.AddComponent(component);
-        }
         T behaviour = tool.AddComponent<T>();
         setup(behaviour);
         tool.SetActive(true);
@@ -29,30 +26,26 @@ public class DebugToolsTests
         using (GameRun game = new GameRun())
         {
             game.RunToBase();
-            FPSDisplay fps = Tool<FPSDisplay>(t => { });
-            DataHud hud = Tool<DataHud>(t => { });
-            for (int frame = 0; frame < 3; frame++)
-            {
-                EngineLoop.RunFrame(0.1f);
-            }
-            Assert.Equal("10 HZ", fps.fpsText.text);
-            Assert.Equal((int)DistanceCamera.ActiveInstance.Yaw + "°", hud.yawText.text);
-            Assert.Equal((int)DistanceCamera.ActiveInstance.targetPitch + "°", hud.pitchText.text);
+            game.Wait(3); // the intro flight
+            string texts = game.Texts();
+            Assert.Contains(Tools + "FPSDisplay/fpsText: 10 HZ", texts);
+            Assert.Contains(Tools + "DataHud/yawText: " + (int)DistanceCamera.ActiveInstance.Yaw + "°", texts);
+            Assert.Contains(Tools + "DataHud/pitchText: " + (int)DistanceCamera.ActiveInstance.targetPitch + "°", texts);
         }
     }
 
     [Fact]
-    public void TogglerSwitchesItsObjects()
+    public void TogglerHidesAndShowsTheReadouts()
     {
-        EngineLoop.Reset();
-        GameObject shown = new GameObject("Shown"), hidden = new GameObject("Hidden");
-        hidden.SetActive(false);
-        GameobjectToggler toggler = Tool<GameobjectToggler>(t => t.toggleObjects = new[] { shown, hidden });
-        EngineLoop.RunFrame(0.1f);
-        GameRun.Touch("click GameobjectToggler/butt");
-        Assert.False(shown.activeSelf);
-        Assert.True(hidden.activeSelf);
-        EngineLoop.Reset();
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            GameRun.Touch("click " + Tools + "GameobjectToggler/butt");
+            Assert.DoesNotContain(Tools + "FPSDisplay", game.Texts());
+            Assert.DoesNotContain(Tools + "DataHud", game.Texts());
+            GameRun.Touch("click " + Tools + "GameobjectToggler/butt");
+            Assert.Contains(Tools + "DataHud/yawText", game.Texts());
+        }
     }
 
     [Fact]
@@ -62,10 +55,21 @@ public class DebugToolsTests
         {
             game.RunToBase();
             int count = GameState.Player.Buildings.Count;
-            DebugButtonBuyBuiding button = Tool<DebugButtonBuyBuiding>(t => t.TypeID = 41, typeof(tk2dUIItem));
-            Assert.Equal(TemplateDB.GetBuildingTemplateByType(41, 1).Name, button.TextField.text);
-            GameRun.Touch("click DebugButtonBuyBuiding");
-            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", button.TextField.text))), "not built");
+            string name = TemplateDB.GetBuildingTemplateByType(41, 1).Name;
+            Assert.Contains(Tools + "BuyBuilding41/TextField: " + name, game.Texts());
+            TextWriter stderr = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                GameRun.Touch("click " + Tools + "BuyBuilding41");
+                Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", name))), "not built");
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            Assert.DoesNotContain("Exception", log.ToString()); // no build window is open
             Assert.Equal(count + 1, game.Server.Game.Players[0].Buildings.Count);
             Assert.Equal(count + 1, GameState.Player.Buildings.Count);
         }
@@ -77,15 +81,12 @@ public class DebugToolsTests
         using (GameRun game = new GameRun())
         {
             game.RunToBase();
-            float end = Time.time + 3;
-            game.RunUntil(() => Time.time > end); // the intro flight
+            game.Wait(3); // the intro flight
             GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Oxygen Converter L1 (ID: 12)");
-            Tool<DebugBuildingStashButton>(t => t.StashMode = DebugBuildingStashButton.Mode.Push, typeof(tk2dUIItem)).name = "Push";
-            Tool<DebugBuildingStashButton>(t => t.StashMode = DebugBuildingStashButton.Mode.Pop, typeof(tk2dUIItem)).name = "Pop";
-            GameRun.Touch("click Push");
+            GameRun.Touch("click " + Tools + "StashPush");
             Assert.True(game.RunUntil(() => GameState.GetStashedCount() == 1 && !GameState.IsPendingResponse(12)), "not stashed");
             Assert.True(game.Server.Game.Players[0].Buildings.Exists(b => b["id"] == 12 && b["pos"] < 0));
-            GameRun.Touch("click Pop");
+            GameRun.Touch("click " + Tools + "StashPop");
             Assert.True(game.RunUntil(() => GameState.GetStashedCount() == 0 && !GameState.IsPendingResponse(12)), "not back");
             Assert.True(game.Server.Game.Players[0].Buildings.Exists(b => b["id"] == 12 && b["pos"] >= 0));
         }

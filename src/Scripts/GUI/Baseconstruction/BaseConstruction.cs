@@ -222,7 +222,7 @@ public sealed class BaseConstruction : InputHandlerBase
 		
 		OnscreenMessages.ActiveInstance.Enqueue(StringDB.Get(293).Replace("[NAME]", building.Template.Name), OnscreenMessages.ActiveInstance.greenColor, false);
 		
-		WinConstructBuilding.ActiveInstance.OnBuildingConstructed(building);
+		if (WinConstructBuilding.ActiveInstance != null) WinConstructBuilding.ActiveInstance.OnBuildingConstructed(building);
 	}
 	
 	
