@@ -86,8 +86,19 @@ public static class Scenes
         Inside(hourGlass, Part(hourGlass, "visuals", false), "timer");
         Part(hourGlass, "blocker", false);
         Root<OnscreenMessages>("OnscreenMessages");
+        // The settings window: its tabs, each tab's panel with its own controls; the volume sliders send their scroll to the window.
         WinSettings settings = Root<WinSettings>("WinSettings");
-        Inside(settings, Part(settings, "WinGraphics", false), AllBut(settings, "WinGraphics", "ButtonSettings"));
+        GameObject settingsGraphics = Part(settings, "WinGraphics", false);
+        Inside(settings, settingsGraphics, "CloseButton", "Closer", "TabAudio", "TabAccountSettings", "TabSwitchUser", "winTitle", "winSubTitle",
+            "audioTabLabel", "loginTabLabel", "registerTabLabel", "VersionLabel");
+        Inside(settings, Part(settings, settingsGraphics, "AudioGraphics", true), "FxVolumeSlider", "MusicVolumeSlider", "fxVolumeLabel", "musicVolumeLabel", "EnergySave");
+        Inside(settings, Part(settings, settingsGraphics, "AccountSettingsGraphics", false), "ButtonChangeName", "ButtonChangePass", "inputChangeUser", "inputLoginPass",
+            "renameButtonLabel", "changePWButtonLabel");
+        Inside(settings, Part(settings, settingsGraphics, "SwitchAccountGraphics", false), "ButtonSwitchAccount", "inputSwitchAccountUser", "inputSwitchAccountPass",
+            "inputRegisterEMail", "switchButtonLabel");
+        settings.FxVolumeSlider.SendMessageTarget = settings.MusicVolumeSlider.SendMessageTarget = settings.gameObject;
+        settings.FxVolumeSlider.SendMessageOnScrollMethodName = "OnFxVolumeChanged";
+        settings.MusicVolumeSlider.SendMessageOnScrollMethodName = "OnMusicVolumeChanged";
         // The battle screen: the start button holds its item, the result screen waits hidden, the timer pulses.
         BattleUi battleUi = Root<BattleUi>("BattleUi");
         Inside(battleUi, Part(battleUi, "StartButton", true), "ButtonStartBattle");
@@ -120,6 +131,31 @@ public static class Scenes
         Decks(Root<CarrierSlotDeck>("CarrierSlotDeck"), "Decks");
         Root<BaseGuiContext>("BaseGuiContext");
         Exploration(library);
+        DebugTools();
+    }
+
+    // A development build's debug tools: the frame rate and camera angle readouts with a toggler that hides and
+    // shows them, buy buttons for the laser defense (41) and the banana greenhouse (10) on the first free cell,
+    // and the stash's push (the selected building) and pop buttons.
+    private static void DebugTools()
+    {
+        GameObject tools = new GameObject("DebugTools");
+        GameObject[] readouts = { Child(tools, "FPSDisplay"), Child(tools, "DataHud") };
+        readouts[0].AddComponent<FPSDisplay>();
+        readouts[1].AddComponent<DataHud>();
+        Child(tools, "GameobjectToggler").AddComponent<GameobjectToggler>().toggleObjects = readouts;
+        foreach (int type in new[] { 41, 10 })
+        {
+            GameObject buy = Child(tools, "BuyBuilding" + type);
+            buy.AddComponent<tk2dUIItem>();
+            buy.AddComponent<DebugButtonBuyBuiding>().TypeID = type;
+        }
+        foreach (DebugBuildingStashButton.Mode mode in new[] { DebugBuildingStashButton.Mode.Push, DebugBuildingStashButton.Mode.Pop })
+        {
+            GameObject stash = Child(tools, "Stash" + mode);
+            stash.AddComponent<tk2dUIItem>();
+            stash.AddComponent<DebugBuildingStashButton>().StashMode = mode;
+        }
     }
 
     // The camera modes' distances and pitches (distance default, min, max; pitch default, min, max),
@@ -365,7 +401,9 @@ public static class Scenes
         Part(Part(tasks, "ScrollAreaLongterm", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
         Part(Part(tasks, "LongtermPrefab", true).GetComponent<AchievementLongPrefab>(), "claimText", true, typeof(SpritePulser));
 
-        WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
+        // The shops fade out when closed.
+        WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding", typeof(CompoundTk2dFader));
+        Window<WinConstructUnit>(library, "WinConstructUnit", typeof(CompoundTk2dFader));
         construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
         WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
         Bars(reap, "fillBar");
@@ -509,7 +547,7 @@ public static class Scenes
     }
 
     // A window prefab kept under PrefabLibrary in an inactive holder: dormant, cloned active by Instantiate.
-    private static T Window<T>(PrefabLibrary library, string field) where T : Component
+    private static T Window<T>(PrefabLibrary library, string field, params Type[] components) where T : Component
     {
         Transform holder = library.transform.Find("Windows");
         if (holder == null)
@@ -517,7 +555,12 @@ public static class Scenes
             holder = Child(library.gameObject, "Windows").transform;
             holder.gameObject.SetActive(false);
         }
-        T window = Child(holder.gameObject, field).AddComponent<T>();
+        GameObject prefab = Child(holder.gameObject, field);
+        foreach (Type component in components)
+        {
+            prefab.AddComponent(component);
+        }
+        T window = prefab.AddComponent<T>();
         Set(library, field, window);
         return window;
     }
