@@ -15,7 +15,7 @@ public class SettingsTests
         {
             WinSettings win = Open(game, null);
             Assert.True(win.WinGraphics.activeSelf && win.AudioGraphics.activeSelf);
-            win.FxVolumeSlider.Value = 0.5f;
+            GameRun.Touch("slide WinSettings/WinGraphics/AudioGraphics/FxVolumeSlider 0.5");
             Click("WinGraphics/AudioGraphics/EnergySave");
             Assert.Contains("WinSettings/WinGraphics/AudioGraphics/fxVolumeLabel: " + StringDB.Get(210) + ": 5.5", game.Texts());
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("FxVolume", 1f));
@@ -31,7 +31,8 @@ public class SettingsTests
     {
         using (GameRun game = new GameRun())
         {
-            Open(game, "TabAccountSettings").inputChangeUser.Text = "Bongo";
+            Open(game, "TabAccountSettings");
+            GameRun.Touch("type WinSettings/WinGraphics/AccountSettingsGraphics/inputChangeUser Bongo");
             Click("WinGraphics/AccountSettingsGraphics/ButtonChangeName");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(229).Replace("[NAME]", "Bongo"))), "no message");
             Assert.Contains("PlayerStats/NameText: Bongo", game.Texts());
@@ -45,7 +46,8 @@ public class SettingsTests
     {
         using (GameRun game = new GameRun())
         {
-            Open(game, "TabAccountSettings").inputLoginPass.Text = "secret1";
+            Open(game, "TabAccountSettings");
+            GameRun.Touch("type WinSettings/WinGraphics/AccountSettingsGraphics/inputLoginPass secret1");
             Click("WinGraphics/AccountSettingsGraphics/ButtonChangePass");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(230).Replace("[NAME]", "secret1"))), "no confirmation");
             Assert.Equal(Security.ManglePassword("secret1", 0), game.Server.Game.Players[0].Password);
@@ -57,7 +59,8 @@ public class SettingsTests
     {
         using (GameRun game = new GameRun())
         {
-            Open(game, "TabAccountSettings").inputLoginPass.Text = "abc";
+            Open(game, "TabAccountSettings");
+            GameRun.Touch("type WinSettings/WinGraphics/AccountSettingsGraphics/inputLoginPass abc");
             Click("WinGraphics/AccountSettingsGraphics/ButtonChangePass");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(206))), "no refusal");
             Assert.Equal("", game.Server.Game.Players[0].Password);
@@ -69,10 +72,10 @@ public class SettingsTests
     {
         using (GameRun game = new GameRun())
         {
-            WinSettings win = Open(game, "TabSwitchUser");
+            Open(game, "TabSwitchUser");
             Register(game, "Zappa", "secret2");
-            win.inputSwitchAccountUser.Text = "Zappa";
-            win.inputSwitchAccountPass.Text = "secret2";
+            GameRun.Touch("type WinSettings/WinGraphics/SwitchAccountGraphics/inputSwitchAccountUser Zappa");
+            GameRun.Touch("type WinSettings/WinGraphics/SwitchAccountGraphics/inputSwitchAccountPass secret2");
             Click("WinGraphics/SwitchAccountGraphics/ButtonSwitchAccount");
             Assert.True(game.RunUntil(() => GameObject.Find("Loader") != null), "no restart");
             game.RunToBase();
@@ -85,10 +88,10 @@ public class SettingsTests
     {
         using (GameRun game = new GameRun())
         {
-            WinSettings win = Open(game, "TabSwitchUser");
+            Open(game, "TabSwitchUser");
             Register(game, "Zappa", "secret2");
-            win.inputSwitchAccountUser.Text = "Zappa";
-            win.inputSwitchAccountPass.Text = "wrong1";
+            GameRun.Touch("type WinSettings/WinGraphics/SwitchAccountGraphics/inputSwitchAccountUser Zappa");
+            GameRun.Touch("type WinSettings/WinGraphics/SwitchAccountGraphics/inputSwitchAccountPass wrong1");
             Click("WinGraphics/SwitchAccountGraphics/ButtonSwitchAccount");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(232))), "no refusal");
             Assert.Equal("Monkey 1", GameState.Player.DAO.name);
