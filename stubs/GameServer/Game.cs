@@ -18,6 +18,7 @@ public partial class Game
 {
     readonly Dictionary<int, BsonDocument> buildingTpl, unitTpl, crystalTpl, lootTpl, achievementTpl, campaignTpl, trafoTpl;
     readonly Dictionary<string, double> values = new Dictionary<string, double>();
+    readonly float[] resourceTiers;
     public readonly Dictionary<string, Player> Devices = new Dictionary<string, Player>();
     public readonly List<Player> Players = new List<Player>();
     readonly Dictionary<string, BsonDocument> battles = new Dictionary<string, BsonDocument>(); // BattleDAOs by battleRef
@@ -29,13 +30,23 @@ public partial class Game
     static readonly (string key, int currency)[] costs = { ("cost_jewels", 1), ("cost_iron", 2), ("cost_banana", 4), ("cost_oxygen", 8), ("cost_energy", 16) };
     static readonly (string key, int currency)[] credits = { ("powerCore", 1), ("iron", 2), ("banana", 4), ("oxygen", 8), ("energy", 16) };
 
-    // The start base (building id, template id, cell, fill level): the main reactor, crystal reactor, hangar,
-    // carrier, shipyard, construction center, storages and producers the client needs, plus the
+    // The start base (building id, template id, cell, fill level) of the tutorial's new player: the main reactor,
+    // crystal reactor, hangar, carrier, shipyard, construction center and storages the client needs, plus the
     // exploration center and transformer that crystal mining and the transformer act through.
     static readonly int[,] startBase = {
         { 1, 101, 44, 500 }, { 2, 6001, 43, 0 }, { 3, 3101, 53, 0 }, { 4, 3201, 46, 0 }, { 5, 3001, 56, 0 }, { 6, 5001, 34, 0 },
-        { 7, 2001, 35, 1000 }, { 8, 2101, 64, 1000 }, { 9, 2201, 65, 1000 }, { 10, 1001, 33, 400 }, { 11, 1101, 36, 400 }, { 12, 1201, 63, 400 },
-        { 13, 7001, 37, 0 }, { 14, 8201, 66, 0 } };
+        { 7, 2001, 35, 1000 }, { 8, 2101, 64, 1000 }, { 9, 2201, 65, 1000 }, { 13, 7001, 37, 0 }, { 14, 8201, 66, 0 } };
+    // What a developed base adds: the Banana Greenhouse, Iron Mine and Oxygen Converter.
+    static readonly int[,] producers = { { 10, 1001, 33, 400 }, { 11, 1101, 36, 400 }, { 12, 1201, 63, 400 } };
+    bool developNewPlayers;
+    readonly HashSet<string> paidReceipts = new HashSet<string>();
+
+    // For tests: every player created from now on starts with a developed base, past the tutorial: the producers,
+    // a Bat on the carrier and a unit in the hangar, and two more red crystals and one more green (level 3).
+    public void DevelopNewPlayers() => developNewPlayers = true;
+
+    // For tests: the store receipt is paid; the payment page credits its pack once. Every other receipt is unpaid.
+    public void MarkPaid(string receipt) { lock (this) paidReceipts.Add(receipt); }
 
     // The packs the store sells (MobilePaymentSetupDAO): a pack's LocalId ends with its tier; it buys bonus x 16 power cores.
     static readonly BsonDocument[] paymentTiers = { Tier("tier1", 10, 10, 0.99), Tier("tier2", 50, 50, 4.99), Tier("tier3", 100, 120, 9.99) };
@@ -45,11 +56,11 @@ public partial class Game
 
     // The payment server's part: a store receipt for a pack credits its power cores to the user; returns the
     // ClientCmdPayment to push to the payer, or null.
-    internal BsonDocument PayPack(long userId, string packId, out Player payer)
+    internal BsonDocument PayPack(long userId, string packId, string receipt, out Player payer)
     {
         payer = Players.Find(x => x.User["userId"].ToInt64() == userId);
         BsonDocument tier = paymentTiers.FirstOrDefault(t => packId.EndsWith(t["tier"].AsString));
-        if (payer == null || tier == null) return null;
+        if (payer == null || tier == null || !paidReceipts.Remove(receipt)) return null;
         int payment = I(tier, "bonus") * 16;
         Give(payer, 1, payment, new HashSet<BsonDocument>());
         return new BsonDocument { { "meta", "ClientCmdPayment" }, { "id", 0 }, { "errorCode", -1 }, { "payment", payment }, { "total", payer.User["powerCore"] } };
@@ -66,6 +77,8 @@ public partial class Game
         campaignTpl = ById("campaigns");
         trafoTpl = ById("trafos");
         foreach (BsonValue v in statics["values"].AsBsonArray) values[v["key"].AsString] = v["value"].ToDouble();
+        BsonValue tiers = statics["stringValues"].AsBsonArray.FirstOrDefault(v => v["key"] == "RESOURCE_TIERS");
+        resourceTiers = (tiers?["value"].AsString ?? "1000,10000").Split(',').Select(t => float.Parse(t, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         InitHandlers();
     }
 
@@ -81,14 +94,21 @@ public partial class Game
         Player p = new Player();
         p.User = new BsonDocument {
             { "_id", "user" + n }, { "pid", n }, { "userId", (long)n }, { "name", "Monkey " + n }, { "level", 1 }, { "xp", 0 },
-            { "powerCore", 50 }, { "rank", n }, { "salt", 0 }, { "isRegistered", false }, { "campaignChapter", 1 },
+            { "powerCore", 2000 }, { "rank", n }, { "salt", 0 }, { "isRegistered", false }, { "campaignChapter", 1 },
             { "campaignChapterOpponent", 1 }, { "language", "en" }, { "trafo_end", BsonNull.Value }, { "device_ids", new BsonArray { deviceId } },
             { "crystal_mining_pos", 0 }, { "crystal_mining_quality_size", (int)Value("CRYSTAL_MINING_DEFAULT_AMOUNT", 3) } };
         p.Buildings = StartBuildings();
-        p.Units.Add(NewUnit(1, 101, 4, 0));
-        p.Units.Add(NewUnit(2, 201, 3, 0));
-        p.Stacks.Add(new BsonDocument { { "crystal_ref", 11 }, { "amount", 4 } });
-        p.Stacks.Add(new BsonDocument { { "crystal_ref", 21 }, { "amount", 2 } });
+        p.Stacks.Add(Stack(11, 2));
+        p.Stacks.Add(Stack(21, 1));
+        if (developNewPlayers)
+        {
+            p.Buildings.AddRange(Buildings(producers));
+            p.Units.Add(NewUnit(1, 101, 4, 0));
+            p.Units.Add(NewUnit(2, 201, 3, 0));
+            AddStack(p, 11, 2);
+            AddStack(p, 21, 1);
+        }
+        p.User["level"] = Level(p);
         foreach (int a in achievementTpl.Keys)
             p.Achievements.Add(new BsonDocument { { "id", a }, { "achievement_ref", a }, { "current_value", 0 }, { "status", 0 },
                 { "status_loot_1", 0 }, { "status_loot_2", 0 }, { "status_loot_3", 0 } });
@@ -97,12 +117,37 @@ public partial class Game
         return p;
     }
 
-    static List<BsonDocument> StartBuildings()
+    static List<BsonDocument> StartBuildings() => Buildings(startBase);
+
+    static List<BsonDocument> Buildings(int[,] rows)
     {
         List<BsonDocument> list = new List<BsonDocument>();
-        for (int i = 0; i < startBase.GetLength(0); i++)
-            list.Add(NewBuilding(startBase[i, 0], startBase[i, 1], startBase[i, 2], startBase[i, 3]));
+        for (int i = 0; i < rows.GetLength(0); i++)
+            list.Add(NewBuilding(rows[i, 0], rows[i, 1], rows[i, 2], rows[i, 3]));
         return list;
+    }
+
+    // The level User.CalculateLevel derives from the crystals: a crystal of level l counts 2^(l-1).
+    int Level(Player p)
+    {
+        int Worth(BsonDocument k) => 1 << (I(crystalTpl[I(k, "crystal_ref")], "level") - 1);
+        int value = p.Crystals.Sum(Worth) + p.Stacks.Sum(s => Worth(s) * I(s, "amount"));
+        return (int)Math.Floor(Math.Sqrt(value / (float)Value("XP_TO_LEVEL_SCALE", 50))) + 1;
+    }
+
+    // What GameState.GetPremiumCost asks for an amount of a resource: its price a unit, falling by
+    // RESOURCE_TIERS_FACTOR beyond each of RESOURCE_TIERS (in float, as the client reckons).
+    int PremiumCost(string resource, int amount)
+    {
+        float value = 0, start = 0, slope = 1, factor = (float)Value("RESOURCE_TIERS_FACTOR", 0.5);
+        foreach (float boundary in resourceTiers)
+        {
+            if (amount <= boundary) break;
+            value += (boundary - start) * slope;
+            start = boundary;
+            slope *= factor;
+        }
+        return (int)Math.Ceiling((float)Value("JEWELS_TO_" + resource, 0.1) * (value + (amount - start) * slope));
     }
 
     static BsonDocument NewBuilding(int id, int tpl, int pos, int fill) => new BsonDocument {

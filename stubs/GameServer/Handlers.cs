@@ -24,6 +24,7 @@ public partial class Game
         BsonDocument resp = new BsonDocument { { "meta", h.resp }, { "id", (int)cmd["id"].ToInt64() }, { "errorCode", -1 } };
         if (c.Player != null) Produce(c.Player);
         h.handle(c, c.Player, cmd, resp);
+        if (c.Player != null) c.Player.User["level"] = Level(c.Player);
         return resp;
     }
 
@@ -100,7 +101,7 @@ public partial class Game
         {
             int currency = I(cmd, "type"), amount = I(cmd, "amount");
             string name = currency switch { 2 => "IRON", 4 => "BANANA", 8 => "OXYGEN", _ => "ENERGY" };
-            int cost = (int)Math.Ceiling(Value("JEWELS_TO_" + name, 0.1) * amount);
+            int cost = PremiumCost(name, amount);
             HashSet<BsonDocument> changed = new HashSet<BsonDocument>();
             Pay(p, 1, cost, changed);
             Give(p, currency, amount, changed);
@@ -264,7 +265,7 @@ public partial class Game
             resp["arenaUsers"] = Arr(Players.Where(x => x != p).Select(x => MetaUser(x, true)));
             resp["topUsers"] = Arr(Players.OrderBy(x => I(x.User, "rank")).Take(10).Select(x => MetaUser(x, false)));
         });
-        // A campaign opponent's base: the start base defended by a turret.
+        // A campaign opponent's base: a developed start base defended by a turret.
         On("UserVisit", (c, p, cmd, resp) =>
         {
             string id = cmd["userId"].AsString;
@@ -275,7 +276,7 @@ public partial class Game
                 ? new BsonDocument { { "id", other.Id }, { "name", other.User["name"] }, { "level", other.User["level"] }, { "rank", other.User["rank"] },
                     { "loot", PlayerLoot(other) }, { "buildings", Arr(other.Buildings) }, { "crystals", Arr(other.Crystals.Where(k => I(k, "building_ref") >= 0)) } }
                 : new BsonDocument { { "id", id }, { "name", camp["name"] }, { "level", camp["level"] }, { "rank", camp["rank"] },
-                    { "loot", camp.GetValue("loot", BsonNull.Value) }, { "buildings", Arr(StartBuildings().Append(NewBuilding(15, 4101, 47, 0))) }, { "crystals", new BsonArray() } };
+                    { "loot", camp.GetValue("loot", BsonNull.Value) }, { "buildings", Arr(StartBuildings().Concat(Buildings(producers)).Append(NewBuilding(15, 4101, 47, 0))) }, { "crystals", new BsonArray() } };
         });
 
         On("BattleStart", (c, p, cmd, resp) =>

@@ -116,7 +116,8 @@ public class Server
         }
     }
 
-    // The payment server: a form POST with the user and the pack; answers "ok" and pushes the credit to the payer.
+    // The payment server: a form POST with the user, the pack and the store receipt ("request"); a receipt a test
+    // marked paid (Game.MarkPaid) is answered "ok" and the credit pushed to the payer, any other refused as unpaid.
     byte[] Payment(NetworkStream stream, string head)
     {
         string length = head.Split("\r\n").First(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Substring(15);
@@ -126,8 +127,8 @@ public class Server
             .ToDictionary(f => Uri.UnescapeDataString(f[0]), f => Uri.UnescapeDataString(f[1]));
         BsonDocument push;
         Player payer;
-        lock (Game) push = Game.PayPack(long.Parse(form["user"]), form["packid"], out payer);
-        if (push == null) return Encoding.ASCII.GetBytes("unknown user or pack");
+        lock (Game) push = Game.PayPack(long.Parse(form["user"]), form["packid"], form.GetValueOrDefault("request", ""), out payer);
+        if (push == null) return Encoding.ASCII.GetBytes("unpaid");
         lock (connections)
             foreach (Connection c in connections)
                 if (c.Player == payer) c.Send(push);

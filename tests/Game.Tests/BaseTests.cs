@@ -41,12 +41,12 @@ public class BaseTests
             int iron = GameState.CurrentPlayerIron.TotalFill;
             GameRun.Touch("click " + Context + "FunctionButton");
             const string Card = "Gui/BottomRight/WinConstructBuilding(Clone)/scrollContainer/BuildingCardPrefab(Clone)/";
-            Assert.Contains(Card + "NameText: Banana Greenhouse", game.Texts());
+            Assert.Contains(Card + "NameText: Banana Storage", game.Texts()); // the producers: one each until the main reactor's level 2
             GameRun.Touch("click " + Card + "Buildbutton");
             GameRun.Touch("click " + Card + "BuildConfirmbutton");
-            Assert.True(game.RunUntil(() => GameState.Player.CountBuildingsWithTypeID(BuildingTypes.BananaGreenhouse) == 2), "not built");
+            Assert.True(game.RunUntil(() => GameState.Player.CountBuildingsWithTypeID(BuildingTypes.BananaStorage) == 2), "not built");
             Assert.True(game.RunUntil(() => GameState.CurrentPlayerIron.TotalFill == iron - 100), "not paid");
-            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", "Banana Greenhouse"))), "no message");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", "Banana Storage"))), "no message");
         }
     }
 
@@ -108,13 +108,14 @@ public class BaseTests
             int bananas = GameState.CurrentPlayerBanana.TotalFill, cores = GameState.Player.DAO.powerCore;
             GameRun.Touch("click PlayerStats/BananaButt");
             WinResourceMissingNew window = WinResourceMissingNew.ActiveInstance;
-            window.FillBar.Value = window.FillBar.minValue + 0.06f; // the player drags the slider down to about 300
+            window.FillBar.Value = window.FillBar.minValue + 0.5f; // the player drags the slider to about 2500, past the first tier
             int amount = int.Parse(window.DiffRight.text.Substring(1)), cost = GameState.GetPremiumCost(Currencies.Banana, amount);
             Assert.Contains("WinResourceMissingNew(Clone)/ActionLabel: " + StringDB.Get(252).Replace("[COST]", cost.ToString()).Replace("[AMOUNT]", amount.ToString())
                 .Replace("[RESOURCE]", StringDB.getStringForResource(Currencies.Banana)), game.Texts());
             GameRun.Touch("click Gui/Center/WinResourceMissingNew(Clone)/ActionButton");
             Assert.True(game.RunUntil(() => GameState.CurrentPlayerBanana.TotalFill == bananas + amount), "not bought");
             Assert.Equal(cores - cost, GameState.Player.DAO.powerCore);
+            Assert.Equal(cores - cost, game.Server.Game.Players[0].User["powerCore"].ToInt32());
         }
     }
 
@@ -127,10 +128,9 @@ public class BaseTests
             const string Pack = "Gui/BottomRight/WinTrafo(Clone)/PackButton";
             Assert.Contains("WinTrafo(Clone)/Subtitle: " + StringDB.Get(371), game.Texts());
             GameServer.Player player = game.Server.Game.Players[0];
-            player.User["powerCore"] = GameState.Player.DAO.powerCore = 800; // as bought
             GameRun.Touch("click " + Pack);
             Assert.True(game.RunUntil(() => !player.User["trafo_end"].IsBsonNull), "no pack");
-            Assert.Equal(790, player.User["powerCore"].ToInt32());
+            Assert.Equal(1200, player.User["powerCore"].ToInt32());
             GameState.Player.DAO.powerCore = 799; // one short: the payment window instead
             GameRun.Touch("click " + Pack);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinPayment>());

@@ -96,9 +96,10 @@ public class ExplorationTests
         {
             GameServer.Player player = game.Server.Game.Players[0];
             Assert.Contains(Screen + "MiningCounter: 0", game.Texts());
-            GameRun.Touch("click " + Screen + "ButtonBuyProbes"); // 50 cores: the payment window instead
+            player.User["powerCore"] = GameState.Player.DAO.powerCore = 99; // as spent: one short, the payment window instead
+            GameRun.Touch("click " + Screen + "ButtonBuyProbes");
             Assert.NotNull(Object.FindObjectOfType<WinPayment>());
-            player.User["powerCore"] = GameState.Player.DAO.powerCore = 100; // as bought
+            player.User["powerCore"] = GameState.Player.DAO.powerCore = 100;
             GameRun.Touch("click " + Screen + "ButtonBuyProbes");
             Assert.True(game.RunUntil(() => game.Texts().Contains(Screen + "MiningCounter: 3")), "no probes");
             Assert.Equal(0, player.User["powerCore"].ToInt32());

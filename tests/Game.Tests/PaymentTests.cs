@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// P1-P3: the payment tiers, buying a pack (unpaid here) and the credit the server pushes.
+// P1-P3: the payment tiers, buying a pack (unpaid here, its receipt refused) and the credit the server pushes for a paid one.
 [Collection("Game")]
 public class PaymentTests
 {
@@ -42,6 +42,11 @@ public class PaymentTests
             Assert.Equal(cores, GameState.Player.DAO.powerCore);
             Assert.Equal(cores, game.Server.Game.Players[0].User["powerCore"].ToInt32());
             Assert.DoesNotContain(StringDB.Get(317), game.Texts());
+            // a receipt the store stand-in reports but no test marked paid: the payment page refuses it as unpaid
+            Unibiller.SimulatePurchaseComplete("powercores.tier2", "store-receipt");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(318))), "no payment error");
+            Assert.Equal(cores, game.Server.Game.Players[0].User["powerCore"].ToInt32());
+            Assert.Equal(cores, GameState.Player.DAO.powerCore);
         }
     }
 
@@ -52,6 +57,7 @@ public class PaymentTests
         {
             OpenAndBuyPack2(game);
             int cores = GameState.Player.DAO.powerCore;
+            game.Server.Game.MarkPaid("store-receipt");
             Unibiller.SimulatePurchaseComplete("powercores.tier2", "store-receipt");
             string credited = StringDB.Get(319).Replace("[AMOUNT]", "800");
             Assert.True(game.RunUntil(() => game.Texts().Contains(credited)), "no credit message");

@@ -81,7 +81,7 @@ public class SocialTests
     {
         using (GameRun game = new GameRun())
         {
-            AddPlayers(game, 1);
+            AddPlayers(game, 2);
             game.RunToBase();
             Click("GuiMain/mainMenu/ButtonWorld");
             Planet arena = PlanetManager.Planets.First(p => p.IsArenaPlanet);
@@ -90,7 +90,9 @@ public class SocialTests
             Assert.True(game.RunUntil(() => arena.Homebases[0].Icon.gameObject.activeSelf), "no arena");
             Assert.True(game.RunUntil(() => game.Texts().Contains("baseIcon(Clone)/levelNameCombo/NameT: Monkey 1")), "no opponent icon");
             Assert.Contains("baseIcon(Clone)/RankTex: 1", game.Texts());
-            Assert.Equal(2, GameState.Player.DAO.rank);
+            Assert.Equal(3, GameState.Player.DAO.rank);
+            // each opponent once, as the arena answer lists them; not the player's own base
+            Assert.Equal(new[] { "Monkey 1", "Monkey 2" }, arena.Homebases.Where(b => b.Icon.gameObject.activeSelf).Select(b => b.User.DAO.name));
             arena.Homebases[0].Icon.Trigger.SimulateClick(); // the opponent's base: ready to attack
             Assert.True(game.RunUntil(() => BattleUi.ActiveInstance.gameObject.activeSelf && GameState.Opponent.DAO.name == "Monkey 1"), "no opponent base");
             Assert.True(BattleUi.ActiveInstance.StartButton.activeSelf);

@@ -64,9 +64,12 @@ public sealed class GameRun : IDisposable
 {
     public GameServer.Server Server;
     public string DataDir;
+    readonly bool developed;
 
-    public GameRun()
+    // developed: the server's players start with a developed base, past the tutorial (else as the tutorial's new player).
+    public GameRun(bool developed = true)
     {
+        this.developed = developed;
         Environment.SetEnvironmentVariable("GAME_SERVER_HOST", "127.0.0.1");
         EngineLoop.Reset();
         StartServer();
@@ -84,6 +87,10 @@ public sealed class GameRun : IDisposable
         DataDir = Path.Combine(data, "data");
         Server = new GameServer.Server();
         Server.Start(10000, 80, DataDir);
+        if (developed)
+        {
+            Server.Game.DevelopNewPlayers();
+        }
     }
 
     // Frames of a tenth of a second, about ten times faster than real time, for at most 30 seconds.

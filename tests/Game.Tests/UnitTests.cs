@@ -118,7 +118,7 @@ public class UnitTests
             Assert.Contains(Fleet + "leftTransform/UnitContext/RepairAllCostText: 20", game.Texts());
             GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/RepairAllButton");
             Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
-            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 30")), "not paid");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 1980")), "not paid");
         }
     }
 

@@ -59,9 +59,8 @@ public class WorldNavigationTests
             DistanceCamera camera = ToStarmap(game);
             Planet arena = PlanetManager.Planets.First(p => p.IsArenaPlanet);
             arena.icon.trigger.SimulateClick();
-            Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModePlanet && arena.Homebases.Any(b => b.Icon.gameObject.activeSelf)), "no arena");
+            Assert.True(game.RunUntil(() => camera.CurrentMode == camera.ModePlanet), "no arena");
             Assert.Same(arena, PlanetManager.ActiveInstance.CurrentPlanet);
-            Assert.Equal(GameState.Player.DAO.name, arena.Homebases[0].User.DAO.name); // the top list holds the player
         }
     }
 

@@ -42,10 +42,6 @@ public static class ArenaManager
         {
             users.AddRange(response.arenaUsers);
         }
-        if (response.topUsers != null)
-        {
-            users.AddRange(response.topUsers);
-        }
 
         foreach (Planet planet in PlanetManager.Planets)
         {
