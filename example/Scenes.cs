@@ -364,8 +364,11 @@ public static class Scenes
         Part(Part(tasks, "ScrollAreaLongterm", true).GetComponent<tk2dUIScrollableArea>(), "contentContainer", true);
         Part(Part(tasks, "LongtermPrefab", true).GetComponent<AchievementLongPrefab>(), "claimText", true, typeof(SpritePulser));
 
+        // The build windows fade out as they hide.
         WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding");
         construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
+        construct.gameObject.AddComponent<CompoundTk2dFader>();
+        Window<WinConstructUnit>(library, "WinConstructUnit").gameObject.AddComponent<CompoundTk2dFader>();
         WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
         Bars(reap, "fillBar");
         reap.Collectibles = new CollectibleResourceIcon[WinReapBuilding.NumReapPacks];

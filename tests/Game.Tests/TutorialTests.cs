@@ -1,40 +1,138 @@
-using System.IO;
-using System.Net.Sockets;
-using System.Threading;
-using Kernys.Bson;
 using UnityEngine;
 using Xunit;
 
-// A4: the tutorial, for a new player who has not built the resource producers yet.
+// A4: the tutorial, as a new player follows it from "Welcome" to its last step: NEXT, or a click on the
+// tutorial's click point wherever it points, and the drags it asks for.
 [Collection("Game")]
 public class TutorialTests
 {
-    [Fact]
-    public void NewPlayerIsLedToTheConstructionCenter()
+    static string PathOf(Transform at)
     {
-        using (GameRun game = new GameRun())
+        string path = at.name;
+        for (Transform parent = at.parent; parent != null; parent = parent.parent)
         {
-            // this device's player: a start base without the producers and without crystals (level 1)
-            ValueStore.WriteString("deviceUID", "new-player");
-            using (TcpClient device = new TcpClient("127.0.0.1", 10000))
-            {
-                byte[] data = SimpleBSON.Dump(new ServerCmdLogin("new-player", ServerCmdLogin.Type.DeviceID).Encode());
-                device.GetStream().Write(data, 0, data.Length);
-                Assert.True(SpinWait.SpinUntil(() => game.Server.Game.Players.Count == 1, 5000));
-            }
-            lock (game.Server.Game)
-            {
-                game.Server.Game.Players[0].Buildings.RemoveAll(b => b["building_ref"].ToInt32() / 100 >= 10 && b["building_ref"].ToInt32() / 100 <= 12);
-                game.Server.Game.Players[0].Stacks.Clear();
-            }
+            path = parent.name + "/" + path;
+        }
+        return path;
+    }
+
+    // The click point sits under the object it points at (a GUI object), else under Gui/Center.
+    static void ClickWhereItPoints(GameRun game)
+    {
+        Transform at = Tutorial.ActiveInstance.ClickPointTrigger.transform;
+        Assert.True(game.RunUntil(() => at.gameObject.activeInHierarchy), "no click point ");
+        GameRun.Touch("click " + PathOf(at));
+    }
+
+    static void Says(GameRun game, int text)
+    {
+        Assert.True(game.RunUntil(() => game.Texts().Contains("Tutorial/Description/texMesh: " + StringDB.Get(text))), "no text " + text);
+    }
+
+    // Drags the first card of the window's deck onto the slot, where the UI camera shows it.
+    static void Drag(string card, Transform slot, Vector3 offset = default)
+    {
+        Vector3 to = tk2dCamera.Instance.GetComponent<Camera>().WorldToScreenPoint(slot.position + offset);
+        GameRun.Touch("drag " + card + " " + (int)to.x + " " + (int)to.y);
+    }
+
+    [Fact]
+    public void NewPlayerFollowsTheTutorialToItsEnd()
+    {
+        using (GameRun game = new GameRun(false))
+        {
             game.RunToBase();
-            Assert.True(game.RunUntil(() => game.Texts().Contains("Tutorial/Description/texMesh: " + StringDB.Get(320))), "no introduction");
+            Says(game, 320);
             Assert.Null(Scenes.Find("GuiMain/mainMenu"));
-            Scenes.Touch("click Tutorial/NextButton", 0.1f, TextWriter.Null);
-            Assert.True(game.RunUntil(() => game.Texts().Contains("Tutorial/Description/texMesh: " + StringDB.Get(321))), "no pointer to the center");
-            Scenes.Touch("click Gui/Center/ClickMarker/visuals", 0.1f, TextWriter.Null);
-            Assert.True(game.RunUntil(() => game.Texts().Contains("Tutorial/Description/texMesh: " + StringDB.Get(322))), "no build step");
-            Assert.Contains("BuildingContext(Clone)/NameCombo/NameT: " + GameState.Player.FindFirstBuildingOfType(BuildingTypes.ConstructionCenter).Template.Name, game.Texts());
+            GameRun.Touch("click Tutorial/NextButton");
+            Says(game, 321);
+            ClickWhereItPoints(game); // the Construction Center
+            Says(game, 322);
+            ClickWhereItPoints(game); // the context's build button
+            // the build window: its first card is each producer in turn, built by a click on its confirm button
+            foreach (int type in new[] { BuildingTypes.OxygenConverter, BuildingTypes.BananaGreenhouse, BuildingTypes.IronMine })
+            {
+                string name = TemplateDB.GetBuildingTemplateByID(type * 100 + 1).Name;
+                Assert.True(game.RunUntil(() => WinConstructBuilding.ActiveInstance.Cards[0].NameText.text == name), "first card not " + name);
+                ClickWhereItPoints(game);
+                Assert.True(game.RunUntil(() => GameState.Player.CountBuildingsWithTypeID(type) == 1), "not built: " + type);
+            }
+            Says(game, 323);
+            GameRun.Touch("click Tutorial/NextButton");
+            Says(game, 324);
+            GameRun.Touch("click Tutorial/NextButton");
+            Says(game, 325);
+            ClickWhereItPoints(game); // the shipyard
+            Says(game, 326);
+            ClickWhereItPoints(game); // the context's build button
+            for (int units = 1; units <= 2; units++)
+            {
+                ClickWhereItPoints(game); // the first unit card's confirm button
+                int count = units;
+                Assert.True(game.RunUntil(() => GameState.Player.Units.Count == count), "no unit " + count);
+            }
+            Says(game, 327);
+            GameRun.Touch("click Tutorial/NextButton");
+            Says(game, 328);
+            ClickWhereItPoints(game); // the carrier
+            Says(game, 329);
+            ClickWhereItPoints(game);
+            Says(game, 330);
+            // both units from the hangar into the carrier's first deck
+            EngineLoop.RunFrame(0.1f);
+            const string HangarCard = "Gui/BottomRight/WinHangar(Clone)/HangarSlotDeck/DeckPrefab(Clone)/CardPrefab(Clone)/Infobutton";
+            Transform deck = WinHangar.ActiveInstance.CarrierSlotDecks.transform.Find("DeckPrefab(Clone)");
+            Drag(HangarCard, deck, new Vector3(1.35f, -1.35f, 0));
+            Assert.True(game.RunUntil(() => GameState.Player.Units.FindAll(u => u.DAO.building_ref == GameState.Player.SpaceCarrier.ID).Count == 1), "not moved");
+            Drag(HangarCard, deck, new Vector3(0.45f, -0.45f, 0));
+            Says(game, 331);
+            ClickWhereItPoints(game); // the world button
+            Says(game, 332);
+            ClickWhereItPoints(game); // the campaign planet
+            Says(game, 333);
+            ClickWhereItPoints(game); // the first campaign base
+            Says(game, 334);
+            ClickWhereItPoints(game); // ATTACK
+            const string Launch = "Gui/BottomRight/WinBattleUnits(Clone)/scrollContainer/UnitCardPrefab(Clone)/Launchbutton";
+            Assert.True(game.RunUntil(() => Scenes.Find(Launch) != null), "no unit cards");
+            GameRun.Touch("click " + Launch);
+            Assert.True(game.RunUntil(() => Scenes.Find(Launch) != null), "no second unit card");
+            GameRun.Touch("click " + Launch);
+            Says(game, 335);
+            // the battle is fought out; the result collected, the click point is on the world button
+            Assert.True(game.RunUntil(() => Scenes.Find("BattleUi/resultScreen/LootButton") != null), "the battle never ended");
+            GameRun.Touch("click BattleUi/resultScreen/LootButton");
+            ClickWhereItPoints(game);
+            Says(game, 338);
+            ClickWhereItPoints(game); // home
+            Says(game, 336);
+            GameRun.Touch("click Tutorial/NextButton");
+            Says(game, 337);
+            ClickWhereItPoints(game); // the crystal reactor
+            Says(game, 339);
+            ClickWhereItPoints(game);
+            Says(game, 340);
+            game.Wait(1);
+            Drag("Gui/BottomRight/WinCrystalInventory(Clone)/InventorySlotDeck/CrystalSlotCard(Clone)/Infobutton", WinCrystalFusion.ActiveInstance.SlotDuplet.slots[0]);
+            Says(game, 341);
+            ClickWhereItPoints(game); // FUSE
+            Says(game, 342);
+            Assert.Equal(1, game.Server.Game.Players[0].Stacks.Find(s => s["crystal_ref"] == 12)["amount"].ToInt32());
+            GameRun.Touch("click Tutorial/NextButton");
+            Says(game, 343);
+            ClickWhereItPoints(game); // the main reactor
+            Says(game, 344);
+            ClickWhereItPoints(game);
+            Says(game, 345);
+            game.Wait(1);
+            Drag("Gui/BottomRight/WinCrystalInventory(Clone)/InventorySlotDeck/CrystalSlotCard(Clone)/Infobutton", WinCrystalSlotting.ActiveInstance.SlotTriplet.slots[0]);
+            Assert.True(game.RunUntil(() => GameState.Player.Crystals.Exists(c => c.Status == CrystalStatus.Attached)), "not slotted");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("/CrystalBuff: +200\n")), "no buff"); // the fused red crystal: +10 % hull a level
+            GameRun.Touch("click " + PathOf(WinCrystalSlotting.ActiveInstance.CloseButton.transform));
+            Says(game, 346);
+            GameRun.Touch("click Tutorial/NextButton");
+            Assert.True(game.RunUntil(() => Tutorial.TutorialState == 0 && Scenes.Find("GuiMain/mainMenu/ButtonWorld") != null), "the tutorial stays");
+            Assert.False(Tutorial.BlockMainMenu);
         }
     }
 }
