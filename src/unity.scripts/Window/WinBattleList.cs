@@ -151,6 +151,7 @@ public class WinBattleList : MonoBehaviour {
             createMessage(battle);
         }
         if (isOnScreen) updateBattleList();
+        else GuiMain.ActiveInstance.mainMenu.NumNewBattles += battles.Count;
     }
     
 
