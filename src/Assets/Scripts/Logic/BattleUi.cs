@@ -74,6 +74,7 @@ public class BattleUi : MonoBehaviour
         InReplay = true;
 
         OpponentGui.StartBattle();
+        OpponentGui.Setup(GameState.Opponent);
         PlayerStats.ActiveInstance.SetVisible(false);
         BuildingContext.removeCurrent();
         ButtonEndBattle.gameObject.SetActive(true);
