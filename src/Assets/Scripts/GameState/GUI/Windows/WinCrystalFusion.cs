@@ -186,6 +186,7 @@ public class WinCrystalFusion : MonoBehaviour
         }
         else if (cmd.ErrorCode == 1)
         {
+            HourGlass.ActiveInstance.Activate(false);
             Message.show(StringDB.Get(347), Message.AlertColor);
         }
     }
