@@ -52,4 +52,17 @@ public class CrystalTests
             Assert.InRange(GameState.Player.MainReactor.ResourceAmount, energy - 20, energy - 19); // what it produced meanwhile aside
         }
     }
+
+    [Fact]
+    public void RefusedFusionLeavesTheScreenUsable()
+    {
+        using (GameRun game = DragFirstCard(() => BuildingTypes.CrystalReactor, "FunctionButton", () => WinCrystalFusion.ActiveInstance.SlotDuplet.slots[0]))
+        {
+            // The server holds only one red crystal, so it refuses to fuse two.
+            game.Server.Game.Players[0].Stacks.Find(s => s["crystal_ref"] == 11)["amount"] = 1;
+            GameRun.Touch("click Gui/BottomRight/WinCrystalFusion(Clone)/FuseButton");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(347))), "no refusal shown");
+            Assert.False(HourGlass.ActiveInstance.blocker.activeSelf);
+        }
+    }
 }

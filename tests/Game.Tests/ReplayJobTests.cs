@@ -114,6 +114,8 @@ public class ReplayJobTests
             Assert.True(ReplayManager.IsActive() && BattleUi.ActiveInstance.InReplay);
             Assert.Same(HomeBase.ReplayHomeBase, BasesManager.CurrentHomeBase);
             Assert.Contains("BattleUi/OpponentGui/LevelnameCombo/NameT: Monkey 1", game.Texts());
+            // The panel is set up again for the replayed opponent: its whole hit points, not what the attack left.
+            Assert.Contains("BattleUi/OpponentGui/hpAmountText: " + GameState.Opponent.Buildings.Sum(b => b.Template.HullStrength), game.Texts());
 
             Click("BattleUi/ButtonEndBattle");
             Assert.False(ReplayManager.IsActive() || BattleUi.ActiveInstance.InReplay);
@@ -129,8 +131,7 @@ public class ReplayJobTests
         using (TcpClient other = Opponent(game))
         {
             game.RunToBase();
-            Click("GuiMain/mainMenu/ButtonBattle");
-            // The other player attacks and wins.
+            // The other player attacks and wins while the list is closed.
             string attacker = game.Server.Game.Players[0].Id;
             foreach (BaseServerCmd cmd in new BaseServerCmd[] { new ServerCmdBattleStart(GameState.Player.DAO._id),
                 new ServerCmdBattleEnd("battle1", new Collection<int>(), new Collection<int>(), new byte[] { 1 }, attacker, GameState.Player.DAO._id) })
@@ -141,7 +142,11 @@ public class ReplayJobTests
             string lost = StringDB.Get(257).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "1");
             Assert.True(game.RunUntil(() => game.Texts().Contains("OnscreenMessages/messagePrefab(Clone)/texMesh: " + StringDB.Get(263).Replace("[RANK]", "1") + "\n" + lost)), "no message");
             Assert.Equal("battle1", GameState.ReplayList[0]._id);
-            Assert.Contains(Entry + "descText: " + lost, game.Texts());
+            Assert.True(GuiMain.ActiveInstance.mainMenu.NewBattlesMarker.activeSelf);
+            Assert.Contains("GuiMain/mainMenu/NewBattlesText: 1", game.Texts());
+            Click("GuiMain/mainMenu/ButtonBattle");
+            Assert.True(game.RunUntil(() => game.Texts().Contains(Entry + "descText: " + lost)), "no battle in the list");
+            Assert.False(GuiMain.ActiveInstance.mainMenu.NewBattlesMarker.activeSelf);
         }
     }
 }
