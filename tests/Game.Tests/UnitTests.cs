@@ -36,7 +36,7 @@ public class UnitTests
             Unit bat = GameState.Player.Units[2];
             Assert.Equal(GameState.Player.FindFirstBuildingOfType(BuildingTypes.Hangar).DAO.id, bat.DAO.building_ref);
             Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/IronText: 970")), "not paid");
-            Assert.Contains(StringDB.Get(293).Replace("[NAME]", "Bat"), game.Texts());
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", "Bat"))), "no message");
         }
     }
 
