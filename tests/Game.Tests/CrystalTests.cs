@@ -29,7 +29,7 @@ public class CrystalTests
             GameServer.Player player = game.Server.Game.Players[0];
             Assert.Equal(0, (int)player.Crystals.Find(c => c["crystal_ref"] == 11 && c["building_ref"] == mine)["slot_pos"]);
             Assert.True(game.RunUntil(() => game.Texts().Contains("SlotTriplet/Slot1/CrystalSlotCard(Clone)/levelText: 1")), "no card in the slot");
-            Assert.Contains("InventorySlotDeck/CrystalSlotCard(Clone)/stackCountText: 3×", game.Texts());
+            Assert.Contains("InventorySlotDeck/CrystalSlotCard(Clone)#2/stackCountText: 3×", game.Texts());
         }
     }
 

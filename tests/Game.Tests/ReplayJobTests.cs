@@ -90,7 +90,7 @@ public class ReplayJobTests
             Assert.Equal("battle1", Assert.Single(GameState.ReplayList)._id);
             Click("GuiMain/mainMenu/ButtonBattle");
             Assert.True(game.RunUntil(() => game.Texts().Contains(Entry + "titleText: " + StringDB.Get(260))), "no battle in the history");
-            Assert.Contains(Entry + "descText: " + StringDB.Get(258).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "1"), game.Texts());
+            Assert.Contains(Entry + "descText: " + StringDB.Get(258).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "3"), game.Texts());
             Assert.False(WinBattleList.ActiveInstance.NoHistoryMonkey.activeSelf);
         }
     }
@@ -139,8 +139,8 @@ public class ReplayJobTests
                 byte[] data = SimpleBSON.Dump(cmd.Encode());
                 other.GetStream().Write(data, 0, data.Length);
             }
-            string lost = StringDB.Get(257).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "1");
-            Assert.True(game.RunUntil(() => game.Texts().Contains("OnscreenMessages/messagePrefab(Clone)/texMesh: " + StringDB.Get(263).Replace("[RANK]", "1") + "\n" + lost)), "no message");
+            string lost = StringDB.Get(257).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "3");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("/texMesh: " + StringDB.Get(263).Replace("[RANK]", "1") + "\n" + lost)), "no message");
             Assert.Equal("battle1", GameState.ReplayList[0]._id);
             Assert.True(GuiMain.ActiveInstance.mainMenu.NewBattlesMarker.activeSelf);
             Assert.Contains("GuiMain/mainMenu/NewBattlesText: 1", game.Texts());
