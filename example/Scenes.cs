@@ -78,7 +78,11 @@ public static class Scenes
         Root<UnitTypes>("UnitTypes");
         Root<GuiColors>("GuiColors");
 
-        Part(Root<GuiMain>("GuiMain"), "logoutWarning", false);
+        GuiMain guiMain = Root<GuiMain>("GuiMain");
+        Part(guiMain, "logoutWarning", false);
+        // The new-battles badge holds its count.
+        MainMenu mainMenu = Part(guiMain, "mainMenu", true).GetComponent<MainMenu>();
+        Inside(mainMenu, Part(mainMenu, "NewBattlesMarker", false), "NewBattlesText");
         PlayerStats stats = Root<PlayerStats>("PlayerStats");
         Part(stats, "Paymentbutton", true, typeof(tk2dUIItem));
         Part(stats, "LevelupScreen", false, typeof(CompoundTk2dFader));

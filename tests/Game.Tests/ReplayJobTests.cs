@@ -142,11 +142,10 @@ public class ReplayJobTests
             string lost = StringDB.Get(257).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "3");
             Assert.True(game.RunUntil(() => game.Texts().Contains("/texMesh: " + StringDB.Get(263).Replace("[RANK]", "1") + "\n" + lost)), "no message");
             Assert.Equal("battle1", GameState.ReplayList[0]._id);
-            Assert.True(GuiMain.ActiveInstance.mainMenu.NewBattlesMarker.activeSelf);
-            Assert.Contains("GuiMain/mainMenu/NewBattlesText: 1", game.Texts());
+            Assert.Contains("GuiMain/mainMenu/NewBattlesMarker/NewBattlesText: 1", game.Texts());
             Click("GuiMain/mainMenu/ButtonBattle");
             Assert.True(game.RunUntil(() => game.Texts().Contains(Entry + "descText: " + lost)), "no battle in the list");
-            Assert.False(GuiMain.ActiveInstance.mainMenu.NewBattlesMarker.activeSelf);
+            Assert.DoesNotContain("NewBattlesText", game.Texts());
         }
     }
 }
