@@ -409,6 +409,7 @@ public static class Scenes
         WinConstructBuilding construct = Window<WinConstructBuilding>(library, "WinConstructBuilding", typeof(CompoundTk2dFader));
         Window<WinConstructUnit>(library, "WinConstructUnit", typeof(CompoundTk2dFader));
         construct.CategoryColors = new Color[] { Color.green, Color.red, Color.blue, Color.yellow };
+        construct.BuildingCardPrefab.resource1Icon.amountText = null; // a building card shows the cost beside its icon
         WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
         Bars(reap, "fillBar");
         reap.Collectibles = new CollectibleResourceIcon[WinReapBuilding.NumReapPacks];
