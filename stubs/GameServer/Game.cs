@@ -38,11 +38,15 @@ public partial class Game
         { 7, 2001, 35, 1000 }, { 8, 2101, 64, 1000 }, { 9, 2201, 65, 1000 }, { 13, 7001, 37, 0 }, { 14, 8201, 66, 0 } };
     // What a developed base adds: the Banana Greenhouse, Iron Mine and Oxygen Converter.
     static readonly int[,] producers = { { 10, 1001, 33, 400 }, { 11, 1101, 36, 400 }, { 12, 1201, 63, 400 } };
+    // The first campaign opponent's base, which the tutorial's two Bats destroy in the battle's time: the main reactor
+    // and the crystal reactor that every base holds.
+    static readonly int[,] firstOpponentBase = { { 1, 101, 44, 500 }, { 2, 6001, 43, 0 } };
     bool developNewPlayers;
     readonly HashSet<string> paidReceipts = new HashSet<string>();
 
     // For tests: every player created from now on starts with a developed base, past the tutorial: the producers,
-    // a Bat on the carrier and a unit in the hangar, and two more red crystals and one more green (level 3).
+    // a Bat on the carrier and a unit in the hangar, two more red crystals and one more green (level 3), and the
+    // tutorial's campaign fight won.
     public void DevelopNewPlayers() => developNewPlayers = true;
 
     // For tests: the store receipt is paid; the payment page credits its pack once. Every other receipt is unpaid.
@@ -107,6 +111,7 @@ public partial class Game
             p.Units.Add(NewUnit(2, 201, 3, 0));
             AddStack(p, 11, 2);
             AddStack(p, 21, 1);
+            p.User["campaignChapterOpponent"] = 2;
         }
         p.User["level"] = Level(p);
         foreach (int a in achievementTpl.Keys)

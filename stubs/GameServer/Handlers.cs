@@ -265,7 +265,7 @@ public partial class Game
             resp["arenaUsers"] = Arr(Players.Where(x => x != p).Select(x => MetaUser(x, true)));
             resp["topUsers"] = Arr(Players.OrderBy(x => I(x.User, "rank")).Take(10).Select(x => MetaUser(x, false)));
         });
-        // A campaign opponent's base: a developed start base defended by a turret.
+        // A campaign opponent's base: a developed start base defended by a turret; the first one's is smaller.
         On("UserVisit", (c, p, cmd, resp) =>
         {
             string id = cmd["userId"].AsString;
@@ -276,7 +276,8 @@ public partial class Game
                 ? new BsonDocument { { "id", other.Id }, { "name", other.User["name"] }, { "level", other.User["level"] }, { "rank", other.User["rank"] },
                     { "loot", PlayerLoot(other) }, { "buildings", Arr(other.Buildings) }, { "crystals", Arr(other.Crystals.Where(k => I(k, "building_ref") >= 0)) } }
                 : new BsonDocument { { "id", id }, { "name", camp["name"] }, { "level", camp["level"] }, { "rank", camp["rank"] },
-                    { "loot", camp.GetValue("loot", BsonNull.Value) }, { "buildings", Arr(StartBuildings().Concat(Buildings(producers)).Append(NewBuilding(15, 4101, 47, 0))) }, { "crystals", new BsonArray() } };
+                    { "loot", camp.GetValue("loot", BsonNull.Value) }, { "buildings", Arr(id == campaignTpl[1]["opponents"][0]["id"].AsString ? Buildings(firstOpponentBase)
+                        : StartBuildings().Concat(Buildings(producers)).Append(NewBuilding(15, 4101, 47, 0))) }, { "crystals", new BsonArray() } };
         });
 
         On("BattleStart", (c, p, cmd, resp) =>

@@ -69,10 +69,10 @@ public class AchievementTests
             Assert.True(chapters[1].icon.lockMark.gameObject.activeSelf);
             GameRun.Touch("click Gui/World/planetInfo(Clone)#4/trigger");
             Assert.True(game.RunUntil(() => game.Texts().Contains("baseIcon(Clone)#12/category: " + StringDB.Get(275).ToUpper() + " 1_" + StringDB.Get(290))), "no opponents");
-            GameRun.Touch("click Gui/World/baseIcon(Clone)#9/trigger"); // 1_2 waits behind 1_1
-            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(273))), "1_2 not locked");
-            GameRun.Touch("click Gui/World/baseIcon(Clone)#8/trigger");
-            Assert.True(game.RunUntil(() => BattleUi.ActiveInstance.gameObject.activeSelf && GameState.Opponent.DAO.name == "Pirate 1"), "1_1 not open");
+            GameRun.Touch("click Gui/World/baseIcon(Clone)#10/trigger"); // 1_3 waits behind 1_2, the first after the tutorial's
+            Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(273))), "1_3 not locked");
+            GameRun.Touch("click Gui/World/baseIcon(Clone)#9/trigger");
+            Assert.True(game.RunUntil(() => BattleUi.ActiveInstance.gameObject.activeSelf && GameState.Opponent.DAO.name == "Pirate 2"), "1_2 not open");
         }
     }
 }

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The battle as a player fights it: star map, the first campaign planet, its first opponent, ATTACK.
+// The battle as a player fights it: star map, the first campaign planet, the opponent after the tutorial's, ATTACK.
 [Collection("Game")]
 public class BattleTests
 {
@@ -13,7 +13,7 @@ public class BattleTests
         GameRun.Touch("click " + path);
     }
 
-    // From the home base to the first campaign opponent's base, with the battle screen up.
+    // From the home base to the second campaign opponent's base (the first was won in the tutorial), with the battle screen up.
     static void OpenCampaignBase(GameRun game)
     {
         game.RunToBase();
@@ -21,8 +21,8 @@ public class BattleTests
         Planet planet = PlanetManager.Planets.Find(p => p.CampaignIndex == 0);
         Assert.True(game.RunUntil(() => planet.icon.gameObject.activeInHierarchy), "no star map");
         Click("Gui/World/planetInfo(Clone)#4/trigger");
-        Assert.True(game.RunUntil(() => game.Texts().Contains("Gui/World/baseIcon(Clone)#8/levelNameCombo/NameT: Pirate 1")), "no campaign bases");
-        Click("Gui/World/baseIcon(Clone)#8/trigger");
+        Assert.True(game.RunUntil(() => game.Texts().Contains("Gui/World/baseIcon(Clone)#9/levelNameCombo/NameT: Pirate 2")), "no campaign bases");
+        Click("Gui/World/baseIcon(Clone)#9/trigger");
         Assert.True(game.RunUntil(() => Scenes.Find("BattleUi/StartButton/ButtonStartBattle") != null), "no battle screen");
     }
 
@@ -38,7 +38,7 @@ public class BattleTests
     // Taps the opponent's building and launches the carrier's Bat at it.
     static Unit LaunchAt(GameRun game, Building building)
     {
-        Scenes.Touch("tap PlanetManager/CampaignPlanet1/CampaignOpponent 1/BaseLayout/" + building.View.name, 0.1f, TextWriter.Null);
+        Scenes.Touch("tap PlanetManager/CampaignPlanet1/CampaignOpponent 2/BaseLayout/" + building.View.name, 0.1f, TextWriter.Null);
         Unit bat = GameState.FindPlayerUnit(1);
         Click(Card);
         Assert.True(game.RunUntil(() => bat.View != null && bat.View.activeInHierarchy && bat.BattleState.Status == BattleStatus.Active), "the Bat never entered the battle");
@@ -52,8 +52,8 @@ public class BattleTests
         {
             OpenCampaignBase(game);
             string texts = game.Texts();
-            Assert.Contains("BattleUi/OpponentGui/LevelnameCombo/NameT: Pirate 1", texts);
-            Assert.Contains("BattleUi/OpponentGui/LootBox/lootIron: 50", texts);
+            Assert.Contains("BattleUi/OpponentGui/LevelnameCombo/NameT: Pirate 2", texts);
+            Assert.Contains("BattleUi/OpponentGui/LootBox/lootIron: 100", texts);
 
             Click("BattleUi/StartButton/ButtonStartBattle");
             Assert.True(game.RunUntil(() => BattleManager.BattleID == "battle1"), "no battle started on the server");
@@ -89,7 +89,7 @@ public class BattleTests
         using (GameRun game = new GameRun())
         {
             StartBattle(game);
-            Unit bat = LaunchAt(game, GameState.Opponent.Buildings.Find(b => b.Template.DamageAmount > 0));
+            Unit bat = LaunchAt(game, GameState.Opponent.Buildings.Find(b => b.Template.TypeID == BuildingTypes.LaserDefnese));
             // The Bat and the turret fire at each other until the Bat is destroyed, which loses the battle.
             Assert.True(game.RunUntil(() => !BattleUi.ActiveInstance.InBattle), "the battle never ended");
             Assert.Null(bat.View);
@@ -113,10 +113,10 @@ public class BattleTests
 
             Click("BattleUi/resultScreen/LootButton");
             Planet planet = PlanetManager.Planets.Find(p => p.CampaignIndex == 0);
-            Assert.True(game.RunUntil(() => planet.Homebases[0].Icon.gameObject.activeInHierarchy), "not back on the planet");
+            Assert.True(game.RunUntil(() => planet.Homebases[1].Icon.gameObject.activeInHierarchy), "not back on the planet");
             Assert.False(BattleUi.ActiveInstance.gameObject.activeSelf);
             Assert.NotNull(Scenes.Find("GuiMain/mainMenu/ButtonWorld"));
-            Assert.Equal(1, GameState.Player.CampaignChapterOpponent);
+            Assert.Equal(2, GameState.Player.CampaignChapterOpponent);
         }
     }
 }

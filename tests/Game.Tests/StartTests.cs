@@ -114,6 +114,16 @@ public sealed class GameRun : IDisposable
         Assert.True(RunUntil(() => PlayerStats.ActiveInstance != null && Texts().Contains("PlayerStats/NameText")), "base1 not up");
     }
 
+    // The game quit and started again: the same player logs in anew.
+    public void Restart()
+    {
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        Scenes.Register();
+        EngineLoop.LoadScene(Scenes.Loader);
+        RunToBase();
+    }
+
     // Game time passing, e.g. the camera's flight.
     public void Wait(float seconds)
     {

@@ -101,6 +101,7 @@ public class TutorialTests
             Says(game, 335);
             // the battle is fought out; the result collected, the click point is on the world button
             Assert.True(game.RunUntil(() => Scenes.Find("BattleUi/resultScreen/LootButton") != null), "the battle never ended");
+            Assert.Contains("BattleUi/resultScreen/WinConditionText: " + StringDB.Get(221), game.Texts());
             GameRun.Touch("click BattleUi/resultScreen/LootButton");
             ClickWhereItPoints(game);
             Says(game, 338);
@@ -133,6 +134,11 @@ public class TutorialTests
             GameRun.Touch("click Tutorial/NextButton");
             Assert.True(game.RunUntil(() => Tutorial.TutorialState == 0 && Scenes.Find("GuiMain/mainMenu/ButtonWorld") != null), "the tutorial stays");
             Assert.False(Tutorial.BlockMainMenu);
+            // a restart of the game: no tutorial, and the campaign goes on at Pirate 2
+            game.Restart();
+            Assert.True(game.RunUntil(() => Scenes.Find("GuiMain/mainMenu/ButtonWorld") != null), "no main menu");
+            Assert.Equal(0, Tutorial.TutorialState);
+            Assert.Equal(2, GameState.Player.CampaignChapterOpponent);
         }
     }
 }
