@@ -277,7 +277,7 @@ public static class Scenes
             marker.SetActive(false);
             model.AddComponent<BuildingView>().marker = marker.AddComponent<BuildingMarker>();
             model.GetComponent<BoxCollider>().size = new Vector3(BaseLayout.CellSize, BaseLayout.CellSize, BaseLayout.CellSize);
-            if (template.DamageAmount > 0)
+            if (template.DamageAmount > 0 && template.Range > 0) // the transformer's damage is its production buff
             {
                 Fighter(db, model, false);
             }
@@ -386,6 +386,7 @@ public static class Scenes
         BuildingContext context = Window<BuildingContext>(library, "BuildingContext");
         Part(context, "markObjectLine", true, typeof(tk2dSlicedSprite));
         Buttons(context, "LevelupButton", "FunctionButton", "CrystalButton", "InfoButton", "CloseButton");
+        context.DefenseBarks = new[] { new AudioClip() }; // a defense building's bark when selected: a blank clip
         BuildingContextMonkey monkey = Part(context, "ContextMonkey", true).GetComponent<BuildingContextMonkey>();
         foreach (string field in AllBut(monkey))
         {

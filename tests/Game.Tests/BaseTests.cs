@@ -122,20 +122,31 @@ public class BaseTests
     }
 
     [Fact]
-    public void ATransformerPackNeedsEightHundredCores()
+    public void ATransformerPackNeedsEightHundredCoresAndSpeedsProductionUp()
     {
         using (GameRun game = Select("Transformer L1 (ID: 14)"))
         {
+            GameRun.Touch("click " + Context + "InfoButton");
+            Assert.Contains("StatCombo(Clone)/StatPrefab(Clone)#3/StatAmount: 50 %", game.Texts()); // its production buff
+            GameRun.Touch("click " + Context + "InfoButton");
             GameRun.Touch("click " + Context + "FunctionButton");
             const string Pack = "Gui/BottomRight/WinTrafo(Clone)/PackButton";
             Assert.Contains("WinTrafo(Clone)/Subtitle: " + StringDB.Get(371), game.Texts());
             GameServer.Player player = game.Server.Game.Players[0];
+            Assert.Equal(0f, GameState.Player.GetBuffValue(GameState.FindPlayerBuilding(11), Properties.ResourceRate));
             GameRun.Touch("click " + Pack);
             Assert.True(game.RunUntil(() => !player.User["trafo_end"].IsBsonNull), "no pack");
             Assert.Equal(1200, player.User["powerCore"].ToInt32());
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 1200")), "the HUD keeps the cores");
+            // the pack's hour of +50 % production for the Iron Mine, and the transformer's marker on
+            Assert.InRange(GameState.Player.GetRemainingGlobalBuffSeconds(Properties.ResourceRate), 3590u, 3600u);
+            Assert.Equal(0.5f, GameState.Player.GetBuffValue(GameState.FindPlayerBuilding(11), Properties.ResourceRate));
+            Assert.True(GameState.FindPlayerBuilding(14).View.GetComponent<BuildingView>().marker.TrafoOn.gameObject.activeSelf);
             GameState.Player.DAO.powerCore = 799; // one short: the payment window instead
             GameRun.Touch("click " + Pack);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinPayment>());
+            game.Restart(); // the buff runs on after a new login
+            Assert.InRange(GameState.Player.GetRemainingGlobalBuffSeconds(Properties.ResourceRate), 3580u, 3600u);
         }
     }
 

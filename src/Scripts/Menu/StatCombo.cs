@@ -108,6 +108,7 @@ public class StatCombo : MonoBehaviour
 					
 				}else if (building.Template.TypeID == BuildingTypes.TransformerID){
 					statPrefab.Setup (Properties.ProductionRateBuff,building.Template.DamageAmount,newAmount,@" %");
+					statPrefab.property = Properties.ResourceRate; // the crystal buff read for it: production, a monitored property
 					
 				}else{
 					statPrefab.Setup (Properties.Damage,building.Template.DamageAmount,newAmount);

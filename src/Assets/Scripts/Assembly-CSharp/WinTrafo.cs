@@ -12,6 +12,7 @@ public class WinTrafo : MonoBehaviour
     public static WinTrafo ActiveInstance { get; private set; }
 
 	Building building;
+	private const int cost = 800;
 	
 	private void Awake()
 	{
@@ -32,8 +33,6 @@ public class WinTrafo : MonoBehaviour
 	
 	public void BuyTrafoPack(int packId)
 	{
-		int cost = 800;
-		
 		if (!WinResourceMissingNew.ActiveInstance.checkResource(Currencies.Premium, cost, false))
 			return;
 		
@@ -52,6 +51,10 @@ public class WinTrafo : MonoBehaviour
 		if(resp.ErrorCode == -1)
 		{
 			Debug.Log("##### respi " + resp.trafo_end);
+			GameState.Player.DAO.powerCore -= cost;
+			GameState.Player.DAO.trafo_end = resp.trafo_end;
+			GameState.Player.StartGlobalBuffs(building);
+			PlayerStats.ActiveInstance.UpdateResources();
 		}
 		else
 		{ //any transform error is bad

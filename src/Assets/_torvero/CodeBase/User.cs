@@ -59,8 +59,8 @@ public sealed class User
 	{
 		if (building.Template.TypeID == BuildingTypes.TransformerID)
 		{
-			int ix = (int)Properties.DamageMultiplierOnAttack;
-			uint time = 0u;
+			int ix = (int)Properties.ResourceRate;
+			uint time = (uint)Math.Max(0.0, (DAO.trafo_end - DateTime.UtcNow).TotalSeconds);
 			globalBuffTimers[ix] = time;
 			globalBuffValues[ix] = (float)building.Template.DamageAmount * 0.01f;
 			Debug.Log("Started global building buff +" + globalBuffValues[ix] + " " + (Properties)ix + " with " + time + " seconds remaining.");
@@ -71,7 +71,7 @@ public sealed class User
 	{
 		if (building.Template.TypeID == BuildingTypes.TransformerID)
 		{
-			int ix = (int)Properties.DamageMultiplierOnAttack;
+			int ix = (int)Properties.ResourceRate;
 			globalBuffTimers[ix] = 0;
 			globalBuffValues[ix] = 0;
 			Debug.Log("Stopped global building buff " + (Properties)ix + ".");
