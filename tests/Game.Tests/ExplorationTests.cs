@@ -103,6 +103,7 @@ public class ExplorationTests
             GameRun.Touch("click " + Screen + "ButtonBuyProbes");
             Assert.True(game.RunUntil(() => game.Texts().Contains(Screen + "MiningCounter: 3")), "no probes");
             Assert.Equal(0, player.User["powerCore"].ToInt32());
+            Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 0")), "the HUD keeps the cores");
             Assert.Equal(6, player.User["crystal_mining_quality_size"].ToInt32());
         }
     }

@@ -70,6 +70,8 @@ public class CrystalMining : MonoBehaviour
         if (buyResponse.ErrorCode == -1)
         {
             GameState.Player.DAO.crystal_mining_quality_size = buyResponse.crystalMiningQualitySize;
+            GameState.Player.DAO.powerCore -= GameConfiguration.CrystalMiningSetCost;
+            PlayerStats.ActiveInstance.UpdateResources();
             ExplorationScreen.ActiveInstance.OnProbesBought();
         }
         else
