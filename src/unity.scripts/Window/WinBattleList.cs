@@ -73,6 +73,7 @@ public class WinBattleList : MonoBehaviour {
         hide();
         DistanceCamera.forceTransition = true;
         WorldViewManager.ActiveInstance.ZoomToReplayBase();
+        GameState.Opponent.DAO.name = battle.defender_name; // the replayed base's owner, as the replay sets the opponent up
         BattleUi.ActiveInstance.Activate(true, false, null);
         BattleReplay.BeginReplay(battle._id);
     }
