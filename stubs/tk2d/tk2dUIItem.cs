@@ -9,6 +9,9 @@ public class tk2dUIItem : MonoBehaviour
     public event Action OnClick;
     public event Action<tk2dUIItem> OnClickUIItem;
 
+    // Whether a touch went down on the item and has not been released.
+    public bool IsPressed { get; private set; }
+
     // A touch on the item: pressed, released over it, clicked.
     public void SimulateClick()
     {
@@ -21,11 +24,13 @@ public class tk2dUIItem : MonoBehaviour
     // The press and the release of a touch apart, as a drag that starts on the item raises them.
     public void SimulateDown()
     {
+        IsPressed = true;
         if (OnDown != null) OnDown();
     }
 
     public void SimulateUp()
     {
+        IsPressed = false;
         if (OnUp != null) OnUp();
     }
 

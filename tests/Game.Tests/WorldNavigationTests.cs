@@ -18,6 +18,9 @@ public class WorldNavigationTests
             float end = Time.time + 3;
             Assert.True(game.RunUntil(() => Time.time > end)); // the intro flight
             float yaw = camera.Yaw, pitch = camera.targetPitch;
+            GameRun.Touch("drag GuiMain/mainMenu/ButtonWorld 900 300"); // a drag from a HUD control leaves the camera
+            Assert.InRange(camera.Yaw - yaw, 0, 1); // its idle turn only
+            yaw = camera.Yaw;
             Vector3 pointer = new Vector3(Screen.width / 2, Screen.height / 3, 0);
             for (int step = 0; step <= 5; step++)
             {

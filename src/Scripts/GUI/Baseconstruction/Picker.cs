@@ -7,7 +7,7 @@ using UnityEngine;
 public static class Picker
 {
 	/// <summary>
-	/// Whether the pointer was on a HUD object at the last PickGuiObject.
+	/// Whether the pointer was on a HUD object at the last PickGuiObject; BaseGuiContext picks at each press.
 	/// </summary>
 	public static bool DownOnHud { get; private set; }
 	
@@ -53,12 +53,13 @@ public static class Picker
 	
 	
 	/// <summary>
-	/// Tests whether a HUD object of any camera lies at the screen position and sets DownOnHud.
+	/// Tests whether a HUD object of any camera lies at the screen position, or a UI item is held pressed by the
+	/// touch, and sets DownOnHud.
 	/// </summary>
 	public static void PickGuiObject(Vector3 screenPosition)
 	{
 		int hudMask = LayerID.GetLayerMask(LayerID.Hud);
-		DownOnHud = false;
+		DownOnHud = System.Array.Exists(Object.FindObjectsOfType<tk2dUIItem>(), item => item.IsPressed);
 		foreach (Camera camera in Object.FindObjectsOfType<Camera>())
 		{
 			if ((camera.cullingMask & hudMask) != 0 && Physics.Raycast(camera.ScreenPointToRay(screenPosition), Mathf.Infinity, hudMask))

@@ -22,6 +22,7 @@ public class BaseGuiContext : InputHandlerBase
         if (inputState.ButtonDown(InputState.ButtonClick))
         {
             downPosition = inputState.PointerPosition;
+            Picker.PickGuiObject(downPosition);
             return false;
         }
         if (!inputState.ButtonUp(InputState.ButtonClick) || BaseConstruction.ActiveInstance.enabled || !GuiMain.ActiveInstance.HomeMode
