@@ -80,9 +80,11 @@ public static class Scenes
 
         GuiMain guiMain = Root<GuiMain>("GuiMain");
         Part(guiMain, "logoutWarning", false);
-        // The new-battles badge holds its count.
+        // The new-battles, claimable-tasks and dailies badges hold their counts (no script shows the dailies badge).
         MainMenu mainMenu = Part(guiMain, "mainMenu", true).GetComponent<MainMenu>();
         Inside(mainMenu, Part(mainMenu, "NewBattlesMarker", false), "NewBattlesText");
+        Inside(mainMenu, Part(mainMenu, "ClaimableAchievements", false), "AchievementsClaimableText");
+        Inside(mainMenu, Part(mainMenu, "AvailableDailies", false), "DailiesLeftText");
         PlayerStats stats = Root<PlayerStats>("PlayerStats");
         Part(stats, "Paymentbutton", true, typeof(tk2dUIItem));
         Part(stats, "LevelupScreen", false, typeof(CompoundTk2dFader));
@@ -103,12 +105,17 @@ public static class Scenes
         settings.FxVolumeSlider.SendMessageTarget = settings.MusicVolumeSlider.SendMessageTarget = settings.gameObject;
         settings.FxVolumeSlider.SendMessageOnScrollMethodName = "OnFxVolumeChanged";
         settings.MusicVolumeSlider.SendMessageOnScrollMethodName = "OnMusicVolumeChanged";
-        // The battle screen: the start button holds its item, the result screen waits hidden, the timer pulses.
+        // The battle screen: the start button holds its item, the repair-all button its label and cost, the result
+        // screen waits hidden, the timer pulses.
         BattleUi battleUi = Root<BattleUi>("BattleUi");
         Inside(battleUi, Part(battleUi, "StartButton", true), "ButtonStartBattle");
+        Inside(battleUi, Part(battleUi, "RepairAllButton", false), "RepairAllLabel", "RepairAllCostText");
         Part(battleUi, "resultScreen", false);
         Part(battleUi.OpponentGui, "Timer", true, typeof(SpritePulser));
-        Root<ExplorationScreen>("ExplorationScreen");
+        // The exploration screen's probe buttons hold their labels.
+        ExplorationScreen exploration = Root<ExplorationScreen>("ExplorationScreen");
+        Inside(exploration, Part(exploration, "ButtonBuyProbes", false), "BuyProbesLabel", "BuyProbesCost");
+        Inside(exploration, Part(exploration, "ButtonSendProbe", false), "SendProbesLabel");
         Part(Root<ClickHighlight>("ClickHighlight"), "visuals", false, typeof(CompoundTk2dFader));
         Part(Root<LootDropper>("LootDropper"), "ResourceDrop", false);
 
@@ -392,6 +399,9 @@ public static class Scenes
         {
             Part(monkey, field, true, typeof(tk2dSprite));
         }
+        // A battle list entry's replay button holds its label, a leaderboard card's visit button its text.
+        Inside(library.WinBattleList.msgPrefab, Part(library.WinBattleList.msgPrefab, "replayButton", false), "replayLabel");
+        Inside(library.WinBattleList.leaderCardPrefab, Part(library.WinBattleList.leaderCardPrefab, "visitButton", false), "visitText");
         // The payment window's pack cards, one per tier the store sells.
         WinPayment payment = Window<WinPayment>(library, "WinPayment");
         foreach (string tier in new[] { "tier1", "tier2", "tier3" })
@@ -413,6 +423,7 @@ public static class Scenes
         construct.BuildingCardPrefab.resource1Icon.amountText = null; // a building card shows the cost beside its icon
         WinReapBuilding reap = Window<WinReapBuilding>(library, "WinReapBuilding");
         Bars(reap, "fillBar");
+        reap.ResIcon.amountText = null; // the window shows the fill beside its icon
         reap.Collectibles = new CollectibleResourceIcon[WinReapBuilding.NumReapPacks];
         for (int index = 0; index < reap.Collectibles.Length; index++)
         {
@@ -429,6 +440,7 @@ public static class Scenes
         }
         WinResourceMissingNew missing = Window<WinResourceMissingNew>(library, "WinResourceMissingNew");
         Bars(missing, "BaseFillBar", "AddFillBar");
+        missing.ResIcon.amountText = missing.SliderResIcon.amountText = null; // the window shows the amounts beside its icons
         tk2dUIScrollbar slider = Part(missing, "FillBar", true).GetComponent<tk2dUIScrollbar>();
         slider.SendMessageTarget = missing.gameObject;
         slider.SendMessageOnScrollMethodName = "updateSliderValue";
@@ -447,6 +459,15 @@ public static class Scenes
         UnitContext unitContext = Part(hangar, "UnitContext", false).GetComponent<UnitContext>();
         Buttons(unitContext, "LevelupButton", "CrystalButton", "Repairbutton", "Trashbutton");
         unitContext.Repairbutton.gameObject.AddComponent<SpritePulser>();
+        // The repair and trash popups hold their texts and buttons; the deck arrows hold their labels.
+        Inside(unitContext, Part(unitContext, "RepairPopup", false), "RepairHeader", "RepairCostText", "RepairAllCostText", "RepairAllLabel",
+            "RepairConfirmButton", "RepairCancelButton", "RepairAllButton");
+        Inside(unitContext, Part(unitContext, "TrashPopup", false), "TrashHeader", "TrashDescription", "trashresourceOne", "trashresourceTwo",
+            "TrashConfirmButton", "TrashCancelButton");
+        foreach (string arrow in new[] { "HangarDown", "HangarUp", "CarrierUp", "CarrierDown" })
+        {
+            Inside(hangar, Part(hangar, arrow, false), arrow + "Label");
+        }
         Decks(hangar, "HangarSlotDeck");
         Decks(hangar, "CarrierSlotDecks");
     }
@@ -522,10 +543,15 @@ public static class Scenes
         Set(owner, "markers", markers);
     }
 
-    // A group of unit decks and its card: the card's touch collider and health bar.
+    // A group of unit decks and its card: the card's touch collider and health bar; a deck's nine slot frames,
+    // 90 pixels a slot as the cards are laid out (a card dropped on a frame lands in its slot).
     private static void Decks(Component owner, string field)
     {
         UnitSlotDeckGroup group = Part(owner, field, true).GetComponent<UnitSlotDeckGroup>();
+        for (int slot = 0; slot < 9; slot++)
+        {
+            Child(group.DeckPrefab.gameObject, "Slot" + (slot + 1)).transform.localPosition = new Vector3(slot % 3 + 0.5f, -(slot / 3 + 0.5f), 0) * 0.9f;
+        }
         UnitSlotCard card = Part(group, "CardPrefab", false).GetComponent<UnitSlotCard>();
         Part(card, "Infobutton", true, typeof(tk2dUIItem), typeof(BoxCollider));
         UnitSlotInfo info = Part(card, "unitInfo", true).GetComponent<UnitSlotInfo>();
@@ -780,7 +806,8 @@ public static class Scenes
         output.WriteLine("No object or point to drag from and to in " + line);
     }
 
-    // A screen point (pixels, `x y`), or where the camera shows the active object at the path (the UI camera an item).
+    // A screen point (pixels, `x y`), or where the camera shows the active object at the path (the UI camera an item
+    // or a thing under the GUI).
     private static bool At(string place, out Vector3 screen, out tk2dUIItem item)
     {
         string[] xy = place.Split(' ');
@@ -798,7 +825,8 @@ public static class Scenes
             return false;
         }
         item = target.GetComponent<tk2dUIItem>();
-        Camera camera = item != null ? tk2dCamera.Instance.GetComponent<Camera>() : Camera.main;
+        bool gui = item != null || target.transform.root.name == "Gui";
+        Camera camera = gui ? tk2dCamera.Instance.GetComponent<Camera>() : Camera.main;
         screen = camera.WorldToScreenPoint(target.transform.position);
         return true;
     }

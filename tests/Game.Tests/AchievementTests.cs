@@ -27,11 +27,11 @@ public class AchievementTests
         using (GameRun game = new GameRun())
         {
             game.RunToBase();
-            Assert.True(game.RunUntil(() => game.Texts().Contains("mainMenu/AchievementsClaimableText: 0")), "no task badge");
+            Assert.DoesNotContain("AchievementsClaimableText", game.Texts()); // the badge hides at 0
             WinABattle(game);
             string reached = StringDB.Get(178) + ":\n" + StringDB.Get(30001);
             Assert.True(game.RunUntil(() => game.Texts().Contains(reached)), "no achievement message");
-            Assert.Contains("mainMenu/AchievementsClaimableText: 1", game.Texts());
+            Assert.Contains("mainMenu/ClaimableAchievements/AchievementsClaimableText: 1", game.Texts());
         }
     }
 
@@ -42,13 +42,13 @@ public class AchievementTests
         {
             game.RunToBase();
             BsonDocument status = WinABattle(game);
-            Assert.True(game.RunUntil(() => game.Texts().Contains("mainMenu/AchievementsClaimableText: 1")), "not claimable");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("mainMenu/ClaimableAchievements/AchievementsClaimableText: 1")), "not claimable");
             Scenes.Touch("click GuiMain/mainMenu/ButtonTasks", 0.1f, TextWriter.Null);
             string card = "Gui/BottomRight/WinAchievements(Clone)/ScrollAreaLongterm/contentContainer/LongtermPrefab(Clone)/";
             Assert.True(game.RunUntil(() => game.Texts().Contains(card + "claimText: " + StringDB.Get(177))), "no claimable task");
             int cores = GameState.Player.DAO.powerCore;
             Scenes.Touch("click " + card + "claimButton", 0.1f, TextWriter.Null);
-            Assert.True(game.RunUntil(() => game.Texts().Contains("mainMenu/AchievementsClaimableText: 0")), "badge not cleared");
+            Assert.True(game.RunUntil(() => !game.Texts().Contains("AchievementsClaimableText")), "badge not cleared");
             Assert.Equal(cores + 5, GameState.Player.DAO.powerCore);  // loot 1: 5 power cores
             Assert.Equal(2, status["status_loot_1"].ToInt32());
             Assert.Contains(card + "claimText: 1/5", game.Texts());

@@ -29,12 +29,7 @@ public class TutorialTests
         Assert.True(game.RunUntil(() => game.Texts().Contains("Tutorial/Description/texMesh: " + StringDB.Get(text))), "no text " + text);
     }
 
-    // Drags the first card of the window's deck onto the slot, where the UI camera shows it.
-    static void Drag(string card, Transform slot, Vector3 offset = default)
-    {
-        Vector3 to = tk2dCamera.Instance.GetComponent<Camera>().WorldToScreenPoint(slot.position + offset);
-        GameRun.Touch("drag " + card + " " + (int)to.x + " " + (int)to.y);
-    }
+    const string CrystalCard = "Gui/BottomRight/WinCrystalInventory(Clone)/InventorySlotDeck/CrystalSlotCard(Clone)/Infobutton";
 
     [Fact]
     public void NewPlayerFollowsTheTutorialToItsEnd()
@@ -81,10 +76,10 @@ public class TutorialTests
             // both units from the hangar into the carrier's first deck
             EngineLoop.RunFrame(0.1f);
             const string HangarCard = "Gui/BottomRight/WinHangar(Clone)/HangarSlotDeck/DeckPrefab(Clone)/CardPrefab(Clone)/Infobutton";
-            Transform deck = WinHangar.ActiveInstance.CarrierSlotDecks.transform.Find("DeckPrefab(Clone)");
-            Drag(HangarCard, deck, new Vector3(1.35f, -1.35f, 0));
+            const string Deck = "Gui/BottomRight/WinHangar(Clone)/CarrierSlotDecks/DeckPrefab(Clone)/";
+            GameRun.Touch("drag " + HangarCard + " " + Deck + "Slot1");
             Assert.True(game.RunUntil(() => GameState.Player.Units.FindAll(u => u.DAO.building_ref == GameState.Player.SpaceCarrier.ID).Count == 1), "not moved");
-            Drag(HangarCard, deck, new Vector3(0.45f, -0.45f, 0));
+            GameRun.Touch("drag " + HangarCard + " " + Deck + "Slot2");
             Says(game, 331);
             ClickWhereItPoints(game); // the world button
             Says(game, 332);
@@ -114,7 +109,7 @@ public class TutorialTests
             ClickWhereItPoints(game);
             Says(game, 340);
             game.Wait(1);
-            Drag("Gui/BottomRight/WinCrystalInventory(Clone)/InventorySlotDeck/CrystalSlotCard(Clone)/Infobutton", WinCrystalFusion.ActiveInstance.SlotDuplet.slots[0]);
+            GameRun.Touch("drag " + CrystalCard + " Gui/BottomRight/WinCrystalFusion(Clone)/SlotDuplet/Slot1");
             Says(game, 341);
             ClickWhereItPoints(game); // FUSE
             Says(game, 342);
@@ -126,7 +121,7 @@ public class TutorialTests
             ClickWhereItPoints(game);
             Says(game, 345);
             game.Wait(1);
-            Drag("Gui/BottomRight/WinCrystalInventory(Clone)/InventorySlotDeck/CrystalSlotCard(Clone)/Infobutton", WinCrystalSlotting.ActiveInstance.SlotTriplet.slots[0]);
+            GameRun.Touch("drag " + CrystalCard + " Gui/BottomRight/WinCrystalSlotting(Clone)/SlotTriplet/Slot1");
             Assert.True(game.RunUntil(() => GameState.Player.Crystals.Exists(c => c.Status == CrystalStatus.Attached)), "not slotted");
             Assert.True(game.RunUntil(() => game.Texts().Contains("/CrystalBuff: +200\n")), "no buff"); // the fused red crystal: +10 % hull a level
             GameRun.Touch("click " + PathOf(WinCrystalSlotting.ActiveInstance.CloseButton.transform));

@@ -61,8 +61,8 @@ public class UnitTests
         {
             GameRun.Touch("click " + HangarCard);
             GameRun.Touch("click " + Fleet + "rightTransform/UnitContext/Trashbutton");
-            Assert.Contains(Fleet + "rightTransform/UnitContext/trashresourceOne/amountText: 20", game.Texts());
-            GameRun.Touch("click " + Fleet + "rightTransform/UnitContext/TrashConfirmButton");
+            Assert.Contains(Fleet + "rightTransform/UnitContext/TrashPopup/trashresourceOne/amountText: 20", game.Texts());
+            GameRun.Touch("click " + Fleet + "rightTransform/UnitContext/TrashPopup/TrashConfirmButton");
             Assert.True(game.RunUntil(() => GameState.Player.Units.Count == 1), "not scrapped");
             Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/IronText: 1020")), "no refund");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(269))), "no message");
@@ -109,8 +109,8 @@ public class UnitTests
             int energy = GameState.Player.MainReactor.ResourceAmount;
             GameRun.Touch("click " + CarrierCard);
             GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
-            Assert.Contains(Fleet + "leftTransform/UnitContext/RepairCostText: 20", game.Texts());
-            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/RepairConfirmButton");
+            Assert.Contains(Fleet + "leftTransform/UnitContext/RepairPopup/RepairCostText: 20", game.Texts());
+            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/RepairPopup/RepairConfirmButton");
             Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
             Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(234))), "no message");
             Assert.InRange(GameState.Player.MainReactor.ResourceAmount, energy - 20, energy - 19); // what it produced meanwhile aside
@@ -125,8 +125,8 @@ public class UnitTests
             Unit bat = DamagedBat(game);
             GameRun.Touch("click " + CarrierCard);
             GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/Repairbutton");
-            Assert.Contains(Fleet + "leftTransform/UnitContext/RepairAllCostText: 20", game.Texts());
-            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/RepairAllButton");
+            Assert.Contains(Fleet + "leftTransform/UnitContext/RepairPopup/RepairAllCostText: 20", game.Texts());
+            GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/RepairPopup/RepairAllButton");
             Assert.True(game.RunUntil(() => bat.BattleState.HullIntegrity == 1), "not repaired");
             Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/CoreText: 1980")), "not paid");
         }
