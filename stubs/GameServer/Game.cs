@@ -178,18 +178,35 @@ public partial class Game
     static int I(BsonDocument d, string key) => d[key].ToInt32();
     static BsonDocument Find(List<BsonDocument> list, int id) => list.Find(d => I(d, "id") == id);
 
-    // Production since the last collection, at the template's rate per hour, up to its capacity.
+    // Production since the last collection, as BuildingResourceTimer.TickCallback computes it: the template's rate per
+    // hour times 1 + the slotted crystals' ResourceRate buff, plus until trafo_end the transformer's buff (its damage %,
+    // as User.StartGlobalBuffs reads it), up to the capacity times 1 + the ResourceCapacity buff (BuildingView).
     void Produce(Player p)
     {
+        BsonDocument trafo = p.Buildings.Find(b => I(Tpl(b), "type") == 82);
+        int boostEnd = trafo == null || p.User["trafo_end"].IsBsonNull ? 0 : (int)(p.User["trafo_end"].ToInt64() / 1000);
         foreach (BsonDocument b in p.Buildings)
         {
             BsonDocument t = Tpl(b);
-            int elapsed = NowSec - I(b, "production_start");
-            int grown = (int)(t["production_rate"].ToDouble() * elapsed / 3600);
+            int start = I(b, "production_start"), elapsed = NowSec - start, boosted = Math.Clamp(boostEnd - start, 0, elapsed);
+            float rate = (float)t["production_rate"].ToDouble();
+            int grown = (int)((rate * (1 + CrystalBuff(p, b, 3)) * elapsed + (trafo == null ? 0 : rate * I(Tpl(trafo), "damage") * 0.01f * boosted)) / 3600);
             if (grown <= 0) continue;
-            b["fill_level"] = Math.Min(I(t, "capacity"), I(b, "fill_level") + grown);
+            b["fill_level"] = Math.Min((int)(I(t, "capacity") + I(t, "capacity") * CrystalBuff(p, b, 4)), I(b, "fill_level") + grown);
             b["production_start"] = NowSec;
         }
+    }
+
+    static readonly string[] colours = { "", "red", "green", "blue" };
+
+    // The building's buff of a crystal effect (Building.CalculateCrystalBuffs): each crystal slotted into it whose
+    // colour has that effect in the building's template adds its level times the colour's percent per level.
+    float CrystalBuff(Player p, BsonDocument b, int effect)
+    {
+        BsonDocument t = Tpl(b);
+        return p.Crystals.Where(k => I(k, "status") == 1 && I(k, "building_ref") == I(b, "id")).Select(k => crystalTpl[I(k, "crystal_ref")])
+            .Where(k => I(t, "crystal_" + colours[I(k, "color")] + "_fx") == effect)
+            .Sum(k => I(k, "level") * (I(t, "crystal_" + colours[I(k, "color")] + "_fx_percent_per_lvl") * 0.01f));
     }
 
     IEnumerable<BsonDocument> Storages(Player p, int currency) =>

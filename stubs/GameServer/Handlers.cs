@@ -43,7 +43,7 @@ public partial class Game
             c.Player = p = Devices.GetValueOrDefault(device) ?? Create(device);
             Produce(p);
             resp["user"] = UserDao(p);
-            resp["battles"] = Arr(battles.Values.Where(b => (b["attacker_id"] == p.Id || b["defender_id"] == p.Id) && !b["isCampaign"].AsBoolean && I(b, "battle_end") > 0));
+            resp["battles"] = Arr(battles.Values.Where(b => (b["attacker_id"] == p.Id || b["defender_id"] == p.Id) && !b["isCampaign"].AsBoolean && I(b, "battle_end") > 0).Reverse());
         });
         On("LogoutUrl", (c, p, cmd, resp) => { }, "ClientCmdLogoutUrl");
         On("MobilePaymentSetup", (c, p, cmd, resp) => resp["mpsList"] = new BsonArray(paymentTiers));
@@ -327,6 +327,9 @@ public partial class Game
             HashSet<BsonDocument> changed = new HashSet<BsonDocument>();
             BsonValue loot = b["loot"];
             if (!loot.IsBsonNull) { GiveCredit(p, loot["creditLoot"], changed); GiveCrystals(p, loot["crystalLoot"]); }
+            // the loot leaves a beaten player's storages
+            Player defender = b["isCampaign"].AsBoolean || loot.IsBsonNull ? null : ById(b["defender_id"].AsString);
+            if (defender != null) foreach (var (key, currency) in credits) Pay(defender, currency, I(loot["creditLoot"].AsBsonDocument, key), new HashSet<BsonDocument>());
             if (b["isCampaign"].AsBoolean && CampaignOpponent(p)?["id"] == b["defender_id"])
             {
                 int next = I(p.User, "campaignChapterOpponent") + 1;

@@ -147,6 +147,17 @@ public class BaseTests
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinPayment>());
             game.Restart(); // the buff runs on after a new login
             Assert.InRange(GameState.Player.GetRemainingGlobalBuffSeconds(Properties.ResourceRate), 3580u, 3600u);
+            // 100 s of the Iron Mine's production at the server, 1.5 a second: collecting two packs of 100 gains the 150
+            MongoDB.Bson.BsonDocument mine = player.Buildings.Find(b => b["id"] == 11);
+            lock (game.Server.Game) { mine["fill_level"] = 0; mine["production_start"] = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 100; }
+            int iron = GameState.CurrentPlayerIron.TotalFill;
+            game.Wait(3);
+            GameRun.Touch("tap " + Layout + "Iron Mine L1 (ID: 11)");
+            GameRun.Touch("click " + Context + "FunctionButton");
+            GameRun.Touch("click Gui/BottomRight/WinReapBuilding(Clone)/Collectible1/trigger");
+            GameRun.Touch("click Gui/BottomRight/WinReapBuilding(Clone)/Collectible2/trigger");
+            Assert.True(game.RunUntil(() => GameState.CurrentPlayerIron.TotalFill >= iron + 150), "not the boosted amount");
+            Assert.InRange(GameState.CurrentPlayerIron.TotalFill - iron, 150, 170);
         }
     }
 

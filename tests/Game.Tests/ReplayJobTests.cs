@@ -131,6 +131,7 @@ public class ReplayJobTests
         using (TcpClient other = Opponent(game))
         {
             game.RunToBase();
+            int iron = GameState.CurrentPlayerIron.TotalFill;
             // The other player attacks and wins while the list is closed.
             string attacker = game.Server.Game.Players[0].Id;
             foreach (BaseServerCmd cmd in new BaseServerCmd[] { new ServerCmdBattleStart(GameState.Player.DAO._id),
@@ -146,6 +147,8 @@ public class ReplayJobTests
             Click("GuiMain/mainMenu/ButtonBattle");
             Assert.True(game.RunUntil(() => game.Texts().Contains(Entry + "descText: " + lost)), "no battle in the list");
             Assert.DoesNotContain("NewBattlesText", game.Texts());
+            game.Restart(); // the loot, a tenth of the iron, has left the beaten player's storages
+            Assert.Equal(iron - iron / 10, GameState.CurrentPlayerIron.TotalFill);
         }
     }
 }
