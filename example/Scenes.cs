@@ -82,6 +82,7 @@ public static class Scenes
         Part(guiMain, "logoutWarning", false);
         // The new-battles, claimable-tasks and dailies badges hold their counts (no script shows the dailies badge).
         MainMenu mainMenu = Part(guiMain, "mainMenu", true).GetComponent<MainMenu>();
+        Part(mainMenu, "iconBack", false); // the home view shows the world-map icon alone
         Inside(mainMenu, Part(mainMenu, "NewBattlesMarker", false), "NewBattlesText");
         Inside(mainMenu, Part(mainMenu, "ClaimableAchievements", false), "AchievementsClaimableText");
         Inside(mainMenu, Part(mainMenu, "AvailableDailies", false), "DailiesLeftText");
@@ -185,6 +186,9 @@ public static class Scenes
         Mode(camera, "ModeExploration", 3000, 2000, 4000, 30, 10, 80);
     }
 
+    // A pinch across the screen (a delta of 1 in screen fractions) spans about a base mode's range of distances.
+    private const float ZoomStrength = 600;
+
     private static void Mode(DistanceCamera camera, string field, float distance, float min, float max, float pitch, float pitchMin, float pitchMax)
     {
         Part(camera, field, true);
@@ -195,7 +199,7 @@ public static class Scenes
         mode.PitchDefault = pitch;
         mode.PitchMin = pitchMin;
         mode.PitchMax = pitchMax;
-        mode.ZoomStrength = 1;
+        mode.ZoomStrength = ZoomStrength;
         mode.ZoomDuration = 0.5f;
     }
 
@@ -399,6 +403,9 @@ public static class Scenes
         {
             Part(monkey, field, true, typeof(tk2dSprite));
         }
+        GameObject defenseMonkey = Child(monkey.gameObject, "DefenseMonkey");
+        defenseMonkey.AddComponent<tk2dSprite>();
+        monkey.DefenseMonkeys = new[] { defenseMonkey.AddComponent<ScreenMonkey>() }; // a defense building's monkey
         // A battle list entry's replay button holds its label, a leaderboard card's visit button its text.
         Inside(library.WinBattleList.msgPrefab, Part(library.WinBattleList.msgPrefab, "replayButton", false), "replayLabel");
         Inside(library.WinBattleList.leaderCardPrefab, Part(library.WinBattleList.leaderCardPrefab, "visitButton", false), "visitText");
@@ -485,7 +492,9 @@ public static class Scenes
         WinCrystalInventory inventory = Window<WinCrystalInventory>(library, "WinCrystalInventory");
         inventory.draggedCrystal = null; // no card is dragged until one is picked up
         Part(inventory, "InventoryScroller", true).transform.localPosition = new Vector3(-4.5f, 3, 0);
-        Part(inventory, "InventorySlotDeck", true).transform.localPosition = new Vector3(-4.5f, 3, 0);
+        GameObject deck = Part(inventory, "InventorySlotDeck", true);
+        deck.transform.localPosition = new Vector3(-4.5f, 3, 0);
+        Child(deck, "DropFrame").transform.localPosition = new Vector3(1.75f, -2.15f, 0); // inside the deck's drop area
         WinCrystalSlotting slotting = Window<WinCrystalSlotting>(library, "WinCrystalSlotting");
         slotting.draggedCrystal = null;
         Slots(Part(slotting, "SlotTriplet", true).GetComponent<CrystalSlotTriplet>(), new Vector3(0, 0.6f), new Vector3(-0.6f, -0.6f), new Vector3(0.6f, -0.6f));
@@ -681,7 +690,7 @@ public static class Scenes
     // ---- The player's touches ----
 
     /// <summary>
-    /// One typed line: `click <path>`, `tap <path>`, `drag <from> <to>` (each an object path or a screen point `x y`),
+    /// One typed line: `click <path>`, `tap <path>`, `drag <from> <to>` (each an object path or a screen point `x y`), `pinch <x> <y> <from> <to>`,
     /// `type <path> <text>`, `slide <path> <value>`, `texts` or `quit`. Returns false on `quit`. A path names objects
     /// from a root down, joined by '/'; `name#k` is the k-th of several siblings of that name.
     /// </summary>
@@ -737,6 +746,9 @@ public static class Scenes
             case "drag":
                 Drag(path, frameSeconds, output);
                 return true;
+            case "pinch":
+                Pinch(path, frameSeconds, output);
+                return true;
             case "type":
                 // The text input is the shortest part of the line that names one; the text follows it.
                 for (int end = path.IndexOf(' '); end > 0; end = path.IndexOf(' ', end + 1))
@@ -767,7 +779,7 @@ public static class Scenes
                 EngineLoop.RunFrame(frameSeconds);
                 return true;
             default:
-                output.WriteLine("Commands: click <path>, tap <path>, drag <path or x y> <x y or path>, type <path> <text>, slide <path> <0..1>, texts, quit");
+                output.WriteLine("Commands: click <path>, tap <path>, drag <path or x y> <x y or path>, pinch <x> <y> <from> <to>, type <path> <text>, slide <path> <0..1>, texts, quit");
                 return true;
         }
     }
@@ -804,6 +816,34 @@ public static class Scenes
             return;
         }
         output.WriteLine("No object or point to drag from and to in " + line);
+    }
+
+    // Two fingers about a screen point, spread from one distance (pixels) to another over several frames and lifted,
+    // in the phases Unity gives (Began, Moved, Ended); the first finger holds the mouse button as Unity's touch-to-mouse does.
+    private static void Pinch(string line, float frameSeconds, TextWriter output)
+    {
+        float[] values = Array.ConvertAll(line.Split(' '), word =>
+        {
+            float value;
+            return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : float.NaN;
+        });
+        if (values.Length != 4 || Array.Exists(values, float.IsNaN))
+        {
+            output.WriteLine("No point and distances to pinch in " + line);
+            return;
+        }
+        const int Steps = 10;
+        for (int step = 0; step <= Steps + 1; step++)
+        {
+            float half = Mathf.Lerp(values[2], values[3], Mathf.Min(step, Steps) / (float)Steps) / 2;
+            TouchPhase phase = step == 0 ? TouchPhase.Began : step > Steps ? TouchPhase.Ended : TouchPhase.Moved;
+            Touch first = new Touch { position = new Vector2(values[0] - half, values[1]), phase = phase };
+            Input.SimulateTouches(first, new Touch { position = new Vector2(values[0] + half, values[1]), phase = phase });
+            Input.SimulatePointer(first.position, phase != TouchPhase.Ended);
+            EngineLoop.RunFrame(frameSeconds);
+        }
+        Input.SimulateTouches();
+        EngineLoop.RunFrame(frameSeconds);
     }
 
     // A screen point (pixels, `x y`), or where the camera shows the active object at the path (the UI camera an item

@@ -144,8 +144,9 @@ namespace UnityEngine
     {
         static bool pressed, downNext, upNext, down, up;
         public static Vector3 mousePosition { get; private set; }
-        public static int touchCount => 0;
-        public static Touch GetTouch(int index) => new Touch();
+        static Touch[] touches = new Touch[0];
+        public static int touchCount => touches.Length;
+        public static Touch GetTouch(int index) => touches[index];
         public static readonly Gyroscope gyro = new Gyroscope();
 
         /// <summary>Sets the simulated pointer; Down/Up read true during the next frame after a change.</summary>
@@ -156,8 +157,10 @@ namespace UnityEngine
             if (!isPressed && pressed) upNext = true;
             pressed = isPressed;
         }
+        /// <summary>Sets the simulated touches of the frames to come; none when all fingers are lifted.</summary>
+        public static void SimulateTouches(params Touch[] now) => touches = now;
         internal static void NextFrame() { down = downNext; up = upNext; downNext = upNext = false; }
-        internal static void Clear() { pressed = downNext = upNext = down = up = false; mousePosition = Vector3.zero; }
+        internal static void Clear() { pressed = downNext = upNext = down = up = false; mousePosition = Vector3.zero; touches = new Touch[0]; }
 
         public static bool GetMouseButton(int button) => button == 0 && (pressed || down);
         public static bool GetButton(string name) => pressed || down;

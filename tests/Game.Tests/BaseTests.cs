@@ -35,6 +35,33 @@ public class BaseTests
     }
 
     [Fact]
+    public void TappingADefenseBuildingOpensAndClosesItsContext()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            GameRun.Touch("click DebugTools/BuyBuilding41");
+            Assert.True(game.RunUntil(() => GameState.FindPlayerBuilding(100) != null), "no Laser Defense");
+            game.Wait(3);
+            TextWriter stderr = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                GameRun.Touch("tap " + Layout + "Laser Defense (ID: 100)");
+                Assert.True(game.RunUntil(() => game.Texts().Contains(Context + "NameCombo/NameT: Laser Defense")), "no context menu");
+                GameRun.Touch("click " + Context + "CloseButton");
+                Assert.True(game.RunUntil(() => BuildingContext.ActiveInstance == null), "context menu stays");
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            Assert.DoesNotContain("Exception", log.ToString());
+        }
+    }
+
+    [Fact]
     public void ConstructingABuildingPaysAndPlacesIt()
     {
         using (GameRun game = Select("Construction Center L1 (ID: 6)"))

@@ -40,6 +40,24 @@ public class WorldNavigationTests
     }
 
     [Fact]
+    public void PinchZoomsTheBaseWithinItsDistances()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            DistanceCamera camera = DistanceCamera.ActiveInstance;
+            game.Wait(3); // the intro flight
+            float distance = camera.Distance;
+            GameRun.Touch("pinch 512 384 100 300");
+            Assert.True(camera.Distance < distance - 50, "no closer");
+            GameRun.Touch("pinch 512 384 0 1024");
+            Assert.Equal(camera.ModeBase.DistanceMin, camera.Distance);
+            GameRun.Touch("pinch 512 384 300 100");
+            Assert.True(camera.Distance > camera.ModeBase.DistanceMin, "no farther");
+        }
+    }
+
+    [Fact]
     public void WorldButtonWarpsToTheStarMapAndBackHome()
     {
         using (GameRun game = new GameRun())
