@@ -184,13 +184,14 @@ public partial class Game
     void Produce(Player p)
     {
         BsonDocument trafo = p.Buildings.Find(b => I(Tpl(b), "type") == 82);
-        int boostEnd = trafo == null || p.User["trafo_end"].IsBsonNull ? 0 : (int)(p.User["trafo_end"].ToInt64() / 1000);
+        float trafoBuff = trafo == null ? 0 : I(Tpl(trafo), "damage") * 0.01f;
+        int boostEnd = p.User["trafo_end"].IsBsonNull ? 0 : (int)(p.User["trafo_end"].ToInt64() / 1000);
         foreach (BsonDocument b in p.Buildings)
         {
             BsonDocument t = Tpl(b);
             int start = I(b, "production_start"), elapsed = NowSec - start, boosted = Math.Clamp(boostEnd - start, 0, elapsed);
             float rate = (float)t["production_rate"].ToDouble();
-            int grown = (int)((rate * (1 + CrystalBuff(p, b, 3)) * elapsed + (trafo == null ? 0 : rate * I(Tpl(trafo), "damage") * 0.01f * boosted)) / 3600);
+            int grown = (int)((rate * (1 + CrystalBuff(p, b, 3)) * elapsed + rate * trafoBuff * boosted) / 3600);
             if (grown <= 0) continue;
             b["fill_level"] = Math.Min((int)(I(t, "capacity") + I(t, "capacity") * CrystalBuff(p, b, 4)), I(b, "fill_level") + grown);
             b["production_start"] = NowSec;

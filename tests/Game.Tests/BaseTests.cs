@@ -43,21 +43,13 @@ public class BaseTests
             GameRun.Touch("click DebugTools/BuyBuilding41");
             Assert.True(game.RunUntil(() => GameState.FindPlayerBuilding(100) != null), "no Laser Defense");
             game.Wait(3);
-            TextWriter stderr = Console.Error;
-            StringWriter log = new StringWriter();
-            Console.SetError(log);
-            try
+            Assert.DoesNotContain("Exception", GameRun.ErrorLog(() =>
             {
                 GameRun.Touch("tap " + Layout + "Laser Defense (ID: 100)");
                 Assert.True(game.RunUntil(() => game.Texts().Contains(Context + "NameCombo/NameT: Laser Defense")), "no context menu");
                 GameRun.Touch("click " + Context + "CloseButton");
                 Assert.True(game.RunUntil(() => BuildingContext.ActiveInstance == null), "context menu stays");
-            }
-            finally
-            {
-                Console.SetError(stderr);
-            }
-            Assert.DoesNotContain("Exception", log.ToString());
+            }));
         }
     }
 

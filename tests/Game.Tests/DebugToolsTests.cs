@@ -57,19 +57,11 @@ public class DebugToolsTests
             int count = GameState.Player.Buildings.Count;
             string name = TemplateDB.GetBuildingTemplateByType(41, 1).Name;
             Assert.Contains(Tools + "BuyBuilding41/TextField: " + name, game.Texts());
-            TextWriter stderr = Console.Error;
-            StringWriter log = new StringWriter();
-            Console.SetError(log);
-            try
+            Assert.DoesNotContain("Exception", GameRun.ErrorLog(() => // no build window is open
             {
                 GameRun.Touch("click " + Tools + "BuyBuilding41");
                 Assert.True(game.RunUntil(() => game.Texts().Contains(StringDB.Get(293).Replace("[NAME]", name))), "not built");
-            }
-            finally
-            {
-                Console.SetError(stderr);
-            }
-            Assert.DoesNotContain("Exception", log.ToString()); // no build window is open
+            }));
             Assert.Equal(count + 1, game.Server.Game.Players[0].Buildings.Count);
             Assert.Equal(count + 1, GameState.Player.Buildings.Count);
         }

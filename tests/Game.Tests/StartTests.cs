@@ -139,6 +139,23 @@ public sealed class GameRun : IDisposable
         Assert.Equal("", output.ToString());
     }
 
+    // What the actions log to standard error, where the engine writes a script's errors and exceptions.
+    public static string ErrorLog(Action actions)
+    {
+        TextWriter stderr = Console.Error;
+        StringWriter log = new StringWriter();
+        Console.SetError(log);
+        try
+        {
+            actions();
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        return log.ToString();
+    }
+
     public string Texts()
     {
         StringWriter output = new StringWriter();
