@@ -128,20 +128,21 @@ public class ReplayJobTests
     public void BattleAgainstThePlayerIsAnnounced()
     {
         using (GameRun game = new GameRun())
-        using (TcpClient other = Opponent(game))
         {
             game.RunToBase();
             int iron = GameState.CurrentPlayerIron.TotalFill;
-            // The other player attacks and wins while the list is closed.
-            string attacker = game.Server.Game.Players[0].Id;
+            // The other player, logged in after the game and so ranked below it, attacks and wins while the list is closed.
+            using TcpClient other = OtherDevice("other-device");
+            Assert.True(game.RunUntil(() => game.Server.Game.Players.Count == 2), "the other device has no player");
+            string attacker = game.Server.Game.Players[1].Id;
             foreach (BaseServerCmd cmd in new BaseServerCmd[] { new ServerCmdBattleStart(GameState.Player.DAO._id),
                 new ServerCmdBattleEnd("battle1", new Collection<int>(), new Collection<int>(), new byte[] { 1 }, attacker, GameState.Player.DAO._id) })
             {
                 byte[] data = SimpleBSON.Dump(cmd.Encode());
                 other.GetStream().Write(data, 0, data.Length);
             }
-            string lost = StringDB.Get(257).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "3");
-            Assert.True(game.RunUntil(() => game.Texts().Contains("/texMesh: " + StringDB.Get(263).Replace("[RANK]", "1") + "\n" + lost)), "no message");
+            string lost = StringDB.Get(257).Replace("[NAME]", "Monkey 2").Replace("[RANK]", "2").Replace("[LEVEL]", "3");
+            Assert.True(game.RunUntil(() => game.Texts().Contains("/texMesh: " + StringDB.Get(263).Replace("[RANK]", "2") + "\n" + lost)), "no message");
             Assert.Equal("battle1", GameState.ReplayList[0]._id);
             Assert.Contains("GuiMain/mainMenu/NewBattlesMarker/NewBattlesText: 1", game.Texts());
             Click("GuiMain/mainMenu/ButtonBattle");
@@ -149,6 +150,9 @@ public class ReplayJobTests
             Assert.DoesNotContain("NewBattlesText", game.Texts());
             game.Restart(); // the loot, a tenth of the iron, has left the beaten player's storages
             Assert.Equal(iron - iron / 10, GameState.CurrentPlayerIron.TotalFill);
+            // the winner has taken the beaten player's better rank
+            Assert.Equal(2, GameState.Player.DAO.rank);
+            Assert.Equal(1, game.Server.Game.Players[1].User["rank"]);
         }
     }
 }
