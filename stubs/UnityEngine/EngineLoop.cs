@@ -97,6 +97,7 @@ namespace UnityEngine
             foreach (GameObject g in Engine.objects.ToArray())
                 foreach (Component c in g.components.ToArray())
                     if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) Engine.Message(mb, "OnApplicationQuit");
+            PlayerPrefs.Save(); // Unity writes the PlayerPrefs when the game quits
         }
 
         public static void Reset()
@@ -112,7 +113,7 @@ namespace UnityEngine
             Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.smoothDeltaTime = Time.realtimeSinceStartup = 0;
             Time.timeScale = 1; Time.frameCount = 0;
             Input.Clear();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Load(); // the game starts again with what it saved
         }
     }
 

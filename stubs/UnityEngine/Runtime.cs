@@ -1,9 +1,12 @@
 // Stand-in for the Unity engine (UnityEngine): Application, Debug, PlayerPrefs, SystemInfo, Screen, WWW, AsyncOperation. Not the engine; written from the game's calls.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -40,13 +43,20 @@ namespace UnityEngine
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest = true) { }
     }
 
+    // Kept as Unity keeps them on the device: Save() writes them to this device's file beside the program, read back when the game starts.
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static Dictionary<string, object> values;
+        static PlayerPrefs() => Load();
+        static string FilePath => Path.Combine(AppContext.BaseDirectory, "PlayerPrefs-" + SystemInfo.deviceUniqueIdentifier + ".json");
+        // What the last Save() wrote; each value is stored with its type's name, as the getters tell int, float and string apart.
+        internal static void Load() => values = File.Exists(FilePath)
+            ? JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(FilePath)).ToDictionary(e => e.Key, e => Convert.ChangeType(e.Value[1], Type.GetType(e.Value[0]), CultureInfo.InvariantCulture))
+            : new Dictionary<string, object>();
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteKey(string key) => values.Remove(key);
-        public static void DeleteAll() => values.Clear();
-        public static void Save() { }
+        public static void DeleteAll() { values.Clear(); File.Delete(FilePath); }
+        public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(values.ToDictionary(e => e.Key, e => new[] { e.Value.GetType().FullName, Convert.ToString(e.Value, CultureInfo.InvariantCulture) })));
         public static void SetInt(string key, int value) => values[key] = value;
         public static void SetFloat(string key, float value) => values[key] = value;
         public static void SetString(string key, string value) => values[key] = value;

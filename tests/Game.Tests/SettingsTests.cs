@@ -23,6 +23,10 @@ public class SettingsTests
             Assert.Equal(2, PlayerPrefs.GetInt("vSyncCount", 1));
             Click("WinGraphics/CloseButton");
             Assert.False(win.WinGraphics.activeSelf);
+            // the settings outlast the game
+            game.Restart();
+            Click("ButtonSettings");
+            Assert.Contains("WinSettings/WinGraphics/AudioGraphics/fxVolumeLabel: " + StringDB.Get(210) + ": 5.5", game.Texts());
         }
     }
 

@@ -72,6 +72,7 @@ public sealed class GameRun : IDisposable
         this.developed = developed;
         Environment.SetEnvironmentVariable("GAME_SERVER_HOST", "127.0.0.1");
         EngineLoop.Reset();
+        PlayerPrefs.DeleteAll(); // a new game on the device
         StartServer();
         Scenes.Register();
         EngineLoop.LoadScene(Scenes.Loader);
