@@ -102,6 +102,8 @@ public class TutorialTests
             Says(game, 338);
             ClickWhereItPoints(game); // home
             Says(game, 336);
+            game.Restart(); // the game quit and started again goes on at the crystals
+            Says(game, 336);
             GameRun.Touch("click Tutorial/NextButton");
             Says(game, 337);
             ClickWhereItPoints(game); // the crystal reactor

@@ -64,6 +64,7 @@ public class Tutorial : MonoBehaviour {
 		
 	// checking if tutorial needs to be displayed
 	private void checkTutorialState() {
+		int tutState = ValueStore.ReadInt("tutorialState",0);
 		clearTutorial();
 		OnscreenMessages.BlockMessages = true;
 		
@@ -115,7 +116,6 @@ public class Tutorial : MonoBehaviour {
 			} 
 		}
 
-		int tutState = ValueStore.ReadInt("tutorialState",0);
 		if (tutState == needs_crystalfusion) {
 			StepCrystals_a();
 			return;
