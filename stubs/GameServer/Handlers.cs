@@ -329,8 +329,11 @@ public partial class Game
             if (!loot.IsBsonNull) { GiveCredit(p, loot["creditLoot"], changed); GiveCrystals(p, loot["crystalLoot"]); }
             // the loot leaves a beaten player's storages; a beaten better-ranked player swaps ranks with the winner
             Player defender = b["isCampaign"].AsBoolean || loot.IsBsonNull ? null : ById(b["defender_id"].AsString);
-            if (defender != null) foreach (var (key, currency) in credits) Pay(defender, currency, I(loot["creditLoot"].AsBsonDocument, key), new HashSet<BsonDocument>());
-            if (defender != null && I(defender.User, "rank") < I(p.User, "rank")) (defender.User["rank"], p.User["rank"]) = (p.User["rank"], defender.User["rank"]);
+            if (defender != null)
+            {
+                foreach (var (key, currency) in credits) Pay(defender, currency, I(loot["creditLoot"].AsBsonDocument, key), new HashSet<BsonDocument>());
+                if (I(defender.User, "rank") < I(p.User, "rank")) (defender.User["rank"], p.User["rank"]) = (p.User["rank"], defender.User["rank"]);
+            }
             if (b["isCampaign"].AsBoolean && CampaignOpponent(p)?["id"] == b["defender_id"])
             {
                 int next = I(p.User, "campaignChapterOpponent") + 1;
