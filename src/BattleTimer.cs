@@ -51,7 +51,7 @@ public sealed class BattleTimer : MonoBehaviour
   {
     if ((Object) this.timerText == (Object) null)
       return;
-    int wholeSeconds = Mathf.Max(0, Mathf.CeilToInt(totalSeconds));
+    int wholeSeconds = Mathf.Max(0, Mathf.CeilToInt(totalSeconds * 100f) / 100);
     string clockText = TimeStrings.AsClockTime(wholeSeconds);
     int hundredths = Mathf.CeilToInt(totalSeconds * 100f);
     string hundredthsText = (hundredths % 100 * 1).ToString("D2");

@@ -61,8 +61,11 @@ public class BattleTests
             Assert.Null(Scenes.Find("BattleUi/StartButton"));
             texts = game.Texts();
             Assert.Contains("UnitCardPrefab(Clone)/NameText: Bat", texts);
-            Assert.Contains("BattleUi/OpponentGui/Timer/timerText: ", texts);
-            Assert.InRange(BattleUi.ActiveInstance.OpponentGui.Timer.RemainingSeconds, 170f, 180f);
+            Assert.InRange(BattleUi.ActiveInstance.OpponentGui.Timer.RemainingSeconds, 170f, 179.9f);
+            // under three minutes left reads 2:5x:hh, never 3:00 with hundredths
+            Assert.Contains("BattleUi/OpponentGui/Timer/timerText: 2:5", texts);
+            // the opponent's buildings have no shield: an empty gauge
+            Assert.Equal(0f, BattleUi.ActiveInstance.OpponentGui.ShieldGauge.Value);
             Assert.DoesNotContain("BattleUi/OpponentGui/LootBox", texts);
         }
     }

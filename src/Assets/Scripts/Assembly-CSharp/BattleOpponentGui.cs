@@ -85,7 +85,7 @@ public class BattleOpponentGui : UnityEngine.MonoBehaviour
         shieldAmountText.text = shieldTotal.ToString();
         float oldHp = HpGauge.Value;
         float oldShield = ShieldGauge.Value; ;
-        ShieldGauge.Value = (float) shieldTotal / (float) oppononentTotalShield;
+        ShieldGauge.Value = oppononentTotalShield > 0 ? (float) shieldTotal / (float) oppononentTotalShield : 0f;
         HpGauge.Value = (float) hpTotal / (float) oppononentTotalHp;
         BattleWon = ((shieldTotal + hpTotal) < 1);
         if (oldShield > ShieldGauge.Value)

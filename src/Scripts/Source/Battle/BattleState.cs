@@ -45,7 +45,7 @@ public sealed class BattleState
 
 	public Transform ViewTransform { get; private set; }
 
-	public float ShieldIntegrity { get { return (float)ShieldEnergy / (float)maxShieldEnergy; } }
+	public float ShieldIntegrity { get { return maxShieldEnergy > 0 ? (float)ShieldEnergy / (float)maxShieldEnergy : 0f; } }
 
 	public float HullIntegrity { get { return (float)HullStrength / (float)maxHullStrength; } }
 
