@@ -71,6 +71,15 @@ public class BattleTests
     }
 
     [Fact]
+    public void ShotsAimAtTheTargetsBoxSurface()
+    {
+        Transform target = new GameObject("Target").transform;
+        Vector3 impact = RangeChecks.ProjectPointOnBox(target, new Vector3(10f, 10f, 10f), Vector3.zero, new Vector3(30f, 0f, 30f));
+        Assert.Equal(10f, impact.x, 3);
+        Assert.Equal(10f, impact.z, 3);
+    }
+
+    [Fact]
     public void TapChoosesTheDropZoneAndTheLaunchedUnitJoinsTheBattle()
     {
         using (GameRun game = new GameRun())

@@ -28,7 +28,8 @@ public sealed class HackerAI : MonoBehaviour
                 bs.SpeedFactor = 1f;
             }
             
-            BattleManager.RecordEvent(hackerState, ReplayEventType.Hack, bs.ReplayTrackIndex);
+            if (hackerBeams.ContainsKey(bs))
+                BattleManager.RecordEvent(hackerState, ReplayEventType.Hack, bs.ReplayTrackIndex);
         }
         
         hacked.Clear();

@@ -87,7 +87,7 @@ public sealed class AvoidanceAI : MonoBehaviour
 					}
 					else
 					{
-						posDiff = a.transform.right;
+						posDiff = new Vector2(a.transform.right.x, a.transform.right.z);
 					}
 
 					mag = (radDiff - mag) * .5f;

@@ -85,6 +85,10 @@ public static class RangeChecks
 
 		float tIntersection = -b - Mathf.Sqrt(discriminant);
 
+		// The segment ends before it reaches the circle.
+		if (tIntersection > t)
+			return false;
+
 		tIntersection = Mathf.Clamp(tIntersection, 0, t);
 
 		// Since the intersection is the point from `begin` in the range `d`.
@@ -471,6 +475,10 @@ public static class RangeChecks
 
 		float tIntersection = -b - Mathf.Sqrt(discriminant);
 
+		// The segment ends before it reaches the sphere.
+		if (tIntersection > t)
+			return false;
+
 		tIntersection = Mathf.Clamp(tIntersection, 0, t);
 
 		// Since the intersection is the point from `begin` in the range `d`.
@@ -523,7 +531,7 @@ public static class RangeChecks
 		Vector3 localPoint = boxTransform.InverseTransformPoint(referencePoint) - boxCenterOffset;
 
 		localPoint.Normalize();
-		localPoint.Scale(boxExtents);
+		localPoint /= Mathf.Max(Mathf.Epsilon, Mathf.Abs(localPoint.x / boxExtents.x), Mathf.Abs(localPoint.y / boxExtents.y), Mathf.Abs(localPoint.z / boxExtents.z));
 
 		return boxTransform.TransformPoint(localPoint + boxCenterOffset);
 	}
