@@ -99,13 +99,40 @@ public class ReplayTests
             players[i].OnHull += value => log(ReplayEventType.Hull, value);
             players[i].OnShield += value => log(ReplayEventType.Shield, value);
         }
+        var frame = new System.Diagnostics.Stopwatch();
         while (ReplayManager.IsActive())
         {
+            frame.Restart();
             EngineLoop.RunFrame(1f);
         }
 
+        // the frame in which the playback ends does not spin on its stopped timer
+        Assert.InRange(frame.ElapsedMilliseconds, 0, 250);
         Assert.Equal(battle.OrderBy(e => e).ToArray(), played.OrderBy(e => e).ToArray());
         Assert.All(players, player => Assert.True(player.IsInactive));
+    }
+
+    [Fact]
+    public void PlaybackStoppedMidwayLeavesNoPlayerToTheNextPlayback()
+    {
+        StartManager();
+        int longStart, shortStart;
+        byte[] longBattle = Record(2, 0, new (uint, ushort, ReplayEventType, ushort)[] { (5, 0, ReplayEventType.Hull, 7), (300, 1, ReplayEventType.Hull, 5) }, out longStart);
+        byte[] shortBattle = Record(1, 0, new (uint, ushort, ReplayEventType, ushort)[] { (5, 0, ReplayEventType.Hull, 7) }, out shortStart);
+        ReplayManager.PlaybackStart("long");
+        ReplayManager.AllocateTrackPlayers(2);
+        ReplayManager.DeserializeTracksFromBytes(longBattle, longStart);
+        RunToTick(20);
+        ReplayManager.PlaybackStop();
+
+        ReplayManager.PlaybackStart("short");
+        ReplayManager.AllocateTrackPlayers(1);
+        ReplayManager.DeserializeTracksFromBytes(shortBattle, shortStart);
+        for (int i = 0; i < 5 && ReplayManager.IsActive(); i++)
+        {
+            EngineLoop.RunFrame(1f);
+        }
+        Assert.False(ReplayManager.IsActive(), "the stopped playback's players still play");
     }
 
     [Fact]

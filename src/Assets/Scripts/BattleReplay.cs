@@ -81,6 +81,7 @@ public static class BattleReplay
 
     public static void BeginReplay (string battleID)
     {
+        ReplayManager.OnPlaybackStop -= OnPlaybackStop;
         ReplayManager.OnPlaybackStop += OnPlaybackStop;
             
         ServerCmdBattleReplay cmd = new ServerCmdBattleReplay(battleID);

@@ -138,6 +138,7 @@ public sealed class ReplayManager : MonoBehaviour
 
         allRecorders.Clear();
         allPlayers.Clear();
+        activePlayers.Clear();
         trackCount = 0;
 
         timeSinceLastTick = 0;
@@ -318,6 +319,7 @@ public sealed class ReplayManager : MonoBehaviour
         timeSinceLastTick += (uint)(1000f * Time.deltaTime);
         while (timeSinceLastTick > TickDuration)
         {
+            timeSinceLastTick -= TickDuration;
             switch (Mode)
             {
                 case ReplayMode.Recording:
@@ -332,8 +334,6 @@ public sealed class ReplayManager : MonoBehaviour
                     Debug.LogError("Invalid replay manager mode change " + Mode + "!");
                     return;
             }
-
-            timeSinceLastTick -= TickDuration;
         }
     }
 

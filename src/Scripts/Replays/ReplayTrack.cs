@@ -72,7 +72,7 @@ internal sealed class ReplayTrack
         while (currentBatchIndex < eventBatches.Count)
         {
             ReplayEvent[] batch = eventBatches[currentBatchIndex];
-            while (eventBatchIndex < ReplayManager.BatchSize)
+            while (eventBatchIndex < ReplayManager.BatchSize && currentEventIndex < EventCount)
             {
                 if (batch[eventBatchIndex].EventType == eventType)
                 {

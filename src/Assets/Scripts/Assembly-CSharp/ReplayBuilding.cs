@@ -106,7 +106,11 @@ public sealed class ReplayBuilding : MonoBehaviour
         this.spawnPrefab = null;
         this.spawnPositions = null;
         if (this.hackerBeams != null)
+        {
+            foreach (HackerBeam hackerBeam in this.hackerBeams.Values)
+                HackerBeam.ReturnToCache(hackerBeam);
             this.hackerBeams.Clear();
+        }
         this.hackerBeams = null;
 
         return;
