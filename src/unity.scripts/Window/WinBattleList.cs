@@ -300,7 +300,7 @@ public class WinBattleList : MonoBehaviour {
             page.transform.parent = leaderPagePrefab.transform.parent;
             page.transform.localPosition = page.transform.localPosition;
 
-            page.initPageGraphics((int) GameConfiguration.LeaderboardPageSize, prefabSpacing, leaderCardPrefab);
+            page.initPageGraphics((int) GameConfiguration.LeaderboardPageSize, leaderCardSpacing, leaderCardPrefab);
 
             pageGraphics.Add(page);
         }
