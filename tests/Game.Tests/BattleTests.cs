@@ -61,10 +61,22 @@ public class BattleTests
             Assert.Null(Scenes.Find("BattleUi/StartButton"));
             texts = game.Texts();
             Assert.Contains("UnitCardPrefab(Clone)/NameText: Bat", texts);
-            Assert.Contains("BattleUi/OpponentGui/Timer/timerText: ", texts);
-            Assert.InRange(BattleUi.ActiveInstance.OpponentGui.Timer.RemainingSeconds, 170f, 180f);
+            Assert.InRange(BattleUi.ActiveInstance.OpponentGui.Timer.RemainingSeconds, 170f, 179.9f);
+            // under three minutes left reads 2:5x:hh, never 3:00 with hundredths
+            Assert.Contains("BattleUi/OpponentGui/Timer/timerText: 2:5", texts);
+            // the opponent's buildings have no shield: an empty gauge
+            Assert.Equal(0f, BattleUi.ActiveInstance.OpponentGui.ShieldGauge.Value);
             Assert.DoesNotContain("BattleUi/OpponentGui/LootBox", texts);
         }
+    }
+
+    [Fact]
+    public void ShotsAimAtTheTargetsBoxSurface()
+    {
+        Transform target = new GameObject("Target").transform;
+        Vector3 impact = RangeChecks.ProjectPointOnBox(target, new Vector3(10f, 10f, 10f), Vector3.zero, new Vector3(30f, 0f, 30f));
+        Assert.Equal(10f, impact.x, 3);
+        Assert.Equal(10f, impact.z, 3);
     }
 
     [Fact]
