@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Kernys.Bson;
@@ -65,6 +66,23 @@ public class RulesTests
         Assert.Equal("ClientCmdKeepAlive", (string)SimpleBSON.Load(ByteTools.ParseStream(stream))["meta"]);
         Assert.Equal("ClientCmdLoginResp", (string)SimpleBSON.Load(ByteTools.ParseStream(stream))["meta"]);
         Assert.Throws<EndOfStreamException>(() => ByteTools.ParseStream(new TrickleStream(new byte[] { 30, 0, 0, 0, 1 })));
+    }
+
+    [Fact]
+    public void ACallbackMayRegisterAnotherForItsCommandType()
+    {
+        Type type = typeof(ClientCmdLootDrop);
+        CommandProcessor.RegisterCallback(type, (c, p) => { }); // takes what earlier runs left buffered
+        CommandProcessor.Initialize();
+        List<BaseClientCmd> got = new List<BaseClientCmd>();
+        CommandProcessor.CommandCallback next = (c, p) => got.Add(c);
+        CommandProcessor.RegisterCallback(type, (c, p) => CommandProcessor.RegisterCallback(type, next));
+        BaseClientCmd second = new ClientCmdLootDrop();
+
+        CommandProcessor.Process(new ClientCmdLootDrop());
+        CommandProcessor.Process(second);
+        Assert.Equal(new[] { second }, got);
+        CommandProcessor.Initialize();
     }
 
     [Fact]

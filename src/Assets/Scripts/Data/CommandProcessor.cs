@@ -93,10 +93,17 @@ public static class CommandProcessor {
     if(entries.Count <= 0) {
       BufferCommand(type, command);
     } else {
-      foreach(Entry entry in entries) {
+      bool delivered = false;
+      // a copy, since a callback may register another callback for this type
+      foreach(Entry entry in new List<Entry>(entries)) {
         if(entry.IsValid) {
           entry.Callback(command, entry.Parameter);
+          delivered = true;
         }
+      }
+      if(! delivered) {
+        // only deregistered callbacks are left until cleanup
+        BufferCommand(type, command);
       }
     }
   }
