@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using GameServer;
 using MongoDB.Bson;
 using UnityEngine;
@@ -87,6 +91,37 @@ public class LoaderTests
             Assert.False(throbber.activeSelf);
             Assert.True(NetworkConnection.IsClosed());
             Assert.NotNull(GameObject.Find("Loader"));
+        }
+    }
+
+    [Fact]
+    public void ANewTryWhileTheLastStillHangsGoesOnConnecting()
+    {
+        // a server whose queue is full takes no connection: a connect to it hangs
+        TcpListener full = new TcpListener(IPAddress.Loopback, 0);
+        full.Start(1);
+        int port = ((IPEndPoint)full.LocalEndpoint).Port;
+        List<TcpClient> queued = new List<TcpClient>();
+        try
+        {
+            for (int n = 0; n < 4; n++)
+            {
+                queued.Add(new TcpClient());
+                queued[n].ConnectAsync(IPAddress.Loopback, port);
+            }
+            Thread.Sleep(200);
+            NetworkConnection.Initialize();
+            NetworkConnection.ConnectAsync("127.0.0.1", port);
+            NetworkConnection.ConnectAsync("127.0.0.1", port);
+            Thread.Sleep(500);
+            Assert.True(NetworkConnection.IsConnecting());
+        }
+        finally
+        {
+            full.Stop();
+            queued.ForEach(c => c.Dispose());
+            SpinWait.SpinUntil(() => !NetworkConnection.IsConnecting(), 10000); // refused at the next try of its handshake
+            NetworkConnection.Initialize();
         }
     }
 }

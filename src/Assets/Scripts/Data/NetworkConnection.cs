@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 using UnityEngine;
 
@@ -37,6 +38,8 @@ public static class NetworkConnection {
     state = State.Disconnected;
   }
 
+  // synchronized with the connect callback, which runs on another thread
+  [MethodImpl(MethodImplOptions.Synchronized)]
   public static void ConnectAsync(string address, int port) {
     if(tcpClient != null) {
       if(tcpClient.Connected) {
@@ -123,7 +126,12 @@ public static class NetworkConnection {
     }
   }
 
+  [MethodImpl(MethodImplOptions.Synchronized)]
   private static void ConnectCallback(IAsyncResult result) {
+    if(result.AsyncState != tcpClient) {
+      // an earlier connect, closed when a newer one started
+      return;
+    }
     try {
       tcpClient.EndConnect(result);
       stream = tcpClient.GetStream();
