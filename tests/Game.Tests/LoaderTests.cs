@@ -124,4 +124,24 @@ public class LoaderTests
             NetworkConnection.Initialize();
         }
     }
+
+    [Fact]
+    public void AFailedDataDownloadStopsTheThrobberWithAMessage()
+    {
+        using (GameRun game = new GameRun())
+        {
+            // the server's data without its localization
+            string data = Directory.CreateTempSubdirectory().FullName;
+            File.Copy(Path.Combine(game.DataDir, "statics.json"), Path.Combine(data, "statics.json"));
+            game.Server.Stop();
+            game.Server = new Server();
+            game.Server.Start(10000, 80, data);
+            GameObject throbber = EngineLoop.RootObjects.First(g => g.name == "Throbber");
+            Assert.True(game.RunUntil(() => throbber.activeSelf), "no throbber");
+            string log = GameRun.ErrorLog(() => game.RunUntil(() => !throbber.activeSelf));
+            Directory.Delete(data, true);
+            Assert.Contains("Could not load the game data. Please try again later.", log);
+            Assert.False(throbber.activeSelf);
+        }
+    }
 }

@@ -28,9 +28,12 @@ public static class StaticDataInitializer {
 
   private static int dataComplete = 0;
 
+  private static bool dataFailed;
+
   public static void LoadDataAsync(string dataLocation) {
     // at the moment we have no need to reload and it would require all static data be deregistered and registered again.
     dataComplete = 0;
+    dataFailed = false;
     verifyingCache = false;
     GameObject go = new GameObject("!StaticDataHelper", typeof(MonoBehaviour));
     MonoBehaviour mb = go.GetComponent<MonoBehaviour>();
@@ -39,6 +42,10 @@ public static class StaticDataInitializer {
 
   public static bool IsDataComplete() {
     return dataComplete == AllCompleteBits;
+  }
+
+  public static bool HasDataFailed() {
+    return dataFailed;
   }
 
   private static String ComputeHashStringForBytes(Byte[] bytes) {
@@ -95,6 +102,7 @@ public static class StaticDataInitializer {
     yield return download;
     if(download.error != null) {
       Debug.LogError(download.error);
+      dataFailed = true;
       yield break;
     }
     callback(download.bytes);
@@ -163,6 +171,9 @@ public static class StaticDataInitializer {
 
     // wait until we have ungzipped and parsed this file before proceeding so we have a string lib
     while(! BitMaskOp.AreAllSet(dataComplete, LocalizationCompleteBits)) {
+      if(dataFailed) {
+        yield break;
+      }
       yield return new WaitForEndOfFrame();
     }
 

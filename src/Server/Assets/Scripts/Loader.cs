@@ -139,6 +139,12 @@ public class Loader : MonoBehaviour
 
         while (!StaticDataInitializer.IsDataComplete())
         {
+            if (StaticDataInitializer.HasDataFailed())
+            {
+                Debug.LogWarning("Could not load the game data. Please try again later.");
+                Throbber.Show(false);
+                yield break;
+            }
             yield return new WaitForSeconds(waitInterval);
         }
 
