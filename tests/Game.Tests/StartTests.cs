@@ -30,12 +30,17 @@ public class StartTests
         using (GameRun game = new GameRun())
         {
             game.RunToBase();
+            for (int n = 0; n < Soundman.ActiveInstance.maxBattleChannels; n++)
+            {
+                Soundman.ActiveInstance.PlayBattleSound(Soundman.ActiveInstance.ShootLaser, 1, 1, 1, true); // a battle's sounds
+            }
             game.Server.Stop();
             string lost = StringDB.Get(264).Replace("[TIME]", 3.0f.ToString());
             Assert.True(game.RunUntil(() => game.Texts().Contains(lost)), "no lost-connection message");
             Assert.True(game.RunUntil(() => GameObject.Find("Loader") != null), "no restart into the loader");
             game.StartServer();
             game.RunToBase();
+            Assert.NotNull(Soundman.ActiveInstance.PlayBattleSound(Soundman.ActiveInstance.ShootLaser)); // the old scene's channels are gone
         }
     }
 

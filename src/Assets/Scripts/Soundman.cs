@@ -39,7 +39,7 @@ public class Soundman : MonoBehaviour
 	public float MusicVolume = 1f;
 	public float FxVolume = 1f;
 	public float MusicFadeTime = 4f;
-	static List<AudioSource> Battlechannels = new List<AudioSource>();
+	List<AudioSource> Battlechannels = new List<AudioSource>();
 	public int maxBattleChannels = 30;
 	
 	public void ChangeFxVolumeTo(float value) {
