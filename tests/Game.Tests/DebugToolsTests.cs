@@ -89,8 +89,10 @@ public class DebugToolsTests
         using (GameRun game = new GameRun())
         {
             BSONZipFile zip = Tool<BSONZipFile>(t => t.language = "en");
-            Assert.True(game.RunUntil(() => zip.isDone), "no download");
+            BSONFile file = Tool<BSONFile>(t => t.language = "en");
+            Assert.True(game.RunUntil(() => zip.isDone && file.isDone), "no download");
             Assert.NotEmpty(zip.staticDataFile.buildings);
+            Assert.Equal(zip.staticDataFile.buildings.Count, file.staticDataFile.buildings.Count);
         }
     }
 }

@@ -26,7 +26,7 @@ public class BSONFile : MonoBehaviour {
 
     yield return www;
 
-    MemoryStream wwwStream = new MemoryStream(www.bytes);
+    MemoryStream wwwStream = new MemoryStream(ByteTools.Decompress(www.bytes, 0, ByteTools.CompressionMethod.Zip));
     BSONObject obj = SimpleBSON.Load(ByteTools.ParseStream(wwwStream));
 
     staticDataFile = new StaticFileDAO();
