@@ -45,7 +45,7 @@ public partial class Game
             resp["user"] = UserDao(p);
             resp["battles"] = Arr(battles.Values.Where(b => (b["attacker_id"] == p.Id || b["defender_id"] == p.Id) && !b["isCampaign"].AsBoolean && I(b, "battle_end") > 0).Reverse());
         });
-        On("LogoutUrl", (c, p, cmd, resp) => { }, "ClientCmdLogoutUrl");
+        On("LogoutUrl", (c, p, cmd, resp) => resp["logoutUrl"] = "https://portal.example/logout", "ClientCmdLogoutUrl");
         On("MobilePaymentSetup", (c, p, cmd, resp) => resp["mpsList"] = new BsonArray(paymentTiers));
         On("VersionCheck", (c, p, cmd, resp) => resp["hashCheck"] = new BsonArray(cmd["fileNames"].AsBsonArray.Select(_ => false)));
 

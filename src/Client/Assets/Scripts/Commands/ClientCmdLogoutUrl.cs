@@ -9,5 +9,6 @@ public sealed class ClientCmdLogoutUrl : BaseClientCmd
         this.id = obj["id"].int32Value;
         this.meta = obj["meta"].stringValue;
         this.errorCode = (int)obj["errorCode"];
+        this.logoutUrl = obj["logoutUrl"].stringValue;
     }
 }
