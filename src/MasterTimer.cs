@@ -41,7 +41,7 @@ public class MasterTimer : MonoBehaviour
           MasterTimer.callbacksRT[index](elapsedIntervals);
         }
       }
-      this.lastTickTimeRT = realtimeSinceStartup;
+      this.lastTickTimeRT += realtimeSeconds;
     }
     int scaledSeconds = Mathf.FloorToInt((realtimeSinceStartup - this.lastTickTimeSC) * Time.timeScale);
     if (scaledSeconds < 1)
@@ -63,7 +63,7 @@ public class MasterTimer : MonoBehaviour
         MasterTimer.callbacksSC[scaledIndex](elapsedIntervals);
       }
     }
-    this.lastTickTimeSC = realtimeSinceStartup;
+    this.lastTickTimeSC += scaledSeconds / Time.timeScale;
   }
 
   public static void Initialize()

@@ -245,7 +245,7 @@ public static class GameConfiguration
         for (int e = 0; e < partitionedValues.Length; ++e)
         {
             float currentFloat;
-            if (!float.TryParse(partitionedValues[e].Trim(), out currentFloat))
+            if (!float.TryParse(partitionedValues[e].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out currentFloat))
             {
                 Debug.LogWarning("The value string \"" + partitionedValues[e] + "\" does not represent a valid real number! Please fix it in the database! Setting to previous entry's value. (Sam K.)");
                 currentFloat = lastFloat; // setting parameter to previous entry to simplify debugging

@@ -16,7 +16,7 @@ public static class LayerID
 
     public static int GetLayerMask(int layerID)
     {
-        if (layerID > 0)
+        if (layerID >= 0)
             return 1 << layerID;
 
         return 0;

@@ -156,6 +156,9 @@ public class InputManager : MonoBehaviour
     {
         UpdateInputState(inputState);
 
+        if (DebugEnabled)
+            DebugUpdate(inputState);
+
         // Process all registered handlers and give him use of the inputstate
         // in order of last registered first.
 
