@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using GameServer;
 using MongoDB.Bson;
 using UnityEngine;
@@ -87,6 +91,57 @@ public class LoaderTests
             Assert.False(throbber.activeSelf);
             Assert.True(NetworkConnection.IsClosed());
             Assert.NotNull(GameObject.Find("Loader"));
+        }
+    }
+
+    [Fact]
+    public void ANewTryWhileTheLastStillHangsGoesOnConnecting()
+    {
+        // a server whose queue is full takes no connection: a connect to it hangs
+        TcpListener full = new TcpListener(IPAddress.Loopback, 0);
+        full.Start(1);
+        int port = ((IPEndPoint)full.LocalEndpoint).Port;
+        List<TcpClient> queued = new List<TcpClient>();
+        try
+        {
+            for (int n = 0; n < 4; n++)
+            {
+                queued.Add(new TcpClient());
+                queued[n].ConnectAsync(IPAddress.Loopback, port);
+            }
+            Thread.Sleep(200);
+            NetworkConnection.Initialize();
+            NetworkConnection.ConnectAsync("127.0.0.1", port);
+            NetworkConnection.ConnectAsync("127.0.0.1", port);
+            Thread.Sleep(500);
+            Assert.True(NetworkConnection.IsConnecting());
+        }
+        finally
+        {
+            full.Stop();
+            queued.ForEach(c => c.Dispose());
+            SpinWait.SpinUntil(() => !NetworkConnection.IsConnecting(), 10000); // refused at the next try of its handshake
+            NetworkConnection.Initialize();
+        }
+    }
+
+    [Fact]
+    public void AFailedDataDownloadStopsTheThrobberWithAMessage()
+    {
+        using (GameRun game = new GameRun())
+        {
+            // the server's data without its localization
+            string data = Directory.CreateTempSubdirectory().FullName;
+            File.Copy(Path.Combine(game.DataDir, "statics.json"), Path.Combine(data, "statics.json"));
+            game.Server.Stop();
+            game.Server = new Server();
+            game.Server.Start(10000, 80, data);
+            GameObject throbber = EngineLoop.RootObjects.First(g => g.name == "Throbber");
+            Assert.True(game.RunUntil(() => throbber.activeSelf), "no throbber");
+            string log = GameRun.ErrorLog(() => game.RunUntil(() => !throbber.activeSelf));
+            Directory.Delete(data, true);
+            Assert.Contains("Could not load the game data. Please try again later.", log);
+            Assert.False(throbber.activeSelf);
         }
     }
 }
