@@ -108,7 +108,7 @@ public class WinLevelupUnit : MonoBehaviour {
 			nextAction = Instantiate(ActionPrefab) as UpgradeActionPrefab;
 			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, 1);
 			nextAction.setUp(Currencies.Premium, nextLevelTemplate.CostJewels,  isDone,
-				StringDB.getUpgradeFlavourString(unit.DAO.id,Currencies.Banana),
+				StringDB.getUpgradeFlavourString(unit.DAO.id,Currencies.Premium),
 				true
 			);
 			
@@ -158,12 +158,14 @@ public class WinLevelupUnit : MonoBehaviour {
 				if ( currentAction.resourceType == Currencies.Premium) {
 					// also request currency
 					currentJewelCost = currentAction.resourceAmount;
+					doAddResource();
 				} else {
 					currentJewelCost = 0;
 					doAddResource();
 				}
 			} else {
 				// add eventhandler to complete the resource adding
+				currentJewelCost = currentAction.resourceType == Currencies.Premium ? currentAction.resourceAmount : 0;
 				WinResourceMissingNew.ActiveInstance.ExecuteConfirmCallback = doAddResource;
 				
 			}
