@@ -150,7 +150,7 @@ public class WinHangar : MonoBehaviour {
 		HideUnitContext();
 		levelupWin = WinLevelupUnit.create(unit);
 		
-		if(unit.DAO.building_ref == hangar.DAO.id){
+		if(hangar != null && unit.DAO.building_ref == hangar.DAO.id){
 			levelupWin.transform.parent = rightTransform;
 			carrierWin.gameObject.SetActive(false);
 		}
@@ -231,6 +231,7 @@ public class WinHangar : MonoBehaviour {
 				Debug.Log("--- moving in same building!");
 				if(!GameState.MovePlayerInventoryUnitTo(response.unit.id, response.unit.slot_pos )){
 					resetMove();
+					return;
 				}
 			}
 			else{
@@ -238,6 +239,7 @@ public class WinHangar : MonoBehaviour {
 				Debug.Log("--- moving to other building!");
 				if(!GameState.TransferPlayerInventoryUnitTo(response.unit.id, response.unit.building_ref, response.unit.slot_pos )){
 					resetMove();
+					return;
 				}
 			}
 
@@ -329,7 +331,7 @@ public class WinHangar : MonoBehaviour {
                 
         closeAllSubwindows();
 
-		if(unitSlotCard.unit.DAO.building_ref == hangar.DAO.id){
+		if(hangar != null && unitSlotCard.unit.DAO.building_ref == hangar.DAO.id){
 			UnitContext.transform.parent = rightTransform;
 			carrierWin.gameObject.SetActive(false);
 		}
@@ -397,8 +399,8 @@ public class WinHangar : MonoBehaviour {
 		hangar = GameState.Player.GetFirstBuildingByTypeID(BuildingTypes.Hangar);
 		carrier = GameState.Player.GetFirstBuildingByTypeID(BuildingTypes.SpaceCarrier);
 		
-		tabHangarText.Setup(hangar.Template.Level, hangar.Template.Name);
-		tabCarrierText.Setup(carrier.Template.Level, carrier.Template.Name);
+		if(hangar != null) tabHangarText.Setup(hangar.Template.Level, hangar.Template.Name);
+		if(carrier != null) tabCarrierText.Setup(carrier.Template.Level, carrier.Template.Name);
 		
 		building = selection;
 		transform.parent = PrefabLibrary.ActiveInstance.ParentGuiBottomRight;

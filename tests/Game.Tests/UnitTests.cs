@@ -75,10 +75,11 @@ public class UnitTests
     {
         using (GameRun game = Open(() => BuildingTypes.Hangar))
         {
+            Unit bat = GameState.Player.Units[0];
+            TemplateDB.GetNextLevelUnitTemplate(bat.Template).CostJewels = 10; // a level that also costs power cores
             GameRun.Touch("click " + CarrierCard);
             GameRun.Touch("click " + Fleet + "leftTransform/UnitContext/LevelupButton");
-            Unit bat = GameState.Player.Units[0];
-            // The rows share a name: a tap on each in turn, bananas, oxygen, iron and last the energy.
+            // The rows share a name: a tap on each in turn, bananas, oxygen, iron, power cores and last the energy.
             foreach (UpgradeActionPrefab row in WinHangar.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>())
             {
                 row.GetComponent<tk2dUIItem>().SimulateClick();
@@ -86,7 +87,24 @@ public class UnitTests
             }
             Assert.Equal(2, bat.Template.Level);
             Assert.True(game.RunUntil(() => game.Texts().Contains("PlayerStats/OxygenText: 950")), "not paid");
+            Assert.Contains("PlayerStats/CoreText: 1990", game.Texts());
             Assert.Contains(CarrierCard.Replace("Infobutton", "unitInfo/LevelText: 2"), game.Texts());
+        }
+    }
+
+    // The carrier is gone and its Bat still names it: the base loads and the hangar window shows the hangar's Lemur.
+    [Fact]
+    public void WithoutACarrierTheHangarStillOpens()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            game.Server.Game.Players[0].Buildings.RemoveAll(b => b["id"] == GameState.Player.SpaceCarrier.ID);
+            game.Restart();
+            game.RunUntil(() => Camera.main.transform.position.y > 199.9f);
+            GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/" + GameState.Player.FindFirstBuildingOfType(BuildingTypes.Hangar).View.transform.name);
+            GameRun.Touch("click " + Context + "FunctionButton");
+            Assert.Contains(HangarCard.Replace("Infobutton", "unitInfo/LevelText: 1"), game.Texts());
         }
     }
 

@@ -127,7 +127,7 @@ public sealed class Unit
 			inventory = user.FetchBuildingUnitInventory(buildingIDKey);
 			if (inventory == null)
 			{
-				Debug.LogWarning("Failed to fetch the unit inventory for building " + user.FindBuilding(buildingIDKey).GetInstanceName() + " while setting the user data! Ignoring.");
+				Debug.LogWarning("Failed to fetch the unit inventory for building " + (user.FindBuilding(buildingIDKey) != null ? user.FindBuilding(buildingIDKey).GetInstanceName() : "ID " + buildingIDKey) + " while setting the user data! Ignoring.");
 				continue;
 			}
 			unitListEntry = unitDictionary[buildingIDKey];
