@@ -59,7 +59,7 @@ public sealed class BuildingCrystalInventory
         //
         const int stackSize = 1;
 
-        if (crystalsByTemplateID.ContainsKey(additionalCrystal.Template.TemplateID))
+        if (crystalsByTemplateID.ContainsKey(additionalCrystal.Template.TemplateID) && crystalsByTemplateID[additionalCrystal.Template.TemplateID].Count > 0)
         {
             return;
         }
@@ -101,7 +101,7 @@ public sealed class BuildingCrystalInventory
             {
                 int templateID = crystal.Template.TemplateID;
 
-                if (crystalsByTemplateID.ContainsKey(templateID))
+                if (crystalsByTemplateID.ContainsKey(templateID) && crystalsByTemplateID[templateID].Count > 0)
                 {
                     continue;
                 }
@@ -268,8 +268,15 @@ public sealed class BuildingCrystalInventory
         }
 
         layout.Deoccupy(ref crystal.Item);
+        crystalTemplateIDsBySlotIndex.Remove(crystal.Item.SlotIndex);
         crystal.Item.SlotIndex = slotIndex;
         layout.Occupy(ref crystal.Item);
+        crystalTemplateIDsBySlotIndex[slotIndex] = crystal.Template.TemplateID;
+
+        foreach (var stacked in crystalsOfType)
+        {
+            stacked.Item.SlotIndex = slotIndex;
+        }
 
         return true;
     }

@@ -64,7 +64,7 @@ public class CrystalSlotCard : InputHandlerBase
             col.a=1;
             s.color=col;
         }
-        cachedCards.Add(this);
+        if (!cachedCards.Contains(this)) cachedCards.Add(this);
     }
 
     private void testFusionable()
