@@ -62,6 +62,7 @@ public partial class UnitGarage : MonoBehaviour
             GameState.DestroyPlayerUnit(unit);
 
             WinHangar.ActiveInstance.updateDecks();            
+            unit = null;
         }
         else
         {
@@ -69,7 +70,6 @@ public partial class UnitGarage : MonoBehaviour
             Message.show("ERROR: trashing of unit failed", Message.AlertColor);
         }
         HourGlass.ActiveInstance.Activate(false);        
-        unit = null;
         closeWin();
     }
 
