@@ -75,11 +75,41 @@ public class DebugToolsTests
             game.Wait(3); // the intro flight
             GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Oxygen Converter L1 (ID: 12)");
             GameRun.Touch("click " + Tools + "StashPush");
+            // a pop before the server's answer waits for it
+            Assert.DoesNotContain("Exception", GameRun.ErrorLog(() => GameRun.Touch("click " + Tools + "StashPop")));
             Assert.True(game.RunUntil(() => GameState.GetStashedCount() == 1 && !GameState.IsPendingResponse(12)), "not stashed");
             Assert.True(game.Server.Game.Players[0].Buildings.Exists(b => b["id"] == 12 && b["pos"] < 0));
             GameRun.Touch("click " + Tools + "StashPop");
             Assert.True(game.RunUntil(() => GameState.GetStashedCount() == 0 && !GameState.IsPendingResponse(12)), "not back");
             Assert.True(game.Server.Game.Players[0].Buildings.Exists(b => b["id"] == 12 && b["pos"] >= 0));
+        }
+    }
+
+    [Fact]
+    public void StashButtonsLeaveABuildingWhereTheServerDeniesItsMove()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            game.Wait(3); // the intro flight
+            GameServer.Player player = game.Server.Game.Players[0];
+            MongoDB.Bson.BsonDocument converter = player.Buildings.Find(b => b["id"] == 12);
+            lock (game.Server.Game) { player.Buildings.Remove(converter); } // the server denies a move of a building it does not hold
+            GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Oxygen Converter L1 (ID: 12)");
+            GameRun.Touch("click " + Tools + "StashPush");
+            Assert.Equal(1, GameState.GetStashedCount());
+            Assert.True(game.RunUntil(() => !GameState.IsPendingResponse(12)), "no answer");
+            Assert.Equal(0, GameState.GetStashedCount()); // back in the base, out of the stash
+            Assert.Equal(12, GameState.PlayerBaseLayout.GetAt(GameState.FindPlayerBuilding(12).CellIndex).DAO.id);
+            lock (game.Server.Game) { player.Buildings.Add(converter); }
+            GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Oxygen Converter (ID: 12)");
+            GameRun.Touch("click " + Tools + "StashPush");
+            Assert.True(game.RunUntil(() => GameState.GetStashedCount() == 1 && !GameState.IsPendingResponse(12)), "not stashed");
+            lock (game.Server.Game) { player.Buildings.Remove(converter); }
+            GameRun.Touch("click " + Tools + "StashPop");
+            Assert.True(game.RunUntil(() => !GameState.IsPendingResponse(12)), "no answer");
+            Assert.Equal(1, GameState.GetStashedCount()); // still stashed
+            Assert.True(GameState.FindPlayerBuilding(12).CellIndex < 0);
         }
     }
 

@@ -741,7 +741,7 @@ public static class GameState
 
         BaseLayout layout = player.BaseLayout;
 
-        if( !layout.IsValidIfDeoccupied( building.CellIndex ) )
+        if( !layout.IsValidIfDeoccupied( building.CellIndex ) || IsPendingResponse( building.ID ) )
         {
             return;
         }
@@ -783,11 +783,16 @@ public static class GameState
 
         Building building = buildingStash[ index ];
         BaseLayout layout = player.BaseLayout;
+        if( IsPendingResponse( building.ID ) )
+        {
+            return;
+        }
 
         int formerIndex = building.CellIndex;
         building.CellIndex = layout.FindFirstUnoccupiedIndex();
         if( building.CellIndex < 0 )
         {
+            building.CellIndex = formerIndex;
             return;
         }
 
@@ -912,6 +917,7 @@ public static class GameState
             {
                 layout.Exclude( building );
                 building.CellIndex = pendingStashBuildings[ buildingID ];
+                buildingStash.Add( building );
                 
                 if( building.CellIndex < lowestStashIndex )
                 {
@@ -921,6 +927,7 @@ public static class GameState
             else
             {
                 building.CellIndex = pendingStashBuildings[ buildingID ];
+                buildingStash.Remove( building );
                 layout.Include( building );
             }
         }
