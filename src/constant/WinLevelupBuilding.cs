@@ -242,7 +242,7 @@ public class WinLevelupBuilding : MonoBehaviour {
 	    if(next.CostJewels > 0){
 	    	UpgradeActionPrefab b = Instantiate(ActionPrefab) as UpgradeActionPrefab;
 	    	bool isDone = BitMaskOp.AreAnySet(building.DAO.build_status, (int)Currencies.Premium); 
-			b.setUp(Currencies.Premium, next.CostJewels, isDone, StringDB.getUpgradeFlavourString(building.ID,Currencies.Oxygen));
+			b.setUp(Currencies.Premium, next.CostJewels, isDone, StringDB.getUpgradeFlavourString(building.ID,Currencies.Premium));
 			b.gameObject.SetActive(true);
 			b.gameObject.transform.position = startPos;
 	    	b.gameObject.transform.parent = ActionPrefab.gameObject.transform.parent;

@@ -63,7 +63,8 @@ public class MonkeyNauts : MonoBehaviour {
 		returnMonkeysToCache();
         parentTransform = parent;
         updatePathpoints(buildings);
-        createVillagers(buildings.Count);
+        if (pathPoints.Count > 0)
+            createVillagers(buildings.Count);
     }
 
     public void updatePathpoints(List<Building> buildings) {

@@ -70,14 +70,20 @@ public class BuildingView : MonoBehaviour
 	{
 		Debug.Log("killing marker--");
 		
-		marker.Kill();
+		if(marker != null)
+		{
+			marker.Kill();
+		}
 		Destroy(gameObject);
 	}
 	
 	
 	public void UpdateStatus()
 	{
-		marker.UpdateStatus(Building);
+		if(marker != null)
+		{
+			marker.UpdateStatus(Building);
+		}
 		
 		if(gauge != null)
 		{

@@ -54,6 +54,10 @@ public class CollectibleResourceIcon : MonoBehaviour
                 crystal.color = StorageFullColor;
                 amountText.color = StorageFullColor;
             }
+            else if (!this.storageFree)
+            {
+                Setup(resourceType, amount, true);
+            }
 
         }
         this.storageFree = storageFree;

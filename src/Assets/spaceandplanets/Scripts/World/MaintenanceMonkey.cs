@@ -19,6 +19,7 @@ public class MaintenanceMonkey : MonoBehaviour
 
     int targetNodeIndex = 0;
     Transform targetNode;
+    Tweener travel;
 
     void Awake()
     {
@@ -39,7 +40,7 @@ public class MaintenanceMonkey : MonoBehaviour
         targetNodeIndex = (currentNodeIndex + 1) % PathNodes.Length;
         targetNode = PathNodes[targetNodeIndex];
 
-        HOTween.To(MonkeyModel, this.Travelduration,
+        travel = HOTween.To(MonkeyModel, this.Travelduration,
              new TweenParms()
              .Prop("localPosition", targetNode.localPosition)
              .Prop("localRotation", targetNode.localRotation)
@@ -70,6 +71,8 @@ public class MaintenanceMonkey : MonoBehaviour
     
     void OnDisable()
     {
+        if (travel != null) travel.Kill();
+        CancelInvoke("travelToNextNode");
     }//ondisable
     
 }//class

@@ -47,6 +47,8 @@ public class BuildingMover : MonoBehaviour
                         // Optimization, if before both IDs were negative, we just don't ask the server to confirm.
                         bool dontAsk = srcId < 0 || destId < 0;
                         Swap(selection, other);
+                        baseLayout.Deoccupy(selection.CellIndex);
+                        baseLayout.Occupy(selection.CellIndex, selection.Template.TypeID);
                         baseLayout.Occupy(other.CellIndex, other.Template.TypeID);
                         if (!dontAsk)
                         {

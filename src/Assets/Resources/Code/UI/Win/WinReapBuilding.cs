@@ -150,8 +150,9 @@ public class WinReapBuilding : MonoBehaviour {
 			collectQueue.RemoveAt(0);
 			ServerQueue.PushToServer(new ServerCmdBuildingGrab(building.ID, amount));
 			commandBuffered = true;
-		} else {
+		} else if (collectQueue.Count > 0) {
 			collectQueue.Clear();
+			if (gameObject.activeInHierarchy) Setup(building);
 		}
 		
 		lastGaugeUpdate =0;

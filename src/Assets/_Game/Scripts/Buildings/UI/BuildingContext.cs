@@ -377,6 +377,7 @@ public class BuildingContext : MonoBehaviour {
 			currentInfo.closeAllWindows();
 	
 		        currentInfo.remove();
+		        currentInfo = null;
         }
         
     }
