@@ -89,6 +89,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (type == typeof(Transform)) return transform;
+            if (type == typeof(MonoBehaviour)) { Debug.LogError("Can't add a bare MonoBehaviour to " + name + ": a script derives from it."); return null; } // as Unity refuses it
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type t in r.types) if (GetComponent(t) == null && !t.IsAbstract) AddComponent(t);
             var c = (Component)Activator.CreateInstance(type, true);

@@ -87,7 +87,11 @@ public class ReplayJobTests
             EngineLoop.Quit();
             EngineLoop.LoadScene(Scenes.Loader);
             game.RunToBase();
-            Assert.Equal("battle1", Assert.Single(GameState.ReplayList)._id);
+            ReplayBattleDAO listed = Assert.Single(GameState.ReplayList);
+            Assert.Equal("battle1", listed._id);
+            // the listed battle keeps its seed and start
+            Assert.Equal(game.Server.Game.Battles["battle1"]["seed"].AsInt32, listed.seed);
+            Assert.Equal(game.Server.Game.Battles["battle1"]["battle_start"].AsInt32, listed.battle_start);
             Click("GuiMain/mainMenu/ButtonBattle");
             Assert.True(game.RunUntil(() => game.Texts().Contains(Entry + "titleText: " + StringDB.Get(260))), "no battle in the history");
             Assert.Contains(Entry + "descText: " + StringDB.Get(258).Replace("[NAME]", "Monkey 1").Replace("[RANK]", "1").Replace("[LEVEL]", "3"), game.Texts());

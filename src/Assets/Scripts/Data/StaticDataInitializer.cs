@@ -35,7 +35,7 @@ public static class StaticDataInitializer {
     dataComplete = 0;
     dataFailed = false;
     verifyingCache = false;
-    GameObject go = new GameObject("!StaticDataHelper", typeof(MonoBehaviour));
+    GameObject go = new GameObject("!StaticDataHelper", typeof(CoroutineHelper));
     MonoBehaviour mb = go.GetComponent<MonoBehaviour>();
     mb.StartCoroutine(VerifyThenInitialize(mb, dataLocation));
   }

@@ -33,8 +33,10 @@ public sealed class ReplayBattleDAO : BaseDAO {
 		defender_name = (string)obj["defender_name"];
 		defender_level = (int)obj["defender_level"];
 		defender_rank = (int)obj["defender_rank"];
+		seed = (int)obj["seed"];
 		winner_ref = (string)obj["winner_ref"];
 		loser_ref = (string)obj["loser_ref"];
+		battle_start = (int)obj["battle_start"];
 		battle_end = (int)obj["battle_end"];
 		announce_status = (int)obj["announce_status"];
 	}

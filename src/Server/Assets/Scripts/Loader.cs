@@ -37,7 +37,7 @@ public class Loader : MonoBehaviour
 
     public static void RestartClient(float delayDuration = 0.0f)
     {
-        GameObject temporaryObject = new GameObject("!RestartHelper", typeof(MonoBehaviour));
+        GameObject temporaryObject = new GameObject("!RestartHelper", typeof(CoroutineHelper));
         MonoBehaviour behaviour = temporaryObject.GetComponent<MonoBehaviour>();
         behaviour.StartCoroutine(DelayedRestartClient(delayDuration));
     }
