@@ -736,7 +736,9 @@ public static class Scenes
                 }
                 else
                 {
-                    Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
+                    Vector3 screen;
+                    tk2dUIItem item;
+                    At(path, out screen, out item); // where the UI camera shows an item or a thing under the GUI
                     Input.SimulatePointer(screen, true);
                     EngineLoop.RunFrame(frameSeconds);
                     Input.SimulatePointer(screen, false);

@@ -41,6 +41,8 @@ public class TutorialTests
             Assert.Null(Scenes.Find("GuiMain/mainMenu"));
             GameRun.Touch("click Tutorial/NextButton");
             Says(game, 321);
+            GameRun.Touch("tap Gui/Center/ClickMarker/visuals"); // a tap lands where the click point shows: on the Construction Center
+            Assert.Equal(BuildingTypes.ConstructionCenter, BaseGuiContext.ActiveInstance.LastSelection.Template.TypeID);
             ClickWhereItPoints(game); // the Construction Center
             Says(game, 322);
             ClickWhereItPoints(game); // the context's build button
