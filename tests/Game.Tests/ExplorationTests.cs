@@ -90,6 +90,22 @@ public class ExplorationTests
     }
 
     [Fact]
+    public void ClosedBeforeTheZoomEndsTheScanStaysOff()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            game.Wait(3);
+            GameRun.Touch("tap PlanetManager/HomePlanet/PlayerHome/BaseLayout/Exploration Center L1 (ID: 13)");
+            GameRun.Touch("click Gui/BottomRight/BuildingContext(Clone)/FunctionButton");
+            GameRun.Touch("click " + Screen + "CloseButton");
+            game.Wait(3); // the zoom's time is out
+            Assert.False(ExplorationScreen.ActiveInstance.Miner.gameObject.activeSelf);
+            Assert.False(ExplorationScreen.ActiveInstance.ScanDescription.activeSelf);
+        }
+    }
+
+    [Fact]
     public void BuyingProbesNeedsAHundredCores()
     {
         using (GameRun game = Explore(true))

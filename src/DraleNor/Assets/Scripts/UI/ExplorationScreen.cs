@@ -179,6 +179,7 @@ public class ExplorationScreen : MonoBehaviour
 
     public void hide()
     {
+        CancelInvoke( "onZoomDone" );
         this.Miner.Show(false);
         SetScanningActive(false);
         setInactive();
