@@ -141,6 +141,29 @@ public class BaseTests
     }
 
     [Fact]
+    public void AMissingResourceAskedForTwiceIsBoughtOnce()
+    {
+        using (GameRun game = new GameRun())
+        {
+            game.RunToBase();
+            game.Server.Game.Players[0].Buildings.Find(b => b["building_ref"] == 2001)["fill_level"] = 50; // the bananas spent
+            game.Restart();
+            game.Wait(3);
+            GameRun.Touch("tap " + Layout + "Main Reactor L1 (ID: 1)");
+            GameRun.Touch("click " + Context + "LevelupButton");
+            // the bananas row, clicked again while the refill window it opened is still open
+            GameRun.Touch("click Gui/BottomRight/WinLevelupBuilding(Clone)/ActionPrefab(Clone)#1");
+            GameRun.Touch("click Gui/BottomRight/WinLevelupBuilding(Clone)/ActionPrefab(Clone)#1");
+            int cores = GameState.Player.DAO.powerCore, cost = GameState.GetPremiumCost(Currencies.Banana, 50);
+            GameRun.Touch("click Gui/Center/WinResourceMissingNew(Clone)/ActionButton");
+            UpgradeActionPrefab bananas = WinLevelupBuilding.ActiveInstance.GetComponentsInChildren<UpgradeActionPrefab>()[0];
+            Assert.True(game.RunUntil(() => bananas.isDone), "row not paid");
+            game.Wait(1);
+            Assert.Equal(cores - cost, game.Server.Game.Players[0].User["powerCore"].ToInt32());
+        }
+    }
+
+    [Fact]
     public void ATransformerPackNeedsEightHundredCoresAndSpeedsProductionUp()
     {
         using (GameRun game = Select("Transformer L1 (ID: 14)"))

@@ -103,6 +103,8 @@ public class WinResourceMissingNew : MonoBehaviour {
 	
 	public bool checkResource(Currencies currency, int amount, bool storageFillFullMode = false) {
 		ExecuteConfirmCallback = null;
+		ActionButton.OnClick -= buyResource; // a window still open keeps its handler from the last check
+		ActionButton.OnClick -= upgradeStorage;
 		
 		if (storageFillFullMode) {
 			Headline.text = StringDB.Get(299);
