@@ -192,6 +192,7 @@ namespace UnityEngine
         public float startSize = 1, startSpeed = 5, duration = 5;
         public Color startColor = Color.white;
         public int particleCount => 0;
+        public int maxParticles = 1000;
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
         public void Pause() => isPlaying = false;

@@ -159,7 +159,7 @@ public class PlayerStats : MonoBehaviour
 		interactionEnabled = value;
 		OnDisable();
 		Paymentbutton.gameObject.SetActive(value);
-		if (value) {
+		if (value && gameObject.activeInHierarchy) { // an inactive panel subscribes in OnEnable when shown
 			OnEnable();
 		}
 		WinSettings.ActiveInstance.SetInteractionEnabled(value);

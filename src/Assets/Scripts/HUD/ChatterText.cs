@@ -28,9 +28,9 @@ public class ChatterText : MonoBehaviour {
 		text = message;
 		texMesh.text = string.Empty;
 
+		if (myTweener != null)
+			myTweener.Kill ();
 		if (message.Length > 0) {
-			if (myTweener != null)
-				myTweener.Kill ();
 	        Debug.LogWarning("msg: " + message);
 			myTweener = HOTween.To (this, 1.0f, new TweenParms().Prop ("TextLength", message.Length));
 		}

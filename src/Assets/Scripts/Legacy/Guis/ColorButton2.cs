@@ -128,12 +128,14 @@ public class ColorButton2 : MonoBehaviour {
         isEnabled = val;
         if (val)
         {
-            tex.color = idleColor;
+            if (tex != null)
+                tex.color = idleColor;
             setIconColor(idleColor);
         }
         else
         {
-            tex.color = disabledColor;
+            if (tex != null)
+                tex.color = disabledColor;
             setIconColor(disabledColor);
             
         }

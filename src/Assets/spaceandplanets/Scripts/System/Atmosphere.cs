@@ -11,6 +11,7 @@ public class Atmosphere : MonoBehaviour
     // Use this for initialization
     void Awake()
     {
+        m_Particles = new ParticleSystem.Particle[clouds.maxParticles];
     }
 
     void LateUpdate()

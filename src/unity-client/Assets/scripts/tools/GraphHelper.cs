@@ -237,7 +237,9 @@ public class GraphHelper : MonoBehaviour
         old = Vector3.zero;
         for (float investigate = StartAmount; investigate < (StopAmount + IncrementStep); investigate += IncrementStep)
         {
-            figurePos = Interpolate(investigate);
+            figurePos = Interpolate((investigate - StartPoint.x) / (StopPoint.x - StartPoint.x));
+            figurePos.x *= gridScaleX;
+            figurePos.y *= gridScaleY;
             point1 = thisPos + old;
             figurePoint = thisPos + figurePos;
             Debug.DrawLine(point1, figurePoint, CurveColor, 0f, false);
