@@ -116,6 +116,7 @@ public class Tutorial : MonoBehaviour {
 			} 
 		}
 
+		ValueStore.WriteInt("tutorialState",tutState); // clearTutorial reset it; kept until the step is done
 		if (tutState == needs_crystalfusion) {
 			StepCrystals_a();
 			return;

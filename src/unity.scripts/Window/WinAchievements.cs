@@ -27,6 +27,7 @@ public class WinAchievements : MonoBehaviour {
     public bool isOnScreen;
     Vector3 TweenStartPos;
     Vector3 TweenEndPos;
+    Tweener hideTween;
 
     Achievement currentClaimAchievement;
 
@@ -62,6 +63,7 @@ public class WinAchievements : MonoBehaviour {
         }
         WindowManager.openWin(gameObject);
         isOnScreen = true;
+        if ( hideTween != null ) hideTween.Kill(); // a closing tween still running would deactivate the window
         this.gameObject.SetActive( true );
         gameObject.transform.localPosition = TweenStartPos;
 
@@ -79,7 +81,7 @@ public class WinAchievements : MonoBehaviour {
         ScrollAreaDaily.SetScrollPercentWithoutEvent(0f);
         ScrollAreaLongterm.SetScrollPercentWithoutEvent(0f);
         isOnScreen = false;
-        HOTween.To( gameObject.transform , 0.1f, new TweenParms().Prop( "localPosition", TweenStartPos ).OnComplete( Deactivate ) );
+        hideTween = HOTween.To( gameObject.transform , 0.1f, new TweenParms().Prop( "localPosition", TweenStartPos ).OnComplete( Deactivate ) );
     }
 
     public void Deactivate() {

@@ -112,6 +112,7 @@ public class DebugInventoryTest : UnityEngine.MonoBehaviour
                 TexView.height != layout.HeightSlots)
             {
                 UnityEngine.Object.Destroy(TexView);
+                TexView = null; // Destroy takes effect only at the frame's end
             }
         }
 

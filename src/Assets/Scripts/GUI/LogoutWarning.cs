@@ -32,6 +32,11 @@ public class LogoutWarning : MonoBehaviour {
 	}
 
 	//-----------------------------------------------------------------------------
+	void OnDisable() {
+		closer.OnClick -= hide;
+	}
+
+	//-----------------------------------------------------------------------------
 	public void showLogoutWarning() {
 		gameObject.SetActive(true);
 		Soundman.ActiveInstance.MonkeyCheer(3.0f);

@@ -40,7 +40,7 @@ public class CheckBox : MonoBehaviour
 	
 	void OnClicked(){
 		IsChecked=!IsChecked;
-		OnCheck(this);
+		if (OnCheck != null) OnCheck(this);
 		
 	}
 }

@@ -38,6 +38,7 @@ public class CameraBlocker : MonoBehaviour
         {
             uiItem.OnDown -= blockCam;
             uiItem.OnUp -= releaseCam;
+            if (uiItem.IsPressed) releaseCam(); // its release would come no more
         }
     }
 }

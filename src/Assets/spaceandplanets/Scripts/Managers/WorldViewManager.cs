@@ -26,6 +26,7 @@ public class WorldViewManager: MonoBehaviour
 
     public void FocusOnBase(HomeBase homeBase)
     {       
+        CancelInvoke("setHomeMode"); // a home mode still pending from an earlier focus on the home base
         distanceCamera.SwitchToCamMode(
          homeBase.transform, 
          distanceCamera.ModeBase, 
@@ -60,6 +61,7 @@ public class WorldViewManager: MonoBehaviour
     
     public void FocusOnPlanet(Planet planet) 
     {
+        CancelInvoke("setHomeMode");
         if (planet.IsArenaPlanet)
         {
             ArenaManager.UpdateArena();
@@ -94,6 +96,7 @@ public class WorldViewManager: MonoBehaviour
 
     public void ZoomToStarmap()
     {
+        CancelInvoke("setHomeMode");
         ArenaManager.LeaveArena(); 
         GuiMain.ActiveInstance.setHomeMode(false); 
 
@@ -126,6 +129,7 @@ public class WorldViewManager: MonoBehaviour
 
     public void ZoomToReplayBase()
     {
+        CancelInvoke("setHomeMode");
         GuiMain.ActiveInstance.setHomeMode(false);
         DistanceCamera.forceTransition = true;
         distanceCamera.SwitchToCamMode(

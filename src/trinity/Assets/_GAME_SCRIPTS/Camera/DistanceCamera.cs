@@ -291,6 +291,10 @@ public class DistanceCamera : MonoBehaviour
             targetYaw+=360;
 
         }
+        else if (targetYaw - Yaw > 180)
+        {
+            targetYaw -= 360;
+        }
 
         if(mode.YawDefault==-1)
         {

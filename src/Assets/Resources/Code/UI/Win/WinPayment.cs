@@ -47,7 +47,7 @@ public class WinPayment : MonoBehaviour {
 		ActiveInstance = this;
 		
 		targetPosition = transform.localPosition;
-		startPosition = new Vector3(startPosition.x, startPosition.y + 5, startPosition.z);
+		startPosition = new Vector3(targetPosition.x, targetPosition.y + 5, targetPosition.z);
 		
 		titleText.text = StringDB.Get(295);
 		subtitleText.text = StringDB.Get(296);
