@@ -125,16 +125,16 @@ public sealed class BattleManager
 
     MasterTimer.DeregisterCallback(BattleUpdateTickCallback, MasterTimer.Mode.Realtime);
 
-    string loserID, winnerID;
+    string winnerID, loserID;
     if (!IsBattleWon())
     {
-      loserID = Opponent.DAO._id;
-      winnerID = GameState.Player.DAO._id;
+      winnerID = Opponent.DAO._id;
+      loserID = GameState.Player.DAO._id;
     }
     else
     {
-      loserID = GameState.Player.DAO._id;
-      winnerID = Opponent.DAO._id;
+      winnerID = GameState.Player.DAO._id;
+      loserID = Opponent.DAO._id;
     }
     
     var killedUnitIds = new System.Collections.ObjectModel.Collection<int>();
@@ -220,8 +220,8 @@ public sealed class BattleManager
                                                     updateResults,
                                                     updateResults,
                                                     bytes,
-                                                    loserID,
-                                                    winnerID);
+                                                    winnerID,
+                                                    loserID);
 
     ServerQueue.PushToServer(serverCmdBattleUpdate);
     ServerQueue.PushToServer(serverCmdBattleEnd);
