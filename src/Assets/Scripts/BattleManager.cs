@@ -146,15 +146,15 @@ public sealed class BattleManager
         StopGeneralBuff(unit);
       }
 
-      var hitPointPercentage = Mathf.CeilToInt(unit.Template.HullStrength * unit.BattleState.HullIntegrity);
+      var hitPoints = Mathf.CeilToInt(unit.Template.HullStrength * unit.BattleState.HullIntegrity);
       if (unit.BattleState.HullIntegrity < 1.0f)
       {
         killedUnitIds.Add(unit.Item.ID);
-        killedUnitIds.Add(hitPointPercentage);
+        killedUnitIds.Add(hitPoints);
       }
       unit.BattleState.DeactivateAfterBattle();
       unit.BattleState.RechargeShield();
-      unit.DAO.hitpoints = hitPointPercentage;
+      unit.DAO.hitpoints = hitPoints;
 
       if (unit.View != null)
       {
@@ -249,18 +249,18 @@ public sealed class BattleManager
 
     foreach (Unit unit in activeOffence.Values)
     {
-      var hitPointPercentage = Mathf.CeilToInt(unit.Template.HullStrength * unit.BattleState.HullIntegrity);
+      var hitPoints = Mathf.CeilToInt(unit.Template.HullStrength * unit.BattleState.HullIntegrity);
       if (unit.BattleState.HullIntegrity < 1.0f)
       {
         deathAndDests.Add(unit.Item.ID);
-        deathAndDests.Add(hitPointPercentage);
+        deathAndDests.Add(hitPoints);
       }
     }
-    foreach (var building in destroyedOffence)
+    foreach (var unit in destroyedOffence)
     {
-      deathAndDests.Add(building.Item.ID);
+      deathAndDests.Add(unit.Item.ID);
       deathAndDests.Add(0);
-      building.DAO.hitpoints = 0;
+      unit.DAO.hitpoints = 0;
     }
 
     var serverCmdBattleUpdate = new ServerCmdBattleUpdate(BattleID, deathAndDests);
