@@ -111,8 +111,7 @@ public sealed class BattleManager
 
     // Start battle
     var battleID = isCampaignBattle ? string.Empty : opponent.DAO._id;
-    var c = new ServerCmdBattleStart(battleID);
-    ServerQueue.PushToServer(c);
+    ServerQueue.PushToServer(new ServerCmdBattleStart(battleID));
     MasterTimer.RegisterCallback(BattleUpdateTickCallback, GameConfiguration.BattleUpdateInterval, MasterTimer.Mode.Realtime);
   }
 
