@@ -101,29 +101,29 @@ public static class BattleReplay
     {
         ReplayManager.OnPlaybackStop -= OnPlaybackStop;
             
-        foreach (Unit replayUnit in offence)
+        foreach (Unit unit in offence)
         {
-            replayUnit.BattleState.DeactivateAfterBattle();
+            unit.BattleState.DeactivateAfterBattle();
                 
-            if (replayUnit.View != null)
+            if (unit.View != null)
             {
-                ExcludeFromPlayback(replayUnit);
-                UnityEngine.Object.Destroy(replayUnit.View);
-                replayUnit.View = null;
+                ExcludeFromPlayback(unit);
+                UnityEngine.Object.Destroy(unit.View);
+                unit.View = null;
             }
         }
             
-        foreach (Building replayBuilding in buildings)
+        foreach (Building building in buildings)
         {
-            replayBuilding.BattleState.DeactivateAfterBattle();
+            building.BattleState.DeactivateAfterBattle();
                 
-            if (replayBuilding.View != null)
+            if (building.View != null)
             {
-                DeinitializeAreaEffects(replayBuilding.View, true);
-                DeinitializeAI(replayBuilding.View);
+                DeinitializeAreaEffects(building.View, true);
+                DeinitializeAI(building.View);
                     
-                ReplayBuilding building = replayBuilding.View.GetComponent<ReplayBuilding>();
-                building.Deinitialize();
+                ReplayBuilding replayBuilding = building.View.GetComponent<ReplayBuilding>();
+                replayBuilding.Deinitialize();
             }
         }
             
