@@ -29,7 +29,7 @@ public sealed class ReplayManager : MonoBehaviour
 
     static uint currentTick = 0;
 
-    static int usedEvenBatchPoolCount = 0;
+    static int usedEventBatchPoolCount = 0;
 
     static ushort trackCount = 0;
 
@@ -398,7 +398,7 @@ public sealed class ReplayManager : MonoBehaviour
 
     internal static ReplayEvent[] RequestEventBatch()
     {
-        if (usedEvenBatchPoolCount >= eventBatchPool.Count)
+        if (usedEventBatchPoolCount >= eventBatchPool.Count)
         {
             int amount = PoolIncrement;
             while (amount-- > 0)
@@ -407,8 +407,8 @@ public sealed class ReplayManager : MonoBehaviour
             }
         }
 
-        ReplayEvent[] batch = eventBatchPool[usedEvenBatchPoolCount];
-        usedEvenBatchPoolCount++;
+        ReplayEvent[] batch = eventBatchPool[usedEventBatchPoolCount];
+        usedEventBatchPoolCount++;
         return batch;
     }
 
@@ -426,6 +426,6 @@ public sealed class ReplayManager : MonoBehaviour
                 Array.Clear(eventBatchPool[i], 0, BatchSize);
             }
         }
-        usedEvenBatchPoolCount = 0;
+        usedEventBatchPoolCount = 0;
     }
 }
