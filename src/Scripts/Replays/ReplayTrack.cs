@@ -219,10 +219,10 @@ internal sealed class ReplayTrack
     internal int SerializeToBytes(byte[] bytes, int startByteIndex)
     {
         int currentByteIndex = startByteIndex;
-        byte[] eventByteCountBytes = BitConverter.GetBytes((ushort)EventCount);
-        for (var i = 0; i < eventByteCountBytes.Length; i++)
+        byte[] eventCountBytes = BitConverter.GetBytes((ushort)EventCount);
+        for (var i = 0; i < eventCountBytes.Length; i++)
         {
-            bytes[currentByteIndex++] = eventByteCountBytes[i];
+            bytes[currentByteIndex++] = eventCountBytes[i];
         }
 
         return ReplayEvent.SerializeToBytes(bytes, currentByteIndex, eventBatches, EventCount);
