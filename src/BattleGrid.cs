@@ -16,7 +16,7 @@ public class BattleGrid : InputHandlerBase
     if (inputState.ButtonUp(0u))
     {
       Picker.PickGuiObject(inputState.PointerPosition);
-      if (!Picker.DownOnHud && ((double) Vector3.Distance(this.lastMousePosition, Input.mousePosition) < (double) ((float) Screen.width / 50f) || this.lastMousePosition == Vector3.zero))
+      if (!Picker.DownOnHud && (Vector3.Distance(this.lastMousePosition, Input.mousePosition) < Screen.width / 50f || this.lastMousePosition == Vector3.zero))
       {
         Vector3 position = BattleGrid.ActiveInstance.transform.position;
         Vector3 hit;
@@ -38,15 +38,15 @@ public class BattleGrid : InputHandlerBase
   public static void Show()
   {
     HomeBase currentHomeBase = BasesManager.CurrentHomeBase;
-    if ((Object) currentHomeBase == (Object) null)
+    if (currentHomeBase == null)
     {
-      Debug.LogWarning((object) "BasesManager.ActiveInstance.currentHomeBase was null!");
+      Debug.LogWarning("BasesManager.ActiveInstance.currentHomeBase was null!");
     }
     else
     {
       BattleGrid activeInstance = BattleGrid.ActiveInstance;
       Transform transform = activeInstance.transform;
-      transform.parent = ((Component) currentHomeBase).transform;
+      transform.parent = currentHomeBase.transform;
       transform.localPosition = Vector3.zero;
       transform.localEulerAngles = Vector3.zero;
       activeInstance.Grid.SetActive(true);
@@ -55,7 +55,7 @@ public class BattleGrid : InputHandlerBase
       activeInstance.AttackPosition.SetActive(true);
       activeInstance.AttackMarker.transform.parent = PrefabLibrary.ActiveInstance.ParentGuiWorld;
       activeInstance.AttackMarker.SetActive(true);
-      InputManager.Register((InputHandlerBase) activeInstance, 0);
+      InputManager.Register(activeInstance, 0);
     }
   }
 
@@ -65,7 +65,7 @@ public class BattleGrid : InputHandlerBase
     activeInstance.Grid.SetActive(false);
     activeInstance.AttackPosition.SetActive(false);
     activeInstance.AttackMarker.SetActive(false);
-    InputManager.Deregister((InputHandlerBase) activeInstance, 0);
+    InputManager.Deregister(activeInstance, 0);
   }
 
   public static void SetAttackPosition(Vector3 localPosition)
@@ -92,7 +92,7 @@ public class BattleGrid : InputHandlerBase
 
   public static void ExcludeAttacker(Unit unit)
   {
-    unit.View.transform.parent = (Transform) null;
+    unit.View.transform.parent = null;
   }
 
   private void Awake()
