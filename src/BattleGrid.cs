@@ -13,7 +13,7 @@ public class BattleGrid : InputHandlerBase
 
   public override bool Handle(InputState inputState)
   {
-    if (inputState.ButtonUp(0u))
+    if (inputState.ButtonUp(InputState.ButtonClick))
     {
       Picker.PickGuiObject(inputState.PointerPosition);
       if (!Picker.DownOnHud && (Vector3.Distance(this.lastMousePosition, Input.mousePosition) < Screen.width / 50f || this.lastMousePosition == Vector3.zero))
@@ -30,7 +30,7 @@ public class BattleGrid : InputHandlerBase
         }
       }
     }
-    else if (inputState.ButtonDown(0u))
+    else if (inputState.ButtonDown(InputState.ButtonClick))
       this.lastMousePosition = Input.mousePosition;
     return false;
   }
@@ -55,7 +55,7 @@ public class BattleGrid : InputHandlerBase
       activeInstance.AttackPosition.SetActive(true);
       activeInstance.AttackMarker.transform.parent = PrefabLibrary.ActiveInstance.ParentGuiWorld;
       activeInstance.AttackMarker.SetActive(true);
-      InputManager.Register(activeInstance, 0);
+      InputManager.Register(activeInstance, InputLaneID.Default);
     }
   }
 
@@ -65,7 +65,7 @@ public class BattleGrid : InputHandlerBase
     activeInstance.Grid.SetActive(false);
     activeInstance.AttackPosition.SetActive(false);
     activeInstance.AttackMarker.SetActive(false);
-    InputManager.Deregister(activeInstance, 0);
+    InputManager.Deregister(activeInstance, InputLaneID.Default);
   }
 
   public static void SetAttackPosition(Vector3 localPosition)
