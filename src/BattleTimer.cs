@@ -49,7 +49,7 @@ public sealed class BattleTimer : MonoBehaviour
 
   private void DisplayCounter(float totalSeconds)
   {
-    if ((Object) this.timerText == (Object) null)
+    if (this.timerText == null)
       return;
     int wholeSeconds = Mathf.Max(0, Mathf.CeilToInt(totalSeconds * 100f) / 100);
     string clockText = TimeStrings.AsClockTime(wholeSeconds);
@@ -77,9 +77,9 @@ public sealed class BattleTimer : MonoBehaviour
   {
     this.RemainingSeconds -= Time.deltaTime;
     this.DisplayCounter(this.RemainingSeconds);
-    if ((double) this.RemainingSeconds <= 0.0)
+    if (this.RemainingSeconds <= 0f)
       this.StopCounter();
-    if ((double) this.RemainingSeconds > 10.0)
+    if (this.RemainingSeconds > 10f)
       return;
     this.WarnCounter();
   }
