@@ -43,14 +43,14 @@ public class BaseIcon : MonoBehaviour
 
   public void Initialize(Color color, User user)
   {
-    ((Component) this.category).gameObject.SetActive(false);
+    this.category.gameObject.SetActive(false);
     this.sprite.color = color;
     this.tex.color = color;
     this.RankTex.color = this.RankIcon.color;
     this.icon.color = color;
     this.user = user;
-    ((Component) this.lockMark).gameObject.SetActive(false);
-    ((Component) this.checkMark).gameObject.SetActive(false);
+    this.lockMark.gameObject.SetActive(false);
+    this.checkMark.gameObject.SetActive(false);
     this.UpdateTexts();
   }
 
@@ -63,8 +63,8 @@ public class BaseIcon : MonoBehaviour
     else
     {
       this.doneExplosion.SetActive(false);
-      ((Component) this.RankIcon).gameObject.SetActive(false);
-      ((Component) this.category).gameObject.SetActive(true);
+      this.RankIcon.gameObject.SetActive(false);
+      this.category.gameObject.SetActive(true);
       if (isBoss)
         this.category.text = StringDB.Get(275).ToUpper() + " " + chapterId + "_" + StringDB.Get(290);
       else
@@ -111,14 +111,14 @@ public class BaseIcon : MonoBehaviour
         levelIcon.color = levelIconBaseColor;
         this.wasFormerlyCurrent = true;
       }
-      ((Component) this.lockMark).gameObject.SetActive(this.isCampaignEnemyLocked);
-      ((Component) this.checkMark).gameObject.SetActive(this.isCampaignEnemyDone);
-      ((Component) this.icon).gameObject.SetActive(this.isCampaignEnemyCurrent);
+      this.lockMark.gameObject.SetActive(this.isCampaignEnemyLocked);
+      this.checkMark.gameObject.SetActive(this.isCampaignEnemyDone);
+      this.icon.gameObject.SetActive(this.isCampaignEnemyCurrent);
       string name = opponent.name;
       if (name.IndexOf("[C") == 0)
         name = name.Substring(8);
       this.levelNameCombo.Setup(opponent.level, name);
-      ((Component) this.RankTex).gameObject.SetActive(false);
+      this.RankTex.gameObject.SetActive(false);
       this.ShowIcon(true);
     }
   }
@@ -134,7 +134,7 @@ public class BaseIcon : MonoBehaviour
     {
       if (this.user.DAO._id.Length <= 0)
       {
-        Debug.Log((object) "no DAO!");
+        Debug.Log("no DAO!");
         return;
       }
       this.Invoke("ShowDelayed", 0.75f);
@@ -147,7 +147,7 @@ public class BaseIcon : MonoBehaviour
 
   private void UpdateTexts()
   {
-    if (this.user == null || (Object) this.homeBase != (Object) null && this.homeBase.BaseType == HomeBaseType.CampaignOpponent)
+    if (this.user == null || this.homeBase != null && this.homeBase.BaseType == HomeBaseType.CampaignOpponent)
       return;
     this.levelNameCombo.Setup(this.user.DAO.level, this.user.DAO.name);
     if (this.user.DAO.rank > 0)
@@ -168,7 +168,7 @@ public class BaseIcon : MonoBehaviour
     {
       if (!this.isCampaignEnemyDone)
       {
-        Debug.Log((object) this.homeBase.BaseType);
+        Debug.Log(this.homeBase.BaseType);
         if (this.homeBase.BaseType != HomeBaseType.PlayerHome && this.homeBase.User.DAO._id == GameState.Player.DAO._id)
         {
           OnscreenMessages.ActiveInstance.Enqueue(StringDB.Get(219), OnscreenMessages.ActiveInstance.alertColor, false);
@@ -195,12 +195,12 @@ public class BaseIcon : MonoBehaviour
 
   private void OnEnable()
   {
-    this.trigger.OnClick += new System.Action(this.ZoomInOnBase);
-    ((Component) this.highlight).gameObject.SetActive(false);
+    this.trigger.OnClick += this.ZoomInOnBase;
+    this.highlight.gameObject.SetActive(false);
   }
 
   private void OnDisable()
   {
-    this.trigger.OnClick -= new System.Action(this.ZoomInOnBase);
+    this.trigger.OnClick -= this.ZoomInOnBase;
   }
 }
