@@ -28,15 +28,15 @@ public class BattleMsgPrefab : MonoBehaviour
 
   private void OnEnable()
   {
-    this.infoButton.OnClick += new System.Action(this.OnBtnClicked);
-    this.replayButton.OnClick += new System.Action(this.OnReplayClicked);
+    this.infoButton.OnClick += this.OnBtnClicked;
+    this.replayButton.OnClick += this.OnReplayClicked;
     this.showConfirm(false);
   }
 
   private void OnDisable()
   {
-    this.infoButton.OnClick -= new System.Action(this.OnBtnClicked);
-    this.replayButton.OnClick -= new System.Action(this.OnReplayClicked);
+    this.infoButton.OnClick -= this.OnBtnClicked;
+    this.replayButton.OnClick -= this.OnReplayClicked;
   }
 
   private void OnReplayClicked()
@@ -51,7 +51,7 @@ public class BattleMsgPrefab : MonoBehaviour
 
   public void showConfirm(bool value)
   {
-    ((Component) this.replayButton).gameObject.SetActive(value);
+    this.replayButton.gameObject.SetActive(value);
   }
 
   public void Setup(ReplayBattleDAO battle)
@@ -59,9 +59,9 @@ public class BattleMsgPrefab : MonoBehaviour
     this.battle = battle;
     this.colorWinDim = new Color(this.colorWin.r, this.colorWin.g, this.colorWin.b, this.dimAlpha);
     this.colorLoseDim = new Color(this.colorLose.r, this.colorLose.g, this.colorLose.b, this.dimAlpha);
-    ((Component) this.battleIconRankUp).gameObject.SetActive(false);
-    ((Component) this.battleIconRankDown).gameObject.SetActive(false);
-    ((Component) this.battleIconDef).gameObject.SetActive(false);
+    this.battleIconRankUp.gameObject.SetActive(false);
+    this.battleIconRankDown.gameObject.SetActive(false);
+    this.battleIconDef.gameObject.SetActive(false);
     this.timeText.text = TimeStrings.FromJavaTimestamp(battle.battle_end, true);
     this.rankUp.text = string.Empty;
     this.rankDown.text = string.Empty;
@@ -80,7 +80,7 @@ public class BattleMsgPrefab : MonoBehaviour
       this.timeText.color = colorWinDim;
       if (battle.attacker_id == GameState.Player.DAO._id)
       {
-        ((Component) this.battleIconRankUp).gameObject.SetActive(true);
+        this.battleIconRankUp.gameObject.SetActive(true);
         this.titleText.text = StringDB.Get(262).Replace("[RANK]", battle.defender_rank.ToString());
         this.descText.text = StringDB.Get(256).Replace("[NAME]", battle.defender_name).Replace("[RANK]", battle.defender_rank.ToString()).Replace("[LEVEL]", battle.defender_level.ToString());
         this.rankUp.text = battle.defender_rank.ToString();
@@ -89,7 +89,7 @@ public class BattleMsgPrefab : MonoBehaviour
       else
       {
         this.titleText.text = StringDB.Get(261);
-        ((Component) this.battleIconDef).gameObject.SetActive(true);
+        this.battleIconDef.gameObject.SetActive(true);
         this.descText.text = StringDB.Get(259).Replace("[NAME]", battle.attacker_name).Replace("[RANK]", battle.attacker_rank.ToString()).Replace("[LEVEL]", battle.attacker_level.ToString());
       }
     }
@@ -109,13 +109,13 @@ public class BattleMsgPrefab : MonoBehaviour
       if (battle.attacker_id == GameState.Player.DAO._id)
       {
         this.titleText.text = StringDB.Get(260);
-        ((Component) this.battleIconDef).gameObject.SetActive(true);
+        this.battleIconDef.gameObject.SetActive(true);
         this.descText.text = StringDB.Get(258).Replace("[NAME]", battle.defender_name).Replace("[RANK]", battle.defender_rank.ToString()).Replace("[LEVEL]", battle.defender_level.ToString());
       }
       else
       {
         this.titleText.text = StringDB.Get(263).Replace("[RANK]", battle.attacker_rank.ToString());
-        ((Component) this.battleIconRankDown).gameObject.SetActive(true);
+        this.battleIconRankDown.gameObject.SetActive(true);
         this.descText.text = StringDB.Get(257).Replace("[NAME]", battle.attacker_name).Replace("[RANK]", battle.attacker_rank.ToString()).Replace("[LEVEL]", battle.attacker_level.ToString());
         this.rankUp.text = battle.defender_rank.ToString();
         this.rankDown.text = battle.attacker_rank.ToString();
