@@ -43,7 +43,7 @@ public class UnitBattleCard : MonoBehaviour
         unitView.transform.localPosition = Vector3.zero;
         unitView.transform.localScale = Vector3.one;
         unitView.transform.localEulerAngles = Vector3.zero;
-        LayerID.SetLayerForHierarchy( unitView, 9 );
+        LayerID.SetLayerForHierarchy( unitView, LayerID.Hud );
         UnitConditionVisuals uv = unitView.GetComponent<UnitConditionVisuals>();
         if( uv != null )
         {
