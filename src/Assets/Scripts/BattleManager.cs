@@ -1108,7 +1108,7 @@ public sealed class BattleManager
   private static void BattleEndCallback(BaseClientCmd command, UnityEngine.Object parameter)
   {
     var cmd = (ClientCmdBattleEndResp)command;
-    if (cmd.ErrorCode == -1)
+    if (cmd.ErrorCode == (int)ErrorCode.NoError)
     {
       BattleUi.ActiveInstance.ShowResultScreen(cmd);
 

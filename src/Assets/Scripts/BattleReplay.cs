@@ -931,7 +931,7 @@ public static class BattleReplay
     {
         ClientCmdBattleReplayUpdate cmd = (ClientCmdBattleReplayUpdate) command;
             
-        if (cmd.ErrorCode == -1)
+        if (cmd.ErrorCode == (int)ErrorCode.NoError)
         {
             WinBattleList.ActiveInstance.OnNewBattles(cmd.battles);
         }

@@ -392,7 +392,7 @@ public class WinBattleList : MonoBehaviour {
     // leaderboard callback
     private void LeaderboardResponseCallback(BaseClientCmd command, Object parameter) {
         ClientCmdLeaderboardResp rcmd = (ClientCmdLeaderboardResp)command;
-        if (rcmd.ErrorCode == -1) {
+        if (rcmd.ErrorCode == (int)ErrorCode.NoError) {
             
             if (!leaderboardInited) // FIRST init
             {

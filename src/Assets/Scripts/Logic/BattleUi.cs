@@ -206,7 +206,7 @@ public class BattleUi : MonoBehaviour
         HourGlass.ActiveInstance.Activate(false);
         ActiveInstance.RepairAllButton.gameObject.SetActive(false);
         var buyCommand = (ClientCmdUnitRepairAllResp)command;
-        if(buyCommand.ErrorCode == -1)
+        if(buyCommand.ErrorCode == (int)ErrorCode.NoError)
         {
             Message.show(StringDB.Get(292),Message.GreenColor);
             Debug.Log("Unit successfully repaired");

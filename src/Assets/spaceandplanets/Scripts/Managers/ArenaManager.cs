@@ -31,7 +31,7 @@ public static class ArenaManager
     private static void ArenaOverviewCallback(BaseClientCmd command, Object parameter)
     {
         ClientCmdArenaOverviewResp response = (ClientCmdArenaOverviewResp)command;
-        if (response.ErrorCode != -1 || !inArena)
+        if (response.ErrorCode != (int)ErrorCode.NoError || !inArena)
         {
             return;
         }
