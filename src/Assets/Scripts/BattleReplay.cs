@@ -8,7 +8,7 @@ public static class BattleReplay
 {
     private struct BuildingDescriptor
     {
-        public int TrackIndex;
+        public int ID;
         public int TemplateID;
         public int ResourceAmount;
         public int CellIndex;
@@ -19,7 +19,7 @@ public static class BattleReplay
         
     private struct UnitDescriptor
     {
-        public int TrackIndex;
+        public int ID;
         public int TemplateID;
         public int HullStrength;
         public Vector3 LocalStart;
@@ -724,7 +724,7 @@ public static class BattleReplay
             
         for (int ii = 0; ii < buildingDescriptors.Length; ++ii)
         {
-            buildingDescriptor.TrackIndex = BitConverter.ToInt32(bytes, byteIndex);
+            buildingDescriptor.ID = BitConverter.ToInt32(bytes, byteIndex);
             byteIndex += sizeof(int);
                 
             buildingDescriptor.TemplateID = BitConverter.ToInt32(bytes, byteIndex);
@@ -759,7 +759,7 @@ public static class BattleReplay
             
         for (int ii = 0; ii < offenceDescriptors.Length; ++ii)
         {
-            unitDescriptor.TrackIndex = BitConverter.ToInt32(bytes, byteIndex);
+            unitDescriptor.ID = BitConverter.ToInt32(bytes, byteIndex);
             byteIndex += sizeof(int);
                 
             unitDescriptor.TemplateID = BitConverter.ToInt32(bytes, byteIndex);
@@ -1043,7 +1043,7 @@ public static class BattleReplay
         {
             buildingDAO = new BuildingDAO();
                 
-            buildingDAO.id = -buildingEntry.TrackIndex;
+            buildingDAO.id = -buildingEntry.ID;
             buildingDAO.building_ref = buildingEntry.TemplateID;
             buildingDAO.fill_level = buildingEntry.ResourceAmount;
             buildingDAO.pos = buildingEntry.CellIndex;
@@ -1057,7 +1057,7 @@ public static class BattleReplay
         {
             offenceDAO = new UnitDAO();
                 
-            offenceDAO.id = -offenceEntry.TrackIndex;
+            offenceDAO.id = -offenceEntry.ID;
             offenceDAO.unit_ref = offenceEntry.TemplateID;
             offenceDAO.hitpoints = offenceEntry.HullStrength;
                 
