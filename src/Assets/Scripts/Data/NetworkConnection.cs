@@ -162,8 +162,8 @@ public static class NetworkConnection {
       return;
     }
     try {
-      Type tka = typeof(ClientCmdKeepAlive);
-      Type tme = typeof(ClientCmdMessageException);
+      Type keepAliveType = typeof(ClientCmdKeepAlive);
+      Type messageExceptionType = typeof(ClientCmdMessageException);
       while(stream.DataAvailable && stream.CanRead) {
         byte[] data = ByteTools.ParseStream(stream);
         BSONObject obj = SimpleBSON.Load(data);
@@ -177,16 +177,16 @@ public static class NetworkConnection {
           return;
         }
         if(command != null) {
-          if(command.GetType() == tka) {
+          if(command.GetType() == keepAliveType) {
             // the client can not choose to ignore keep alives so each one resets the timer
             if(! HasTimedOutNow()) {
               lastServerKeepAliveTime = Time.realtimeSinceStartup;
-              ClientCmdKeepAlive kaa = (ClientCmdKeepAlive)command;
-              ServerQueue.PushToServer(new ServerCmdKeepAliveResp(kaa.cmdId));
+              ClientCmdKeepAlive keepAlive = (ClientCmdKeepAlive)command;
+              ServerQueue.PushToServer(new ServerCmdKeepAliveResp(keepAlive.cmdId));
             }
-          } else if(command.GetType() == tme) {
-            ClientCmdMessageException mea = (ClientCmdMessageException)command;
-            Debug.LogWarning("Server exception: " + mea.message);
+          } else if(command.GetType() == messageExceptionType) {
+            ClientCmdMessageException messageException = (ClientCmdMessageException)command;
+            Debug.LogWarning("Server exception: " + messageException.message);
           } else {
             ClientQueue.PushToClient(command);
           }
