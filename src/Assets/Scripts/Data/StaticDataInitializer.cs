@@ -117,34 +117,34 @@ public static class StaticDataInitializer {
       LocalizationFilePrefix,
       ParametersFilePrefix
     };
-    String chk, chh;
-    Byte[] chb;
+    String computedHash, cachedHash;
+    Byte[] cachedData;
     // iterate over all static data we need to check
     foreach(String cfg in configTypes) {
       // read the expected hash from cache - this will give an empty string if no hash is found
-      chh = StaticDataCache.GetEntryHash(cfg);
+      cachedHash = StaticDataCache.GetEntryHash(cfg);
       // read the cached data
-      chb = StaticDataCache.GetEntryData(cfg);
-      if(chh.Length <= 0 || chb.Length <= 0) {
+      cachedData = StaticDataCache.GetEntryData(cfg);
+      if(cachedHash.Length <= 0 || cachedData.Length <= 0) {
         // one of the cache entries is missing -> invalidate both
         StaticDataCache.ClearEntry(cfg);
-        chh = string.Empty;
+        cachedHash = string.Empty;
       } else {
         // we found both, now check if they match
-        chk = ComputeHashStringForBytes(chb);
-        if(chk != chh) {
+        computedHash = ComputeHashStringForBytes(cachedData);
+        if(computedHash != cachedHash) {
           // cache entry corrupt or tampered -> invalidate
           StaticDataCache.ClearEntry(cfg);
-          chh = string.Empty;
+          cachedHash = string.Empty;
         }
       }
-      cachedHashes.Add(chh);
+      cachedHashes.Add(cachedHash);
       staticDataFilenames.Add(cfg + languageSuffix);
     }
     // after checking the cache, answer the version check locally with every entry marked as outdated
     CommandProcessor.RegisterCallback(typeof(ClientCmdVersionCheckResp), VerifyCacheResponseCallback, null);
-    ClientCmdVersionCheckResp tres = new ClientCmdVersionCheckResp() { hashCheck = new Collection<bool>() { false, false, false } };
-    VerifyCacheResponseCallback(tres, null);
+    ClientCmdVersionCheckResp response = new ClientCmdVersionCheckResp() { hashCheck = new Collection<bool>() { false, false, false } };
+    VerifyCacheResponseCallback(response, null);
   }
 
   private static IEnumerator VerifyThenInitialize(MonoBehaviour helper, string dataLocation) {
@@ -189,14 +189,14 @@ public static class StaticDataInitializer {
   }
 
   private static void VerifyCacheResponseCallback(BaseClientCmd command, UnityEngine.Object parameter) {
-    ClientCmdVersionCheckResp tres = (ClientCmdVersionCheckResp)command;
+    ClientCmdVersionCheckResp response = (ClientCmdVersionCheckResp)command;
     CommandProcessor.DeregisterCallback(typeof(ClientCmdVersionCheckResp), VerifyCacheResponseCallback);
-    Collection<bool> valid = tres.hashCheck;
-    int valid2 = 0;
-    valid2 = valid[0] ? valid2 | LocalizationCompleteBits : valid2;
-    valid2 = valid[1] ? valid2 | ParametersCompleteBits : valid2;
+    Collection<bool> valid = response.hashCheck;
+    int validBits = 0;
+    validBits = valid[0] ? validBits | LocalizationCompleteBits : validBits;
+    validBits = valid[1] ? validBits | ParametersCompleteBits : validBits;
     verifyingCache = false;
-    dataComplete = valid2;
+    dataComplete = validBits;
   }
 
 }
