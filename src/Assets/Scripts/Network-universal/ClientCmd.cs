@@ -31,9 +31,9 @@ public class ClientCmdUnitDestroyResp : BaseClientCmd
             BSONArray arr = (BSONArray)obj["buildings"];
             for (int idx = 0; idx < arr.Count; idx++)
             {
-                BuildingDAO buildings = new BuildingDAO();
-                buildings.Decode(arr[idx]);
-                this.buildings.Add(buildings);
+                BuildingDAO building = new BuildingDAO();
+                building.Decode(arr[idx]);
+                this.buildings.Add(building);
             }
         }
         if (!obj["crystalStacks"].isNone)
@@ -42,9 +42,9 @@ public class ClientCmdUnitDestroyResp : BaseClientCmd
             BSONArray arr = (BSONArray)obj["crystalStacks"];
             for (int idx = 0; idx < arr.Count; idx++)
             {
-                CrystalStackDAO crystalStacks = new CrystalStackDAO();
-                crystalStacks.Decode(arr[idx]);
-                this.crystalStacks.Add(crystalStacks);
+                CrystalStackDAO crystalStack = new CrystalStackDAO();
+                crystalStack.Decode(arr[idx]);
+                this.crystalStacks.Add(crystalStack);
             }
         }
     }
@@ -78,9 +78,9 @@ public class ClientCmdUnitRepairAllResp : BaseClientCmd
             BSONArray arr = (BSONArray)obj["units"];
             for (int idx = 0; idx < arr.Count; idx++)
             {
-                UnitDAO units = new UnitDAO();
-                units.Decode(arr[idx]);
-                this.units.Add(units);
+                UnitDAO unit = new UnitDAO();
+                unit.Decode(arr[idx]);
+                this.units.Add(unit);
             }
         }
     }
@@ -114,9 +114,9 @@ public class ClientCmdUnitRepairResp : BaseClientCmd
             BSONArray arr = (BSONArray)obj["buildings"];
             for (int idx = 0; idx < arr.Count; idx++)
             {
-                BuildingDAO buildings = new BuildingDAO();
-                buildings.Decode(arr[idx]);
-                this.buildings.Add(buildings);
+                BuildingDAO building = new BuildingDAO();
+                building.Decode(arr[idx]);
+                this.buildings.Add(building);
             }
         }
     }
@@ -180,9 +180,9 @@ public class ClientCmdUnitUpgradeResp : BaseClientCmd
             BSONArray arr = (BSONArray)obj["buildings"];
             for (int idx = 0; idx < arr.Count; idx++)
             {
-                BuildingDAO buildings = new BuildingDAO();
-                buildings.Decode(arr[idx]);
-                this.buildings.Add(buildings);
+                BuildingDAO building = new BuildingDAO();
+                building.Decode(arr[idx]);
+                this.buildings.Add(building);
             }
         }
     }
