@@ -500,15 +500,15 @@ public static class TemplateDB
             amounts = new BuildingTypeAmounts();
             amounts.MinMainReactorLevel = new int[lockDataSize];
             amounts.MaxTypeAmount = new int[lockDataSize];
-            int iii = 0;
+            int index = 0;
             foreach (int key in lockData.Keys)
             {
-                amounts.MinMainReactorLevel[iii++] = key;
+                amounts.MinMainReactorLevel[index++] = key;
             }
-            iii = 0;
+            index = 0;
             foreach (int value in lockData.Values)
             {
-                amounts.MaxTypeAmount[iii++] = value;
+                amounts.MaxTypeAmount[index++] = value;
             }
             amountsByBuildingTypeID.Add(buildingTypeID, amounts);
         }
