@@ -183,8 +183,7 @@ public static class TemplateDB
             Debug.LogError("There is no building with type " + typeID + "!");
             return null;
         }
-        List<BuildingTemplate> templateList = buildingTemplatesByTypeID[typeID];
-        return templateList;
+        return buildingTemplatesByTypeID[typeID];
     }
 
     public static BuildingTemplate GetNextLevelBuildingTemplate(BuildingTemplate currentLevelTemplate)
@@ -638,14 +637,12 @@ public static class TemplateDB
 
     private static CrystalTemplate CreateCrystalTemplate(StaticCrystalDAO data)
     {
-        CrystalTemplate temp = new CrystalTemplate
+        return new CrystalTemplate
         {
             TemplateID = data._id,
             Color = (CrystalColor)data.color,
             Level = data.level
         };
-
-        return temp;
     }
 
     private static void SetupCrystalTemplates(StaticFileDAO data)
