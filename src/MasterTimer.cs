@@ -83,7 +83,7 @@ public class MasterTimer : MonoBehaviour
       case MasterTimer.Mode.Realtime:
         if (MasterTimer.callbacksRT.Contains(callback))
         {
-          Debug.LogWarning((object) "Trying to register an already registered tick callback! Ignoring. (Sam K.)");
+          Debug.LogWarning("Trying to register an already registered tick callback! Ignoring. (Sam K.)");
           break;
         }
         MasterTimer.callbacksRT.Add(callback);
@@ -93,7 +93,7 @@ public class MasterTimer : MonoBehaviour
       case MasterTimer.Mode.Scaled:
         if (MasterTimer.callbacksSC.Contains(callback))
         {
-          Debug.LogWarning((object) "Trying to register an already registered tick callback! Ignoring. (Sam K.)");
+          Debug.LogWarning("Trying to register an already registered tick callback! Ignoring. (Sam K.)");
           break;
         }
         MasterTimer.callbacksSC.Add(callback);
@@ -101,7 +101,7 @@ public class MasterTimer : MonoBehaviour
         MasterTimer.secondsUntilNextTicksSC.Add(intervalDurationSeconds);
         break;
       default:
-        Debug.LogError((object) ("Unknown master timer mode " + (object) mode + "! (Sam K.)"));
+        Debug.LogError("Unknown master timer mode " + mode + "! (Sam K.)");
         break;
     }
   }
@@ -114,7 +114,7 @@ public class MasterTimer : MonoBehaviour
         int realtimeIndex = MasterTimer.callbacksRT.IndexOf(callback);
         if (realtimeIndex < 0)
         {
-          Debug.LogWarning((object) "Trying to deregister an already unregistered tick callback! Ignoring. (Sam K.)");
+          Debug.LogWarning("Trying to deregister an already unregistered tick callback! Ignoring. (Sam K.)");
           break;
         }
         MasterTimer.callbacksRT.RemoveAt(realtimeIndex);
@@ -125,7 +125,7 @@ public class MasterTimer : MonoBehaviour
         int scaledIndex = MasterTimer.callbacksSC.IndexOf(callback);
         if (scaledIndex < 0)
         {
-          Debug.LogWarning((object) "Trying to deregister an already unregistered tick callback! Ignoring. (Sam K.)");
+          Debug.LogWarning("Trying to deregister an already unregistered tick callback! Ignoring. (Sam K.)");
           break;
         }
         MasterTimer.callbacksSC.RemoveAt(scaledIndex);
@@ -133,7 +133,7 @@ public class MasterTimer : MonoBehaviour
         MasterTimer.secondsUntilNextTicksSC.RemoveAt(scaledIndex);
         break;
       default:
-        Debug.LogError((object) ("Unknown master timer mode " + (object) mode + "! (Sam K.)"));
+        Debug.LogError("Unknown master timer mode " + mode + "! (Sam K.)");
         break;
     }
   }
