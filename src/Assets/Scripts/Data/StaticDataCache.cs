@@ -40,8 +40,7 @@ internal static class StaticDataCache {
   }
 
   public static String GetEntryHash(String entryName) {
-    string entryHash = ValueStore.ReadString(entryName + HashSuffix, string.Empty);
-    return entryHash;
+    return ValueStore.ReadString(entryName + HashSuffix, string.Empty);
   }
 
   public static void ClearEntry(String entryName) {
