@@ -17,7 +17,7 @@ public class NetworkUpdater : MonoBehaviour {
     ClientQueue.Execute();
     if(NetworkConnection.IsLost()) {
       restarting = true;
-      float reconnectSeconds = 3.0f;
+      float reconnectSeconds = GameConfiguration.RestartDelayDuration;
       string line = StringDB.Get(264);
       string msg = line.Replace("[TIME]", reconnectSeconds.ToString());
       Debug.LogWarning(msg);
