@@ -4,7 +4,7 @@ using MongoDB.Bson;
 using UnityEngine;
 using Xunit;
 
-// A1-A4: tasks and their rewards, progress pushed by the server, the campaign map, the tutorial.
+// Tasks and their rewards, progress pushed by the server, the campaign map, the tutorial.
 [Collection("Game")]
 public class AchievementTests
 {

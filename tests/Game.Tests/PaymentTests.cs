@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// P1-P3: the payment tiers, buying a pack (unpaid here, its receipt refused) and the credit the server pushes for a paid one.
+// The payment tiers, buying a pack (unpaid here, its receipt refused) and the credit the server pushes for a paid one.
 [Collection("Game")]
 public class PaymentTests
 {

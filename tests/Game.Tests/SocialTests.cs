@@ -5,7 +5,7 @@ using Kernys.Bson;
 using UnityEngine;
 using Xunit;
 
-// L1-L3: the leaderboard, visiting another player's base, the arena overview.
+// The leaderboard, visiting another player's base, the arena overview.
 [Collection("Game")]
 public class SocialTests
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// A4: the tutorial, as a new player follows it from "Welcome" to its last step: NEXT, or a click on the
+// The tutorial, as a new player follows it from "Welcome" to its last step: NEXT, or a click on the
 // tutorial's click point wherever it points, and the drags it asks for.
 [Collection("Game")]
 public class TutorialTests
