@@ -56,7 +56,7 @@ public class WinLevelupUnit : MonoBehaviour {
 		if (nextLevelTemplate.CostBanana > 0) {
 
 			nextAction = Instantiate(ActionPrefab) as UpgradeActionPrefab;
-			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, 4);
+			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, (int)Currencies.Banana);
 			nextAction.setUp(Currencies.Banana, nextLevelTemplate.CostBanana,  isDone,
 				StringDB.getUnitUpgradeFlavourString(unit.DAO.id,Currencies.Banana),
 				true
@@ -74,7 +74,7 @@ public class WinLevelupUnit : MonoBehaviour {
 		
 		if (nextLevelTemplate.CostOxygen > 0) {
 			nextAction = Instantiate(ActionPrefab) as UpgradeActionPrefab;
-			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, 8);
+			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, (int)Currencies.Oxygen);
 			nextAction.setUp(Currencies.Oxygen, nextLevelTemplate.CostOxygen,  isDone,
 				StringDB.getUpgradeFlavourString(unit.DAO.id,Currencies.Oxygen),
 				true
@@ -90,7 +90,7 @@ public class WinLevelupUnit : MonoBehaviour {
 	
 		if (nextLevelTemplate.CostIron > 0) {
 			nextAction = Instantiate(ActionPrefab) as UpgradeActionPrefab;
-			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, 2);
+			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, (int)Currencies.Iron);
 			nextAction.setUp(Currencies.Iron, nextLevelTemplate.CostIron,  isDone,
 				StringDB.getUpgradeFlavourString(unit.DAO.id,Currencies.Iron),
 				true
@@ -106,7 +106,7 @@ public class WinLevelupUnit : MonoBehaviour {
 		
 		if (nextLevelTemplate.CostJewels > 0) {
 			nextAction = Instantiate(ActionPrefab) as UpgradeActionPrefab;
-			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, 1);
+			bool isDone = BitMaskOp.AreAnySet(unit.DAO.status, (int)Currencies.Premium);
 			nextAction.setUp(Currencies.Premium, nextLevelTemplate.CostJewels,  isDone,
 				StringDB.getUpgradeFlavourString(unit.DAO.id,Currencies.Premium),
 				true
