@@ -56,7 +56,7 @@ public class UnitSlotCard : InputHandlerBase
 		unitView.transform.localScale = Vector3.one;
 		unitView.transform.localEulerAngles = Vector3.zero;
 
-		LayerID.SetLayerForHierarchy (unitView, 9);
+		LayerID.SetLayerForHierarchy (unitView, LayerID.Hud);
 
 		MeshRenderer[] rnd = unitView.GetComponentsInChildren<MeshRenderer>();
 		Material mat = UnitGuiMaterial;

@@ -66,7 +66,7 @@ public class UnitBuyCard : MonoBehaviour
         graphics.GetComponent<BaseAnimator>().Rotate = true;
         graphics.GetComponent<BaseAnimator>().ObjYRotationPerSecond = 10f;
         graphics.GetComponent<BaseAnimator>().enabled = true;
-        LayerID.SetLayerForHierarchy( graphics, 9 );
+        LayerID.SetLayerForHierarchy( graphics, LayerID.Hud );
 
         if( t.Slots < 2 )
         {
