@@ -90,7 +90,7 @@ public class UnitSlotCard : InputHandlerBase
 
 
 		//fit 1 slot units into a 2 slot card, shrink 2 slot cards into 1 slot
-		slotWidth = (float) unit.Template.Slots;
+		slotWidth = unit.Template.Slots;
 		if (unit.Template.Slots >  3) {
 			slotWidth /= 2f;
 			slotHeight = 2f;
@@ -102,11 +102,11 @@ public class UnitSlotCard : InputHandlerBase
 		//we resize sprites accordingly
 		SelectionBorder.dimensions = new Vector2(SlotPixelSize*slotWidth,SlotPixelSize*slotHeight);
 
-		BoxCollider collider2 = Infobutton.GetComponent<BoxCollider>();
+		BoxCollider infoCollider = Infobutton.GetComponent<BoxCollider>();
 		Vector3 colliderCenter = modelHolder.transform.localPosition;
-		colliderCenter.z = collider2.center.z;
-		collider2.center = colliderCenter;
-		collider2.size = new Vector3(((slotWidth)*SlotPixelSize/100),((slotHeight)*SlotPixelSize/100),collider2.size.z);
+		colliderCenter.z = infoCollider.center.z;
+		infoCollider.center = colliderCenter;
+		infoCollider.size = new Vector3(((slotWidth)*SlotPixelSize/100),((slotHeight)*SlotPixelSize/100),infoCollider.size.z);
 
 
 		unitInfo.Setup (unit, Infobutton.GetComponent<BoxCollider>().size );
@@ -117,10 +117,10 @@ public class UnitSlotCard : InputHandlerBase
 	public void PositionInSlot (int slotPosition, UnitSlotDeck deck)
 	{
 		transform.parent = deck.transform;
-		int a = (slotPosition%3);
-		int b = (slotPosition%9)/3;
+		int x = (slotPosition%3);
+		int y = (slotPosition%9)/3;
 
-		transform.localPosition = new Vector3((a*SlotPixelSize)/100,-(b*SlotPixelSize)/100,0);
+		transform.localPosition = new Vector3((x*SlotPixelSize)/100,-(y*SlotPixelSize)/100,0);
 		this.deck = deck;
 		deckPosition = transform.localPosition;
 	}
