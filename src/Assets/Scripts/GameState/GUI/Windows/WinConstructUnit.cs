@@ -89,9 +89,9 @@ public class WinConstructUnit : MonoBehaviour
         float cardOffsetX = UnitCardPrefab.transform.localPosition.x;
         
         System.Array.Sort(templates,   
-              delegate(UnitTemplate user1, UnitTemplate user2) 
+              delegate(UnitTemplate a, UnitTemplate b) 
               {   
-                    return user1.CostEnergy.CompareTo(user2.CostEnergy);    
+                    return a.CostEnergy.CompareTo(b.CostEnergy);    
               }   
             );
         foreach (UnitTemplate t in templates)
@@ -131,9 +131,9 @@ public class WinConstructUnit : MonoBehaviour
     public static WinConstructUnit create()
     {
         Debug.LogWarning("creating NEW WinConstructUnit");
-        WinConstructUnit building = (WinConstructUnit)Object.Instantiate(PrefabLibrary.ActiveInstance.WinConstructUnit);
-        building.Setup();
-        return building;
+        WinConstructUnit win = (WinConstructUnit)Object.Instantiate(PrefabLibrary.ActiveInstance.WinConstructUnit);
+        win.Setup();
+        return win;
     }
 
     void Update()
