@@ -14,22 +14,22 @@ public class CarrierDeckHint : MonoBehaviour {
 
 		if (!IsForHangar) {
 			var allCarriers = TemplateDB.GetAllBuildingTemplatesByType( BuildingTypes.SpaceCarrier );
-			foreach (BuildingTemplate done in allCarriers) {
-				if (done.Slots == 18 && carrierDeck2level == -1) {
-					carrierDeck2level = done.Level;
-				} else if (done.Slots == 27 && carrierDeck3level == -1) {
-					carrierDeck3level = done.Level;
+			foreach (BuildingTemplate template in allCarriers) {
+				if (template.Slots == 18 && carrierDeck2level == -1) {
+					carrierDeck2level = template.Level;
+				} else if (template.Slots == 27 && carrierDeck3level == -1) {
+					carrierDeck3level = template.Level;
 					break;
 				}
 			}
 			HintText.text = hintTemplate.Replace ("[LEVEL1]", carrierDeck2level.ToString()).Replace("[LEVEL2]", carrierDeck3level.ToString());
 		} else {
 			var allHangars = TemplateDB.GetAllBuildingTemplatesByType( BuildingTypes.Hangar );
-			foreach (BuildingTemplate done in allHangars) {
-				if (done.Slots == 18 && hangarDeck2level == -1) {
-					hangarDeck2level = done.Level;
-				} else if (done.Slots == 27 && hangarDeck3level == -1) {
-					hangarDeck3level = done.Level;
+			foreach (BuildingTemplate template in allHangars) {
+				if (template.Slots == 18 && hangarDeck2level == -1) {
+					hangarDeck2level = template.Level;
+				} else if (template.Slots == 27 && hangarDeck3level == -1) {
+					hangarDeck3level = template.Level;
 					break;
 				}
 			}
