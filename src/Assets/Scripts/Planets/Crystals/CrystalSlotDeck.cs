@@ -71,9 +71,9 @@ public class CrystalSlotDeck : InputHandlerBase
         
 
         //clean slate
-        foreach (CrystalSlotCard unitView in stageCards)
+        foreach (CrystalSlotCard card in stageCards)
         {
-            unitView.returnToCache();
+            card.returnToCache();
         }
         stageCards.Clear();
         
