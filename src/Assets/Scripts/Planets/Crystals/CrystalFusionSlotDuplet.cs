@@ -112,12 +112,12 @@ public class CrystalFusionSlotDuplet : InputHandlerBase
     {
         Building b=GameState.Player.GetFirstBuildingByTypeID(BuildingTypes.CrystalReactor);
         BuildingCrystalInventory inv=GameState.FetchPlayerBuildingCrystalInventory(b.ID);
-        foreach(CrystalSlotCard ix in slottedCrystals)
+        foreach(CrystalSlotCard card in slottedCrystals)
         {
-            if(ix!=null)
+            if(card!=null)
             {
-                inv.Include(ix.crystal);
-                ix.returnToCache();
+                inv.Include(card.crystal);
+                card.returnToCache();
             }
         }
         slottedCrystals[0]=null;
@@ -126,11 +126,11 @@ public class CrystalFusionSlotDuplet : InputHandlerBase
     
     public void DeleteCards()
     {
-        foreach(CrystalSlotCard ix in slottedCrystals)
+        foreach(CrystalSlotCard card in slottedCrystals)
         {
-            if(ix!=null)
+            if(card!=null)
             {
-                ix.returnToCache();
+                card.returnToCache();
             }
         }
         slottedCrystals[0]=null;
