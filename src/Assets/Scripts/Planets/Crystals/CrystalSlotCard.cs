@@ -139,7 +139,7 @@ public class CrystalSlotCard : InputHandlerBase
             unmoveable = false;
         }
 
-        float scale = minCrystalScale + (maxCrystalScale - minCrystalScale) * (((float)u.Template.Level) / levelScaleCap);
+        float scale = minCrystalScale + (maxCrystalScale - minCrystalScale) * (u.Template.Level / levelScaleCap);
         scale = Mathf.Min(scale,maxCrystalScale);
         crystalSprites [gem].scale = new Vector3 (scale,scale,scale);
                                               
@@ -166,7 +166,7 @@ public class CrystalSlotCard : InputHandlerBase
         
         levelText.color = Color.white;
 
-        float scale = minCrystalScale + (maxCrystalScale - minCrystalScale) * (((float)(level)) / levelScaleCap);
+        float scale = minCrystalScale + (maxCrystalScale - minCrystalScale) * (level / levelScaleCap);
         scale = Mathf.Min(scale,maxCrystalScale);
         crystalSprites [gem].scale = new Vector3 (scale,scale,scale);
                                               
@@ -187,7 +187,7 @@ public class CrystalSlotCard : InputHandlerBase
         int gem=(int)u.Template.Color-1;
         crystalSprites[gem].gameObject.SetActive(true);        
 
-        float scale = minCrystalScale + (maxCrystalScale - minCrystalScale) * (((float)u.Template.Level) / levelScaleCap);
+        float scale = minCrystalScale + (maxCrystalScale - minCrystalScale) * (u.Template.Level / levelScaleCap);
         scale = Mathf.Min(scale,maxCrystalScale);
         crystalSprites [gem].scale = new Vector3 (scale,scale,scale);
 
