@@ -199,10 +199,10 @@ public class CrystalSlotCard : InputHandlerBase
 
     public void PositionInTripletSlot(int slotPosition, CrystalSlotTriplet triplet)
     {
-        Transform after = triplet.slots[slotPosition % 3];
-        transform.parent = after;
+        Transform slot = triplet.slots[slotPosition % 3];
+        transform.parent = slot;
         transform.localPosition = new Vector3(0, 0, -0.01f);
-        parentTransform = after;
+        parentTransform = slot;
         deckPosition = transform.localPosition;
         Infobutton.UpdateParent();
         CrystalTriplet = triplet;
@@ -221,10 +221,10 @@ public class CrystalSlotCard : InputHandlerBase
         newcard.Setup(crystal, null, 1 ,isInFusionSlot,false);
 
         newcard.isInFusionSlot=true;
-        Transform after = duplet.slots[slotPosition];
-        newcard.transform.parent = after;
+        Transform slot = duplet.slots[slotPosition];
+        newcard.transform.parent = slot;
         newcard.transform.localPosition = new Vector3(0, 0, -0.01f);
-        newcard.parentTransform = after;
+        newcard.parentTransform = slot;
         newcard.deckPosition = newcard.transform.localPosition;
         newcard.FusionDuplet=duplet;
         duplet.PutCardInSlot(newcard,slotPosition);
