@@ -170,14 +170,14 @@ public class WinCrystalFusion : MonoBehaviour
             win.SlotDuplet.DeleteCards();
             win.setFusingEnabled(false);
 
-            Crystal alt = Crystal.Create(TemplateDB.GetCrystalTemplateByID(cmd.crystalStack.crystal_ref));
-            alt.SetData(cmd.crystalStack);
-            GameState.Player.Crystals.Add(alt);
-            UnityEngine.Debug.Log("*> crystal fusion returned: Level " + alt.Template.Level + " " + alt.Template.Color);
-            CrystalFusionSlotDuplet.ActiveInstance.RevealResult(alt);
-            inventory.GrowHeigthForOne(alt);
-            alt.Item.SlotIndex = inventory.FindFirstStackableIndex(alt.Template);
-            inventory.Include(alt);
+            Crystal fusedCrystal = Crystal.Create(TemplateDB.GetCrystalTemplateByID(cmd.crystalStack.crystal_ref));
+            fusedCrystal.SetData(cmd.crystalStack);
+            GameState.Player.Crystals.Add(fusedCrystal);
+            UnityEngine.Debug.Log("*> crystal fusion returned: Level " + fusedCrystal.Template.Level + " " + fusedCrystal.Template.Color);
+            CrystalFusionSlotDuplet.ActiveInstance.RevealResult(fusedCrystal);
+            inventory.GrowHeigthForOne(fusedCrystal);
+            fusedCrystal.Item.SlotIndex = inventory.FindFirstStackableIndex(fusedCrystal.Template);
+            inventory.Include(fusedCrystal);
 
             WinCrystalInventory.ActiveInstance.updateDecks();
 
