@@ -127,18 +127,18 @@ public class DebugInventoryTest : UnityEngine.MonoBehaviour
 
         var map = layout.DebugOccupationMap;
 
-        int lastIndex, colorCount = colors.Length;
+        int itemID, colorCount = colors.Length;
         for (int i = 0; i < texels.Length; ++i)
         {
-            lastIndex = map[i];
+            itemID = map[i];
 
-            if (lastIndex <= 0)
+            if (itemID <= 0)
             {
                 texels[i] = UnityEngine.Color.black;
                 continue;
             }
 
-            texels[i] = colors[lastIndex % colorCount];
+            texels[i] = colors[itemID % colorCount];
         }
 
         TexView.SetPixels(texels);
