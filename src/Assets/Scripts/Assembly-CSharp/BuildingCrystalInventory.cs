@@ -209,7 +209,7 @@ public sealed class BuildingCrystalInventory
             return false;
         }
 
-        bool allUnoccupied = layout.AreAllUnoccupied(slotIndex, 1, 1, 0);
+        bool allUnoccupied = layout.AreAllUnoccupied(slotIndex, 1, 1, InventoryLayout.UnoccupiedID);
         if (allUnoccupied)
         {
             return true;

@@ -132,7 +132,7 @@ public class DebugInventoryTest : UnityEngine.MonoBehaviour
         {
             itemID = map[i];
 
-            if (itemID <= 0)
+            if (itemID <= InventoryLayout.UnoccupiedID)
             {
                 texels[i] = UnityEngine.Color.black;
                 continue;

@@ -78,7 +78,7 @@ public sealed class InventoryLayout
 
         for (int i = 0; i < maxSlots; ++i)
         {
-            occupationMap[i] = 0;
+            occupationMap[i] = UnoccupiedID;
         }
     }
 
