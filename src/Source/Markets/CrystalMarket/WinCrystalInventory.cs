@@ -65,7 +65,7 @@ public class WinCrystalInventory : MonoBehaviour {
 		if (toBeAttached && hoversTripletSlot && (tripletTargetPos != theCrystal.CrystalDAO.slot_pos)
 			&& (theCrystal.CrystalDAO.unit_ref == contextUnit.DAO.id))
 		{
-			SetCrystalSlot(draggedCrystal, -1, contextUnit.DAO.id, tripletTargetPos, 1);
+			SetCrystalSlot(draggedCrystal, -1, contextUnit.DAO.id, tripletTargetPos, (int)CrystalStatus.Attached);
 			draggedCrystal.PositionInTripletSlot(tripletTargetPos, CrystalSlotTriplet.ActiveInstance);
 			Soundman.ActiveInstance.PlayGui(Soundman.ActiveInstance.CrystalSlot, 0.5f, 1.5f);
 			Debug.Log("moved to different slotpos of triplet");
@@ -73,7 +73,7 @@ public class WinCrystalInventory : MonoBehaviour {
 		}
 		else if (!toBeAttached && hoversTripletSlot)
 		{
-			SetCrystalSlot(draggedCrystal, -1, contextUnit.DAO.id, tripletTargetPos, 1);
+			SetCrystalSlot(draggedCrystal, -1, contextUnit.DAO.id, tripletTargetPos, (int)CrystalStatus.Attached);
 			draggedCrystal.PositionInTripletSlot(tripletTargetPos, CrystalSlotTriplet.ActiveInstance);
 			Soundman.ActiveInstance.PlayGui(Soundman.ActiveInstance.CrystalSlot, 0.5f, 1.5f);
 			Debug.Log("moved from inventory to triplet");
@@ -81,7 +81,7 @@ public class WinCrystalInventory : MonoBehaviour {
 		}
 		else if (toBeAttached && InventorySlotDeck.IsDropTarget())
 		{
-			SetCrystalSlot(draggedCrystal, -1, -1, 0, 0);
+			SetCrystalSlot(draggedCrystal, -1, -1, 0, (int)CrystalStatus.Inventory);
 			Soundman.ActiveInstance.PlayGui(Soundman.ActiveInstance.CrystalRemove, 0.5f, 1.5f);
 			Debug.Log("moved from triplet to inventory");
 			return true;
@@ -107,7 +107,7 @@ public class WinCrystalInventory : MonoBehaviour {
 			if (toBeAttached && hoversTripletSlot && (tripletTargetPos != theCrystal.CrystalDAO.slot_pos)
 				&& (theCrystal.CrystalDAO.building_ref == contextBuilding.ID))
 			{
-				SetCrystalSlot(draggedCrystal, contextBuilding.ID, -1, tripletTargetPos, 1);
+				SetCrystalSlot(draggedCrystal, contextBuilding.ID, -1, tripletTargetPos, (int)CrystalStatus.Attached);
 				draggedCrystal.PositionInTripletSlot(tripletTargetPos, CrystalSlotTriplet.ActiveInstance);
 				Soundman.ActiveInstance.PlayGui(Soundman.ActiveInstance.CrystalSlot, 0.5f, 1.5f);
 				Debug.Log("moved to different slotpos of triplet");
@@ -116,14 +116,14 @@ public class WinCrystalInventory : MonoBehaviour {
 			else if (!toBeAttached && hoversTripletSlot)
 			{
 				Soundman.ActiveInstance.PlayGui(Soundman.ActiveInstance.CrystalSlot, 0.5f, 1.5f);
-				SetCrystalSlot(draggedCrystal, contextBuilding.ID, -1, tripletTargetPos, 1);
+				SetCrystalSlot(draggedCrystal, contextBuilding.ID, -1, tripletTargetPos, (int)CrystalStatus.Attached);
 				draggedCrystal.PositionInTripletSlot(tripletTargetPos, CrystalSlotTriplet.ActiveInstance);
 				Debug.Log("moved from inventory to triplet");
 				return true;
 			}	
 			else if (toBeAttached && InventorySlotDeck.IsDropTarget())
 			{
-				SetCrystalSlot(draggedCrystal, -1, -1, 0, 0);
+				SetCrystalSlot(draggedCrystal, -1, -1, 0, (int)CrystalStatus.Inventory);
 				//move to inventory
 				Soundman.ActiveInstance.PlayGui(Soundman.ActiveInstance.CrystalRemove, 0.5f, 1.5f);
 				Debug.Log("moved from triplet to inventory");
