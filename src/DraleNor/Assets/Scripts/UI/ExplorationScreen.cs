@@ -249,7 +249,7 @@ public class ExplorationScreen : MonoBehaviour
             q = Random.Range(this.MinResourceQuality, this.MaxResourceQuality);
             r = this.MinResourceRadius / (q*q);
 
-            loc.Setup(this.SurfaceVertices[Random.Range(0, this.SurfaceVertices.Count)], 4, q, r );
+            loc.Setup(this.SurfaceVertices[Random.Range(0, this.SurfaceVertices.Count)], (int)Currencies.Banana, q, r );
             this.ResourcePositions.Add( loc );
 
 
