@@ -31,10 +31,10 @@ public class CrystalMining : MonoBehaviour
     {
         HourGlass.ActiveInstance.Activate(false);
         CommandProcessor.DeregisterCallback(typeof(ClientCmdCrystalMineResp), OnCrystalGet);
-        ClientCmdCrystalMineResp moveResponse = (ClientCmdCrystalMineResp)command;
-        if (moveResponse.ErrorCode == -1)
+        ClientCmdCrystalMineResp mineResponse = (ClientCmdCrystalMineResp)command;
+        if (mineResponse.ErrorCode == -1)
         {
-            ExplorationScreen.ActiveInstance.DisplayResultCrystal(moveResponse.crystalLoot);
+            ExplorationScreen.ActiveInstance.DisplayResultCrystal(mineResponse.crystalLoot);
         }
         else
         {
