@@ -4,6 +4,5 @@
 public enum CrystalStatus
 {
     Inventory = 0,
-    Attached = 1,
-    Player = Inventory // old name: held by the player, in the inventory
+    Attached = 1
 }

@@ -234,7 +234,7 @@ public class CrystalSlotCard : InputHandlerBase
     private void updateStackCount()
     {
         
-        if (crystal.Status==CrystalStatus.Player && stackCount > 1 && CrystalTriplet==null)
+        if (crystal.Status==CrystalStatus.Inventory && stackCount > 1 && CrystalTriplet==null)
         {
             stackCountText.text = stackCount.ToString()+"×";
         }
