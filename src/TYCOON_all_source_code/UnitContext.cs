@@ -378,7 +378,7 @@ public sealed class UnitContext : MonoBehaviour
         CommandProcessor.DeregisterCallback(typeof(ClientCmdUnitRepairResp), RepairCallback);
         HourGlass.ActiveInstance.Activate(false);
         ClientCmdUnitRepairResp cmd = (ClientCmdUnitRepairResp)command;
-        if (cmd.ErrorCode == -1)
+        if (cmd.ErrorCode == (int)ErrorCode.NoError)
         {
             Message.show(StringDB.Get(234) , Message.GreenColor);
             Debug.Log("Unit successfully repaired");
@@ -407,7 +407,7 @@ public sealed class UnitContext : MonoBehaviour
         CommandProcessor.DeregisterCallback(typeof(ClientCmdUnitRepairAllResp), RepairAllCallback);
         HourGlass.ActiveInstance.Activate(false);
         ClientCmdUnitRepairAllResp cmd = (ClientCmdUnitRepairAllResp)command;
-        if (cmd.ErrorCode == -1)
+        if (cmd.ErrorCode == (int)ErrorCode.NoError)
         {
             Message.show(StringDB.Get(292), Message.GreenColor);
             Debug.Log("Unit successfully repaired");
@@ -450,7 +450,7 @@ public sealed class UnitContext : MonoBehaviour
         HourGlass.ActiveInstance.Activate(false);
         ClientCmdUnitDestroyResp cmd = (ClientCmdUnitDestroyResp)command;
         UnitContext uc = (UnitContext)parameter;
-        if (cmd.ErrorCode == -1)
+        if (cmd.ErrorCode == (int)ErrorCode.NoError)
         {
             Message.show(StringDB.Get(269), Message.GreenColor);
 

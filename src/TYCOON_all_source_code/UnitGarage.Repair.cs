@@ -21,7 +21,7 @@ public partial class UnitGarage
         HourGlass.ActiveInstance.Activate(false);
         ClientCmdUnitRepairResp cmd = (ClientCmdUnitRepairResp)command;
         UnitGarage garage = (UnitGarage)parameter;
-        if (cmd.ErrorCode == -1)
+        if (cmd.ErrorCode == (int)ErrorCode.NoError)
         {
             Message.show(StringDB.Get(234), Message.GreenColor);
             garage.unit.SetData(cmd.unit);

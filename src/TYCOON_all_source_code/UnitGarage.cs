@@ -51,7 +51,7 @@ public partial class UnitGarage : MonoBehaviour
     {
         CommandProcessor.DeregisterCallback(typeof(ClientCmdUnitDestroyResp), UnitDestroyCallback);
         ClientCmdUnitDestroyResp cmd = (ClientCmdUnitDestroyResp)command;
-        if (cmd.ErrorCode == -1)
+        if (cmd.ErrorCode == (int)ErrorCode.NoError)
         {
             Debug.Log("YEAH!");
             Message.show("Unit successfully destroyed", Message.DefaultColor);

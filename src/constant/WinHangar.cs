@@ -223,7 +223,7 @@ public class WinHangar : MonoBehaviour {
 
 
         // set the stuff here
-        if (response.ErrorCode == -1)
+        if (response.ErrorCode == (int)ErrorCode.NoError)
         {
 			
 			if(draggedUnit.deck.building.DAO.id == response.unit.building_ref){

@@ -389,7 +389,7 @@ public class WinCrystalInventory : MonoBehaviour {
 		
 		ClientCmdCrystalSetResp crystalSetCmd = (ClientCmdCrystalSetResp)command;
 		
-		if (crystalSetCmd.ErrorCode == -1)
+		if (crystalSetCmd.ErrorCode == (int)ErrorCode.NoError)
 		{
 			if (crystalSetCmd.crystal != null)
 			{

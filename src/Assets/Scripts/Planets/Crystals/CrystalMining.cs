@@ -32,7 +32,7 @@ public class CrystalMining : MonoBehaviour
         HourGlass.ActiveInstance.Activate(false);
         CommandProcessor.DeregisterCallback(typeof(ClientCmdCrystalMineResp), OnCrystalGet);
         ClientCmdCrystalMineResp mineResponse = (ClientCmdCrystalMineResp)command;
-        if (mineResponse.ErrorCode == -1)
+        if (mineResponse.ErrorCode == (int)ErrorCode.NoError)
         {
             ExplorationScreen.ActiveInstance.DisplayResultCrystal(mineResponse.crystalLoot);
         }
@@ -67,7 +67,7 @@ public class CrystalMining : MonoBehaviour
         HourGlass.ActiveInstance.Activate(false);
         CommandProcessor.DeregisterCallback(typeof(ClientCmdCrystalMiningBuyResp), OnMiningsGet);
         ClientCmdCrystalMiningBuyResp buyResponse = (ClientCmdCrystalMiningBuyResp)command;
-        if (buyResponse.ErrorCode == -1)
+        if (buyResponse.ErrorCode == (int)ErrorCode.NoError)
         {
             GameState.Player.DAO.crystal_mining_quality_size = buyResponse.crystalMiningQualitySize;
             GameState.Player.DAO.powerCore -= GameConfiguration.CrystalMiningSetCost;

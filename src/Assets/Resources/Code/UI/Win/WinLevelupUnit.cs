@@ -190,7 +190,7 @@ public class WinLevelupUnit : MonoBehaviour {
 		
 		ClientCmdUnitUpgradeResp cmd = (ClientCmdUnitUpgradeResp)command;
 		
-		if (cmd.ErrorCode == -1) {
+		if (cmd.ErrorCode == (int)ErrorCode.NoError) {
 			
 			currentAction.setIsDone();
 			baseResourcesToDo--;

@@ -159,7 +159,7 @@ public class WinCrystalFusion : MonoBehaviour
     {
         CrystalFusionSlotDuplet.ActiveInstance.StopFuse();
         ClientCmdCrystalCombineResp cmd = (ClientCmdCrystalCombineResp)command;
-        if (cmd.ErrorCode == -1)
+        if (cmd.ErrorCode == (int)ErrorCode.NoError)
         {
             WinCrystalFusion win = (WinCrystalFusion)parameter;
             Building b = GameState.Player.GetFirstBuildingByTypeID(BuildingTypes.CrystalReactor);
