@@ -204,7 +204,7 @@ public class WinHangar : MonoBehaviour {
 			draggedUnit.snapToDeck(targetUnitSlotDeck, targetUnitSlotPosition);
 
 			Debug.Log("--- calling server!");
-			CommandProcessor.RegisterCallback(typeof(ClientCmdUnitSetResp), new CommandProcessor.CommandCallback(UnitSetResponseCallback), this);
+			CommandProcessor.RegisterCallback(typeof(ClientCmdUnitSetResp), UnitSetResponseCallback, this);
 			ServerCmdUnitSet cmd = new ServerCmdUnitSet(draggedUnit.unit.Item.ID, targetUnitSlotDeck.building.DAO.id, targetUnitSlotPosition);
 			HourGlass.ActiveInstance.Activate(true);
 			ServerQueue.PushToServer(cmd);
@@ -217,7 +217,7 @@ public class WinHangar : MonoBehaviour {
     
     private void UnitSetResponseCallback(BaseClientCmd command, Object parameter)
     {
-        CommandProcessor.DeregisterCallback(typeof(ClientCmdUnitSetResp), new CommandProcessor.CommandCallback(UnitSetResponseCallback));
+        CommandProcessor.DeregisterCallback(typeof(ClientCmdUnitSetResp), UnitSetResponseCallback);
         ClientCmdUnitSetResp response = (ClientCmdUnitSetResp)command;
         HourGlass.ActiveInstance.Activate(false);
 

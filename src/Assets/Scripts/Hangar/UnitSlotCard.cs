@@ -1,5 +1,4 @@
 using UnityEngine;
-using System;
 using Holoville.HOTween;
 
 public class UnitSlotCard : InputHandlerBase
@@ -267,17 +266,17 @@ public class UnitSlotCard : InputHandlerBase
 	//internal on/off switches
 	private void OnEnable() {
 		SetSelected (false);
-		Infobutton.OnClick += new Action(onClick);
-		Infobutton.OnDown += new Action(onDown);
-		Infobutton.OnUp += new Action(onUp);
+		Infobutton.OnClick += onClick;
+		Infobutton.OnDown += onDown;
+		Infobutton.OnUp += onUp;
 
 		WinHangar.ActiveInstance.ActiveUnitSlotCards.Add (this);
 	}
 
 	private void OnDisable() {
-		Infobutton.OnClick -= new Action(onClick);
-		Infobutton.OnDown -= new Action(onDown);
-		Infobutton.OnUp -= new Action(onUp);
+		Infobutton.OnClick -= onClick;
+		Infobutton.OnDown -= onDown;
+		Infobutton.OnUp -= onUp;
 		
 		WinHangar.ActiveInstance.ActiveUnitSlotCards.Remove (this);
 	}
