@@ -113,9 +113,9 @@ public class LootDrop : MonoBehaviour
 		this.drop=drop;
 		drop.dropDuration=0.25f;
 		
-		Banana.SetActive(currencyType==4);
-		Iron.SetActive(currencyType==2);
-		Oxygen.SetActive(currencyType==8);
+		Banana.SetActive(currencyType==(int)Currencies.Banana);
+		Iron.SetActive(currencyType==(int)Currencies.Iron);
+		Oxygen.SetActive(currencyType==(int)Currencies.Oxygen);
 		
 		Vector3 mouse=tk2dCamera.Instance.GetComponent<Camera>().ScreenToWorldPoint(Input.mousePosition);
 		
@@ -131,15 +131,15 @@ public class LootDrop : MonoBehaviour
 		
 		Vector3 dest=Vector3.zero;
 		
-		if(currencyType==4){
+		if(currencyType==(int)Currencies.Banana){
 			dest=PlayerStats.ActiveInstance.LootTargetBanana.localPosition;
 		}
 		
-		if(currencyType==2){
+		if(currencyType==(int)Currencies.Iron){
 			dest=PlayerStats.ActiveInstance.LootTargetIron.localPosition;
 		}
 		
-		if(currencyType==8){
+		if(currencyType==(int)Currencies.Oxygen){
 			dest=PlayerStats.ActiveInstance.LootTargetOxygen.localPosition;
 		}
 		

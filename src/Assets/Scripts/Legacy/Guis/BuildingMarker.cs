@@ -98,9 +98,9 @@ public class BuildingMarker:MonoBehaviour {
             calcBuildingValues();
         }
         
-        bool bananaDone=BitMaskOp.AreAnySet(building.DAO.build_status, 4);
-        bool ironDone=BitMaskOp.AreAnySet(building.DAO.build_status, 2);
-        bool oxyDone=BitMaskOp.AreAnySet(building.DAO.build_status, 8);
+        bool bananaDone=BitMaskOp.AreAnySet(building.DAO.build_status, (int)Currencies.Banana);
+        bool ironDone=BitMaskOp.AreAnySet(building.DAO.build_status, (int)Currencies.Iron);
+        bool oxyDone=BitMaskOp.AreAnySet(building.DAO.build_status, (int)Currencies.Oxygen);
         if(bananaDone)  nextBananaCost = 0;
         if(ironDone)    nextIronCost = 0;
         if(oxyDone)     nextOxyCost = 0;
