@@ -60,7 +60,7 @@ public class BuildingCard : MonoBehaviour
         foreach (var box in colliders)
             box.enabled = false;
 
-        LayerID.SetLayerForHierarchy(graphics, 9);
+        LayerID.SetLayerForHierarchy(graphics, LayerID.Hud);
 
         ParticleSystem[] pss = graphics.GetComponentsInChildren<ParticleSystem>(true);
         foreach (ParticleSystem ps in pss)

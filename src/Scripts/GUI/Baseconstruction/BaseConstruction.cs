@@ -92,13 +92,13 @@ public sealed class BaseConstruction : InputHandlerBase
 	
 	private void OnEnable()
 	{
-		InputManager.Register(this, 2);
+		InputManager.Register(this, InputLaneID.InteractionPlayerInput);
 	}
 	
 	
 	private void OnDisable()
 	{
-		InputManager.Deregister(this, 2);
+		InputManager.Deregister(this, InputLaneID.InteractionPlayerInput);
 		SwitchState(State.Release);
 	}
 	
@@ -126,7 +126,7 @@ public sealed class BaseConstruction : InputHandlerBase
 	{
 		Vector3 pointerPosition = that.inputState.PointerPosition;
 		
-		GameObject pickedObject = Picker.PickObject(pointerPosition, LayerID.GetLayerMask(8));
+		GameObject pickedObject = Picker.PickObject(pointerPosition, LayerID.GetLayerMask(LayerID.Pickable));
 		
 		if (pickedObject != null)
 		{
