@@ -103,9 +103,9 @@ public class WinConstructBuilding : MonoBehaviour
 
     int shouldDisplay(int typeID)
     {
-        if (typeID == 80) return 0;
-        if (typeID == 82) return 0;
-        if (typeID == 70) return 0;
+        if (typeID == BuildingTypes.KillerSatellite) return 0;
+        if (typeID == BuildingTypes.TransformerID) return 0;
+        if (typeID == BuildingTypes.ExplorationCenter) return 0;
 
         System.Collections.Generic.List<int> lst = TemplateDB.FindAllAmountsForBuildingType(typeID);
         int num = GameState.Player.CountBuildingsWithTypeID(typeID);
