@@ -50,7 +50,7 @@ public sealed class Building
     /// <summary>
     /// Contains crystal buff values for random access that are computed as needed.
     /// </summary>
-    private float[] CrystalBuffValues = new float[13]; // values at index ProperyType[index], e.g. Crystal.DamageRed == 1 => [1] etc.
+    private float[] CrystalBuffValues = new float[(int)Properties.LastMonitoredPropertyID]; // values at index ProperyType[index], e.g. Crystal.DamageRed == 1 => [1] etc.
 
     /// <summary>
     /// Retrieves the data values value for the given data type.
@@ -233,8 +233,8 @@ public sealed class Building
         BuildingResourceTimer.Initialize();
         foreach (Building b in user.Buildings)
         {
-            BuildingTemplate slot = b.Template;
-            if (slot.ProductionRate <= 0 || slot.Capacity <= 0 || slot.ResourceType == 0)
+            BuildingTemplate template = b.Template;
+            if (template.ProductionRate <= 0 || template.Capacity <= 0 || template.ResourceType == Currencies.None)
             {
                 continue;
             }
