@@ -42,12 +42,12 @@ public class BuildingResourceTimer
 
   public static void Initialize()
   {
-    BuildingResourceTimer[] array = new BuildingResourceTimer[BuildingResourceTimer.allTimers.Values.Count];
-    BuildingResourceTimer.allTimers.Values.CopyTo(array, 0);
-    foreach (BuildingResourceTimer buildingResourceTimer in array)
+    BuildingResourceTimer[] timers = new BuildingResourceTimer[BuildingResourceTimer.allTimers.Values.Count];
+    BuildingResourceTimer.allTimers.Values.CopyTo(timers, 0);
+    foreach (BuildingResourceTimer buildingResourceTimer in timers)
       buildingResourceTimer.Destroy();
     BuildingResourceTimer.allTimers.Clear();
-    MasterTimer.RegisterCallback(new MasterTimer.TickCallback(BuildingResourceTimer.TickCallback), 1, MasterTimer.Mode.Realtime);
+    MasterTimer.RegisterCallback(new MasterTimer.TickCallback(BuildingResourceTimer.TickCallback), IntervalSeconds, MasterTimer.Mode.Realtime);
   }
 
   public static void TickCallback(int secondsSinceLastTick)
@@ -64,7 +64,7 @@ public class BuildingResourceTimer
         ++resourceTimer.remainingSeconds;
       }
       int wholeUnits = Mathf.FloorToInt(resourceTimer.resourceProgressTotal);
-      resourceTimer.resourceProgressTotal -= (float) wholeUnits;
+      resourceTimer.resourceProgressTotal -= wholeUnits;
       if (wholeUnits >= 1)
       {
         building.TransferResource(wholeUnits);
