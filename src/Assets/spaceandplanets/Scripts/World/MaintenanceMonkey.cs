@@ -60,11 +60,11 @@ public class MaintenanceMonkey : MonoBehaviour
 
     void OnEnable()
     {
-        currentNodeIndex = (int)UnityEngine.Random.Range(0, PathNodes.Length);
+        currentNodeIndex = UnityEngine.Random.Range(0, PathNodes.Length);
         this.currentNode = PathNodes[this.currentNodeIndex];
 
-        ((Component)MonkeyModel).transform.localPosition = currentNode.localPosition;
-        ((Component)MonkeyModel).transform.localRotation = currentNode.localRotation;
+        MonkeyModel.transform.localPosition = currentNode.localPosition;
+        MonkeyModel.transform.localRotation = currentNode.localRotation;
 
         travelToNextNode();
     }//OnEnable
