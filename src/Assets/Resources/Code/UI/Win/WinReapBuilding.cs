@@ -113,7 +113,7 @@ public class WinReapBuilding : MonoBehaviour {
 	void Update() {
 		if (Time.time - lastGaugeUpdate > 1.0f) {
 			lastGaugeUpdate = Time.time;
-			fillBar.Value = (float)(building.ResourceAmount) / (float)(buffedCapacity);
+			fillBar.Value = building.ResourceAmount / buffedCapacity;
 			fillCurrentText.text = building.ResourceAmount.ToString();
 		}
 	}
