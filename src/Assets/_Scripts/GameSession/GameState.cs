@@ -422,7 +422,7 @@ public static class GameState
                 LootDropper.ActiveInstance.DropCrystalLoot( crystal );
 
                 xpEarned += Mathf.FloorToInt( Mathf.Pow( 2.0f,
-                    (float) ( crystal.Template.Level - 1 ) ) );
+                    crystal.Template.Level - 1 ) );
             }
         }
 
