@@ -36,8 +36,7 @@ public class LootDrop : MonoBehaviour
 			return tmp;
 		}
 		else{
-			LootDrop tmp=(LootDrop)Instantiate(this);
-			return tmp;
+			return (LootDrop)Instantiate(this);
 		}
 	}
 	
@@ -58,7 +57,7 @@ public class LootDrop : MonoBehaviour
 		
 		crystalSprites[spriteId].gameObject.SetActive(true);
 		
-		float diam=minCrystalScale+(maxCrystalScale-minCrystalScale)*((float)crystal.Template.Level/levelScaleCap);
+		float diam=minCrystalScale+(maxCrystalScale-minCrystalScale)*(crystal.Template.Level/levelScaleCap);
 		diam=Mathf.Min(maxCrystalScale,diam);
 
 		crystalSprites[spriteId].scale=new Vector3(diam,diam,diam);
