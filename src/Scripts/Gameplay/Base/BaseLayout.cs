@@ -492,9 +492,7 @@ public class BaseLayout : MonoBehaviour
 	{
 		int x, z;
 		
-		Building building = FindClosestBuilding(PositionToIndex(referencePosition), out x, out z, null);
-		
-		return building;
+		return FindClosestBuilding(PositionToIndex(referencePosition), out x, out z, null);
 	}
 	
 	
