@@ -108,24 +108,24 @@ public class WinConstructBuilding : MonoBehaviour
         if (typeID == BuildingTypes.ExplorationCenter) return 0;
 
         System.Collections.Generic.List<int> lst = TemplateDB.FindAllAmountsForBuildingType(typeID);
-        int num = GameState.Player.CountBuildingsWithTypeID(typeID);
+        int count = GameState.Player.CountBuildingsWithTypeID(typeID);
 
         int currentAmountReq=0;
         int nextAmountReq=0;
         for (int i = 1; i < lst.Count;i = i + 2)
         {
-            if( lst[i] > num && lst[i-1] <= GameState.Player.MainReactor.Template.Level)
+            if( lst[i] > count && lst[i-1] <= GameState.Player.MainReactor.Template.Level)
             {
                 currentAmountReq = lst[i];
             }
-            else if( lst[i] > num && lst[i-1] > GameState.Player.MainReactor.Template.Level)
+            else if( lst[i] > count && lst[i-1] > GameState.Player.MainReactor.Template.Level)
             {
                 nextAmountReq = lst[i-1];
                 break;
             }
         }
 
-        if (num >= currentAmountReq) return nextAmountReq;
+        if (count >= currentAmountReq) return nextAmountReq;
 
         Building alreadyhave = GameState.FindFirstPlayerBuildingOfType(typeID);
         if (alreadyhave != null)
@@ -249,9 +249,9 @@ public class WinConstructBuilding : MonoBehaviour
 
     public static WinConstructBuilding create(Building selection)
     {
-        WinConstructBuilding building = (WinConstructBuilding)Object.Instantiate(PrefabLibrary.ActiveInstance.WinConstructBuilding);
-        building.Setup(selection);
-        return building;
+        WinConstructBuilding win = (WinConstructBuilding)Object.Instantiate(PrefabLibrary.ActiveInstance.WinConstructBuilding);
+        win.Setup(selection);
+        return win;
     }
 
     void Update()
