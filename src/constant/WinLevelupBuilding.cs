@@ -153,11 +153,11 @@ public class WinLevelupBuilding : MonoBehaviour {
                 i.transform.localPosition = oldPos;
 
                 
-    			Transform planet = HomeBase.PlayerHomeBase.transform;
+    			Transform homeBase = HomeBase.PlayerHomeBase.transform;
     			DistanceCamera cam = Camera.main.GetComponent<DistanceCamera>();
     			
     			
-				cam.SwitchToCamMode(planet.transform, cam.ModeBase, HomeBase.PlayerHomeBase.HomePlanet.OrbitRotation, 0, false, false);
+				cam.SwitchToCamMode(homeBase.transform, cam.ModeBase, HomeBase.PlayerHomeBase.HomePlanet.OrbitRotation, 0, false, false);
 
 				BuildingContext.create(building, true);
 
