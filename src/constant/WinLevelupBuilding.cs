@@ -95,7 +95,7 @@ public class WinLevelupBuilding : MonoBehaviour {
         ClientCmdBuildingUpgradeResp upgradeRes = (ClientCmdBuildingUpgradeResp)command;
 
 
-        if (upgradeRes.ErrorCode == -1)
+        if (upgradeRes.ErrorCode == (int)ErrorCode.NoError)
         {
         	currentAction.setIsDone();
         	baseResourcesToDo--;

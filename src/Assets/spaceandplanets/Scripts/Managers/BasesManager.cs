@@ -69,7 +69,7 @@ public class BasesManager : MonoBehaviour
     {
         ClientCmdUserVisitResp response = (ClientCmdUserVisitResp)command;
         HomeBase homeBase = CurrentHomeBase;
-        if (response.ErrorCode != -1 || homeBase == null)
+        if (response.ErrorCode != (int)ErrorCode.NoError || homeBase == null)
         {
             Debug.LogWarning("The visited base could not be shown. Error code: " + response.ErrorCode);
             return;

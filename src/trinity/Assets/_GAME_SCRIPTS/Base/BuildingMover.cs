@@ -222,7 +222,7 @@ public class BuildingMover : MonoBehaviour
             // The response does not belong to a relocation requested here.
             return;
         }
-        if (buildingMoveCommand.ErrorCode == -1)
+        if (buildingMoveCommand.ErrorCode == (int)ErrorCode.NoError)
         {
             Debug.Log("Server has accepted the relocation of the building with ID " + buildingId + ".");
         }
@@ -251,7 +251,7 @@ public class BuildingMover : MonoBehaviour
             // The response does not belong to a swap requested here.
             return;
         }
-        if (buildingSwapCommand.ErrorCode == -1)
+        if (buildingSwapCommand.ErrorCode == (int)ErrorCode.NoError)
         {
             Debug.Log("Server has accepted the swapping of the buildings with ID " + sourceBuildingId + " and ID " + destBuildingId + ".");
         }

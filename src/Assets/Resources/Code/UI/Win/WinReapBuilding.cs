@@ -182,7 +182,7 @@ public class WinReapBuilding : MonoBehaviour {
         
 		commandBuffered = false;
 		
-		if (cmd.ErrorCode == -1) {
+		if (cmd.ErrorCode == (int)ErrorCode.NoError) {
 
 			GameState.UpdatePlayerBuildings(cmd.buildings);
 			
