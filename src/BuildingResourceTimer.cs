@@ -47,7 +47,7 @@ public class BuildingResourceTimer
     foreach (BuildingResourceTimer buildingResourceTimer in timers)
       buildingResourceTimer.Destroy();
     BuildingResourceTimer.allTimers.Clear();
-    MasterTimer.RegisterCallback(new MasterTimer.TickCallback(BuildingResourceTimer.TickCallback), IntervalSeconds, MasterTimer.Mode.Realtime);
+    MasterTimer.RegisterCallback(BuildingResourceTimer.TickCallback, IntervalSeconds, MasterTimer.Mode.Realtime);
   }
 
   public static void TickCallback(int secondsSinceLastTick)
