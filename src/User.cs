@@ -170,7 +170,7 @@ public sealed class User
 				Units.Add(unit);
 			}
 		}
-		if (DAO.achievements != null && DAO.achievements != null)
+		if (DAO.achievements != null)
 		{
 			Achievement					achievement;
 

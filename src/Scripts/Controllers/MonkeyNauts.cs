@@ -138,7 +138,7 @@ public class MonkeyNauts : MonoBehaviour {
         monkey.gameObject.SetActive(true);
         return monkey;
     }
-    #region Vobwithsettings methods
+    #region Cache methods
 	
 	public void returnSingleMonkeyToCache(MonkeyNaut monkey)
 	{
