@@ -50,14 +50,14 @@ public class AchievementDailyPrefab : MonoBehaviour
       this.titleText.color = this.ClaimableColor;
       this.descText.color = this.getDimColor(this.ClaimableColor);
       this.bg.color = this.ClaimableColor;
-      ((Component) this.claimText).gameObject.SetActive(true);
+      this.claimText.gameObject.SetActive(true);
     }
     else
     {
       this.titleText.color = GuiColors.ActiveInstance.ColorButtonOff;
       this.descText.color = this.getDimColor(GuiColors.ActiveInstance.ColorButtonOff);
       this.bg.color = GuiColors.ActiveInstance.GuiBaseColor;
-      ((Component) this.claimText).gameObject.SetActive(false);
+      this.claimText.gameObject.SetActive(false);
     }
   }
 

@@ -42,14 +42,14 @@ public class AchievementLongPrefab : MonoBehaviour
 
   public void UpdateLootability()
   {
-    this.pulser = ((Component) this.claimText).GetComponent<SpritePulser>();
+    this.pulser = this.claimText.GetComponent<SpritePulser>();
     if (this.achievement.lootClaimable)
     {
       this.titleText.color = this.ClaimableColor;
       this.descText.color = this.getDimColor(this.ClaimableColor);
       this.bg.color = this.ClaimableColor;
       this.claimText.text = StringDB.Get(177);
-      ((Component) this.claimText).gameObject.SetActive(true);
+      this.claimText.gameObject.SetActive(true);
       this.pulser.enabled = true;
     }
     else
