@@ -57,9 +57,7 @@ public class AchievementLongPrefab : MonoBehaviour
       this.titleText.color = GuiColors.ActiveInstance.ColorButtonOff;
       this.descText.color = this.getDimColor(GuiColors.ActiveInstance.ColorButtonOff);
       this.bg.color = GuiColors.ActiveInstance.GuiBaseColor;
-      int currentValue = this.achievement.DAO.current_value;
-      int valueForLongtermAchievement = this.achievement.getCurrentLongtermValue();
-      this.claimText.text = currentValue.ToString() + "/" + valueForLongtermAchievement.ToString();
+      this.claimText.text = this.achievement.DAO.current_value.ToString() + "/" + this.achievement.getCurrentLongtermValue().ToString();
       this.pulser.enabled = false;
     }
   }
