@@ -28,7 +28,7 @@ public class AchievementDailyPrefab : MonoBehaviour
 
   private void ClaimReward()
   {
-    if (this.achievement.LootResource == 16 && GameState.Player.MainReactor.ResourceAmount >= GameState.GetPlayerEnergyCapacity())
+    if (this.achievement.LootResource == (int) Currencies.Energy && GameState.Player.MainReactor.ResourceAmount >= GameState.GetPlayerEnergyCapacity())
       Message.show(StringDB.Get(351), Message.AlertColor);
     else
       WinAchievements.ActiveInstance.ClaimAchievementReward(this.achievement);

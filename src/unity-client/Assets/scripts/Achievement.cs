@@ -40,26 +40,26 @@ public sealed class Achievement {
 
     private int getFirstFilledResourceType(CreditDAO dao) {
         if (dao.banana > 0) {
-            return 4;     // banana
+            return (int)Currencies.Banana;
         }
         if (dao.oxygen > 0) {
-            return 8;     // oxygen
+            return (int)Currencies.Oxygen;
         }
 
         if (dao.iron > 0) {
-            return 2;     // iron
+            return (int)Currencies.Iron;
         }
 
         if (dao.powerCore > 0) {
-            return 1;     // power core
+            return (int)Currencies.Premium;     // power core
         }
 
         if (dao.energy > 0) {
-            return 16;    // energy
+            return (int)Currencies.Energy;
         }
 
 
-        return 0;     // UNKNOWN
+        return (int)Currencies.None;     // UNKNOWN
     }
 
     private int getFirstFilledResourceAmount(CreditDAO dao) {
