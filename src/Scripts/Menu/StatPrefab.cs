@@ -61,7 +61,7 @@ public class StatPrefab : MonoBehaviour
 			icon.gameObject.SetActive(false);	
 		}
 		StatIcons[(int)prop-1].gameObject.SetActive(true);
-		StatLabel.text = StringDB.getPropertyString((Properties)prop);
+		StatLabel.text = StringDB.getPropertyString(prop);
 		StatAmount.text = amountCurrent.ToString()+add;
 		if(amountNext >0 && amountNext - amountCurrent>0)
 		{
