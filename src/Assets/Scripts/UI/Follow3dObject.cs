@@ -67,9 +67,7 @@ public class Follow3dObject : MonoBehaviour
       return;
     }
     
-    Camera cam = this.camera3d;
-
-    Vector3 screenPos = cam.WorldToScreenPoint(new Vector3(target.transform.position.x, target.transform.position.y, target.transform.position.z));
+    Vector3 screenPos = camera3d.WorldToScreenPoint(new Vector3(target.transform.position.x, target.transform.position.y, target.transform.position.z));
     Vector3 worldPos = camera2d.ScreenToWorldPoint(screenPos);
     worldPos.z = 0;
 
