@@ -23,13 +23,13 @@ public class CameraTravel: MonoBehaviour
 		if (isTraveling)
 		{
             if (isGoingBack) {
-                float factor2 = GeneralHelper.EaseIn(1.0f - factor);
-                transform.position = GeneralHelper.QuadraticBezierV3(nextposition, currentControlPoint, previousPosition, factor2);
+                float easedFactor = GeneralHelper.EaseIn(1.0f - factor);
+                transform.position = GeneralHelper.QuadraticBezierV3(nextposition, currentControlPoint, previousPosition, easedFactor);
 
             } else
             {
-                float factor3 = GeneralHelper.EaseIn(factor);
-                transform.position = GeneralHelper.QuadraticBezierV3(previousPosition, currentControlPoint, nextposition, factor3);
+                float easedFactor = GeneralHelper.EaseIn(factor);
+                transform.position = GeneralHelper.QuadraticBezierV3(previousPosition, currentControlPoint, nextposition, easedFactor);
             }
 			factor += (Time.deltaTime * speed);
 
