@@ -26,7 +26,7 @@ public class AchievementManager : MonoBehaviour
   private void AchievementUpdateCallback(BaseClientCmd command, Object parameter)
   {
     ClientCmdAchievementStatusUpdate achievementStatusUpdate = (ClientCmdAchievementStatusUpdate) command;
-    if (achievementStatusUpdate.ErrorCode != -1)
+    if (achievementStatusUpdate.ErrorCode != (int)ErrorCode.NoError)
       return;
     foreach (Achievement achievement in GameState.Player.Achievements)
     {

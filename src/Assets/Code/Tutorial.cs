@@ -637,7 +637,7 @@ public class Tutorial : MonoBehaviour {
 	private void BattleDoneResponseCallback(BaseClientCmd command, UnityEngine.Object parameter) {
 		CommandProcessor.DeregisterCallback(typeof(ClientCmdBattleEndResp), BattleDoneResponseCallback);
 		ClientCmdBattleEndResp c = (ClientCmdBattleEndResp)command;
-		if (c.ErrorCode == -1) {
+		if (c.ErrorCode == (int)ErrorCode.NoError) {
 			clearAllNexts();
 			BlockMainMenu = false;
 			ClickMarker.setBlocking(true,true);

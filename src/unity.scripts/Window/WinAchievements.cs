@@ -108,7 +108,7 @@ public class WinAchievements : MonoBehaviour {
     public void LootGrabCallback(BaseClientCmd command, Object parameter) {
         HourGlass.ActiveInstance.Activate(false);
         ClientCmdAchievementLootGrabResp rcmd = (ClientCmdAchievementLootGrabResp)command;
-        if (rcmd.ErrorCode != -1) {
+        if (rcmd.ErrorCode != (int)ErrorCode.NoError) {
             Debug.LogWarning("LootGrabCallback did NOT work!");
             return;
         }

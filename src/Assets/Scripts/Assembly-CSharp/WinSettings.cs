@@ -367,7 +367,7 @@ public class WinSettings : MonoBehaviour
         ClientCmdUserNameChangeResp resp = (ClientCmdUserNameChangeResp)command;
         
 		// No error (-1 means OK)
-		if(resp.ErrorCode == -1)
+		if(resp.ErrorCode == (int)ErrorCode.NoError)
         {
 			WinSettings ws = (WinSettings)parameter;
             PlayerStats.ActiveInstance.NameText.text = ws.inputChangeUser.Text;
@@ -387,7 +387,7 @@ public class WinSettings : MonoBehaviour
         ClientCmdUserPasswordChangeResp resp = (ClientCmdUserPasswordChangeResp)command;
         
 		// No error (-1 means OK)
-		if(resp.ErrorCode == -1)
+		if(resp.ErrorCode == (int)ErrorCode.NoError)
         {
 			WinSettings ws = (WinSettings)parameter;
             Message.show(StringDB.Get(230).Replace("[NAME]", ws.inputLoginPass.Text), Message.GreenColor);
@@ -407,7 +407,7 @@ public class WinSettings : MonoBehaviour
         ClientCmdRegisterMobileResp resp = (ClientCmdRegisterMobileResp)command;
         
 		// No error (-1 means OK)
-		if(resp.ErrorCode == -1)
+		if(resp.ErrorCode == (int)ErrorCode.NoError)
         {
 			WinSettings ws = (WinSettings)parameter;
             ws.Close();
