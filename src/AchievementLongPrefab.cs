@@ -18,12 +18,12 @@ public class AchievementLongPrefab : MonoBehaviour
 
   private void OnEnable()
   {
-    this.claimButton.OnClick += new System.Action(this.ClaimReward);
+    this.claimButton.OnClick += this.ClaimReward;
   }
 
   private void OnDisable()
   {
-    this.claimButton.OnClick -= new System.Action(this.ClaimReward);
+    this.claimButton.OnClick -= this.ClaimReward;
   }
 
   private void ClaimReward()

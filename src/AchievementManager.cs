@@ -20,7 +20,7 @@ public class AchievementManager : MonoBehaviour
 
   public void NetworkSetup()
   {
-    CommandProcessor.RegisterCallback(typeof (ClientCmdAchievementStatusUpdate), new CommandProcessor.CommandCallback(this.AchievementUpdateCallback), null);
+    CommandProcessor.RegisterCallback(typeof (ClientCmdAchievementStatusUpdate), this.AchievementUpdateCallback, null);
   }
 
   private void AchievementUpdateCallback(BaseClientCmd command, Object parameter)
